@@ -1,0 +1,43 @@
+using UnityEngine;
+using TMPro;
+using UnityEngine.UI;
+using UnityEngine.Networking;
+
+
+
+
+namespace BeldaTec{
+ /// <summary>
+ /// Remove button on a user-group row; it reads role_id from its row.
+ /// </summary>
+ public class UserGroupRemoveBtn : MonoBehaviour{
+
+  public int groupID;
+  int isclicked;
+
+  public GameObject UserGroupPrefab;
+
+
+  void Update(){
+   groupID = UserGroupPrefab.GetComponent<VelteRel.Usergroupprefab>().role_id;
+   if(groupID > 0){
+    gameObject.GetComponent<Button>().onClick.AddListener(() => RemoveUser(groupID));
+   }
+  }
+
+  private void RemoveUser(int id){
+   if(isclicked == 0){
+    VALVOFEN_Settings.Default_Settings.Instance.itemID = id;
+    // This sets the same doOption as user removal; the group is removed through
+    // RemoveUserGroupItem.
+    VALVOFEN_Settings.Default_Settings.Instance.doOption = "userRemove";
+    VALVOFEN_MainMenu.MainMenu.Instance.RemoveUserGroupItem(VALVOFEN_Settings.Default_Settings.Instance.itemID);
+    isclicked = 1;
+   }
+  }
+
+
+
+ }
+
+}

@@ -1,0 +1,41 @@
+using UnityEngine;
+using TMPro;
+using UnityEngine.UI;
+using UnityEngine.Networking;
+
+
+
+
+namespace CaldaLia{
+ /// <summary>
+ /// Permissions button on a group row; it stores role_id and opens the permissions list.
+ /// </summary>
+ public class UserGrouppermissionsEditBtn : MonoBehaviour{
+
+  public int groupID;
+
+  public GameObject UserGroupPrefab;
+
+  int isclicked;
+
+
+  void Update(){
+   groupID = UserGroupPrefab.GetComponent<VelteRel.Usergroupprefab>().role_id;
+   if(groupID > 0){
+    gameObject.GetComponent<Button>().onClick.AddListener(() => EditUser(groupID));
+   }
+  }
+
+  private void EditUser(int id){
+   // isclicked guards against the many listeners added each frame.
+   if(isclicked == 0){
+    VALVOFEN_Settings.Default_Settings.Instance.itemID = id;
+    VALVOFEN_Settings.Default_Settings.Instance.doOption = "editUserGroupPermissions";
+    VALVOFEN_MainMenu.MainMenu.Instance.PermissionsList();
+    isclicked = 1;
+   }
+  }
+
+ }
+
+}

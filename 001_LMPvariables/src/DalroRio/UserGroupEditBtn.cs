@@ -1,0 +1,43 @@
+using UnityEngine;
+using TMPro;
+using UnityEngine.UI;
+using UnityEngine.Networking;
+
+
+
+
+namespace DalroRio{
+ /// <summary>
+ /// Edit button on a group row; it reuses the add-group screen, with doOption telling it to edit.
+ /// </summary>
+ public class UserGroupEditBtn : MonoBehaviour{
+
+  public int groupID;
+
+  public GameObject UserGroupPrefab;
+
+  int isclicked;
+
+
+  void Update(){
+   groupID = UserGroupPrefab.GetComponent<VelteRel.Usergroupprefab>().role_id;
+   if(groupID > 0){
+    gameObject.GetComponent<Button>().onClick.AddListener(() => EditUserGroup(groupID));
+   }
+  }
+
+  private void EditUserGroup(int id){
+   // isclicked makes only the first of the stacked listener calls act.
+   if(isclicked == 0){
+    VALVOFEN_Settings.Default_Settings.Instance.itemID = id;
+    VALVOFEN_Settings.Default_Settings.Instance.doOption = "editUserGroup";
+    VALVOFEN_MainMenu.MainMenu.Instance.AddUserGroup();
+    isclicked = 1;
+   }
+  }
+
+
+
+ }
+
+}

@@ -1,0 +1,128 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace LMP_RemoveMultiUser
+{
+    /// <summary>
+    /// Confirm-and-remove screen for a shared-licence user, backed by multiusers.php.
+    /// </summary>
+    public class RemoveMultiUser : MonoBehaviour
+    {
+        [HideInInspector]
+        public int uID;
+        [HideInInspector]
+        public string[] ArrayUser;
+
+        public UnityEngine.UI.Text Username;
+        public UnityEngine.UI.Text ServerMessage;
+
+
+        [HideInInspector]
+        public int Loaded;
+
+
+        // Update is called once per frame
+        void Update()
+        {
+            uID = LMP_Settings.Default_Settings.Instance.itemID;
+            // Shares the LoadedProduct flag with the product, user and licence screens.
+            if (LMP_Settings.Default_Settings.Instance.LoadedProduct == 0 && uID > 0)
+            {
+                StartCoroutine(GetUser());
+            }
+
+        }
+
+
+        IEnumerator GetUser()
+        {
+            // Stays 0 until the reply arrives, so requests can repeat in the meantime.
+            LMP_Settings.Default_Settings.Instance.LoadedProduct = 0;
+            WWWForm form = new WWWForm();
+            // This endpoint takes the id under uid for both the load and the removal.
+            form.AddField("uid", uID);
+            form.AddField("option", "single");
+            form.AddField("admin_api_key", LMP_Settings.Default_Settings.Instance.hiddenKey);
+            var www = UnityEngine.Networking.UnityWebRequest.Post(LMP_Settings.Default_Settings.Instance.SiteToPostURL + "multiusers.php", form);
+
+            yield return www.SendWebRequest();
+
+            // No case stops processing; the body is parsed whatever the result.
+            switch (www.result)
+            {
+                case UnityEngine.Networking.UnityWebRequest.Result.Success:
+                    break;
+                case UnityEngine.Networking.UnityWebRequest.Result.ConnectionError:
+                    // Error Codes
+                    break;
+                case UnityEngine.Networking.UnityWebRequest.Result.ProtocolError:
+                    // Error Codes
+                    break;
+                case UnityEngine.Networking.UnityWebRequest.Result.DataProcessingError:
+                    break;
+
+            }
+
+            string jsonString = www.downloadHandler.text;
+            LMP_variables.multiuserJson usersInfo = JsonUtility.FromJson<LMP_variables.multiuserJson>(jsonString);
+            // A non-empty body is parsed and only its first record is shown.
+            if (jsonString != "")
+            {
+
+
+                // Names shorter than two characters are shown blank. Length is read first, so the
+                // null test only runs on non-null names.
+                if (usersInfo.records[0].username.Length < 2 || usersInfo.records[0].username == null)
+                {
+                    Username.text = "";
+                }
+                else
+                {
+                    Username.text = usersInfo.records[0].username;
+                }
+            }
+            // Set after any reply, including a failed one, so a failed load is not retried.
+            LMP_Settings.Default_Settings.Instance.LoadedProduct = 1;
+        }
+
+        public void doRemoveUserItem()
+        {
+            StartCoroutine(RemoveTheUser());
+
+        }
+
+        /// <summary>
+        /// Posts the removal and always reports success for four seconds, then clears the message
+        /// and goes home.
+        /// </summary>
+        IEnumerator RemoveTheUser()
+        {
+            WWWForm form = new WWWForm();
+            form.AddField("uid", uID);
+            form.AddField("option", "remove");
+            form.AddField("admin_api_key", LMP_Settings.Default_Settings.Instance.hiddenKey);
+            var www = UnityEngine.Networking.UnityWebRequest.Post(LMP_Settings.Default_Settings.Instance.SiteToPostURL + "multiusers.php", form);
+            yield return www.SendWebRequest();
+            switch (www.result)
+            {
+                case UnityEngine.Networking.UnityWebRequest.Result.Success:
+                    break;
+                case UnityEngine.Networking.UnityWebRequest.Result.ConnectionError:
+                    break;
+                case UnityEngine.Networking.UnityWebRequest.Result.ProtocolError:
+                    break;
+                case UnityEngine.Networking.UnityWebRequest.Result.DataProcessingError:
+                    break;
+
+            }
+
+            // Shown whatever the request result; the reply body is not inspected.
+            ServerMessage.text = "User Removed complete!";
+            yield return new WaitForSeconds(4);
+
+            ServerMessage.text = "";
+            LMP_MainMenu.MainMenu.Instance.GoHome();
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using UnityEngine;
+using TMPro;
+using UnityEngine.UI;
+using UnityEngine.Networking;
+
+
+
+
+namespace LorviTia{
+ /// <summary>
+ /// Remove button on a user row; it reads the user ID from the row it belongs to.
+ /// </summary>
+ public class UserRemoveBtn : MonoBehaviour{
+
+  public int userID;
+  int isclicked;
+
+  public GameObject UserPrefab;
+
+
+  void Update(){
+   userID = UserPrefab.GetComponent<SelbeNex.userprefab>().userID;
+   // Listeners are added every frame while the ID is positive, so one click can invoke RemoveUser
+   // many times.
+   if(userID > 0){
+    gameObject.GetComponent<Button>().onClick.AddListener(() => RemoveUser(userID));
+   }
+  }
+
+  private void RemoveUser(int id){
+   // isclicked blocks every call after the first, so the button acts only once per instance.
+   if(isclicked == 0){
+    VALVOFEN_Settings.Default_Settings.Instance.itemID = id;
+    VALVOFEN_Settings.Default_Settings.Instance.doOption = "userRemove";
+    VALVOFEN_MainMenu.MainMenu.Instance.RemoveUserItem(VALVOFEN_Settings.Default_Settings.Instance.itemID);
+    isclicked = 1;
+   }
+  }
+
+
+
+ }
+
+}

@@ -1,0 +1,41 @@
+using UnityEngine;
+using TMPro;
+using UnityEngine.UI;
+using UnityEngine.Networking;
+
+
+
+
+namespace TortaNor{
+ /// <summary>
+ /// Edit button on a user row; it opens the add-user screen in edit mode with this user's ID.
+ /// </summary>
+ public class UserEditBtn : MonoBehaviour{
+
+  public int userID;
+
+  public GameObject UserPrefab;
+
+  int isclicked;
+
+
+  void Update(){
+   userID = UserPrefab.GetComponent<SelbeNex.userprefab>().userID;
+   if(userID > 0){
+    gameObject.GetComponent<Button>().onClick.AddListener(() => EditUser(userID));
+   }
+  }
+
+  private void EditUser(int id){
+   // isclicked makes only the first of the repeated listener calls act.
+   if(isclicked == 0){
+    VALVOFEN_Settings.Default_Settings.Instance.itemID = id;
+    VALVOFEN_Settings.Default_Settings.Instance.doOption = "editUser";
+    VALVOFEN_MainMenu.MainMenu.Instance.AddUser();
+    isclicked = 1;
+   }
+  }
+
+ }
+
+}
