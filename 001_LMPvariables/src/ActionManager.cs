@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using ZaltaVia.IVE_3;
 
 /// <summary>
 /// Opens registered windows by type name and asks open ones to save. One instance is kept; a later
@@ -86,6 +85,22 @@ public class ActionManager : MonoBehaviour
         EnvironmentAction = FindComponent<EnvironmentAction>(false);
         //--------------------------FinestraInsert/Edit CHROMAKEY-----------------------------------
         ChromaKeyAction = FindComponent<ChromaKeyAction>(true);
+        BookAction = FindComponent<BookAction>(true);
+        FitoutSceneEditAction = FindComponent<FitoutSceneEditAction>(true);
+        FitoutSceneItemAction = FindComponent<FitoutSceneItemAction>(true);
+        FitoutViewEditAction = FindComponent<FitoutViewEditAction>(true);
+        FitoutCarouselEditAction = FindComponent<FitoutCarouselEditAction>(true);
+        ChartAddAction = FindComponent<ChartAddAction>(true);
+        ChartEditAction = FindComponent<ChartEditAction>(true);
+        ChartPointsAction = FindComponent<ChartPointsAction>(true);
+        ChartCategoriesAction = FindComponent<ChartCategoriesAction>(true);
+        ChartOptionsAction = FindComponent<ChartOptionsAction>(true);
+        FitoutCarouselItemAction = FindComponent<FitoutCarouselItemAction>(true);
+        TimeLineAction = FindComponent<TimeLineAction>(true);
+        SplineAction = FindComponent<SplineAction>(true);
+        EnvironmentOptionsAction = FindComponent<EnvironmentOptionsAction>(true);
+        FitoutPerformerAction = FindComponent<FitoutPerformerAction>(true);
+        MiscellaneousAction = FindComponent<MiscellaneousAction>(true);
         CloseAll();
         // Set only after every lookup has run.
         Started = true;

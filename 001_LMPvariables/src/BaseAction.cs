@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
-using ZaltaVia.IVE_3;
 using TMPro;
 using System.IO;
 using System.Linq;
@@ -122,7 +121,7 @@ public class BaseAction : MonoBehaviour
     /// <summary>
     /// Any button other than Si counts as No.
     /// </summary>
-    protected void SaveChanges(WindowButton button, int key, string value)
+    protected virtual void SaveChanges(WindowButton button, int key, string value)
     {
         if (button == WindowButton.Si)
             ApplyChanges();

@@ -1,9 +1,8 @@
-using IVE_Main;
+using static IVE_Main;
 using System.Collections.Generic;
 using UnityEngine;
 using System;
 using UnityEngine.Events;
-using Constants = MenuSystem.Constants;
 
 
 /// <summary>

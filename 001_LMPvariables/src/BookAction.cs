@@ -6,7 +6,9 @@ using SFB;
 using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using static IVE_Settings;
+using IVE_Settings;
+using Camera = UnityEngine.Camera;
+using Environment = System.Environment;
 
 
 /// <summary>

@@ -1,5 +1,5 @@
 using UnityEngine;
-using static IVE_Settings;
+using IVE_Settings;
 
 public class CarouselList : Window
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using BelneTec;
-using IVE_MainChart;
+using ChartAndGraph;
 using UnityEngine.UIElements;
 using Utils = BelneTec.Utils;
 
@@ -110,6 +110,7 @@ public class ChartCategoriesAction : BaseAction {
 
 		controller.OnLegendSettingDrop += ( value ) => { EditedCluster.Legend.Mode = (SettingsMode)Enum.Parse( typeof(SettingsMode) , value , true ); };
 		controller.OnTitleField += ( value ) => { EditedCluster.Legend.Title = value; };
+		controller.OnDateFormatField += ( value ) => { EditedCluster.Legend.DateFormat = value; };
 		controller.OnShowLegendToggle += ( value ) => { EditedCluster.Legend.Show = value; };
 		controller.OnLegendShowValueToggle += ( value ) => { EditedCluster.Legend.ShowValue = value; };
 		controller.OnLegendShowPercentageToggle += ( value ) => { EditedCluster.Legend.ShowPercentage = value; };
@@ -240,7 +241,7 @@ public class ChartCategoriesAction : BaseAction {
 	/// columns or filters changed. Otherwise the original settings are just reapplied to the
 	/// manager.
 	/// </summary>
-	protected void SaveChanges( WindowButton button, int a , string __) {
+	protected override void SaveChanges( WindowButton button, int a , string __) {
 		if( button == WindowButton.Si ) {
 			StartCoroutine( ApplyChangesCoroutine() );
 		} else {
@@ -294,9 +295,9 @@ public class ChartCategoriesAction : BaseAction {
 		}
 
 		OriginalCluster = chartData.GetCurrentCluster();
-		// Bimbo clusters return 0 before the managers are fetched. BaseManager may then still
+		// InfoStand clusters return 0 before the managers are fetched. BaseManager may then still
 		// point at a previously edited chart.
-		if( OriginalCluster.Type == DataSetType.Bimbo ) {
+		if( OriginalCluster.Type == DataSetType.InfoStand ) {
 			return 0;
 		}
 		// GetManagers must run before GetCSVColumns, because that method reads BaseManager for the
@@ -544,7 +545,7 @@ public class ChartCategoriesAction : BaseAction {
 	/// Reset. On success the edits become the new original, which clears the "(*)" mark.
 	/// </summary>
 	private IEnumerator ApplyChangesCoroutine() {
-		ChartData chartData = ChartDataManager.GetChartData();
+		ChartData chartData = IVE_MainChart.ChartDataManager.GetChartData();
 
 		Utils.SaveCluster( chartData.Option.DataTable , chartData.ClusterIndex , EditedCluster , false );
 		if( Utils.Error.Length > 0 ) {
@@ -680,13 +681,13 @@ public class ChartCategoriesAction : BaseAction {
 		yield return null;
 		switch( EditedCluster.Type ) {
 			case DataSetType.Graph:
-				yield return StartCoroutine( ChartDataManager.LoadData<IVE_Graph>( cluster , EditedCluster.Go , readCSV ) );
+				yield return StartCoroutine( IVE_MainChart.ChartDataManager.LoadData<IVE_Graph>( cluster , EditedCluster.Go , readCSV ) );
 				break;
 			case DataSetType.Bar:
-				yield return StartCoroutine( ChartDataManager.LoadData<IVE_Bar>( cluster , EditedCluster.Go , readCSV ) );
+				yield return StartCoroutine( IVE_MainChart.ChartDataManager.LoadData<IVE_Bar>( cluster , EditedCluster.Go , readCSV ) );
 				break;
 			case DataSetType.Pie:
-				yield return StartCoroutine( ChartDataManager.LoadData<IVE_Pie>( cluster , EditedCluster.Go , readCSV ) );
+				yield return StartCoroutine( IVE_MainChart.ChartDataManager.LoadData<IVE_Pie>( cluster , EditedCluster.Go , readCSV ) );
 				break;
 		}
 		controller.DateIndexSlider.SetValueWithoutNotify( BaseManager.CurrentDateIndex );
@@ -694,7 +695,7 @@ public class ChartCategoriesAction : BaseAction {
 		// The reloaded cluster is stored as the chart's current cluster. SetCluster then rebuilds
 		// both clusters and the columns from that state, so any unsaved difference is absorbed as
 		// the new original.
-		ChartDataManager.GetChartData().GetCurrentCluster().CopyFrom( cluster );
+		IVE_MainChart.ChartDataManager.GetChartData().GetCurrentCluster().CopyFrom( cluster );
 		SetCluster( false , false );
 		UIManager.HideWindow<MessageController>();
 		reloadingData = false;

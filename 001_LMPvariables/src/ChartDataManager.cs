@@ -1,5 +1,4 @@
 using BelneTec;
-using IVE_MainChart;
 using IVE_Settings;
 using System;
 using System.Collections;
@@ -134,7 +133,7 @@ public class ChartDataManager : MonoBehaviour
         {
             Item item = new Item
             {
-                id = standPoint.Title.Replace(Environment.NewLine, " ").Replace(Environment.NewLine[0], ' ').Replace(Environment.NewLine[1], ' '),
+                id = standPoint.Title.Replace(System.Environment.NewLine, " ").Replace('\r', ' ').Replace('\n', ' '),
                 type = ItemType.DATABASE,
                 path = Path.Combine(Application.dataPath, "StreamingAssets", "InfoStand", "InfoStand.xml")
             };
@@ -533,7 +532,7 @@ public class ChartDataManager : MonoBehaviour
             ret.Rising = false;
             ret.Offset = true;
             ret.ExtraSpace = 0;
-            ret.EnableAll();
+            ret.EnableAll(true);
             return ret;
         }
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UIElements;
-using static BelneTec;
+using BelneTec;
 using static WindowManager;
 
 /// <summary>

@@ -491,9 +491,9 @@ public class ChartEditController : UIBaseController<BelneTec.Cluster>
         
 
         RotationV3 = Document.rootVisualElement.Q<VisualElement>("rot_v3");
-        // Rotation has no centering and no coordinate buttons, and forceDigit is on. Angles are
+        // Rotation has no coordinate or chain buttons, and its angles wrap at 360. Angles are
         // forwarded exactly as the controller reports them.
-        rotationVectorController = new VectorController(VectorController.VectorType.Vector3, RotationV3, centerize:false, coordination:false, forceDigit:true);
+        rotationVectorController = new VectorController(VectorController.VectorType.Vector3, RotationV3, false, false, true);
         rotationVectorController.OnVectorChanged += (value) =>
         {
             OnRotationV3ValueChanged?.Invoke(value);
@@ -632,20 +632,20 @@ public class ChartEditController : UIBaseController<BelneTec.Cluster>
         SetDataLinkValue(cluster.FromLink());
 
         TypeLabel.text = cluster.Type.ToString();
-        // Text clusters hide both the type label and the data link container.
-        TypeLabel.style.display = cluster.Type == ClusterType.Text ? DisplayStyle.None : DisplayStyle.Flex;
+        // InfoStand clusters hide both the type label and the data link container.
+        TypeLabel.style.display = cluster.Type == DataSetType.InfoStand ? DisplayStyle.None : DisplayStyle.Flex;
 
-        DataLinkContainer.style.display = cluster.Type == ClusterType.Text ? DisplayStyle.None : DisplayStyle.Flex;
+        DataLinkContainer.style.display = cluster.Type == DataSetType.InfoStand ? DisplayStyle.None : DisplayStyle.Flex;
 
         // Once the cluster has legend categories, the data source is locked: the browse button is
         // hidden and the field becomes read-only. With zero categories both stay usable.
         OpenFSBtn.style.display= cluster.LegendCategories.Count == 0 ? DisplayStyle.Flex : DisplayStyle.None;
         DataLinkField.isReadOnly = cluster.LegendCategories.Count > 0;
 
-        // Eccentricity and step apply only to Text clusters, and so does tab 2.
-        EccentricitySlider.style.display = cluster.Type == ClusterType.Text ? DisplayStyle.Flex : DisplayStyle.None;
-        StepSlider.style.display = cluster.Type == ClusterType.Text ? DisplayStyle.Flex : DisplayStyle.None;
-        if (cluster.Type == ClusterType.Text)
+        // Eccentricity and step apply only to InfoStand clusters, and so does tab 2.
+        EccentricitySlider.style.display = cluster.Type == DataSetType.InfoStand ? DisplayStyle.Flex : DisplayStyle.None;
+        StepSlider.style.display = cluster.Type == DataSetType.InfoStand ? DisplayStyle.Flex : DisplayStyle.None;
+        if (cluster.Type == DataSetType.InfoStand)
         {
             tabController.EnableTab(2);
         }

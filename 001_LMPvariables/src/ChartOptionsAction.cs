@@ -3,7 +3,7 @@ using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UIElements;
-using static BelneTec;
+using BelneTec;
 
 /// <summary>
 /// Editor action for scene-wide chart options. EditedOption is the live Option held by the chart
@@ -83,7 +83,7 @@ public class ChartOptionsAction : BaseAction
         controller.OnTryAnimationChartBtn += TryChartAnimation;
 
         controller.OnResetBtn += Reset;
-        controller.OnApplyBtn += () => StartCoroutine(ApplyChanges());
+        controller.OnApplyBtn += ApplyChanges;
 
         saveMsg = "Vuoi salvare le modifiche delle Chart Options?";
     }
@@ -154,7 +154,8 @@ public class ChartOptionsAction : BaseAction
         }
     }
 
-    IEnumerator ApplyChanges()
+    protected override void ApplyChanges() => StartCoroutine(ApplyChangesCoroutine());
+    IEnumerator ApplyChangesCoroutine()
     {
 
         var scene = IVE_Main.manager.GetCurrentSceneElement();

@@ -2,12 +2,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using BelneTec;
-using IVE_MainChart;
 using SFB;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UIElements;
-using static BelneTec.InfoStand;
 
 /// <summary>
 /// Editor for the points of an InfoStand cluster; edits go to copies (EditedCluster, EditedPoint)
@@ -181,7 +179,7 @@ public class ChartPointsAction : BaseAction
 
         OriginalCluster = chartData.GetCurrentCluster();
 
-        if (OriginalCluster.Type != Cluster.ClusterType.InfoStand)
+        if (OriginalCluster.Type != DataSetType.InfoStand)
             return 0;
 
         EditedCluster = new Cluster();
@@ -193,7 +191,7 @@ public class ChartPointsAction : BaseAction
         controller.ClusterDrop.choices.Add("-----");
         foreach (BelneTec.Cluster c in chartData.Cluster)
         {
-            if (c.Type != Cluster.ClusterType.InfoStand)
+            if (c.Type != DataSetType.InfoStand)
                 continue;
             if (EditedCluster.Name != c.Name)
                 controller.ClusterDrop.choices.Add(c.Name);
@@ -626,7 +624,7 @@ public class ChartPointsAction : BaseAction
         if (reloading || applyingCanges)
             return;
 
-        if (EditedCluster == null || EditedCluster.Type != Cluster.ClusterType.InfoStand)
+        if (EditedCluster == null || EditedCluster.Type != DataSetType.InfoStand)
             return;
 
         if (EditedPoint != null)

@@ -2,7 +2,6 @@ using UnityEngine.UIElements;
 using System;
 using TMPro;
 using BelneTec;
-using BelneTec.Enums;
 using System.IO;
 using UnityEngine;
 

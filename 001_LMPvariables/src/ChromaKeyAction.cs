@@ -1,5 +1,4 @@
 using BelneTec;
-using IVE_MainChart;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UIElements;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using IVE_MainChart;
 
 /// <summary>
 /// Operator desk for the chart scene: content selection, fade effects and timings, per-station
@@ -89,7 +88,7 @@ public class DirectionDeskChart : DirectionDesk
         // Controls are built only once the environment and chart data are ready, since
         // InitComponent and the content list depend on both.
         yield return new WaitUntil(() => IVE_Main.EnvironmentLoaded);
-        yield return new WaitUntil(() => ChartDataManager.Inizialized);
+        yield return new WaitUntil(() => IVE_MainChart.ChartDataManager.Inizialized);
 
         InitComponent();
 
@@ -105,7 +104,7 @@ public class DirectionDeskChart : DirectionDesk
             base.ShowAll(true, true);
             return;
         }
-        BelneTec.ChartData cdata = ChartDataManager.GetChartData();
+        BelneTec.ChartData cdata = IVE_MainChart.ChartDataManager.GetChartData();
 
         // When the current carousel belongs to the chart, it is shown only if the selected content
         // is itself a carousel; otherwise it is always shown.
@@ -122,7 +121,7 @@ public class DirectionDeskChart : DirectionDesk
         if (SimpleFileBrowser.FileBrowser.IsOpen) return;
 
         // The data panel is drawn only while the camera is still and the chart is ready.
-        if (Engine.camera.MovementTimeLeft == 0 && ChartDataManager.Inizialized)
+        if (Engine.camera.MovementTimeLeft == 0 && IVE_MainChart.ChartDataManager.Inizialized)
         {
             ShowData(label, box);
         }
@@ -263,7 +262,7 @@ public class DirectionDeskChart : DirectionDesk
 
         GUILayout.Space(spaceOffset * 3f);
 
-        BelneTec.ChartData cdata = ChartDataManager.GetChartData();
+        BelneTec.ChartData cdata = IVE_MainChart.ChartDataManager.GetChartData();
         if (cdata == null) return;
 
         List<BelneTec.Cluster> clusters = cdata.GetInfostandCluster();
@@ -372,7 +371,7 @@ public class DirectionDeskChart : DirectionDesk
             // the button is pressed, not on each keystroke.
             ChartDataManager.TextController.Text(Text3d);
 
-            BelneTec.ChartData chartData = ChartDataManager.GetChartData();
+            BelneTec.ChartData chartData = IVE_MainChart.ChartDataManager.GetChartData();
             if (chartData != null) chartData.Option.Text3d = Text3d;
         }
 
@@ -443,7 +442,7 @@ public class DirectionDeskChart : DirectionDesk
             fEffectOut = BelneTec.FadeEffect.SCALE;
         }
 
-        StartCoroutine(ChartDataManager.FadeObjects(
+        StartCoroutine(IVE_MainChart.ChartDataManager.FadeObjects(
             ContentList.CurrentValue,
             fadeInTime.CurrentValue,
             fadeOutTime.CurrentValue,
@@ -481,7 +480,7 @@ public class DirectionDeskChart : DirectionDesk
         label.Text = "Esegui Score Animation in " + animationTime.CurrentValue.ToString() + " secondi";
         if (Engine.gui.GuiLayoutButton(label))
         {
-            StartCoroutine(ChartDataManager.Play(animationTime.CurrentValue));
+            StartCoroutine(IVE_MainChart.ChartDataManager.Play(animationTime.CurrentValue));
         }
     }
 
@@ -513,7 +512,7 @@ public class DirectionDeskChart : DirectionDesk
         label.Text = "Reset Postazioni Dati";
         if (Engine.gui.GuiLayoutButton(label))
         {
-            ChartDataManager.Reset();
+            IVE_MainChart.ChartDataManager.Reset();
         }
     }
 
@@ -622,10 +621,10 @@ public class DirectionDeskChart : DirectionDesk
     /// </summary>
     void OnInizialized()
     {
-        BelneTec.ChartData cdata = ChartDataManager.GetChartData();
+        BelneTec.ChartData cdata = IVE_MainChart.ChartDataManager.GetChartData();
 
         ContentList = new SettingManager.settingSelection();
-        List<string> content = ChartDataManager.Content();
+        List<string> content = IVE_MainChart.ChartDataManager.Content();
         if (cdata != null && content.Count > 0)
         {
             Text3d = cdata.Option.Text3d;
@@ -643,13 +642,13 @@ public class DirectionDeskChart : DirectionDesk
             ContentList.Init();
         }
 
-        ChartDataManager.ResetFading(BelneTec.FadeEffect.SCALE);
+        IVE_MainChart.ChartDataManager.ResetFading(BelneTec.FadeEffect.SCALE);
     }
 
     protected override void Reload()
     {
         base.Reload();
-        StartCoroutine(ChartDataManager.Init());
+        StartCoroutine(IVE_MainChart.ChartDataManager.Init());
     }
 
     /// <summary>

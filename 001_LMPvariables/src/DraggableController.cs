@@ -10,7 +10,7 @@ public class DraggableController : MonoBehaviour
 {
     VisualElement topBar, window;
 
-    DraggableWindow_UIComponent draggableWindow;
+    DraggableWindow_UIController draggableWindow;
 
     public event Action OnBringOnTop;
 
@@ -28,7 +28,7 @@ public class DraggableController : MonoBehaviour
         topBar = root.Q<VisualElement>("TopSection");
         window = root.Q<VisualElement>("UXML_BaseWindow");
 
-        draggableWindow = new DraggableWindow_UIComponent(topBar, window, doc);
-        draggableWindow.OnBringOnTop += () => OnBringOnTop?.Invoke();
+        draggableWindow = new DraggableWindow_UIController(ref topBar, ref window);
+        draggableWindow.OnFocus += () => OnBringOnTop?.Invoke();
     }
 }

@@ -5,7 +5,7 @@ using UnityEngine.UIElements;
 /// <summary>
 /// Generic dialog fed a title, body elements and footer buttons, rebuilt on every Initialize.
 /// </summary>
-public class DynamicDialogController : UIBaseController<(string,List<VisualElement>,Button[])>
+public class DynamicDialogController : UIBaseController<(string title, List<VisualElement> elements, Button[] staticBtn)>
 {
     [SerializeField] private UIDocument document;
     [SerializeField] private WindowController windowController;

@@ -1,4 +1,5 @@
 using IVE_Settings;
+using Camera = UnityEngine.Camera;
 using System;
 using System.Xml.Linq;
 using UnityEngine;

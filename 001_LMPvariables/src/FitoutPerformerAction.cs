@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
-using static IVE_Settings;
+using IVE_Settings;
+using Camera = UnityEngine.Camera;
+using Environment = System.Environment;
 
 /// <summary>
 /// Edits the performer of the current view. EditedPerformer holds the pending state,

@@ -1,4 +1,6 @@
 using IVE_Settings;
+using Camera = UnityEngine.Camera;
+using Environment = System.Environment;
 using System;
 using System.Collections;
 using System.Collections.Generic;

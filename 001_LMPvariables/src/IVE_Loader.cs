@@ -18,7 +18,6 @@ public class IVE_Loader : MonoBehaviour
     public bool ShowError = true;
     public string? ErrorMsg { get; protected set; } = "";
     public bool HasLoaded;
-    public TreeView? TreeView;
 
     public IVE_Loader()
     {

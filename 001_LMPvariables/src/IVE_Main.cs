@@ -620,7 +620,7 @@ public class IVE_Main : MonoBehaviour
         IVE_Interaction interaction = new IVE_Interaction();
         interaction.SetAction(Tool.Action.ForeBack);
         interaction.SetSelectedItem(go);
-        interaction.PerformAction();
+        interaction.PerformAction(true);
 
     }
 }

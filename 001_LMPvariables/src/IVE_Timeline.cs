@@ -264,7 +264,7 @@ public class IVE_Timeline : MonoBehaviour
                         if (e.Object3d != null)
                         {
                             BelneTec.Cluster c = IVE_MainChart.ChartData.GetClusterFromGameObject(e.Object3d);
-                            if (c != null && c.Type == IVE_Settings.ChartType.Cylinder)
+                            if (c != null && c.Type == BelneTec.DataSetType.InfoStand)
                             {
                                 IVE_MainChart.ChartDataManager.Reset();
                             }
@@ -975,7 +975,7 @@ public class IVE_Timeline : MonoBehaviour
                                 e.Carousel.GetCurrentItem(out e.carouselItem, out e.carouselAnimation);
                                 e.Carousel.WheelCarousel.Scroll.Detach();
                                 e.carouselAnimation.OnForeground(e.carouselItem, e.Duration);
-                                StartCoroutine(e.carouselAnimation.Play(e.carouselItem.step));
+                                StartCoroutine(e.carouselAnimation.Play(e.carouselItem.step, 0, e.carouselItem.step.Count - 1));
                             }
                             break;
 
@@ -1016,7 +1016,7 @@ public class IVE_Timeline : MonoBehaviour
         }
     }
 
-    public void Stop(IVE_Settings.Timeline ec, bool resetTimeline)
+    public void Stop(IVE_Settings.Timeline ec, bool resetTimeline = true)
     {
         StartCoroutine(Stop_Coroutine(ec, resetTimeline));
     }
@@ -1026,7 +1026,7 @@ public class IVE_Timeline : MonoBehaviour
     /// chart coroutines. Chart labels go back to their initial visibility and last date. With
     /// resetTimeline the timeline is then scrubbed to 0; otherwise only the first cluster is shown.
     /// </summary>
-    public IEnumerator Stop_Coroutine(IVE_Settings.Timeline ec, bool resetTimeline)
+    public IEnumerator Stop_Coroutine(IVE_Settings.Timeline ec, bool resetTimeline = true)
     {
         ec.playing = false;
         // Ends every coroutine started on this component, including the moves, fades and spline

@@ -17,7 +17,7 @@ public class InfiniteSliderController : IDisposable
     private Slider slider;
     private TextField valueField;
     private CancellationTokenSource cancellationTokenSource;
-    public InfiniteSliderController(VisualElement element, ushort maxDelta, ushort eventsPerSecond = 10, string format = "N2")
+    public InfiniteSliderController(VisualElement element, ushort maxDelta = 10, ushort eventsPerSecond = 10, string format = "N2")
     {
         cancellationTokenSource = new CancellationTokenSource();
         // Milliseconds between additions, e.g. 10 events per second gives 1000 / 10 = 100 ms.

@@ -150,7 +150,7 @@ public class InfoStand : MonoBehaviour
     {
         if(LookAtCamera)
         {
-            LookAt(Camera.main.transform);
+            LookAt(UnityEngine.Camera.main.transform);
         }
         else
         {

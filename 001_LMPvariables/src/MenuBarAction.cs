@@ -234,7 +234,7 @@ public class MenuBarAction : MonoBehaviour
             if (ActionManager.Instance.ChartEditAction.IsOpen)
                 ActionManager.Instance.ChartEditAction.SetCluster(false);
 
-            if (data.GetCurrentCluster().Type == BelneTec.ClusterType.POINTS)
+            if (data.GetCurrentCluster().Type == BelneTec.DataSetType.InfoStand)
             {
                 ActionManager.Instance.ChartCategoriesAction.Close();
                  if (ActionManager.Instance.ChartPointsAction.IsOpen)

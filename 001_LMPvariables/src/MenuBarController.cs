@@ -172,7 +172,7 @@ public class MenuBarController : MonoBehaviour
     {
         return Add(ConvertPathToList(path), subVoices);
     }
-    public bool Add(List<string> voice, Constants.SubElement[] subVoices)
+    public bool Add(List<string> voice, params Constants.SubElement[] subVoices)
     {
         // An empty path is rejected and returns false.
         if (voice.Count == 0)

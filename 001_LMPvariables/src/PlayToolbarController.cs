@@ -101,14 +101,14 @@ public class PlayToolbarController
         // than stacking on them.
         ClearEvents();
 
-        InitializeSlider(0, Movie.Length, 0);
+        InitializeSlider(0, (float)Movie.Length, 0);
 
         OnPlaySlider += evt => Movie.SetTime(evt.newValue);
         // Frame steps, rewind and stop move the thumb without notify, so the slider's seek handler
         // does not run again.
-        OnPreviousFrameButton += evt => PlaySlider.SetValueWithoutNotify(Movie.PreviosFrame());
-        OnNextFrameButton += evt => PlaySlider.SetValueWithoutNotify(Movie.NextFrame());
-        OnRewindButton += evt => PlaySlider.SetValueWithoutNotify(Movie.Rewind());
+        OnPreviousFrameButton += evt => PlaySlider.SetValueWithoutNotify((float)Movie.PreviosFrame());
+        OnNextFrameButton += evt => PlaySlider.SetValueWithoutNotify((float)Movie.NextFrame());
+        OnRewindButton += evt => PlaySlider.SetValueWithoutNotify((float)Movie.Rewind());
         // The toolbar passes itself to Play so the movie can drive it during playback.
         OnPlayButton += evt => Movie.Play(this);
         OnPauseButton += evt => Movie.Pause();

@@ -2,8 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using BookUtility;
 using InfiniteWheel;
 using IVE_Settings;
+using Camera = UnityEngine.Camera;
+using Carousel = IVE_Settings.Carousel;
+using Environment = System.Environment;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Experimental.Rendering;
@@ -93,7 +97,7 @@ public class PlayerController : UIBaseController<List<Scene>>
         
         RecognizingButton = Document.rootVisualElement.Q<Button>("recognizing_btn");
         RecognizingButtonStatusController = new ButtonWithStatusController(RecognizingButton,
-            styleClassOnDisable: "PlayerToolbarButton__disable", styleClassOnEnable: "PlayerToolbarButton__enable");
+            disableUssTag: "PlayerToolbarButton__disable", activeUssTag: "PlayerToolbarButton__enable");
         RecognizingButton.RegisterCallback<ClickEvent>((evt) =>
         {
             RecognizingCallback();
@@ -101,7 +105,7 @@ public class PlayerController : UIBaseController<List<Scene>>
         
         VoiceCommandButton = Document.rootVisualElement.Q<Button>("voice-command_btn");
         VoiceCommandButtonStatusController = new ButtonWithStatusController(VoiceCommandButton,
-            styleClassOnDisable: "PlayerToolbarButton__disable", styleClassOnEnable: "PlayerToolbarButton__enable",
+            disableUssTag: "PlayerToolbarButton__disable", activeUssTag: "PlayerToolbarButton__enable",
             true);
         // The button toggles its own selected state before this runs. If voice was just switched
         // on while recognition is unavailable, the status message is shown and the toggle is
@@ -123,7 +127,7 @@ public class PlayerController : UIBaseController<List<Scene>>
 
         TrackingButton = Document.rootVisualElement.Q<Button>("tracking_btn");
         TrackingButtonStatusController = new ButtonWithStatusController(TrackingButton,
-            styleClassOnDisable: "PlayerToolbarButton__disable", styleClassOnEnable: "PlayerToolbarButton__enable");
+            disableUssTag: "PlayerToolbarButton__disable", activeUssTag: "PlayerToolbarButton__enable");
         TrackingButton.RegisterCallback<ClickEvent>((evt) =>
         {
             TrackingCallback();
@@ -131,7 +135,7 @@ public class PlayerController : UIBaseController<List<Scene>>
 
         GestureCommandButton = Document.rootVisualElement.Q<Button>("gesture-command_btn");
         GestureCommandButtonStatusController = new ButtonWithStatusController(GestureCommandButton,
-            styleClassOnDisable: "PlayerToolbarButton__disable", styleClassOnEnable: "PlayerToolbarButton__enable",
+            disableUssTag: "PlayerToolbarButton__disable", activeUssTag: "PlayerToolbarButton__enable",
             true);
         // Gesture input depends on body tracking: switching it on without a tracked user reports
         // the tracker status and turns gesture back off; otherwise the gesture box and hand follow
@@ -164,7 +168,7 @@ public class PlayerController : UIBaseController<List<Scene>>
         
         ToolsButton = Document.rootVisualElement.Q<Button>("tools_btn");
         ToolsButtonStatusController = new ButtonWithStatusController(ToolsButton,
-            styleClassOnDisable: "PlayerToolbarButton__disable", styleClassOnEnable: "PlayerToolbarButton__enable",
+            disableUssTag: "PlayerToolbarButton__disable", activeUssTag: "PlayerToolbarButton__enable",
             true);
         ToolsButton.RegisterCallback<ClickEvent>((evt) =>
         {
@@ -174,7 +178,7 @@ public class PlayerController : UIBaseController<List<Scene>>
 
         GreenScreenButton = Document.rootVisualElement.Q<Button>("greenscreen_btn");
         GreenScreenButtonStatusController = new ButtonWithStatusController(GreenScreenButton,
-            styleClassOnDisable: "PlayerToolbarButton__disable", styleClassOnEnable: "PlayerToolbarButton__enable",
+            disableUssTag: "PlayerToolbarButton__disable", activeUssTag: "PlayerToolbarButton__enable",
             true);
         GreenScreenButton.RegisterCallback<ClickEvent>((evt) => { GreenScreen(); });
 
@@ -355,7 +359,7 @@ public class PlayerController : UIBaseController<List<Scene>>
         SelectSplineDrop = document.rootVisualElement.Q<DropdownField>("select-spline-drop");
         
         Media = document.rootVisualElement.Q<VisualElement>("media");
-        ToolbarController = new PlayToolbarController(Media, slider: false, backBtn: true, playBtn: true);
+        ToolbarController = new PlayToolbarController(Media, hidePlaySlider: true);
         
         // Timeline and spline are mutually exclusive: choosing one resets the other to None
         // without firing its callback, then the toolbar is rebuilt for the choice.

@@ -6,7 +6,9 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UIElements;
-using static IVE_Settings;
+using IVE_Settings;
+using Camera = UnityEngine.Camera;
+using EventType = IVE_Settings.EventType;
 
 using static WindowManager;
 
@@ -117,7 +119,26 @@ public class SplineAction : BaseAction {
     }
 
     void InitAction() {
-
+        // Hide disposes the windows, which drops these handlers, so every Open adds them again.
+        controller.OnNewBtn += () => NewSpline();
+        controller.OnOpenDrop += OnOpenSpline;
+        controller.OnSaveBtn += ApplyChanges;
+        controller.OnResetBtn += Reset;
+        controller.OnClearBtn += Remove;
+        controller.OnAddElement += OnAddElement;
+        controller.OnElementRemove += OnElementRemove;
+        controller.OnElementChanged += OnElementChanged;
+        controller.OnEventSettings += OnEventSettings;
+        controller.OnTrackerMoving += delegate(float _) { OnTrackerMoving(); };
+        controller.OnTimelineContainerClicked += delegate(float _) { OnTrackerMoving(); };
+        controller.OnShowSpline += OnShowSplinePath;
+        dialogController.OnApplyButton += DialogController_OnApplyButton;
+        dialogController.OnCancelButton += DialogController_OnCancelButton;
+        dialogController.OnObjToPointBtn += DialogController_OnObjToPointBtn;
+        dialogController.OnPointToCurrentViewBtn += DialogController_OnPointToCurrentViewBtn;
+        dialogController.OnPointViewBtn += DialogController_OnPointViewBtn;
+        dialogController.OnPointPositionValueChanged += DialogController_OnPointPositionValueChanged;
+        dialogController.OnPointRotationValueChanged += DialogController_OnPointRotationValueChanged;
     }
 
     public void Open(string id) {
@@ -684,7 +705,7 @@ public class SplineAction : BaseAction {
                 Engine.camera.MouseInteraction(BezierPointEdited.transform, -1);
                 if (edited.lookAtMode == SplineLookAtMode.NormalWithTransform && Input.GetMouseButton(1)
                     ) {
-                    Engine.camera.RotateUpdate(BezierPointEditedChild, new Vector2(Input.GetAxis("Mouse X"), Input.GetAxis("Mouse Y")));
+                    Engine.camera.RotateUpdate(BezierPointEditedChild, new Vector2(Input.GetAxis("Mouse X"), Input.GetAxis("Mouse Y")), -1);
                 }
                 // Position and rotation are written back only when the marker actually moved, so
                 // idle frames change nothing.

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UIElements;
-using static IVE_Settings;
+using IVE_Settings;
 
 public class SplineOptionController : UIBaseController<Spline>
 {

@@ -458,8 +458,8 @@ public class TimeLineAction : BaseAction
                 {
                     dialogController.ScrollToItemDrop.choices.Clear();
                     var carousel = currentScene.carouselList.Find(x => x.id == currentTrack.SimpleItemName());
-                    foreach (IVE_Settings.Item item in carousel.itemList)
-                        dialogController.ScrollToItemDrop.choices.Add(item.id);
+                    foreach (IVE_Settings.Item carouselItem in carousel.itemList)
+                        dialogController.ScrollToItemDrop.choices.Add(carouselItem.id);
                     if (dialogController.ScrollToItemDrop.choices.Count > 0)
                         dialogController.ScrollToItemDrop.SetValueWithoutNotify(carousel.itemList[0].id);
                 }
@@ -621,7 +621,7 @@ public class TimeLineAction : BaseAction
                 break;
             case IVE_Settings.EventType.CameraMove:
                 currentEvent.EndTime = dialogController.StartTimeSlider.value + dialogController.DurationSlider.value;
-                currentEvent.Component = dialogController.SetViewToggle.value ? "1" : "0";
+                currentEvent.Value = dialogController.SetViewToggle.value ? "1" : "0";
                 break;
             case IVE_Settings.EventType.CarouselScroll:
                 currentEvent.EndTime = dialogController.StartTimeSlider.value + dialogController.DurationSlider.value;
@@ -635,7 +635,7 @@ public class TimeLineAction : BaseAction
             case IVE_Settings.EventType.ChartAnimation:
                 currentEvent.EndTime = dialogController.StartTimeSlider.value + dialogController.DurationSlider.value;
                 var cluster = IVE_MainChart.ChartData.GetClusterFromGameObject(currentEvent.Object3d);
-                if (cluster.Type == DataSetType.Cluster)
+                if (cluster.Type == DataSetType.InfoStand)
                 {
                     currentEvent.Field = dialogController.RandomScoreToggle.value ? "1" : "0";
                     currentEvent.Value = "";

@@ -4,7 +4,8 @@ using System.Linq;
 using Game.UI;
 using UnityEngine;
 using UnityEngine.UIElements;
-using static IVE_Settings;
+using IVE_Settings;
+using Environment = System.Environment;
 
 public class TimelineController : UIBaseController<ITimelineType>
 {
@@ -460,7 +461,7 @@ public class TimelineController : UIBaseController<ITimelineType>
     /// Times come in as seconds and are stored in milliseconds. Any controller whose Name is not
     /// "Timeline" gets zero-length events.
     /// </summary>
-    public void AddElementToTrack(TrackType trackType, string item, IVE_Settings.EventType eventType, float startTime, float duration)
+    public void AddElementToTrack(TrackType trackType, string item, IVE_Settings.EventType eventType, float startTime, float duration = 0f)
     {
         duration = (Name == "Timeline") ? duration : 0f;
 
@@ -475,7 +476,7 @@ public class TimelineController : UIBaseController<ITimelineType>
     /// <summary>
     /// Returns whatever the element's Edit reports. The type is set even when that result is false.
     /// </summary>
-    public bool EditTrackElement(TrackType trackType, string item, IVE_Settings.EventType eventType, int idElement, float startTime, float duration)
+    public bool EditTrackElement(TrackType trackType, string item, IVE_Settings.EventType eventType, int idElement, float startTime, float duration = 0f)
     {
         startTime *= 1000f;
         duration *= 1000f;
@@ -579,7 +580,7 @@ public class TimelineController : UIBaseController<ITimelineType>
     /// and "15.50". The tracker is moved only when asked, so a drag coming from the tracker itself
     /// does not reposition it.
     /// </summary>
-    public void SetCurrentTime(float seconds, bool timeTrackerPosition)
+    public void SetCurrentTime(float seconds, bool timeTrackerPosition = true)
     {
         CurrentTime = seconds;
         int minutes = (int)(seconds / 60);

@@ -687,7 +687,7 @@ public class TimelineDialogController : UIBaseController<(IVE_Settings.EventType
                         PointPosition.style.display = DisplayStyle.Flex;
                         // Rotation is editable only when lookAtMode is NONE; any other look-at
                         // mode hides it.
-                        PointRotation.style.display = splinePoint.lookAtMode != LookAtMode.NONE ? DisplayStyle.None : DisplayStyle.Flex;
+                        PointRotation.style.display = splinePoint.lookAtMode != IVE_Settings.SplineLookAtMode.None ? DisplayStyle.None : DisplayStyle.Flex;
                     }
                 }
                 else
@@ -788,7 +788,7 @@ public class TimelineDialogController : UIBaseController<(IVE_Settings.EventType
 
                     // _value[0] is read without a length check, so an empty parsed array throws
                     // here; the out time is set only when a second entry exists.
-                    var _value = (float[])Engine.setting.getValFromString("Vector", chartAnimation.Value);
+                    var _value = (float[])Engine.setting.getValFromString("Vector", chartAnimation.Field);
                     LabelInTimeSlider.SetValueWithoutNotify(_value[0]);
                     if (_value.Length > 1)
                         LabelOutTimeSlider.SetValueWithoutNotify(_value[1]);
@@ -896,7 +896,7 @@ public class TimelineDialogController : UIBaseController<(IVE_Settings.EventType
         }
     }
 
-    public void ShowCancelButton(bool mode)
+    public void ShowCancelButton(bool mode = true)
     {
         CancelButton.style.display = mode ? DisplayStyle.Flex : DisplayStyle.None;
     }
@@ -938,8 +938,8 @@ public class TimelineDialogController : UIBaseController<(IVE_Settings.EventType
     private void ShowLabelTime(BelneTec.Cluster cluster)
     {
         if (cluster == null) return;
-        ChartAnimationContentContainer.style.display = cluster.Type == BelneTec.DataSetType.Infostand ? DisplayStyle.None : DisplayStyle.Flex;
-        ChartAnimationInfostandContainer.style.display = cluster.Type == BelneTec.DataSetType.Infostand ? DisplayStyle.Flex : DisplayStyle.None;
+        ChartAnimationContentContainer.style.display = cluster.Type == BelneTec.DataSetType.InfoStand ? DisplayStyle.None : DisplayStyle.Flex;
+        ChartAnimationInfostandContainer.style.display = cluster.Type == BelneTec.DataSetType.InfoStand ? DisplayStyle.Flex : DisplayStyle.None;
 
         PieModeDrop.style.display = cluster.Type == BelneTec.DataSetType.Pie ? DisplayStyle.Flex : DisplayStyle.None;
         BarModeDrop.style.display = cluster.Type == BelneTec.DataSetType.Bar ? DisplayStyle.Flex : DisplayStyle.None;

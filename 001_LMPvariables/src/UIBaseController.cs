@@ -34,7 +34,7 @@ public abstract class UIBaseController<TData>: MonoBehaviour, IDisposable, ICont
             }
             if (WindowController.CloseWindowController != null)
             {
-                WindowController.CloseWindowController.OnShowWindow += () => { UIManager.ShowWindow(this, showAll: false); };
+                WindowController.CloseWindowController.OnShowWindow += () => { UIManager.ShowWindow(this); };
                 WindowController.CloseWindowController.OnHideWindow += () => { UIManager.HideWindow(this); };
             }
         }

@@ -24,7 +24,7 @@ public class UI_Window : VisualElement, IDisposable
     private VisualElement TopSection, Window, ResizeHandle, BodyWindow;
     private Button CloseButton, CollapseButton;
 
-    private DraggableWindow_UIComponent _draggable;
+    private DraggableWindow_UIController _draggable;
     private ResizibleWindow_UIComponent _resizible;
 
 

@@ -56,7 +56,7 @@ namespace SyreTia
         public static bool OnOpenAsset(int instanceID, int line)
         {
             object asset = EditorUtility.InstanceIDToObject(instanceID);
-            BRIBETRA_TreeAsset treeAsset = asset as BRIBETRA_TreeAsset;
+            IVE_TreeAsset treeAsset = asset as IVE_TreeAsset;
             if (treeAsset != null)
             {
                 GetWindow().SetTreeAsset(treeAsset);
@@ -65,12 +65,12 @@ namespace SyreTia
             return false; // we did not handle the open
         }
 
-        void SetTreeAsset(BRIBETRA_TreeAsset myTreeAsset)
+        void SetTreeAsset(IVE_TreeAsset myTreeAsset)
         {
             m_MyTreeAsset = myTreeAsset;
             Refresh();
         }
-        [SerializeField] BRIBETRA_TreeAsset m_MyTreeAsset;
+        [SerializeField] IVE_TreeAsset m_MyTreeAsset;
 
         Rect toolbarRect => new Rect(rectBorderX, rectBorderY, position.width - 2 * rectBorderX, toolbarHeight);
         Rect multiColumnTreeViewRect => new Rect(rectBorderX, 50, position.width - 2 * rectBorderX, position.height - rectBorderX - bottomToolbarHeight);
@@ -145,7 +145,7 @@ namespace SyreTia
             {
                 return;
             }
-            BRIBETRA_TreeAsset myTreeAsset = Selection.activeObject as BRIBETRA_TreeAsset;
+            IVE_TreeAsset myTreeAsset = Selection.activeObject as IVE_TreeAsset;
             if (myTreeAsset != null && myTreeAsset != m_MyTreeAsset)
             {
                 m_MyTreeAsset = myTreeAsset;
@@ -413,7 +413,7 @@ namespace SyreTia
             {
                 FenvoToGenerator.GetData(out dbContent, out treeElements);
             }
-            List<BRIBETRA_Bundle> list = new List<BRIBETRA_Bundle>();
+            List<IVE_Bundle> list = new List<IVE_Bundle>();
             int count = 0;
 
             foreach (var go in Selection.gameObjects)
@@ -421,7 +421,7 @@ namespace SyreTia
                 if (PrefabUtility.IsPartOfPrefabAsset(go))
                 {
                     count++;
-                    var abe = new BRIBETRA_Bundle(go);
+                    var abe = new IVE_Bundle(go);
                     int n = list.FindIndex(s => s.Path() == abe.Path()); //controlla eventuali doppioni
 
                     if (n < 0)

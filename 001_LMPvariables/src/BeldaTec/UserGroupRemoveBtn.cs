@@ -27,11 +27,11 @@ namespace BeldaTec{
 
   private void RemoveUser(int id){
    if(isclicked == 0){
-    VALVOFEN_Settings.Default_Settings.Instance.itemID = id;
+    LMP_Settings.Default_Settings.Instance.itemID = id;
     // This sets the same doOption as user removal; the group is removed through
     // RemoveUserGroupItem.
-    VALVOFEN_Settings.Default_Settings.Instance.doOption = "userRemove";
-    VALVOFEN_MainMenu.MainMenu.Instance.RemoveUserGroupItem(VALVOFEN_Settings.Default_Settings.Instance.itemID);
+    LMP_Settings.Default_Settings.Instance.doOption = "userRemove";
+    LMP_MainMenu.MainMenu.Instance.RemoveUserGroupItem(LMP_Settings.Default_Settings.Instance.itemID);
     isclicked = 1;
    }
   }

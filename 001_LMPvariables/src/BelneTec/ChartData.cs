@@ -264,7 +264,7 @@ namespace BelneTec
         }
 
         /// <summary>
-        /// only if Cluster.Type == ClusterType.InfoStand
+        /// only if Cluster.Type == DataSetType.InfoStand
         /// </summary>
         /// <returns></returns>
         public List<Cluster> GetInfostandCluster()
@@ -273,7 +273,7 @@ namespace BelneTec
             
             foreach (Cluster cl in Cluster)
             {
-                if (cl.Type == ClusterType.InfoStand)
+                if (cl.Type == DataSetType.InfoStand)
                     clusters.Add(cl);
             }
 

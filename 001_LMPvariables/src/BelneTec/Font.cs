@@ -114,7 +114,7 @@ namespace BelneTec
         {
             // Also replaces each newline character on its own, so stray single CR or LF characters
             // from other platforms become spaces.
-            Name = name.Replace(Environment.NewLine, " ").Replace(Environment.NewLine[0], ' ').Replace(Environment.NewLine[1], ' ');
+            Name = name.Replace(Environment.NewLine, " ").Replace('\r', ' ').Replace('\n', ' ');
         }
         public void CopyFrom(DataSet other)
         {
@@ -318,6 +318,9 @@ namespace BelneTec
             this.Legend.CopyFrom(other.Legend);
             this.ItemLabel.CopyFrom(other.ItemLabel);
             this.IveLabel.CopyFrom(other.IveLabel);
+            this.CommonAxis = other.CommonAxis;
+            this.Horizontal = other.Horizontal;
+            this.Vertical = other.Vertical;
             LegendCategories = new List<Category>();
             IveLabelCategories = new List<IveLabelCategory>();
             // Walks LegendCategories and indexes IveLabelCategories with the same index, so both

@@ -29,9 +29,9 @@ namespace CaldaLia{
   private void EditUser(int id){
    // isclicked guards against the many listeners added each frame.
    if(isclicked == 0){
-    VALVOFEN_Settings.Default_Settings.Instance.itemID = id;
-    VALVOFEN_Settings.Default_Settings.Instance.doOption = "editUserGroupPermissions";
-    VALVOFEN_MainMenu.MainMenu.Instance.PermissionsList();
+    LMP_Settings.Default_Settings.Instance.itemID = id;
+    LMP_Settings.Default_Settings.Instance.doOption = "editUserGroupPermissions";
+    LMP_MainMenu.MainMenu.Instance.PermissionsList();
     isclicked = 1;
    }
   }

@@ -29,9 +29,9 @@ namespace DalroRio{
   private void EditUserGroup(int id){
    // isclicked makes only the first of the stacked listener calls act.
    if(isclicked == 0){
-    VALVOFEN_Settings.Default_Settings.Instance.itemID = id;
-    VALVOFEN_Settings.Default_Settings.Instance.doOption = "editUserGroup";
-    VALVOFEN_MainMenu.MainMenu.Instance.AddUserGroup();
+    LMP_Settings.Default_Settings.Instance.itemID = id;
+    LMP_Settings.Default_Settings.Instance.doOption = "editUserGroup";
+    LMP_MainMenu.MainMenu.Instance.AddUserGroup();
     isclicked = 1;
    }
   }

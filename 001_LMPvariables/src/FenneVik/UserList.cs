@@ -37,19 +37,19 @@ namespace FenneVik{
   {
    // A page change made elsewhere asks MainMenu to reload users; page is synced just after, so
    // this fires once per change.
-   if(VALVOFEN_Settings.Default_Settings.Instance.UsersListPageOn < page || VALVOFEN_Settings.Default_Settings.Instance.UsersListPageOn > page)
+   if(LMP_Settings.Default_Settings.Instance.UsersListPageOn < page || LMP_Settings.Default_Settings.Instance.UsersListPageOn > page)
    {
-    ButtonCodes.GetComponent<VALVOFEN_MainMenu.MainMenu>().reloadusers();
+    ButtonCodes.GetComponent<LMP_MainMenu.MainMenu>().reloadusers();
    }
-   page = VALVOFEN_Settings.Default_Settings.Instance.UsersListPageOn;
+   page = LMP_Settings.Default_Settings.Instance.UsersListPageOn;
 
    // LoadedUsers == 1 means new user JSON is waiting; it is set to 2 once the rows are built, so
    // the rebuild runs only once.
-   if(VALVOFEN_Settings.Default_Settings.Instance.LoadedUsers == 1)
+   if(LMP_Settings.Default_Settings.Instance.LoadedUsers == 1)
    {
     //clear all items from user spacer
     GameObject[] removeall = GameObject.FindGameObjectsWithTag ("UserListItem");
-    VALVOFEN_variables.userJson listUsers = JsonUtility.FromJson<VALVOFEN_variables.userJson>(VALVOFEN_Settings.Default_Settings.Instance.ArrayUsers);
+    LMP_variables.userJson listUsers = JsonUtility.FromJson<LMP_variables.userJson>(LMP_Settings.Default_Settings.Instance.ArrayUsers);
     foreach (GameObject item in removeall)
     {
      Destroy (item);
@@ -70,7 +70,7 @@ namespace FenneVik{
      }
      UserListItem.transform.SetParent (Spacer);
     }
-    VALVOFEN_Settings.Default_Settings.Instance.LoadedUsers = 2;
+    LMP_Settings.Default_Settings.Instance.LoadedUsers = 2;
     // Page buttons are fetched again after every rebuild.
     StartCoroutine(PerPageBtns());
 
@@ -84,8 +84,8 @@ namespace FenneVik{
    WWWForm form = new WWWForm();
    form.AddField("pageno", page);
    form.AddField("option", "perpage");
-   form.AddField("admin_api_key", VALVOFEN_Settings.Default_Settings.Instance.hiddenKey);
-   UnityWebRequest www = UnityWebRequest.Post(VALVOFEN_Settings.Default_Settings.Instance.SiteToPostURL + "users.php", form);
+   form.AddField("admin_api_key", LMP_Settings.Default_Settings.Instance.hiddenKey);
+   UnityWebRequest www = UnityWebRequest.Post(LMP_Settings.Default_Settings.Instance.SiteToPostURL + "users.php", form);
    yield return www.SendWebRequest();
    bool hasError = false;
    // Connection, processing and HTTP errors all leave the current page buttons in place.
@@ -115,7 +115,7 @@ namespace FenneVik{
     }
 
     string jsonArrayStuff = www.downloadHandler.text;
-    VALVOFEN_variables.PerPageJson itemsperpage = JsonUtility.FromJson<VALVOFEN_variables.PerPageJson>(jsonArrayStuff);
+    LMP_variables.PerPageJson itemsperpage = JsonUtility.FromJson<LMP_variables.PerPageJson>(jsonArrayStuff);
     // An empty body skips button creation, but old buttons have already been destroyed.
     if(jsonArrayStuff != ""){
      for (int i = 0; i < itemsperpage.records.Count; i++) {
@@ -123,7 +123,7 @@ namespace FenneVik{
       // Page numbers are appended and never cleared, so the string grows with each fetch, e.g.
       // "1;2;1;2;".
       PerpageItemsArray += itemsperpage.records[i].pagenum.ToString() + ";";
-      VALVOFEN_itemsPerPageUI.itemsPerPageUI pagebtnitem = pagebtn.GetComponent <VALVOFEN_itemsPerPageUI.itemsPerPageUI> ();
+      LMP_itemsPerPageUI.itemsPerPageUI pagebtnitem = pagebtn.GetComponent <LMP_itemsPerPageUI.itemsPerPageUI> ();
       pagebtnitem.PageNum = itemsperpage.records[i].pagenum;
       pagebtnitem.PageText.text = itemsperpage.records[i].pagenum.ToString ();
       pagebtnitem.PageOption = "User";

@@ -294,7 +294,7 @@ namespace IVE_Settings
                 Item item = parent.object3dList.Find(x => x.go == obj);
                 if (item != null)
                 {
-                    e.Movie = item.go.GetComponent<IVE_Settings.IVE_Movie>();
+                    e.Movie = item.go.GetComponent<global::IVE_Movie>();
                 }
             }
             // When no matching Item with an IVE_Movie is found, the event is left unlinked and
@@ -350,7 +350,7 @@ namespace IVE_Settings
                     e.View.camera.rot = spl.Obj.eulerAngles; // spline's object rotation
                 }
             }
-            e.Object3d = Camera.main.gameObject;
+            e.Object3d = UnityEngine.Camera.main.gameObject;
 
             // Value is normalised to "true" or "false" so that later string comparisons match.
             e.Value = SettingManager.ConvertToBool(e.Value).ToString().ToLower();
@@ -389,7 +389,7 @@ namespace IVE_Settings
                             }
 
                 // cluster is used here without a null check, unlike in SetCustomFX.
-                if (cluster.Type == BelneTec.ClusterType.anychart && e.Type == EventType.ChartAnimation)
+                if (cluster.Type == BelneTec.DataSetType.InfoStand && e.Type == EventType.ChartAnimation)
                 {
                     // Random chart
                     if (SettingManager.ConvertToBool(e.Field))
@@ -875,8 +875,8 @@ namespace IVE_Settings
 
         public void SetFromEnv()
         {
-            clearFlag = Camera.main.clearFlags;
-            backgroundColor = Camera.main.backgroundColor;
+            clearFlag = UnityEngine.Camera.main.clearFlags;
+            backgroundColor = UnityEngine.Camera.main.backgroundColor;
             light.SetFromTransform();
 
             skybox = RenderSettings.skybox;
@@ -896,8 +896,8 @@ namespace IVE_Settings
 
         public void Set()
         {
-            Camera.main.clearFlags = clearFlag;
-            Camera.main.backgroundColor = backgroundColor;
+            UnityEngine.Camera.main.clearFlags = clearFlag;
+            UnityEngine.Camera.main.backgroundColor = backgroundColor;
 
             // The background color is also stored in the engine setting "CameraBackgroundColor" as
             // Color.ToString text.

@@ -178,7 +178,8 @@ namespace IVE_Settings
             scene.Add(views);
             // The new scene is inserted after the last existing scene element, so its order in the
             // file matches its position at the end of Scenes.
-            rootElement.Elements("scene").LastOrDefault().AddAfterSelf(scene);
+            XElement last = rootElement.Elements("scene").LastOrDefault();
+            if (last != null) last.AddAfterSelf(scene); else rootElement.Add(scene);
             return ret;
         }
 
@@ -677,7 +678,7 @@ namespace IVE_Settings
             scene.Add(new XElement("object3d"));
             //view
             XElement view = new XElement("view", new XAttribute("id", "vista 1"));
-            scene.Add(view);
+            scene.Add(new XElement("Views", view));
             scenes.Add(scene);
             //file
             XDocument doc = new XDocument(
@@ -734,7 +735,7 @@ namespace IVE_Settings
             //xml
             XElement vi = GetCurrentViewElement();
             // When not overwriting, a new view with a default name is created and its element is
-            // added to the scene, then filled in below like an overwritten one.
+            // added to the scene's Views, then filled in below like an overwritten one.
             if (!overwrite)
             {
                 Scene s = GetCurrentScene();
@@ -742,7 +743,7 @@ namespace IVE_Settings
                 s.viewList.Add(view);
                 //xml
                 vi = new XElement("view", new XAttribute("id", view.id));
-                GetCurrentSceneElement().Add(vi);
+                GetCurrentSceneElement().Element("Views").Add(vi);
             }
 
             // The view takes the live camera's pose before it is serialised.
@@ -792,14 +793,14 @@ namespace IVE_Settings
         public void SaveCurrentCarouselConfig()
         {
             GetCurrentCarouselConfig().Set();
-            Engine.Message("Salvato il carousel " + GetCurrentCarousel().id + Environment.NewLine +
+            Engine.Message("Salvato il carousel " + GetCurrentCarousel().id + System.Environment.NewLine +
                 "All'interno della view " + GetCurrentView().id);
         }
 
         //salva il file dei comandi vocali
         public void SaveVoiceCommandFile(bool reload = false)
         {
-            if (!IVE_Main.Components.Enabled("voice"))
+            if (!IVE_Main.Components.Enabled("Voice"))
             {
                 return;
             }
@@ -819,7 +820,7 @@ namespace IVE_Settings
             }
             catch (Exception e)
             {
-                Engine.Message(e.Message + Environment.NewLine + GetCurrentVoiceCommandFile());
+                Engine.Message(e.Message + System.Environment.NewLine + GetCurrentVoiceCommandFile());
             }
         }
 
@@ -928,7 +929,7 @@ namespace IVE_Settings
 
         public void AddVoiceCommand(string ruleId, string itemId)
         {
-            if (!IVE_Main.Components.Enabled("voice"))
+            if (!IVE_Main.Components.Enabled("Voice"))
             {
                 return;
             }
@@ -968,7 +969,7 @@ namespace IVE_Settings
         //effettua il renaming rimuove e riaggiunge l'elemento
         public bool RenameVoiceCommand(string ruleId, string oldItemId, string newItemid)
         {
-            if (!IVE_Main.Components.Enabled("voice"))
+            if (!IVE_Main.Components.Enabled("Voice"))
             {
                 return false;
             }

@@ -3,9 +3,7 @@ using System.Xml;
 using System.Xml.Linq;
 using BezierSolution;
 using UnityEngine;
-using static IVE_Settings.Generic;
-using static IVE_Settings.IVE_Main;
-using static IVE_Settings.ProjectListener;
+using static IVE_Main;
 
 namespace IVE_Settings {
     /// <summary>
@@ -65,7 +63,7 @@ namespace IVE_Settings {
         public Spline(string id) {
             this.id = id;
             // if a spline id is provided, create a new spline with the camera
-            Obj = Camera.main.transform;
+            Obj = UnityEngine.Camera.main.transform;
             item = "Camera";
         }
 
@@ -84,7 +82,7 @@ namespace IVE_Settings {
             };
             pl[0].SetFrom(Obj);
             pl[1].SetFrom(Obj);
-            if (Obj == Camera.main.transform) {
+            if (Obj == UnityEngine.Camera.main.transform) {
                 pl[0].pos += Obj.forward * 4 - Obj.right * 2;
                 pl[1].pos += Obj.forward * 4 + Obj.right * 2;
             }
@@ -100,7 +98,7 @@ namespace IVE_Settings {
         public Spline(string id, string item, Transform parent) {
             this.id = id;
             this.item = item;
-            Obj = Camera.main.transform;
+            Obj = UnityEngine.Camera.main.transform;
             // create a new spline with 2 points
             Place p0 = new Place();
             p0.SetFrom(Obj);
@@ -121,7 +119,7 @@ namespace IVE_Settings {
         public void Init(Scene parentScene) {
             // try to find the object
             GameObject go;
-            if (IsCamera()) Obj = Camera.main.transform;
+            if (IsCamera()) Obj = UnityEngine.Camera.main.transform;
             else if (IsVirtual()) Obj = SplineObjects.Find("Sphere");
             else {
                 go = parentScene.Find(item, out _);
@@ -343,7 +341,7 @@ namespace IVE_Settings {
         /// </summary>
         public void InitLookAtPoint() {
             if (Points.Count == 0) {
-                lookAtPoint = Camera.main.transform.position + Camera.main.transform.forward * 4;
+                lookAtPoint = UnityEngine.Camera.main.transform.position + UnityEngine.Camera.main.transform.forward * 4;
                 return;
             }
             

@@ -30,9 +30,9 @@ namespace LorviTia{
   private void RemoveUser(int id){
    // isclicked blocks every call after the first, so the button acts only once per instance.
    if(isclicked == 0){
-    VALVOFEN_Settings.Default_Settings.Instance.itemID = id;
-    VALVOFEN_Settings.Default_Settings.Instance.doOption = "userRemove";
-    VALVOFEN_MainMenu.MainMenu.Instance.RemoveUserItem(VALVOFEN_Settings.Default_Settings.Instance.itemID);
+    LMP_Settings.Default_Settings.Instance.itemID = id;
+    LMP_Settings.Default_Settings.Instance.doOption = "userRemove";
+    LMP_MainMenu.MainMenu.Instance.RemoveUserItem(LMP_Settings.Default_Settings.Instance.itemID);
     isclicked = 1;
    }
   }

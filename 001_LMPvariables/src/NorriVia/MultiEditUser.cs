@@ -1,6 +1,6 @@
-using VALVOFEN_Settings;
+using LMP_Settings;
 using System.Collections;
-using VALVOFEN_MainMenu;
+using LMP_MainMenu;
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
@@ -106,7 +106,7 @@ namespace NorriVia
             }
             else
             {
-                VALVOFEN_variables.multiuserJson Produce = JsonUtility.FromJson<VALVOFEN_variables.multiuserJson>(www.downloadHandler.text);
+                LMP_variables.multiuserJson Produce = JsonUtility.FromJson<LMP_variables.multiuserJson>(www.downloadHandler.text);
                 UserName.GetComponent<InputField>().text = Produce.records[0].username;
                 Password.GetComponent<InputField>().text = Produce.records[0].password;
                 Active = Produce.records[0].active;

@@ -47,7 +47,7 @@ namespace ObdaVik{
      private IEnumerator CheckInternetConnection()
      {
       // A request to the settings URL; any non-null error counts as offline.
-      UnityWebRequest request = new UnityWebRequest(VALVOFEN_Settings.Default_Settings.Instance.SiteToPostURL);
+      UnityWebRequest request = new UnityWebRequest(LMP_Settings.Default_Settings.Instance.SiteToPostURL);
       yield return request.SendWebRequest();
       if(request.error != null)
       {

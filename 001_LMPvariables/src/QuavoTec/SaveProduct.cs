@@ -52,14 +52,14 @@ namespace QuavoTec{
 
    // In edit mode, LoadedProduct 0 starts a fetch; GetProduct sets it to 1 when done, which stops
    // further fetches.
-   if(VALVOFEN_Settings.Default_Settings.Instance.itemID > 0){
-    if(VALVOFEN_Settings.Default_Settings.Instance.LoadedProduct == 0){
+   if(LMP_Settings.Default_Settings.Instance.itemID > 0){
+    if(LMP_Settings.Default_Settings.Instance.LoadedProduct == 0){
      ServerMessage.text = "";
      ProdName.GetComponent<InputField>().text = "";
      ProdDescription.GetComponent<InputField>().text = "";
      PageTitle.text = "Update Product";
-     Pid = VALVOFEN_Settings.Default_Settings.Instance.itemID;
-     VALVOFEN_Settings.Default_Settings.Instance.doOption = "editProduct";
+     Pid = LMP_Settings.Default_Settings.Instance.itemID;
+     LMP_Settings.Default_Settings.Instance.doOption = "editProduct";
      // Update can start more than one GetProduct before the first reply arrives, because
      // LoadedProduct stays 0 until then.
      StartCoroutine(GetProduct());
@@ -67,7 +67,7 @@ namespace QuavoTec{
      SaveButton.SetActive(false);
     }
    }else{
-    if(VALVOFEN_Settings.Default_Settings.Instance.LoadedProduct == 0){
+    if(LMP_Settings.Default_Settings.Instance.LoadedProduct == 0){
      Pid = 0;
      ServerMessage.text = "";
      ProdName.GetComponent<InputField>().text = "";
@@ -76,7 +76,7 @@ namespace QuavoTec{
      SaveButton.SetActive(true);
      UpdateButton.SetActive(false);
      // Add mode resets the form once; price and discount are not cleared here.
-     VALVOFEN_Settings.Default_Settings.Instance.LoadedProduct = 1;
+     LMP_Settings.Default_Settings.Instance.LoadedProduct = 1;
     }
    }
 
@@ -115,12 +115,12 @@ namespace QuavoTec{
   /// Loads one product by Pid and fills the form from records[0].
   /// </summary>
   private IEnumerator GetProduct(){
-   VALVOFEN_Settings.Default_Settings.Instance.LoadedProduct = 0;
+   LMP_Settings.Default_Settings.Instance.LoadedProduct = 0;
    WWWForm form = new WWWForm();
    form.AddField("id", Pid);
    form.AddField("option", "single");
-   form.AddField("admin_api_key", VALVOFEN_Settings.Default_Settings.Instance.hiddenKey);
-   UnityWebRequest www = UnityWebRequest.Post(VALVOFEN_Settings.Default_Settings.Instance.SiteToPostURL + "products.php", form);
+   form.AddField("admin_api_key", LMP_Settings.Default_Settings.Instance.hiddenKey);
+   UnityWebRequest www = UnityWebRequest.Post(LMP_Settings.Default_Settings.Instance.SiteToPostURL + "products.php", form);
    ArrayProduct = "";
    Active = 0;
    yield return www.SendWebRequest();
@@ -135,10 +135,10 @@ namespace QuavoTec{
     break;
    }
    // The result is not checked; a failed or empty reply still reaches FromJson and records[0].
-   if(VALVOFEN_Settings.Default_Settings.Instance.LoadedProduct == 0) {
+   if(LMP_Settings.Default_Settings.Instance.LoadedProduct == 0) {
     string jsonArrayStuff = www.downloadHandler.text;
     ArrayProduct = jsonArrayStuff;
-    VALVOFEN_variables.ProductJson productInfo = JsonUtility.FromJson<VALVOFEN_variables.ProductJson>(ArrayProduct);
+    LMP_variables.ProductJson productInfo = JsonUtility.FromJson<LMP_variables.ProductJson>(ArrayProduct);
     ProdName.GetComponent<InputField>().text = productInfo.records[0].product;
     ProdDescription.GetComponent<InputField>().text = productInfo.records[0].description;
     ProdPrice.GetComponent<InputField>().text = productInfo.records[0].price.ToString();
@@ -165,7 +165,7 @@ namespace QuavoTec{
     }
     // SubT is used directly as the dropdown index.
     subType.value = SubT;
-    VALVOFEN_Settings.Default_Settings.Instance.LoadedProduct = 1;
+    LMP_Settings.Default_Settings.Instance.LoadedProduct = 1;
    }
   }
 
@@ -188,8 +188,8 @@ namespace QuavoTec{
 
 
    form.AddField("option", "saveproduct");
-   form.AddField("admin_api_key", VALVOFEN_Settings.Default_Settings.Instance.hiddenKey);
-   UnityWebRequest www = UnityWebRequest.Post(VALVOFEN_Settings.Default_Settings.Instance.SiteToPostURL + "products.php", form);
+   form.AddField("admin_api_key", LMP_Settings.Default_Settings.Instance.hiddenKey);
+   UnityWebRequest www = UnityWebRequest.Post(LMP_Settings.Default_Settings.Instance.SiteToPostURL + "products.php", form);
    yield return www.SendWebRequest();
    bool hasError = false;
    switch (www.result) {
@@ -223,9 +223,9 @@ namespace QuavoTec{
     ProdDiscount.GetComponent<InputField>().text = "0.00";
     ProdActive.isOn = true;
     // itemID 0 makes the next visit open in add mode.
-    VALVOFEN_Settings.Default_Settings.Instance.itemID = 0;
+    LMP_Settings.Default_Settings.Instance.itemID = 0;
 
-    VALVOFEN_MainMenu.MainMenu.Instance.GoHome();
+    LMP_MainMenu.MainMenu.Instance.GoHome();
    }
   }
 
@@ -233,13 +233,13 @@ namespace QuavoTec{
   /// Leaves without saving and resets the form the same way a save does.
   /// </summary>
   public void Returnhome(){
-   VALVOFEN_Settings.Default_Settings.Instance.itemID = 0;
+   LMP_Settings.Default_Settings.Instance.itemID = 0;
    ServerMessage.text = "";
    ProdName.GetComponent<InputField>().text = "";
    ProdDescription.GetComponent<InputField>().text = "";
    ProdPrice.GetComponent<InputField>().text = "1.99";
    ProdDiscount.GetComponent<InputField>().text = "0.00";
-   VALVOFEN_MainMenu.MainMenu.Instance.GoHome();
+   LMP_MainMenu.MainMenu.Instance.GoHome();
   }
 
   /// <summary>
@@ -259,8 +259,8 @@ namespace QuavoTec{
    form.AddField("prodDiscount", ProdDiscount.GetComponent<InputField>().text);
 
    form.AddField("option", "updateproduct");
-   form.AddField("admin_api_key", VALVOFEN_Settings.Default_Settings.Instance.hiddenKey);
-   UnityWebRequest www = UnityWebRequest.Post(VALVOFEN_Settings.Default_Settings.Instance.SiteToPostURL + "products.php", form);
+   form.AddField("admin_api_key", LMP_Settings.Default_Settings.Instance.hiddenKey);
+   UnityWebRequest www = UnityWebRequest.Post(LMP_Settings.Default_Settings.Instance.SiteToPostURL + "products.php", form);
    yield return www.SendWebRequest();
    bool hasError = false;
    switch (www.result) {
@@ -289,12 +289,12 @@ namespace QuavoTec{
     ProdName.GetComponent<InputField>().text = "";
     ProdDescription.GetComponent<InputField>().text = "";
     ProdActive.isOn = true;
-    VALVOFEN_Settings.Default_Settings.Instance.itemID = 0;
+    LMP_Settings.Default_Settings.Instance.itemID = 0;
     // Pid and itemID are cleared so the next visit starts as a new product; price and discount are
     // not reset here.
     Pid = 0;
 
-    VALVOFEN_MainMenu.MainMenu.Instance.GoHome();
+    LMP_MainMenu.MainMenu.Instance.GoHome();
    }
   }
 

@@ -28,9 +28,9 @@ namespace RenroDex{
   private void LicenseUser(int id){
    // isclicked stops repeated calls from the listeners added every frame.
    if(isclicked == 0){
-    VALVOFEN_Settings.Default_Settings.Instance.itemID = id;
-    VALVOFEN_Settings.Default_Settings.Instance.doOption = "userLicense";
-    VALVOFEN_MainMenu.MainMenu.Instance.LicensesList();
+    LMP_Settings.Default_Settings.Instance.itemID = id;
+    LMP_Settings.Default_Settings.Instance.doOption = "userLicense";
+    LMP_MainMenu.MainMenu.Instance.LicensesList();
     isclicked = 1;
    }
   }

@@ -29,9 +29,9 @@ namespace TortaNor{
   private void EditUser(int id){
    // isclicked makes only the first of the repeated listener calls act.
    if(isclicked == 0){
-    VALVOFEN_Settings.Default_Settings.Instance.itemID = id;
-    VALVOFEN_Settings.Default_Settings.Instance.doOption = "editUser";
-    VALVOFEN_MainMenu.MainMenu.Instance.AddUser();
+    LMP_Settings.Default_Settings.Instance.itemID = id;
+    LMP_Settings.Default_Settings.Instance.doOption = "editUser";
+    LMP_MainMenu.MainMenu.Instance.AddUser();
     isclicked = 1;
    }
   }

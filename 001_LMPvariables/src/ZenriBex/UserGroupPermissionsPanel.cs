@@ -29,8 +29,8 @@ namespace ZenriBex{
 
   void Update(){
    //start checking for permissions to load
-   if(VALVOFEN_Settings.Default_Settings.Instance.ArrayUsergroupPermissions.Length > 0 && !HasLoaded){
-    VALVOFEN_variables.UsergrouppermissionsJson grouppermissions = JsonUtility.FromJson<VALVOFEN_variables.UsergrouppermissionsJson>(VALVOFEN_Settings.Default_Settings.Instance.ArrayUsergroupPermissions);
+   if(LMP_Settings.Default_Settings.Instance.ArrayUsergroupPermissions.Length > 0 && !HasLoaded){
+    LMP_variables.UsergrouppermissionsJson grouppermissions = JsonUtility.FromJson<LMP_variables.UsergrouppermissionsJson>(LMP_Settings.Default_Settings.Instance.ArrayUsergroupPermissions);
 
     // Needs at least two titles and two params in the first title, or it throws before anything is
     // built.
@@ -48,12 +48,12 @@ namespace ZenriBex{
 
     for (int i = 0; i < grouppermissions.records[0].permissiontitles.titles.Count; i++) {
      GameObject PermissionTitlespacer = (GameObject)Instantiate (PermisstionsTitlePrefab);
-     PermissionTitlespacer.GetComponent <VALVOFEN_PermissionsTitlePrefab.PermissionsTitlePrefab> ().PermissionsTitle.text = grouppermissions.records[0].permissiontitles.titles[i].permission_title;
+     PermissionTitlespacer.GetComponent <LMP_PermissionsTitlePrefab.PermissionsTitlePrefab> ().PermissionsTitle.text = grouppermissions.records[0].permissiontitles.titles[i].permission_title;
      PermissionTitlespacer.transform.SetParent (Spacer);
 
      for(int p = 0; p < grouppermissions.records[0].permissiontitles.titles[i].perams.perams.Count; p++){
       GameObject Permissionsspacer = (GameObject)Instantiate (PermisstionsOptionPrefab);
-      VALVOFEN_PermisstionsOptionPrefab.PermisstionsOptionPrefab thepermission = Permissionsspacer.GetComponent <VALVOFEN_PermisstionsOptionPrefab.PermisstionsOptionPrefab> ();
+      LMP_PermisstionsOptionPrefab.PermisstionsOptionPrefab thepermission = Permissionsspacer.GetComponent <LMP_PermisstionsOptionPrefab.PermisstionsOptionPrefab> ();
       thepermission.id = grouppermissions.records[0].permissiontitles.titles[i].perams.perams[p].id;
       thepermission.PermissionsTitle.text = grouppermissions.records[0].permissiontitles.titles[i].perams.perams[p].perm_desc;
       thepermission.PermissionsDescription.text = grouppermissions.records[0].permissiontitles.titles[i].perams.perams[p].description;
@@ -84,8 +84,8 @@ namespace ZenriBex{
 
    for(int t = 0; t < myoptions.Count; t++){
     int newActive = 0;
-    int id = myoptions[t].GetComponent<VALVOFEN_PermisstionsOptionPrefab.PermisstionsOptionPrefab>().id;
-    if(myoptions[t].GetComponent<VALVOFEN_PermisstionsOptionPrefab.PermisstionsOptionPrefab>().AvtiveDeactive.isOn){
+    int id = myoptions[t].GetComponent<LMP_PermisstionsOptionPrefab.PermisstionsOptionPrefab>().id;
+    if(myoptions[t].GetComponent<LMP_PermisstionsOptionPrefab.PermisstionsOptionPrefab>().AvtiveDeactive.isOn){
      newActive = 1;
     }else{
      newActive = 0;
@@ -105,8 +105,8 @@ namespace ZenriBex{
    form.AddField("pid", id);
    form.AddField("haspermission", active);
    form.AddField("option", "savepermissions");
-   form.AddField("admin_api_key", VALVOFEN_Settings.Default_Settings.Instance.hiddenKey);
-   UnityWebRequest www = UnityWebRequest.Post(VALVOFEN_Settings.Default_Settings.Instance.SiteToPostURL + "usergroups.php", form);
+   form.AddField("admin_api_key", LMP_Settings.Default_Settings.Instance.hiddenKey);
+   UnityWebRequest www = UnityWebRequest.Post(LMP_Settings.Default_Settings.Instance.SiteToPostURL + "usergroups.php", form);
    yield return www.SendWebRequest();
    switch (www.result) {
    case UnityWebRequest.Result.ConnectionError:
@@ -122,8 +122,8 @@ namespace ZenriBex{
    // Every request sends the user home after 4 seconds, so one save causes as many GoHome calls as
    // there are toggles.
    yield return new WaitForSeconds(4.0f);
-   VALVOFEN_Settings.Default_Settings.Instance.itemID = 0;
-   VALVOFEN_MainMenu.MainMenu.Instance.GoHome();
+   LMP_Settings.Default_Settings.Instance.itemID = 0;
+   LMP_MainMenu.MainMenu.Instance.GoHome();
   }
 
 

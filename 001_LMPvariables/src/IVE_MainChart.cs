@@ -1,0 +1,21 @@
+using System.Collections;
+
+/// <summary>
+/// The player of a scene with charts: it starts like IVE_Main, then loads every scene's charts once the
+/// scenes exist. ChartDataManager is the scene's chart manager (none in a scene without charts), ChartData
+/// the charts of the current scene (null when it has none).
+/// </summary>
+public class IVE_MainChart : IVE_Main
+{
+    public static ChartDataManager ChartDataManager { get; protected set; }
+
+    public static BelneTec.ChartData ChartData => ChartDataManager ? ChartDataManager.GetChartData() : null;
+
+    protected override IEnumerator Init()
+    {
+        ChartDataManager = FindObjectOfType<ChartDataManager>();
+        yield return StartCoroutine(base.Init());
+        if (Initialized && ChartDataManager)
+            yield return StartCoroutine(ChartDataManager.Init());
+    }
+}

@@ -1,0 +1,10 @@
+// Stand-in for Unity's UnityEngine.UI.Shadow: a drop-shadow effect on a uGUI graphic (colour held, not drawn).
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Shadow : UIBehaviour
+    {
+        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
+    }
+}

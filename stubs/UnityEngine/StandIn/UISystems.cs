@@ -1,0 +1,30 @@
+// Part of the engine stand-in: the registry through which the start reaches every UI system, and the start's answers.
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityStandIn
+{
+    public interface IUISystem
+    {
+        void Show(TextWriter w);
+        bool Click(string name);
+        bool Type(string name, string text);
+        bool Choose(string name, string value);
+    }
+
+    public static class UISystems
+    {
+        public static readonly List<IUISystem> All = new List<IUISystem>();
+        public static void Register(IUISystem s) { if (!All.Contains(s)) All.Add(s); }
+    }
+
+    // Answers from the start's input for dialogs and devices; an empty queue means the user cancels or says nothing.
+    public static class Prompts
+    {
+        public static readonly Queue<string> Answers = new Queue<string>();
+        public static readonly Queue<string> Picks = new Queue<string>();
+        public static readonly Queue<string> Speech = new Queue<string>();
+        public static string NextAnswer(string fallback) => Answers.Count > 0 ? Answers.Dequeue() : fallback;
+        public static string NextPick() => Picks.Count > 0 ? Picks.Dequeue() : null;
+    }
+}
