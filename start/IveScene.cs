@@ -52,10 +52,22 @@ namespace IveStart
             Set(uiManager, "panelSettings", panel);
             Set(uiManager, "menuBarController", menuBar);
 
+            // Each part of the player adds its windows (and the prefabs it registers) in a file of its own.
+            UiWindows(ui.transform, panel);
+            ChartWindows(ui.transform, panel);
+            TimelineWindows(ui.transform, panel);
+            FitoutWindows(ui.transform, panel);
+
             GameObject actions = Go("ActionManager", front.transform);
             actions.AddComponent<ActionManager>();
-            actions.AddComponent<MenuBarAction>();
-            actions.AddComponent<EnvironmentAction>();
+            foreach (System.Type action in new[] {
+                typeof(MenuBarAction), typeof(EnvironmentAction), typeof(ChromaKeyAction), typeof(BookAction),
+                typeof(FitoutSceneEditAction), typeof(FitoutSceneItemAction), typeof(FitoutViewEditAction),
+                typeof(FitoutCarouselEditAction), typeof(ChartAddAction), typeof(ChartEditAction), typeof(ChartPointsAction),
+                typeof(ChartCategoriesAction), typeof(ChartOptionsAction), typeof(FitoutCarouselItemAction),
+                typeof(TimeLineAction), typeof(SplineAction), typeof(EnvironmentOptionsAction), typeof(FitoutPerformerAction),
+                typeof(MiscellaneousAction) })
+                actions.AddComponent(action);
 
             GameObject main = Go("IVE_Main", null, "GameController");
             main.AddComponent<BookUtils>();
@@ -64,6 +76,14 @@ namespace IveStart
             GameObject stats = Go("Stats", main.transform);
             stats.AddComponent<UpdateStats>();
             stats.AddComponent<ForceRenderRate>();
+            DeskObjects(main, engine);
         }
+
+        // Implemented in the files of each part (a part that has none yet adds nothing).
+        static partial void UiWindows(Transform ui, PanelSettings panel);
+        static partial void ChartWindows(Transform ui, PanelSettings panel);
+        static partial void TimelineWindows(Transform ui, PanelSettings panel);
+        static partial void FitoutWindows(Transform ui, PanelSettings panel);
+        static partial void DeskObjects(GameObject main, GameObject engine);
     }
 }
