@@ -40,6 +40,8 @@ namespace IveStart
             Application.companyName = "Brilenor";
             Resources.Roots.Clear();
             Resources.Roots.Add(Path.Combine(RepoRoot, "001_LMPvariables", "Resources"));
+            // The native message box of WindowManager answers from the start's input.
+            NativeMessageBox.Install(typeof(WinMessageBox).Assembly, Path.Combine(AppContext.BaseDirectory, "libuser32_standin.so"));
             // Each UI module registers itself with the start's commands when its assembly initializes.
             foreach (Type t in new[] { typeof(UnityEngine.UIElements.VisualElement), typeof(UnityEngine.UI.Button),
                                        typeof(TMPro.TMP_Text), typeof(GUI), typeof(UnityEditor.EditorWindow) })

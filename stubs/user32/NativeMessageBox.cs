@@ -14,8 +14,13 @@ namespace UnityStandIn
     /// </summary>
     public static unsafe class NativeMessageBox
     {
+        static bool installed;
+
+        // A resolver can be set once for an assembly: later calls (a new stage in the same process) keep it.
         public static void Install(Assembly iveAssembly, string nativeLibPath)
         {
+            if (installed) return;
+            installed = true;
             IntPtr lib = NativeLibrary.Load(nativeLibPath);
             NativeLibrary.SetDllImportResolver(iveAssembly, (name, assembly, path) =>
                 name == "user32.dll" || name == "user32" ? lib : IntPtr.Zero);
