@@ -14,12 +14,24 @@ namespace IVE.Tests
             "; items " + string.Join(",", s.object3dList.Select(i => i.id + ":" + i.type + ":" + i.path + "@" + i.place.pos)) +
             "; carousels " + string.Join(",", s.carouselList.Select(c => c.id + "[" + string.Join(",", c.itemList.Select(i => i.id)) + "]"))));
 
+        const string Project = @"<Scenes>
+  <scene id='Showroom'>
+    <environment /><object3d><item id='Poster' type='IMAGE' path='poster.png'><position>(0, 1, 5)</position></item></object3d>
+    <Carousels><carousel id='Wheel'><config index='0' startingItem='0' steptime='0.5'><amplitud>(1, 1, 1)</amplitud></config>
+      <item id='Left' type='IMAGE' path='poster.png' /><item id='Right' type='IMAGE' path='poster.png' /></carousel></Carousels>
+    <Views><view id='Front'><camera><position>(0, 1, -10)</position><rotation>(0, 0, 0)</rotation><fov>60</fov></camera>
+      <carousel id='Wheel' /></view><view id='Side'><camera><position>(10, 1, 0)</position></camera></view></Views>
+  </scene>
+  <scene id='Gallery'><environment /><object3d /><Views><view id='Hall'><camera /></view></Views></scene>
+</Scenes>";
+
         [Fact]
         public void ProjectSavedAndReadBackGivesTheSameModel()
         {
             Start("ive");
-            var manager = IVE_Main.manager;
-            manager.AddScene("Lobby");
+            File.WriteAllText("model.xml", Project);
+            var manager = new Manager();
+            manager.Load("model.xml");
             manager.SetSceneName("Gallery", "Hall of fame");
             string before = Describe(manager);
             Assert.Contains("Showroom: views Front@(0.00, 1.00, -10.00)/Wheel,Side", before);
