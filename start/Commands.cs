@@ -25,6 +25,7 @@ namespace IveStart
                     break;
                 case "show":
                     foreach (IUISystem ui in UISystems.All) ui.Show(output);
+                    ShowWorld(output);
                     break;
                 case "click":
                     Reach(output, rest, ui => ui.Click(rest));
@@ -59,6 +60,21 @@ namespace IveStart
                     break;
             }
             return true;
+        }
+
+        // The renderer's part: what the main camera looks at, and the player's items that are shown.
+        private static void ShowWorld(TextWriter output)
+        {
+            if (IVE_Main.IVE_ROOT == null || Camera.main == null) return;
+            Transform cam = Camera.main.transform;
+            output.WriteLine("[3D] camera " + cam.position + " rotation " + cam.eulerAngles + " fov " + Camera.main.fieldOfView);
+            foreach (IVE_Item item in IVE_Main.IVE_ROOT.GetComponentsInChildren<IVE_Item>())
+            {
+                string path = item.name;
+                for (Transform t = item.transform.parent; t != null && t != IVE_Main.IVE_ROOT.transform; t = t.parent)
+                    path = t.name + "/" + path;
+                output.WriteLine("  " + path + " " + (item.Item != null ? item.Item.type.ToString() : "") + " at " + item.transform.position);
+            }
         }
 
         // Acts on the first UI system that has a visible NAME, then runs a frame so the handlers' effects show.

@@ -37,7 +37,7 @@ namespace IveStart
             UIDocument menuDoc = Document(menu, "UI/MenuBar", panel);
             MenuBarController menuBar = menu.AddComponent<MenuBarController>();
             Set(menuBar, "document", menuDoc);
-            Set(menuBar, "BaseMenuButtonsInspector", new Constants.Element[0]);
+            Set(menuBar, "BaseMenuButtonsInspector", MenuGroups());
             Set(menuBar, "SubElements_Inspector", new Constants.Element[0]);
             Window<MessageController>(ui.transform, "UI/Message", panel);
             GameObject dark = Go("DarkBackground", ui.transform);
@@ -51,6 +51,8 @@ namespace IveStart
             UIManager uiManager = ui.AddComponent<UIManager>();
             Set(uiManager, "panelSettings", panel);
             Set(uiManager, "menuBarController", menuBar);
+
+            Prefabs();
 
             // Each part of the player adds its windows (and the prefabs it registers) in a file of its own.
             UiWindows(ui.transform, panel);
@@ -72,7 +74,7 @@ namespace IveStart
             GameObject main = Go("IVE_Main", null, "GameController");
             main.AddComponent<BookUtils>();
             main.AddComponent<IVE_Loader>();
-            main.AddComponent<IVE_Main>();
+            main.AddComponent<IVE_MainChart>();
             GameObject stats = Go("Stats", main.transform);
             stats.AddComponent<UpdateStats>();
             stats.AddComponent<ForceRenderRate>();

@@ -23,12 +23,21 @@ namespace IveStart
                 Console.Error.WriteLine("unknown scene " + scene + "; scenes: " + string.Join(", ", Scenes.Names));
                 return 2;
             }
+            // The player loads over several frames (settings, project, items): they run before the first command.
+            if (scene == "ive")
+            {
+                int frames = 0;
+                while (!IVE_Main.Initialized && frames < 300) { Runtime.Frame(); frames++; }
+                Runtime.Log("[start] player " + (IVE_Main.Initialized ? "loaded " + IVE_Main.IveSceneManager : "not loaded") + " after " + frames + " frames");
+            }
             TextReader input = script != null ? new StringReader(File.ReadAllText(script)) : Console.In;
             string line;
             while ((line = input.ReadLine()) != null)
             {
                 Console.WriteLine("> " + line);
-                if (!Commands.Run(line, Console.Out)) break;
+                // What a script throws on the user's input is logged, as Unity logs it, and the run goes on.
+                try { if (!Commands.Run(line, Console.Out)) break; }
+                catch (Exception e) { UnityEngine.Debug.LogException(e); }
             }
             Stage.Close();
             return 0;

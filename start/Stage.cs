@@ -1,6 +1,7 @@
 // The start's stage: the folders, paths and modules that Unity would set up before a scene loads.
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityStandIn;
@@ -28,6 +29,7 @@ namespace IveStart
         {
             Close();
             Runtime.Reset();
+            ResetPlayer();
             WorkDir = Path.GetFullPath(workDir);
             if (!Directory.Exists(WorkDir)) CopyTree(Path.Combine(RepoRoot, "example"), WorkDir);
             Directory.CreateDirectory(WorkDir);
@@ -53,6 +55,19 @@ namespace IveStart
         {
             Scenes.Site?.Dispose();
             Scenes.Site = null;
+        }
+
+        // The player's static state as a new process has it (Unity reloads the scripts' domain before it plays).
+        private static void ResetPlayer()
+        {
+            foreach (string f in new[] { "started", "startFailed" })
+                typeof(Engine).GetField(f, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            foreach (string p in new[] { "Initialized", "EnvironmentLoaded" })
+                typeof(IVE_Main).GetProperty(p).SetValue(null, false);
+            IVE_Main.IveSceneManager = "";
+            IVE_Main.manager = new IVE_Settings.Manager();
+            IVE_Main.Components = new IVE_Settings.ComponentManager();
+            IVE_Settings.ManagerBase.OnChangeScene = null;
         }
 
         private static void CopyTree(string from, string to)

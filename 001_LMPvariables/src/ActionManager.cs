@@ -137,6 +137,14 @@ public class ActionManager : MonoBehaviour
 
     public void CloseAll(bool excludeTree = true, bool excludeTimeline = true, bool excludeSpline = true)
     {
+        foreach (var w in ActionWindows)
+        {
+            if ((excludeTimeline && w == TimeLineAction) || (excludeSpline && w == SplineAction))
+                continue;
+            w.Close();
+        }
+        if (!excludeTree)
+            UIManager.HideWindow<TreeWindowController>();
     }
 
     /// <summary>

@@ -100,7 +100,7 @@ public class BaseAction : MonoBehaviour
         windowController.CloseWindowController.HideWindow();
     }
 
-    protected void OnHide()
+    protected virtual void OnHide()
     {
         // While quitting, hiding does not prompt again.
         if (wantsToQuit)

@@ -117,6 +117,12 @@ public static class BaseMenu
             Environment.children.Add(new MenuTree("Open", Environment));
             Environment.children[Environment.children.Count - 1].open = ActionManager.Instance.EnvironmentAction.Open;
             Environment.children.Add(new MenuTree("Recent", Environment));
+            Environment.children.Add(new MenuTree("Save", Environment));
+            Environment.children[Environment.children.Count - 1].open = ActionManager.Instance.EnvironmentAction.Save;
+            Environment.children.Add(new MenuTree("Save As", Environment));
+            Environment.children[Environment.children.Count - 1].open = ActionManager.Instance.EnvironmentAction.SaveAs;
+            Environment.children.Add(new MenuTree("Export", Environment));
+            Environment.children[Environment.children.Count - 1].open = ActionManager.Instance.EnvironmentAction.Export;
             Environment.children.Add(new MenuTree("Exit", Environment));
             Environment.children[Environment.children.Count - 1].open = ActionManager.Instance.EnvironmentAction.Exit;
         }
@@ -130,6 +136,9 @@ public static class BaseMenu
             Settings.children.Add(new MenuTree("Chroma Key", Settings));
             Settings.children.Add(new MenuTree("Voice Command List", Settings));
             Settings.children.Add(new MenuTree("User Interface", Settings));
+            Settings.children.Add(new MenuTree("Shortcuts", Settings));
+            Settings.children.Add(new MenuTree("Miscellaneous", Settings));
+            Settings.children[Settings.children.Count - 1].open = ActionManager.Instance.MiscellaneousAction.Open;
         }
         {
             var Help = new MenuTree("Help", Menu);
@@ -262,7 +271,7 @@ public static class BaseMenu
                 else if (element.id == "Voice Command List")
                     UIManager.ShowAndInitializeWindow<VoiceCommandController, bool>(false, false);
                 else if (element.id == "Shortcuts")
-                    UIManager.ShowWindow<ShortcutsController>(false);
+                    UIManager.ShowAndInitializeWindow<ShortcutsController, bool>(false, false);
                 break;
             case "Help":
                 if (element.id == "User Manual")

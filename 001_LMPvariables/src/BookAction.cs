@@ -31,6 +31,19 @@ public class BookAction : BaseAction
         base.Start();
         controller = UIManager.GetWindowController<BookNewController>();
         InitWindowController(controller.WindowController);
+
+        controller.OnPreviousPaperBtn += () => IVE_Main.BookUtils.GetAutoFlip(EditedItem.go).FlipLeftPage();
+        controller.OnNextPaperBtn += () => IVE_Main.BookUtils.GetAutoFlip(EditedItem.go).FlipRightPage();
+        controller.OnAddPaperBtn += AddPaper;
+        controller.OnRemovePaperBtn += RemoveCurrentPaper;
+        controller.OnAddImageP2Btn += () => AddImage(UpdateLabels().p2Page);
+        controller.OnAddImageP3Btn += () => AddImage(UpdateLabels().p3Page);
+        controller.OnAddBookIdFieldChanged += value => EditedItem.id = value;
+        controller.OnScaleV2Changed += value =>
+        {
+            EditedItem.place.scale = new Vector3(value.x, value.y, EditedItem.place.scale.z);
+            EditedItem.SetLocalScale();
+        };
     }
 
     public override void Open()
@@ -282,8 +295,10 @@ public class BookAction : BaseAction
                     {
                         string paperP = Path.Combine(dir.FullName, Path.GetFileName(c.page));
                         // File.Copy throws if two pages share a file name, since the folder is
-                        // fresh but names are flattened.
+                        // fresh but names are flattened. The page then points at its copy, so the
+                        // exported xml names the images beside it.
                         File.Copy(c.page, paperP);
+                        c.page = paperP;
                     }
                     else
                         Engine.Message("Non trovo l'immagine " + Environment.NewLine + c.page);
@@ -380,7 +395,7 @@ public class BookAction : BaseAction
         Copy(EditedItem, OriginalItem);
     }
 
-    protected void SaveChanges(WindowButton button, int key, string value)
+    protected override void SaveChanges(WindowButton button, int key, string value)
     {
         if (button == WindowButton.Si)      
             SaveFile(EditedItem.id + ".xml");

@@ -112,7 +112,7 @@ public class ChartAddAction : BaseAction
         // With no existing clusters a new data table is created; otherwise the cluster is appended
         // to the current one.
         if (data == null || data.Cluster.Count == 0) Utils.CreateDataTable(cluster);
-        else Utils.SaveCluster(data.Option.DataTable, -1, cluster);
+        else Utils.SaveCluster(data.Option.DataTable, -1, cluster, true);
 
 
         // Utils.Error is checked after either call to detect a failure.

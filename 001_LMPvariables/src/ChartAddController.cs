@@ -68,9 +68,7 @@ public class ChartAddController : UIBaseController<bool>
         SelectCarouselDrop.RegisterValueChangedCallback(evt => 
         {
             OnSelectCarouselDropChanged?.Invoke(evt.newValue);
-            // The carousel name goes to RenameAddChartBtn as if it were a chart type, so the add
-            // button's label depends on that name.
-            RenameAddChartBtn(evt.newValue);
+            RenameAddChartBtn(ChartTypeDrop.value);
         });
 
         ChartNameField = Document.rootVisualElement.Q<TextField>("chart-name_field");

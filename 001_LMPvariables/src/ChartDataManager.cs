@@ -60,6 +60,12 @@ public class ChartDataManager : MonoBehaviour
         if (CurrentScene != null)
         {
             var i = sceneChartShowed.FindIndex(x => x.id == CurrentScene.id);
+            // A scene renamed since it was entered has no entry under its new id yet.
+            if (i < 0)
+            {
+                sceneChartShowed.Add((CurrentScene.id, ""));
+                i = sceneChartShowed.Count - 1;
+            }
             // Saves the label of the content shown in the scene being left; with no chart data the
             // label is empty.
             sceneChartShowed[i] = chartData == null ? (CurrentScene.id, "") : (CurrentScene.id, chartData.CurrentContent.Label);
@@ -449,15 +455,14 @@ public class ChartDataManager : MonoBehaviour
         if (content.Label == None)
             return cd.Content.Count + cd.Option.Carousels.Count;
 
-        // Carousels come first in this index order, which differs from the order of the list built
-        // by Content(), where contents come before carousels.
-        var index = cd.Option.Carousels.FindIndex(x => x == content.Label);
+        // Contents come first, then carousels, as in the list built by Content().
+        var index = cd.Content.FindIndex(x => x == content);
         if (index >= 0)
             return index;
 
-        index = cd.Content.FindIndex(x => x == content);
+        index = cd.Option.Carousels.FindIndex(x => x == content.Label);
         if (index >= 0)
-            return index + cd.Option.Carousels.Count;
+            return index + cd.Content.Count;
 
         return -1;
     }
@@ -468,7 +473,7 @@ public class ChartDataManager : MonoBehaviour
         if (cd == null)
             return -1;
 
-        // Indices run over carousels first, then contents, and then "None" as the last slot at
+        // Indices run over contents first, then carousels, and then "None" as the last slot at
         // Content.Count + Carousels.Count, matching CurrentContentIndex; past that slot the cycle
         // wraps to 0.
         int ci = CurrentContentIndex() + 1;

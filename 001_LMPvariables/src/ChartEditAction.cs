@@ -91,8 +91,6 @@ public class ChartEditAction : BaseAction
         // answer is No.
         controller.OnRemoveBtn += () => Engine.window.AttivaMessaggio(WindowType.Richiesta, Remove, "Vuoi rimuovere il grafico " + EditedCluster.Name + "?");
 
-        // This runs in Start, usually before any cluster is set, so the name may be empty here.
-        saveMsg = "Vuoi salvare le modifiche del grafico " + EditedCluster?.Name + "?";
     }
     public override void Open()
     {
@@ -142,6 +140,7 @@ public class ChartEditAction : BaseAction
             return false;
 
         EditedCluster = data.GetCurrentCluster();
+        saveMsg = "Vuoi salvare le modifiche del grafico " + EditedCluster.Name + "?";
 
         // The snapshot is a separate object, so edits made through EditedCluster do not reach it
         // until a successful apply copies them in.

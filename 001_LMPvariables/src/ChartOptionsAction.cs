@@ -43,7 +43,8 @@ public class ChartOptionsAction : BaseAction
         controller.OnLightRotationChanged += (Vector2 value) => { this.EditedOption.Light.rotation = value; this.EditedOption.Light.l.transform.rotation = Quaternion.Euler(value); };
         controller.OnIntensityChanged += (float value) => { this.EditedOption.Light.intensity = value; this.EditedOption.Light.l.intensity = value; };
         controller.OnShadowStrengthValueChanged += (float value) => { this.EditedOption.Light.shadowStrength = value; this.EditedOption.Light.l.shadowStrength = value; };
-        controller.OnShadowTypeValueChanged += (int value) => { this.EditedOption.Light.shadowType = (UnityEngine.LightShadows)value; this.EditedOption.Light.l.shadows = this.EditedOption.Light.shadowType; };
+        // The dropdown lists None, Soft, Hard (ChartOptionsController.Initialize).
+        controller.OnShadowTypeValueChanged += (int value) => { this.EditedOption.Light.shadowType = value == 0 ? UnityEngine.LightShadows.None : value == 1 ? UnityEngine.LightShadows.Soft : UnityEngine.LightShadows.Hard; this.EditedOption.Light.l.shadows = this.EditedOption.Light.shadowType; };
         controller.OnLightColorChanged += (Color value) => { this.EditedOption.Light.color = value; this.EditedOption.Light.l.color = value; };
 
         controller.OnText3dChanged += (string value) => this.EditedOption.Text3d = value;
@@ -76,7 +77,7 @@ public class ChartOptionsAction : BaseAction
         };
 
         controller.OnAnimationTimeInfostandSlider += (float value) => this.EditedOption.AnimationTime = value;
-        controller.OnTryAnimationInfostandBtn += () => { if (Type == DataSetType.Graph) IVE_MainChart.ChartDataManager.Simulate(); };
+        controller.OnTryAnimationInfostandBtn += () => { if (Type == DataSetType.InfoStand) IVE_MainChart.ChartDataManager.Simulate(); };
 
         controller.OnBarModeDrop += ChartAnimationMode;
         controller.OnPieModeDrop += ChartAnimationMode;
@@ -199,7 +200,7 @@ public class ChartOptionsAction : BaseAction
 
     void TryChartAnimation()
     {
-        if (Type == DataSetType.Graph)
+        if (Type == DataSetType.InfoStand)
             return;
 
         var data = IVE_MainChart.ChartDataManager.GetChartData();

@@ -469,9 +469,9 @@ public class ChartOptionsController : UIBaseController<bool>
             }
         }
 
-        // Bar clusters get the score animation tab. Every other cluster type gets the chart
+        // InfoStand clusters get the score animation tab. Every other cluster type gets the chart
         // animation tab.
-        if (cluster.Type == BelneTec.DataSetType.Bar)
+        if (cluster.Type == BelneTec.DataSetType.InfoStand)
         {
             tabController.EnableTab(5);
         }

@@ -217,12 +217,12 @@ public class ChartPointsAction : BaseAction
         {
             // Callers must pass an index inside the point list; 0 is used after loading or
             // removing, Count - 1 after adding.
-            EditedPoint = EditedCluster.Point[selected];
-            controller.PointDrop.SetValueWithoutNotify(EditedPoint.TitleLine);
-            OriginalPoint = new StandPoint();
-            // The original is a separate copy, so later edits to EditedPoint do not change what
-            // Reset restores.
-            OriginalPoint.CopyFrom(EditedPoint);
+            // As in OnPointDrop, the original is the list entry and the edits go to a copy, so
+            // ApplyChanges finds the row by the original title and Reset restores from it.
+            OriginalPoint = EditedCluster.Point[selected];
+            controller.PointDrop.SetValueWithoutNotify(OriginalPoint.TitleLine);
+            EditedPoint = new StandPoint();
+            EditedPoint.CopyFrom(OriginalPoint);
 
             SetSubType(EditedPoint.SubType);
         }

@@ -67,10 +67,6 @@ public class ChromaKeyAction : BaseAction
         controller.OnResetBtn += Reset;
 
         controller.OnRemoveBtn += Remove;
-
-        // Set once here, so the preset number in this prompt is the one current when the panel
-        // starts.
-        saveMsg = $"Vuoi salvare le modifiche del Chroma Key {currentChromaIndex}?";
     }
 
     public override void Open()
@@ -85,6 +81,7 @@ public class ChromaKeyAction : BaseAction
     protected override void Reset()
     {
         controller.SelectChromaDrop.SetValueWithoutNotify(currentChromaIndex);
+        saveMsg = $"Vuoi salvare le modifiche del Chroma Key {currentChromaIndex}?";
 
         OriginalSettings = IVE_Main.manager.GetChromaKey();
         EditedSettings = new IVE_Settings.ChromaSetting();
@@ -129,7 +126,7 @@ public class ChromaKeyAction : BaseAction
     protected override void ApplyChanges()
     {
         // The first preset cannot be overwritten; it can only be saved as a new preset.
-        if (controller.SelectChromaDrop.index > 0)
+        if (IVE_Main.manager.currentChroma > 0)
         {
             Engine.window.AttivaMessaggio(WindowType.Richiesta, SaveCallback1, $"Vuoi sovrascrivere il Chroma Key corrente (SI) o salvarlo con altro nome (NO) ?");
         }

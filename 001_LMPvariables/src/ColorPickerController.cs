@@ -56,6 +56,8 @@ public class ColorPickerController : UIBaseController<Color>
         {
             UIManager.BringOnTop(this);
         };
+
+        base.Start();
     }
 
     public bool IsSomeoneSubscripted()

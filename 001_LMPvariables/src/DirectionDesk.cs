@@ -206,6 +206,19 @@ public class DirectionDesk : MonoBehaviour
 
     /// GUI ///
 
+    protected void OnGUI()
+    {
+        if (Inizialized == false) return;
+
+        // The desk is drawn in its camera's area, scrolled as a whole.
+        GetlabelAndBox();
+        GUILayout.BeginArea(GuiSize);
+        deskScrollPosition = GUILayout.BeginScrollView(deskScrollPosition);
+        ShowAll();
+        GUILayout.EndScrollView();
+        GUILayout.EndArea();
+    }
+
     protected void GetlabelAndBox()
     {
         label = new guiLayoutLabel() { Color = Engine.setting.getColorVal("TextHelpFontColor") };
@@ -549,7 +562,7 @@ public class DirectionDesk : MonoBehaviour
         label.Text = " << ";
         // ViewScroll only decreases from 0 or goes back up to 0, so the row can never be shifted
         // to the right of its start.
-        if (Engine.gui.GuiLayoutButton(label) && ViewScroll <= 0) ViewScroll += 1;
+        if (Engine.gui.GuiLayoutButton(label) && ViewScroll < 0) ViewScroll += 1;
 
         GUILayout.FlexibleSpace();
 

@@ -81,6 +81,7 @@ static class Engine
 			yield break;
 		}
 
+        gui = engine.GetComponent<SettingGUI>();
         keyboard = engine.GetComponent<KeyboardMouseManager>();
         if (!keyboard)
         {

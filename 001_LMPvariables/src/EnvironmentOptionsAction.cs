@@ -135,6 +135,14 @@ public class EnvironmentOptionsAction : BaseAction
         UIManager.ShowWindow<EnvironmentOptionsController>();
     }
 
+    // Declining the save also undoes the live preview, as the reset button does.
+    protected override void SaveChanges(WindowButton button, int key, string value)
+    {
+        if (button != WindowButton.Si)
+            ControllerReset();
+        base.SaveChanges(button, key, value);
+    }
+
     /// <summary>
     /// Keeps two copies of the scene environment. The original is used by ControllerReset and the
     /// edited one by Changes.

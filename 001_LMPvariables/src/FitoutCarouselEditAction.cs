@@ -243,22 +243,16 @@ public class FitoutCarouselEditAction : BaseAction
             view.carousels.Remove(currentCarousel.id);
         }
 
-        // In each view only the first carousel element is checked. If it points at the removed
-        // carousel, it is moved to the first remaining one, or dropped when none remain.
+        // Every view lists every carousel, so the removed one's entry is dropped from each view, as
+        // from the views' lists above.
         foreach (XElement viewXml in IVE_Main.manager.GetCurrentSceneElement().Element("Views").Elements("view"))
         {
-            XElement carouselXml = viewXml.Element("carousel");
-            if (carouselXml == null) continue;
-            XAttribute carouselXmlId = carouselXml.Attribute("id");
-            if (carouselXmlId != null && carouselXmlId.Value == currentCarousel.id)
-            {
-                if (scene.carouselList.Count > 0)
+            foreach (XElement carouselXml in viewXml.Elements("carousel"))
+                if ((string)carouselXml.Attribute("id") == currentCarousel.id)
                 {
-                    carouselXmlId.Value = scene.carouselList[0].id;
+                    carouselXml.Remove();
+                    break;
                 }
-
-                else carouselXml.Remove();
-            }
         }
 
         scene.SetAllCarousel();
@@ -307,7 +301,7 @@ public class FitoutCarouselEditAction : BaseAction
         Pylon_Carousel.SetActive(currentCarousel != null && currentCarousel.itemList.Count == 0);
     }
 
-    protected void OnHide()
+    protected override void OnHide()
     {
         Pylon_Carousel.SetActive(false);
         base.OnHide();

@@ -163,8 +163,8 @@ public class FitoutCarouselEditController : UIBaseController<Carousel>
         // Resets the position field's coordinate mode before any position is shown, whether or not
         // a carousel is given.
         PositionV3Controller.ResetGlobalCoordinate();
-        // With no carousel only the cycling buttons are hidden; the fields keep whatever they last
-        // held.
+        // With no carousel only the cycling buttons are hidden, until a carousel is shown again; the
+        // fields keep whatever they last held.
         if (carousel ==  null)
         {
             NextCarouselBtn.style.display = DisplayStyle.None;
@@ -172,6 +172,8 @@ public class FitoutCarouselEditController : UIBaseController<Carousel>
         }
         else
         {
+            NextCarouselBtn.style.display = DisplayStyle.Flex;
+            NextConfigurationBtn.style.display = DisplayStyle.Flex;
             // SetValueWithoutNotify fills the field without raising OnCarouselNameChanged, so
             // loading a carousel is not reported as a rename.
             CarouselNameField.SetValueWithoutNotify(carousel.id);

@@ -61,8 +61,6 @@ public class FitoutCarouselItemAction : BaseAction
         controller.OnResetButton         += Reset;
         controller.OnApplyButton         += ApplyChanges;
         controller.OnRemoveItemButton    += RemoveItem;
-
-        saveMsg = "Vuoi salvare le modifiche dell'Item " + EditedItem?.id + "?";
     }
 
     void OnItemScale(Vector3 scale)
@@ -144,13 +142,13 @@ public class FitoutCarouselItemAction : BaseAction
 
         controller.CarouselPosSlider.SetValueWithoutNotify(currentCarousel.editedItemIndex);
 
-        // Start reads EditedItem?.id before any item exists, so the first Reset may have to create
-        // the instance.
+        // The first Reset may run before any item exists, so it may have to create the instance.
         if(EditedItem == null)
             EditedItem = new IVE_Settings.Item();
        
         EditedItem.CopyFrom(OriginalItem);
         EditedItem.SetLocalScale();
+        saveMsg = "Vuoi salvare le modifiche dell'Item " + EditedItem.id + "?";
 
         OnCoordinateButtonClicked(GlobalCoordinate);
     }
@@ -319,8 +317,8 @@ public class FitoutCarouselItemAction : BaseAction
         OriginalItem = new IVE_Settings.Item();
         OriginalItem.CopyFrom(newItem);
 
-        EditedItem = new IVE_Settings.Item();
-        EditedItem.CopyFrom(newItem);
+        // The new item becomes the edited one, as a selection makes it (SetCurrentItem).
+        EditedItem = carousel.SetEditedItem(newItem.id);
 
         controller.ResetItem(EditedItem);
         ItemListInit(newItem.id);
@@ -364,7 +362,7 @@ public class FitoutCarouselItemAction : BaseAction
     {
         var carousel = IVE_Main.manager.GetCurrentCarousel();
         // The item list is rebuilt only when the manager's current carousel changes; with no
-        // carousel, updates stop by disabling this component.
+        // carousel, updates stop by disabling this component until a carousel is current again.
         if(currentCarousel != carousel)
         {
             currentCarousel = carousel;
@@ -376,7 +374,10 @@ public class FitoutCarouselItemAction : BaseAction
                 enabled = false;
             }
             else
+            {
                 scroll = currentCarousel.WheelCarousel.Scroll;
+                enabled = true;
+            }
         }
     }
 
@@ -471,7 +472,7 @@ public class FitoutCarouselItemAction : BaseAction
                                                               currentCarousel.itemList.Count == 0);
     }
 
-    protected void OnHide()
+    protected override void OnHide()
     {
         FitoutCarouselEditAction.Pylon_Carousel.SetActive(false);
         base.OnHide();

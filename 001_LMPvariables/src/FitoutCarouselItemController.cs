@@ -468,7 +468,7 @@ public class FitoutCarouselItemController : UIBaseController<bool>
     {
         IVE_Settings.Item item = new IVE_Settings.Item();
         item.id = IdField.style.display == DisplayStyle.None ? IdDrop.value : IdField.value;
-        item.description = ChangeDescriptionField.value;
+        item.description = DescriptionField.value;
         Enum.TryParse(TypeDrop.value, true, out item.type);
         item.path = PathField.value;
         return item;

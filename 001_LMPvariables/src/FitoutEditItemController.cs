@@ -450,14 +450,13 @@ public class FitoutEditItemController : UIBaseController<bool>
         DuplicateItemBtn.style.display = mode ? DisplayStyle.Flex : DisplayStyle.None;
     }
     /// <summary>
-    /// Builds a new item from the add form. The description comes from the edit panel's description
-    /// field, not from DescriptionField.
+    /// Builds a new item from the add form.
     /// </summary>
     public IVE_Settings.Item GetItemToAdd()
     {
         IVE_Settings.Item newItem = new IVE_Settings.Item();
         newItem.id = IdField.style.display == DisplayStyle.None ? IdDrop.value : IdField.value;
-        newItem.description = ChangeDescriptionField.value;
+        newItem.description = DescriptionField.value;
         // Parsing ignores case. If the label matches no ItemType, type is set to the enum's
         // default value.
         Enum.TryParse<IVE_Settings.ItemType>(TypeDrop.value, true, out newItem.type);

@@ -321,10 +321,9 @@ public class FitoutPerformerAction : BaseAction
 
         PerformerSettings player = new PerformerSettings();
         player.name = "New Performer";
-        // Index is the current count, which can collide with an existing index if earlier ones
-        // were removed out of order.
-        player.index = scene.performer.Count;
+        // Init marks "no performer" (index -1), so the free index is given after it.
         player.Init();
+        player.index = PerformerFreeIndex(scene);
         // Placed two units in front of the main camera.
         player.place.pos = Camera.main.transform.position + Camera.main.transform.forward * 2f;
 
@@ -415,6 +414,9 @@ public class FitoutPerformerAction : BaseAction
             Performer.Go.transform.position = v;
         }
     }
+
+    // The save prompt's Yes applies the edits to the performer already in the scene.
+    protected override void ApplyChanges() => ApplyChanges(false);
 
     /// <summary>
     /// Rewrites both the view's performer reference and the scene's performer element in the XML,

@@ -26,7 +26,7 @@ public class FitoutSceneEditAction : BaseAction
         controller.OnSceneChanged += OnSelectScene;
         controller.OnNextSceneBtn += OnNextScene;
         controller.OnRemoveSceneBtn += OnRemoveScene;
-        controller.OnNameChanged += (value) => sceneNewName = value;
+        controller.OnNameChanged += OnChangeSceneName;
 
         controller.OnResetBtn += Reset;
         controller.OnApplyBtn += ApplyChanges;

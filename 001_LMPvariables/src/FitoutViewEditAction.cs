@@ -141,7 +141,7 @@ public class FitoutViewEditAction : BaseAction
 		newView.camera.SetCurrent();
 
 		// recupero l'elenco dei carousels dalla vista precedente
-		newView.carousels = currentView.carousels;
+		newView.carousels = new List<string>(currentView.carousels);
 
 		// suppongo che la nuova view diventi la vista corrente
 		currentView = newView;

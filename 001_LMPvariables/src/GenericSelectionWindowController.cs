@@ -57,6 +57,7 @@ public class GenericSelectionWindowController : UIBaseController<List<GameObject
         // Clearing CurrentItem keeps a string picked in an earlier string session from also firing
         // OnItemClicked when this object list is confirmed.
         CurrentItem = null;
+        CurrentGameObject = null;
         AddBtn.style.display = DisplayStyle.Flex;
         AddBtn.text = "Select an object";
         Elements = elements;
@@ -82,6 +83,7 @@ public class GenericSelectionWindowController : UIBaseController<List<GameObject
     public void Initialize(List<string> elements)
     {
         CurrentGameObject = null;
+        CurrentItem = null;
         AddBtn.style.display = DisplayStyle.Flex;
         AddBtn.text = "Select a row";
         InitFoldout();

@@ -67,9 +67,7 @@ public class IVE_AnyChart_Manager : MonoBehaviour
                 if (index < 0)
                 {
                     max = Mathf.Max(max, cc.Size[1]);
-                    // The running minimum is written to the vOrigin field, not to the local min,
-                    // so min stays float.MaxValue and verticalOrigin below receives that value.
-                    vOrigin = Mathf.Min(min, cc.Size[0]);
+                    min = Mathf.Min(min, cc.Size[0]);
                     
                 }
                 else
@@ -77,7 +75,7 @@ public class IVE_AnyChart_Manager : MonoBehaviour
                     if (index < cc.numeric.Count)
                     {
                         max = Mathf.Max(max, cc.numeric[index]);
-                        vOrigin = Mathf.Min(min, cc.numeric[index]);
+                        min = Mathf.Min(min, cc.numeric[index]);
                     }
                 }
 

@@ -229,6 +229,8 @@ public class IVE_Main : MonoBehaviour
                 Engine.ShowError("Could not find VoiceGui component in Main GameObject");
                 yield break;
             }
+            // With voice on its command list is shown (the phrases of the grammar loaded last); X closes it.
+            VoiceGUI.enabled = true;
 
             PlayerGrammar = GetComponent<IVE_Grammar>();
 
@@ -253,10 +255,12 @@ public class IVE_Main : MonoBehaviour
             IveSceneManager = Engine.setting.getStringVal("IveSceneManager");
             fileExists = File.Exists(IveSceneManager);
             // An empty setting means no scene file and gives no message; only a named file that is
-            // absent is reported.
+            // absent is reported, then written as the default one, as Load does.
             if ((IveSceneManager.Length > 0) & !fileExists)
             {
                 Engine.Message("Non trovo il file " + System.Environment.NewLine + Path.GetFullPath(IveSceneManager));
+                manager.SaveDefault(IveSceneManager);
+                fileExists = true;
             }
         }
 
@@ -412,7 +416,7 @@ public class IVE_Main : MonoBehaviour
                     if (evt.Type == IVE_Settings.EventType.MoviePlay)
                     {
                         GameObject parent;
-                        GameObject go = s.Find(evt.Item, out parent);
+                        GameObject go = s.Find(tr.Item, out parent);
                         if (go)
                         {
                             IVE_Settings.Item item = s.object3dList.Find(x => x.go == go);

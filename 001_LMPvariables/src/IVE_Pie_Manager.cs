@@ -418,9 +418,8 @@ public class IVE_Pie_Manager : IVE_AnyChart_Manager
         for (int i = 0; i <= MaxDateIndex; i++)
         {
             SetDateIndex(i);
-            // The duration is shared over MaxDateIndex steps, although MaxDateIndex plus one dates
-            // are shown.
-            yield return new WaitForSeconds(duration / MaxDateIndex);
+            // The duration is shared over the MaxDateIndex plus one dates shown.
+            yield return new WaitForSeconds(duration / (MaxDateIndex + 1));
         }
         animate = null;
     }

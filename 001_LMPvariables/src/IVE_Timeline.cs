@@ -405,7 +405,7 @@ public class IVE_Timeline : MonoBehaviour
 
         IVE_Settings.Scene currentScene = IVE_Main.manager.GetCurrentScene();
         IVE_Settings.View currentView = IVE_Main.manager.GetCurrentView();
-        BelneTec.Cluster ic = IVE_MainChart.ChartData.GetClusterFromGameObject(e.Object3d);
+        BelneTec.Cluster ic = IVE_MainChart.ChartData?.GetClusterFromGameObject(e.Object3d);
         IVE_AnyChart_Manager chartManager = e.GetChartManager();
 
         float[] vals = null;

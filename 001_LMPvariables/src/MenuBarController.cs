@@ -980,18 +980,11 @@ public class MenuBarController : MonoBehaviour
             RemoveSubMenu();
         };
 
-        // fatherName is looked up in both caches, so the check state updates whether the parent is
-        // a menu button or a submenu. Only the cache is updated, not BaseMenuButtons or
-        // SubElements.
+        // The check state is stored in BaseMenuButtons or SubElements and the caches rebuilt from
+        // them, so it survives later rebuilds of the bar.
         subMenu.OnSubMenuRowCheckClicked += (isChecked, subMenuName, fatherName) =>
         {
-            SubElementDictionary thisSubMenu;
-            if (SubElementsDict.TryGetValue(fatherName, out thisSubMenu))
-                thisSubMenu.ChangeIsChecked(subMenuName, isChecked);
-
-            SubElementDictionary thisMenuButton;
-            if (BaseMenuButtonsDict.TryGetValue(fatherName, out thisMenuButton))
-                thisMenuButton.ChangeIsChecked(subMenuName, isChecked);
+            SetStatusVoice(subMenuName, PropertyToChange.IS_CHECKED, isChecked);
 
             OnSubMenuRowCheckClicked?.Invoke(isChecked, subMenuName);
             RemoveSubMenu();

@@ -39,7 +39,8 @@ public class MicrophoneInput : MonoBehaviour
         audioSource.loop = true;
         audioSource.Play();
         playing = true;
-        while (playing && Microphone.GetPosition(mic) > 0)
+        // Waits until the microphone has begun to record, so playback does not start on silence.
+        while (playing && !(Microphone.GetPosition(mic) > 0))
         {
         }
     }

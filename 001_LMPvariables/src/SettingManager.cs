@@ -1204,6 +1204,26 @@ public class SettingManager : MonoBehaviour
             ScreenShoot();
             return;
         }
+        // The buttons of the settings window: quit, and each group's reset; a change made in the window is kept in the
+        // Setting folder, which Init reads first.
+        if (sB.id == "keyQuit")
+        {
+            Application.Quit();
+            return;
+        }
+        if (sB.id.StartsWith("keyReset"))
+        {
+            settingsReset(SettingsGroups.Find(g => g.sBaseIdx.Contains(SettingsList.IndexOf(sB))));
+            caller = "GUITouchScroll";
+        }
+        if (sB.id == "SettingsWindow")
+        {
+            UpdateWindowMargin((settingVector)getSettingBaseFromId("SettingWindowMargin").o);
+            Engine.gui.drawWindow = !Engine.gui.drawWindow;
+            return;
+        }
+        if (caller == "GUITouchScroll")
+            SaveSettings(SettingDirectory + Application.productName + ".xml");
     }
 
 
@@ -1446,20 +1466,20 @@ public class SettingManager : MonoBehaviour
                     r.Add(new XElement(sB.id, ssl.CurrentValue));
                     break;
                 case "Number":
-                    settingSlider sn = (settingSlider)sB.o;
+                    settingNumber sn = (settingNumber)sB.o;
                     r.Add(new XElement(sB.id, sn.CurrentValue));
                     break;
                 case "Vector":
-                    settingSlider sv = (settingSlider)sB.o;
-                    r.Add(new XElement(sB.id, sv.CurrentValue));
+                    settingVector sv = (settingVector)sB.o;
+                    r.Add(new XElement(sB.id, sv.GetVectorValues()));
                     break;
                 case "Point":
-                    settingSlider sp = (settingSlider)sB.o;
-                    r.Add(new XElement(sB.id, sp.CurrentValue));
+                    settingPoint sp = (settingPoint)sB.o;
+                    r.Add(new XElement(sB.id, new XElement("position", sp.Position), new XElement("rotation", sp.Rotation)));
                     break;
                 case "Box":
-                    settingSlider sb = (settingSlider)sB.o;
-                    r.Add(new XElement(sB.id, sb.CurrentValue));
+                    settingBox sb = (settingBox)sB.o;
+                    r.Add(new XElement(sB.id, new XElement("min", sb.Min), new XElement("max", sb.Max)));
                     break;
                 case "Text":
                     settingText st = (settingText)sB.o;
@@ -1598,7 +1618,7 @@ public class SettingManager : MonoBehaviour
                 sentence += keyCode.ToString() + "+";
         }
         if (sentence.EndsWith("+"))
-            sentence.Remove(sentence.Length - 2);
+            sentence = sentence.Remove(sentence.Length - 1);
         if (sentence.Length == 0)
             sentence = null;
         return sentence;

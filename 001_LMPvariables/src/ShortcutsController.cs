@@ -40,6 +40,8 @@ public class ShortcutsController : UIBaseController<bool>
         // Alternate rows use this grey and black so adjacent shortcuts stay distinguishable.
         Color highLightColor = new Color(0.3019608f, 0.3019608f, 0.3019608f);
 
+        leftContainer.Clear();
+        rightContainer.Clear();
         int count = 0;
         foreach (var item in Engine.setting.SettingsList)
         {

@@ -116,6 +116,14 @@ public class SplineAction : BaseAction {
         bezierLineBlu = bezierBlu.GetComponent<BezierLineRenderer>();
         lineBlu = bezierBlu.GetComponent<LineRenderer>();
         lineBlu.enabled = false;
+        // The toolbar's handlers outlive the window's Dispose, so they are added once, as the
+        // Timeline window does; pause and stop rewind like there.
+        controller.ToolbarController.OnPreviousFrameButton += ToolbarController_OnPreviousFrame;
+        controller.ToolbarController.OnNextFrameButton += ToolbarController_OnNextFrame;
+        controller.ToolbarController.OnRewindButton += ToolbarController_OnRewind;
+        controller.ToolbarController.OnPlayButton += ToolbarController_OnPlay;
+        controller.ToolbarController.OnPauseButton += ToolbarController_OnRewind;
+        controller.ToolbarController.OnStopButton += ToolbarController_OnRewind;
     }
 
     void InitAction() {
@@ -132,6 +140,7 @@ public class SplineAction : BaseAction {
         controller.OnTrackerMoving += delegate(float _) { OnTrackerMoving(); };
         controller.OnTimelineContainerClicked += delegate(float _) { OnTrackerMoving(); };
         controller.OnShowSpline += OnShowSplinePath;
+        controller.OnTimelineNameChanged += name => { editedNewName = name; };
         dialogController.OnApplyButton += DialogController_OnApplyButton;
         dialogController.OnCancelButton += DialogController_OnCancelButton;
         dialogController.OnObjToPointBtn += DialogController_OnObjToPointBtn;

@@ -414,9 +414,11 @@ public class TimeLineAction : BaseAction
         var track = edited.Tracks.Find(x => (x.Type == type) && (x.Item == item));
         if (track != null)
         {
-            // eventIndex is used as a list position, so it has to match where the event sits in
-            // Events.
-            track.Events.RemoveAt(eventIndex);
+            // eventIndex is the row element's ID: the events after it shift down one, as the row's do.
+            track.Events.Remove(track.Events.Find(x => x.TrackIndex == eventIndex));
+            foreach (var ev in track.Events)
+                if (ev.TrackIndex > eventIndex)
+                    ev.TrackIndex--;
             edited.Init(currentScene, false);
             IVE_Timeline.Instance.Timeline(edited, controller.CurrentTime);
         }
@@ -425,6 +427,8 @@ public class TimeLineAction : BaseAction
     private void OnEventSettings(IVE_Settings.TrackType trackType, string item, IVE_Settings.EventType eventType,
         int eventIndex)
     {
+        currentTrack = edited.Tracks.Find(x => (x.Type == trackType) && (x.Item == item));
+        currentEvent = currentTrack.Events.Find(x => x.TrackIndex == eventIndex);
         dialogController.ShowCancelButton();
         // When an event is being added, the cancel button is hidden, so the new event has to be
         // confirmed through Apply.
@@ -838,6 +842,7 @@ public class TimeLineAction : BaseAction
     /// </summary>
     private void OnAddElement(IVE_Settings.TrackType trackType, string item, int eventId, float start, float duration)
     {
+        currentTrack = edited.Tracks.Find(x => (x.Type == trackType) && (x.Item == item));
         if ((currentTrack == null))
         {
             Debug.LogError(String.Format("Non trovo la traccia di tipo {0} per l'item {1}{2}",trackType,item,Environment.NewLine) +
@@ -1221,17 +1226,20 @@ public class TimeLineAction : BaseAction
             currentScene.Timelines.Add(edited);
         }
 
-        // With no element for this id yet, an empty timeline is registered and a new XML element
-        // is created under "Timelines", or under "EventsChains" when the scene has no "Timelines"
-        // node.
+        // With no element for this id yet, original (which takes the edits below) is registered
+        // and a new XML element is created under "Timelines", or under "EventsChains" when the
+        // scene has no "Timelines" node.
         if (el == null)
         {
-            var value = new IVE_Settings.Timeline {id = editedNewName};
+            var value = original;
             currentScene.Timelines.Add(value);
             XElement root = IVE_Main.manager.GetCurrentSceneElement();
             var parentEl = root.Element("Timelines");
             if(parentEl == null)
                 parentEl = root.Element("EventsChains");
+            // A scene that never had a timeline gets its "Timelines" node now.
+            if(parentEl == null)
+                root.Add(parentEl = new XElement("Timelines"));
             el = value.GetElement();
             parentEl.Add(el);
         }
@@ -1294,7 +1302,7 @@ public class TimeLineAction : BaseAction
         if (el != null)
             el.Remove();
         IVE_Settings.Scene scene = IVE_Main.manager.GetCurrentScene();
-        scene.Timelines.Remove(edited);
+        scene.Timelines.Remove(original);
         scene.Reset();
         IVE_Main.manager.Save();
         controller.Clear();

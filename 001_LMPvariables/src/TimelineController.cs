@@ -183,9 +183,9 @@ public class TimelineController : UIBaseController<ITimelineType>
         SaveBtn.tooltip = "Salva la Timeline corrente";
 
         ClearBtn = document.rootVisualElement.Q<Button>("Clear_Btn");
+        // The rows are cleared by the listener once the deletion is confirmed.
         ClearBtn.RegisterCallback<ClickEvent>((evt) =>
         {
-            Clear();
             OnClearBtn?.Invoke();
         });
         ClearBtn.AddManipulator(new TooltipManipulator(Tooltip));
@@ -533,6 +533,19 @@ public class TimelineController : UIBaseController<ITimelineType>
         }
 
         Clear();
+        currentTimeline = (Timeline)timeline;
+
+        // One row per track, one element per event in the track's order; an element's ID is its
+        // event's TrackIndex.
+        foreach (Track track in currentTimeline.Tracks)
+        {
+            AddTrack(track.Type, track.Item);
+            for (int i = 0; i < track.Events.Count; i++)
+            {
+                track.Events[i].TrackIndex = i;
+                AddElementToTrack(track.Type, track.Item, track.Events[i].Type, track.Events[i].StartTime, track.Events[i].EndTime - track.Events[i].StartTime);
+            }
+        }
     }
 
     /// <summary>

@@ -90,7 +90,7 @@ public class ToolbarController : UIBaseController<bool>
             // mirrored there.
             if (hide)
             {
-                HideButton.text = "\\uf0d9";
+                HideButton.text = "\uf0d9";
 
                 hide = false;
 
@@ -104,7 +104,7 @@ public class ToolbarController : UIBaseController<bool>
             }
             else
             {
-                HideButton.text = "\\uf0da";
+                HideButton.text = "\uf0da";
 
                 hide = true;
                 
@@ -140,9 +140,8 @@ public class ToolbarController : UIBaseController<bool>
         EnvSaveBtn.tooltip = "Save Environment";
         EnvSaveBtn.RegisterCallback<ClickEvent>((ClickEvent evt) =>
         {
-            // Unlike New and Open, saving goes through ActionManager.SaveChanges rather than
-            // EnvironmentAction.
-            ActionManager.Instance.SaveChanges();
+            // Save asks the open windows to save their changes, then writes the environment file.
+            ActionManager.Instance.EnvironmentAction.Save();
         });
         #endregion
 
@@ -311,6 +310,8 @@ public class ToolbarController : UIBaseController<bool>
             ActionManager.Instance.OpenWindow<ChartOptionsAction>(true);
         });
         #endregion
+
+        base.Start();
     }
 
     /// <summary>
@@ -329,7 +330,7 @@ public class ToolbarController : UIBaseController<bool>
     /// </summary>
     public void HideToolbar()
     {
-        HideButton.text = "\\uf0da";
+        HideButton.text = "\uf0da";
 
         if (!hide)
             hide = true;
@@ -344,7 +345,7 @@ public class ToolbarController : UIBaseController<bool>
     /// </summary>
     public void ShowToolbar()
     {
-        HideButton.text = "\\uf0d9";
+        HideButton.text = "\uf0d9";
 
         if (hide)
             hide = false;

@@ -41,11 +41,11 @@ public class TracksListTimelineController : IDisposable
         {
             // The button's text is its only state: the glyph it shows picks whether a click
             // removes the track or edits it.
-            if (RemoveEventBtn.text == "\\uf1f8")
+            if (RemoveEventBtn.text == "\uf1f8")
             {
                 UIManager.GetWindowController<TimelineController>().CallOnTrackRemove(trackType, trackItem);
             }
-            else if (RemoveEventBtn.text == "\\uf304")
+            else if (RemoveEventBtn.text == "\uf304")
             {
                 UIManager.GetWindowController<SplineController>().CallOnTrackEdit(trackType, trackItem);
             }
@@ -63,12 +63,12 @@ public class TracksListTimelineController : IDisposable
 
     public void SetDeleteIcon()
     {
-        RemoveEventBtn.text = "\\uf1f8";
+        RemoveEventBtn.text = "\uf1f8";
     }
 
     public void SetEditIcon()
     {
-        RemoveEventBtn.text = "\\uf304";
+        RemoveEventBtn.text = "\uf304";
     }
 
     private void CreateUI(string eventName)
@@ -96,7 +96,7 @@ public class TracksListTimelineController : IDisposable
         EventName.AddToClassList("TracksListName");
         RemoveEventBtn.AddToClassList("TracksListRemove_Btn");
 
-        RemoveEventBtn.text = "\\uf1f8";
+        RemoveEventBtn.text = "\uf1f8";
 
         EventRow.Add(EventName);
         EventRow.Add(RemoveEventBtn);

@@ -60,4 +60,11 @@ public class TreeAction : MonoBehaviour {
     //General
     TreeWindowController controller;
 
+    /// <summary>Shows the scene tree, built afresh from the current scenes.</summary>
+    public void Open () {
+        controller = UIManager.GetWindowController<TreeWindowController> ();
+        controller.InitializeTree ();
+        UIManager.ShowWindow<TreeWindowController> ();
+    }
+
 }

@@ -476,8 +476,11 @@ public class UIManager : MonoBehaviour
         }
         
         //Se e' gia nascosta e ha la casistica di essere chiusa non la nascondiamo
+        // (a window closed by its own X arrives here already hidden: it still leaves the open list)
         if (controller.WindowController && controller.WindowController.CloseWindowController && controller.WindowController.CloseWindowController.IsWindowHide)
         {
+            openControllers.Remove(controller);
+            UpdateSortLevel();
             return;
         }
         
@@ -596,10 +599,11 @@ public class UIManager : MonoBehaviour
     
     private void SetRelativeWindowPosition<T>(float xPercentage, float yPercentage, T controller) where T : IController
     {
-        // Percentages outside 0 to 100 first centre the window.
+        // Percentages outside 0 to 100 centre the window.
         if (xPercentage > 100 || xPercentage < 0 || yPercentage < 0 || yPercentage > 100)
         {
             CenterWindow(controller);
+            return;
         }
 
         VisualElement window = controller.WindowController.EntireWindow;

@@ -317,9 +317,10 @@ public class UI_ColorSelector : VisualElement, IDisposable
         SetColors(color);
         SetTextFieldAsync(color);
 
-        // The texture for the start hue is rebuilt before the pointer is placed from the colour.
+        // The texture for the start hue is rebuilt before the pointer is placed from the colour,
+        // without reporting the colour under the old pointer position.
         Color.RGBToHSV(color, out var H, out var S, out var L);
-        _colorSquare_UIController.CreateTextureAsync(H);
+        _colorSquare_UIController.CreateTextureAsync(H, true);
         _colorSquare_UIController.CoordinateFromColor(color);
     }
 

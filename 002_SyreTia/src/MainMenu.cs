@@ -194,8 +194,10 @@ namespace SyreTia
                         File.Move(content.AssetName(), folder);
 
 
-                        content = new DbContent(content.Directory(), treeElement.name);
+                        int index = dbContent.IndexOf(content);
+                        content = new DbContent(folder + ".xml", treeElement.name);
                         content.treeElementId = treeElement.id;
+                        dbContent[index] = content;
                         treeElement.originalName = treeElement.name;
                     }
                 }

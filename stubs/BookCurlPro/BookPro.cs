@@ -6,6 +6,7 @@ using UnityEngine.UI;
 namespace BookUtility
 {
     /// <summary>A sheet of the book: its front page (shown on the right) and back page (shown on the left).</summary>
+    [System.Serializable] // as in the asset: a cloned book gets its own papers, pointing at its own pages
     public class Paper
     {
         public GameObject Front;

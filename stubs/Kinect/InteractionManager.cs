@@ -26,6 +26,8 @@ public class InteractionManager : MonoBehaviour
 
     public UnityEngine.UI.Image guiHandCursor;
     public Sprite normalHandTexture;
+    // The cursor shows the grip or release sprite while a hand is tracked, else the normal one (KinectHandManager.HandTracked).
+    public Sprite gripHandTexture, releaseHandTexture;
     HandEventType told = HandEventType.None;
 
     public static void FeedHand(bool isRightHand, Vector3 screenPos, HandEventType state)
@@ -49,6 +51,9 @@ public class InteractionManager : MonoBehaviour
 
     void Update()
     {
+        if (guiHandCursor)
+            guiHandCursor.sprite = !IsInteractionInited() || !fed ? normalHandTexture
+                : handEvent == HandEventType.Grip ? gripHandTexture : releaseHandTexture;
         if (!IsInteractionInited() || !fed || handEvent == told)
             return;
         told = handEvent;

@@ -97,6 +97,13 @@ namespace LmpSite
             }
         }
 
+        /// <summary>A login that a licence holder adds to a multi-user licence on the site's own pages: the panel
+        /// lists, edits, removes and e-mails these logins but has no call that adds one.</summary>
+        public void AddMultiUser(int licenseId, string username, string password)
+        {
+            lock (gate) multiUsers.Add(new MultiUser { id = ++lastMultiUser, lid = licenseId, username = username, password = password, active = 1 });
+        }
+
         public void Dispose()
         {
             try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { }

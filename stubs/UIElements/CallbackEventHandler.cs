@@ -53,7 +53,9 @@ namespace UnityEngine.UIElements
                 if (r.eventType != e.GetType()) continue;
                 if (phase == PropagationPhase.TrickleDown && r.phase != TrickleDown.TrickleDown) continue;
                 if (phase == PropagationPhase.BubbleUp && r.phase != TrickleDown.NoTrickleDown) continue;
-                r.invoke(e);
+                // A callback that throws is logged and the dispatch goes on, as in Unity.
+                try { r.invoke(e); }
+                catch (Exception ex) { Debug.LogException(ex); }
             }
         }
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
 using UnityEditor;
 using UnityEditor.Callbacks;
@@ -14,6 +15,7 @@ namespace UnityStandIn
     {
         const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         static readonly List<Assembly> assemblies = new List<Assembly>();
+        static readonly HashSet<Type> loaded = new HashSet<Type>();
 
         static IEnumerable<MethodInfo> Methods() =>
             assemblies.SelectMany(a => Types(a)).SelectMany(t => t.GetMethods(Static));
@@ -42,9 +44,35 @@ namespace UnityStandIn
             foreach (var a in list)
             {
                 foreach (var t in Types(a).Where(t => t.IsDefined(typeof(InitializeOnLoadAttribute), false)))
-                    RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                {
+                    if (loaded.Add(t)) RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                    else if (t.TypeInitializer != null) RunAgain(t.TypeInitializer);
+                }
                 foreach (var m in Types(a).SelectMany(t => t.GetMethods(Static)).Where(m => m.IsDefined(typeof(InitializeOnLoadMethodAttribute), false)))
                     Call(m, null);
+            }
+        }
+
+        // A later editor start in the same process is a domain reload: Unity runs the static constructor again
+        // (reflection would not run it twice, a call to it does).
+        static void RunAgain(ConstructorInfo typeInitializer)
+        {
+            var m = new DynamicMethod("DomainReload", null, Type.EmptyTypes, typeInitializer.Module, true);
+            var il = m.GetILGenerator();
+            il.Emit(OpCodes.Call, typeInitializer);
+            il.Emit(OpCodes.Ret);
+            m.CreateDelegate<Action>()();
+        }
+
+        /// <summary>The domain reload of a new editor start, for TYPES: their static fields begin anew (for the tests,
+        /// which start the editor many times in one process).</summary>
+        public static void Reload(params Type[] types)
+        {
+            foreach (var t in types)
+            {
+                foreach (var f in t.GetFields(Static).Where(f => !f.IsLiteral && !f.IsInitOnly))
+                    f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                if (t.TypeInitializer != null) RunAgain(t.TypeInitializer);
             }
         }
 

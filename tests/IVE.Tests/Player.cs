@@ -1,6 +1,9 @@
+using System;
 using System.IO;
 using System.Linq;
 using IveStart;
+using RenderHeads.Media.AVProLiveCamera;
+using UnityEngine;
 using UnityStandIn;
 using Xunit;
 
@@ -13,23 +16,154 @@ namespace IVE.Tests
     {
         protected static string NewFolder() => Path.Combine(Path.GetTempPath(), "ive-test-" + Path.GetRandomFileName());
 
-        /// <summary>Opens a fresh working folder (made from example/) and loads SCENE.</summary>
-        protected static void Start(string scene, int frames = 30)
+        /// <summary>Opens a fresh working folder (made from example/), lets PREPARE change its files, and loads SCENE.</summary>
+        protected static void Start(string scene, int frames = 30, Action<string> prepare = null)
         {
             Stage.Open(NewFolder());
+            prepare?.Invoke(Stage.WorkDir);
             Assert.True(Scenes.Build(scene));
             Runtime.Frames(frames);
+        }
+
+        /// <summary>What the start's `show` prints.</summary>
+        protected static string Show()
+        {
+            var w = new StringWriter();
+            Commands.Run("show", w);
+            return w.ToString();
+        }
+
+        /// <summary>What ACT logs (the stand-ins' lines, message boxes included).</summary>
+        protected static string Logged(Action act)
+        {
+            var w = new StringWriter();
+            TextWriter old = Console.Out;
+            Console.SetOut(w);
+            try { act(); }
+            finally { Console.SetOut(old); }
+            return w.ToString();
         }
     }
 
     public class Player : StageTest
     {
+        static IVE_Settings.Scene Current => IVE_Main.manager.GetCurrentScene();
+
         [Fact]
-        public void LoadsTheProjectThatTheSettingsName()
+        public void OpensTheProjectThatTheSettingsNameAndBuildsItsItems()
         {
             Start("ive");
+            Assert.True(IVE_Main.Initialized);
             Assert.Equal(new[] { "Showroom", "Gallery" }, IVE_Main.manager.GetScenes().Select(s => s.id));
-            Assert.Equal(new[] { "Front", "Side" }, IVE_Main.manager.GetScenes()[0].viewList.Select(v => v.id));
+            Assert.Equal(new[] { "Front", "Side" }, Current.viewList.Select(v => v.id));
+            Assert.Equal(new[] { "Wheel", "Shelf" }, Current.carouselList.Select(c => c.id));
+            Assert.Equal("IMAGE MOVIE DATABASE BOOK NDI", string.Join(" ", Current.object3dList.Select(i => i.type)));
+            Assert.All(Current.object3dList, i => Assert.True(i.go.activeInHierarchy, i.id));
+            Assert.Equal(2, IVE_Main.BookUtils.GetBook(Current.object3dList[3].go).content.Count);
+            Assert.Contains("  Showroom/Object3D/Crate DATABASE at (-3.00, 0.00, 5.00)", Show());
+        }
+
+        [Fact]
+        public void LiveCameraItemIsBuiltOnlyWithADevice()
+        {
+            Action<string> project = dir => File.WriteAllText(Path.Combine(dir, "project.xml"),
+                "<Scenes><scene id='S'><object3d><item id='Cam' type='VIDEO' path='0' /></object3d><Views><view id='V' /></Views></scene></Scenes>");
+            string log = Logged(() => Start("ive", 20, project));
+            Assert.Empty(Current.object3dList);
+            Assert.Contains("[message box] Messaggio:: Could not find AVProLiveCameraManager component", log);
+
+            AVProLiveCameraManager.Devices.Add(new AVProLiveCameraDevice("Webcam", 1280, 720));
+            try { Start("ive", 20, project); }
+            finally { AVProLiveCameraManager.Devices.Clear(); }
+            Assert.Equal("Webcam", Current.object3dList.Single().go.GetComponent<IVE_Video>().Result);
+        }
+
+        [Fact]
+        public void KeysSwitchToTheNextCarouselViewAndScene()
+        {
+            Start("ive");
+            Assert.Equal("Wheel", IVE_Main.manager.GetCurrentCarousel().id);
+            Commands.Run("key C", TextWriter.Null);
+            Assert.Equal("Shelf", IVE_Main.manager.GetCurrentCarousel().id);
+            Commands.Run("key V", TextWriter.Null);
+            Assert.Equal("Side", IVE_Main.manager.GetCurrentView().id);
+            Assert.Equal(new Vector3(10, 1, 0), Camera.main.transform.position);
+            Commands.Run("key S", TextWriter.Null);
+            Assert.Equal("Gallery", Current.id);
+        }
+
+        [Fact]
+        public void MessagesAndErrorsReachTheMessageBox()
+        {
+            Start("ive");
+            Assert.Contains("[message box] Messaggio:: Saved", Logged(() => Engine.Message("Saved")));
+            string log = Logged(() => Engine.ShowError("Broken"));
+            Assert.Contains("[error] Broken", log);
+            Assert.Contains("[message box] Messaggio:: Broken", log);
+        }
+
+        [Fact]
+        public void MissingOrBrokenProjectGivesTheCodesOwnError()
+        {
+            string log = Logged(() => Start("ive", 30, dir => File.Delete(Path.Combine(dir, "project.xml"))));
+            Assert.Contains("[message box] Messaggio:: Non trovo il file \n" + Path.Combine(Stage.WorkDir, "project.xml"), log);
+            Assert.Equal("scena 1", Current.id);
+            Assert.True(File.Exists(Path.Combine(Stage.WorkDir, "project.xml")));
+
+            log = Logged(() => Start("ive", 30, dir => File.WriteAllText(Path.Combine(dir, "project.xml"), "<Scenes><scene id='x'>")));
+            Assert.Contains("LoadXML(" + Path.Combine(Stage.WorkDir, "project.xml") + "): Unexpected end of file", log);
+            Assert.Equal("empty", Current.id);
+
+            // No project named at all: the player starts with no scene.
+            string settings = File.ReadAllText(Path.Combine(Stage.RepoRoot, "001_LMPvariables", "Resources", "IVE_PLAYER.xml"));
+            Start("ive", 30, dir => File.WriteAllText(Path.Combine(dir, "IVE.xml"), settings.Replace(">project.xml<", "><")));
+            Assert.True(IVE_Main.Initialized);
+            Assert.Empty(IVE_Main.manager.GetScenes());
+        }
+
+        [Fact]
+        public void SettingsAreReadEditedInTheirWindowSavedAndReset()
+        {
+            Start("ive");
+            Assert.True(File.Exists(Path.Combine(Stage.WorkDir, "IVE.xml")));
+            Commands.Run("key F1", TextWriter.Null);
+            Commands.Run("frames 2", TextWriter.Null);
+            Commands.Run("click 8", TextWriter.Null);
+            Commands.Run("frames 20", TextWriter.Null);
+            Assert.Contains("Toggle \"\" = off", Show());
+            // The last toggle of the group "Progetto" is Voice.
+            int voice = GUIRecorder.LastFrame.Last(c => c.Type == "Toggle").Index;
+            Commands.Run("click " + voice, TextWriter.Null);
+            Assert.True(Engine.setting.getBoolVal("Voice"));
+            string saved = Path.Combine(Application.persistentDataPath, "Setting", "IVE.xml");
+            Assert.Equal("true", System.Xml.Linq.XElement.Load(saved).Descendants("setting")
+                .Single(s => (string)s.Attribute("id") == "Voice").Element("defaultValue").Value);
+
+            // The group's last button resets it.
+            Commands.Run("click " + GUIRecorder.LastFrame.Last(c => c.Label == "Esegui").Index, TextWriter.Null);
+            Assert.False(Engine.setting.getBoolVal("Voice"));
+        }
+
+        [Fact]
+        public void ScreenshotKeyAndHelpFileWriteTheirFiles()
+        {
+            Start("ive");
+            Commands.Run("key K", TextWriter.Null);
+            Commands.Run("key K", TextWriter.Null);
+            Assert.True(File.Exists(Path.Combine(Stage.WorkDir, "Screenshot", "IVE_001.png")));
+            Engine.setting.PrintHelpFile();
+            Assert.Contains("Salva l'immagine corrente", File.ReadAllText(Path.Combine(Stage.WorkDir, "IVE_HelpFile.txt")));
+        }
+
+        [Fact]
+        public void CameraMovesToItsTarget()
+        {
+            Start("ive");
+            Engine.camera.MoveTo(new Vector3(2, 3, 4), new Vector3(0, 90, 0), 0.5f);
+            Runtime.Frames(16);
+            Assert.Equal(new Vector3(2, 3, 4), Camera.main.transform.position);
+            Assert.Equal(90f, Camera.main.transform.eulerAngles.y, 3);
+            Assert.Equal(0f, Engine.camera.MovementTimeLeft);
         }
     }
 }

@@ -165,7 +165,7 @@ namespace BelneTec
             element.Add(new XElement("LookAtCamera", LookAtCamera.ToString()));
             
             // Add element for the dataTable file directory
-            element.Add(new XElement("DataTable", Path.GetRelativePath(Path.GetDirectoryName(IVE_Main.IveSceneManager), DataTable)));
+            element.Add(new XElement("DataTable", Path.GetRelativePath(Path.GetDirectoryName(Path.GetFullPath(IVE_Main.IveSceneManager)), DataTable)));
             
             // Add element for slot cluster settings
             XElement slot = new XElement("Slot");

@@ -1440,7 +1440,9 @@ namespace BelneTec
             cluster.CommonAxis.ShadowColor = CellFullColor(worksheetGR.Cells[row, col],
                 new Color(0, 0, 0, 0.5f));
             col += 4;
-            cluster.CommonAxis.LineColor = CellFullColor(worksheetGR.Cells[row, col],
+            // Written as a 3-cell fill (alpha 255), so it is read as one; the next cell is the mark
+            // thickness, not an alpha.
+            cluster.CommonAxis.LineColor = CellColor(worksheetGR.Cells[row, col],
                 new Color(0.5f, 0.5f, 0.5f, 0.5f));
             col += 3;
             cluster.CommonAxis.MarkThickness = CellFloat(worksheetGR.Cells[row, col],

@@ -571,8 +571,8 @@ namespace IVE_Settings
         //imposta la scena
         public virtual Scene SetScene(int s)
         {
-            // Nothing is switched before the engine has started; callers get null.
-            if (!Engine.HasStarted)
+            // Nothing is switched before the engine has started, nor when there is no scene; callers get null.
+            if (!Engine.HasStarted || Scenes.Count == 0)
             {
                 return null;
             }

@@ -262,10 +262,10 @@ namespace IVE_Settings
         }
 
         /// <summary>
-        /// Writes the scene's voice grammar (SRGS): a root rule of commands made of fixed words and
-        /// of the rules NomeVista, OggettoScena, OggettoCarousel and OggettoAnimazione, which the
-        /// manager fills with the scene's names. Each of these holds a void item, so it is never
-        /// empty.
+        /// Writes the scene's voice grammar (SRGS): a root rule of commands made of fixed words (a
+        /// scene or view by number, next or previous among them) and of the rules NomeVista,
+        /// OggettoScena, OggettoCarousel and OggettoAnimazione, which the manager fills with the
+        /// scene's names. Each of these holds a void item, so it is never empty.
         /// </summary>
         public void CreateVoiceFile(string path)
         {
@@ -279,10 +279,12 @@ namespace IVE_Settings
                     new XElement(ns + "one-of",
                         Command(ns, "Inquadra", "OggettoScena"),
                         Command(ns, "Inquadra", "Vista", "NomeVista"),
+                        Command(ns, "Inquadra", "Vista", "Identificativo"),
                         Command(ns, "AzioneCarousel", "OggettoCarousel"),
                         Command(ns, "AzioneAnimazione", "Animazione", "OggettoAnimazione"))),
                 Words(ns, "Inquadra", "inquadra", "inquadra"),
-                Words(ns, "Vista", "vista", "vista"),
+                Words(ns, "Vista", "vista", "vista", "scena", "scena"),
+                Words(ns, "Identificativo", "uno", "1", "due", "2", "tre", "3", "successiva", "successivo", "precedente", "precedente"),
                 Words(ns, "AzioneCarousel", "scorri", "scroll", "abilita", "abilita", "disabilita", "disabilita"),
                 Words(ns, "AzioneAnimazione", "avvia", "abilita", "ferma", "disabilita", "ripristina", "ripristina"),
                 Words(ns, "Animazione", "animazione", "animazione"),

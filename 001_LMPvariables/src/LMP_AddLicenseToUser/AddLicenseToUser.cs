@@ -120,8 +120,9 @@ namespace LMP_AddLicenseToUser
             // culture.
             LicensSubStartDate.text = DateTime.UtcNow.ToString("dd/MM/yyyy H:mm:ss");
             // Uses subTypeInt as it stands before the first Update copies the dropdown value into
-            // it.
+            // it; a change of the type then moves the end date, as on the licence edit screen.
             LicensSubEndDate.text = UnixTimeStampToDateTime(addSubLienghtToSubEnd()).ToString("dd/MM/yyyy H:mm:ss");
+            subType.onValueChanged.AddListener(type => { subTypeInt = type; LicensSubEndDate.text = UnixTimeStampToDateTime(addSubLienghtToSubEnd()).ToString("dd/MM/yyyy H:mm:ss"); });
             LicensSubCheckedDate.text = 0.ToString();
         }
 

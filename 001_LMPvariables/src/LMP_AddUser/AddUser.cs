@@ -97,7 +97,6 @@ void Update()
         }
  
     string page = www.downloadHandler.text;
-     LMP_variables.userJson Pagload = JsonUtility.FromJson<LMP_variables.userJson>(page);
 
      if(page == "servererror")
     {
@@ -105,6 +104,7 @@ void Update()
     }
     else
     {
+     LMP_variables.userJson Pagload = JsonUtility.FromJson<LMP_variables.userJson>(page);
     UserName.GetComponent<InputField>().text = Pagload.records[0].username; 
     EmailAddress.GetComponent<InputField>().text = Pagload.records[0].email; 
     Password.GetComponent<InputField>().text = Pagload.records[0].password; 

@@ -91,7 +91,6 @@ void Update()
         }
  
     string page = www.downloadHandler.text;
-    LMP_variables.UsergroupJson Pagload = JsonUtility.FromJson<LMP_variables.UsergroupJson>(page);
 
     if(page == "servererror")
     {
@@ -99,6 +98,7 @@ void Update()
     }
     else
     {
+    LMP_variables.UsergroupJson Pagload = JsonUtility.FromJson<LMP_variables.UsergroupJson>(page);
 
     UserGroupName.GetComponent<InputField>().text = Pagload.records[0].role_name;
 

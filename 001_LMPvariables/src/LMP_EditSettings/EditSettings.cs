@@ -155,7 +155,7 @@ namespace LMP_EditSettings
         void DropdownValueChanged(int newPosition)
         {
             // realValue is set only when the dropdown changes. Selecting the default through value
-            // may fire this too, but if nothing fires, default_group is sent as null.
+            // fires this too; if nothing fires, the save sends the loaded default_group.
             realValue = dictionary.Values.ElementAt(newPosition);
         }
 
@@ -173,8 +173,8 @@ namespace LMP_EditSettings
             form.AddField("secretKey", secretKey.text);
             form.AddField("uploadsperpage", uploadsperpage.text);
             form.AddField("siteURL", siteURL.text);
-            // AddField is called with realValue, which stays null until the dropdown has changed.
-            form.AddField("default_group", realValue);
+            // realValue stays null until the dropdown has changed; the loaded default group is kept then.
+            form.AddField("default_group", realValue ?? LMP_Settings.Default_Settings.Instance.default_group.ToString());
             form.AddField("sitename", sitename.text);
             form.AddField("filetypes", filetypes.text);
             form.AddField("imagetypes", imagetypes.text);

@@ -864,9 +864,9 @@ namespace LMP_MainMenu{
 
         public void UsersList()
         {
-            // Only the flag is reset; no request is started here, so ArrayUsers keeps its old text
-            // until reloadusers or another caller runs GetUsers.
+            // The users are fetched afresh, as the other lists are, so the rows are rebuilt on every visit.
             LMP_Settings.Default_Settings.Instance.LoadedUsers = 0;
+            reloadusers();
             MainMenuScript.SetActive(false);
 
             ListProducts.SetActive(false);

@@ -71,7 +71,6 @@ namespace LMP_RemoveUserGroupItem
             }
 
             string jsonString = www.downloadHandler.text;
-            LMP_variables.UsergroupJson usersInfo = JsonUtility.FromJson<LMP_variables.UsergroupJson>(jsonString);
             // The backend answers with the literal "servererror" when its own handling fails; any
             // other body is parsed as JSON.
             if (jsonString == "servererror"){
@@ -79,6 +78,7 @@ namespace LMP_RemoveUserGroupItem
             }else{
                 // Only the first record is shown; the single option is expected to return one
                 // group.
+                LMP_variables.UsergroupJson usersInfo = JsonUtility.FromJson<LMP_variables.UsergroupJson>(jsonString);
                 UserGroupTitle.text = usersInfo.records[0].role_name;
                 // Setting the flag to 1 ends the reload loop in Update.
                 LMP_Settings.Default_Settings.Instance.LoadedUsergroups = 1;

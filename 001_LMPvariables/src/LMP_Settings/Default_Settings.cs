@@ -167,6 +167,7 @@ if(LoadedSettings == 1 && CheckInterNetConnected.Instance.newstatus && CheckInte
 else if(LoadedSettings == 0 && CheckInterNetConnected.Instance.newstatus && CheckInterNetConnected.Instance.newisDone)
 {
   StartCoroutine(LMP_MainMenu.MainMenu.Instance.GetSettings());
+  LoadedSettings = -1; // under way: one request, not one a frame until the reply
 }  
 }
 

@@ -32,10 +32,6 @@ namespace ZenriBex{
    if(LMP_Settings.Default_Settings.Instance.ArrayUsergroupPermissions.Length > 0 && !HasLoaded){
     LMP_variables.UsergrouppermissionsJson grouppermissions = JsonUtility.FromJson<LMP_variables.UsergrouppermissionsJson>(LMP_Settings.Default_Settings.Instance.ArrayUsergroupPermissions);
 
-    // Needs at least two titles and two params in the first title, or it throws before anything is
-    // built.
-    Debug.Log(grouppermissions.records[0].permissiontitles.titles[1].perams.perams[1]);
-
     GameObject[] removeperms = GameObject.FindGameObjectsWithTag ("PermissionItems");
     foreach (GameObject item in removeperms)
     {

@@ -44,8 +44,15 @@ namespace UnityStandIn.UI
         }
 
         // A name matches the GameObject's name or the end of its path ("Row3/EditBtn"); exact case first.
+        // "NAME#N" takes the Nth match only (rows cloned from one prefab share their names).
         static List<GameObject> Named(List<MonoBehaviour> candidates, string name)
         {
+            int hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth))
+            {
+                List<GameObject> all = Named(candidates, name.Substring(0, hash));
+                return nth >= 1 && nth <= all.Count ? new List<GameObject> { all[nth - 1] } : new List<GameObject>();
+            }
             var found = new List<GameObject>();
             foreach (bool ignoreCase in new[] { false, true })
             {

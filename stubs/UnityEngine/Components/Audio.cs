@@ -1,4 +1,4 @@
-// Stand-in for Unity's audio and capture devices (engine core): AudioSource/AudioClip hold values and keep time; no microphone or webcam is present.
+// Stand-in for Unity's audio and capture devices (engine core): AudioSource/AudioClip hold values and keep time; a microphone only when the start plugs one in, no webcam.
 using System;
 using System.Text;
 
@@ -77,18 +77,27 @@ namespace UnityEngine
         public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume) { }
     }
 
-    // No microphone is attached.
+    // No microphone is attached unless the start plugs one in.
     public static class Microphone
     {
-        public static string[] devices => new string[0];
+        // The microphones the start plugs in (none by default); a plugged one records as soon as it starts.
+        public static readonly System.Collections.Generic.List<string> Plugged = new System.Collections.Generic.List<string>();
+        static readonly System.Collections.Generic.HashSet<string> s_Recording = new System.Collections.Generic.HashSet<string>();
+        static Microphone() { UnityStandIn.Runtime.OnReset += () => { Plugged.Clear(); s_Recording.Clear(); }; }
+        public static string[] devices => Plugged.ToArray();
         public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
         {
-            Debug.LogError("Microphone: no recording device found");
-            return null;
+            if (!Plugged.Contains(deviceName))
+            {
+                Debug.LogError("Microphone: no recording device found");
+                return null;
+            }
+            s_Recording.Add(deviceName);
+            return AudioClip.Create(deviceName, lengthSec * frequency, 1, frequency, false);
         }
-        public static void End(string deviceName) { }
-        public static bool IsRecording(string deviceName) => false;
-        public static int GetPosition(string deviceName) => 0;
+        public static void End(string deviceName) => s_Recording.Remove(deviceName);
+        public static bool IsRecording(string deviceName) => s_Recording.Contains(deviceName);
+        public static int GetPosition(string deviceName) => IsRecording(deviceName) ? 1 : 0;
         public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq) { minFreq = 0; maxFreq = 0; }
     }
 

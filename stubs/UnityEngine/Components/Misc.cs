@@ -64,7 +64,8 @@ namespace UnityEngine
 
         public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
         public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
-        // A GameObject asset is a registered prefab of that name when there is one, else a new empty one; inactive, out of the scene.
+        // A GameObject asset is a registered prefab of that name when there is one, else a new empty one; out of the scene,
+        // active as a prefab is saved, so that its instances are.
         public Object LoadAsset(string name, Type type)
         {
             var asset = Find(name);
@@ -81,8 +82,8 @@ namespace UnityEngine
                 go.name = n;
             }
             else go = new GameObject(n);
-            go.SetActive(false);
             go.MarkAsset();
+            go.m_ActiveSelf = true;
             return go;
         }
         public void Unload(bool unloadAllLoadedObjects) { m_Destroyed = true; }

@@ -77,7 +77,7 @@ namespace UnityEngine.Networking
                 if (!task.IsCompleted) return false;
                 Finish(task.Result);
                 return true;
-            });
+            }, task);
             return m_Op;
         }
 

@@ -1,0 +1,277 @@
+using System;
+using System.IO;
+using System.Linq;
+using IveStart;
+using BelneTec;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+namespace IVE.Tests
+{
+    /// <summary>The charts of the example's Gallery scene (Gallery.xlsx, vendite.csv), shown and edited.</summary>
+    public class Charts : StageTest
+    {
+        static string Show() { var w = new StringWriter(); foreach (var u in UISystems.All) u.Show(w); return w.ToString(); }
+        static void Click(string name, int frames = 2) { Assert.True(UISystems.All.Any(u => u.Click(name)), name); Runtime.Frames(frames); }
+        static void Type(string name, string text) { Assert.True(UISystems.All.Any(u => u.Type(name, text)), name); Runtime.Frame(); }
+        static void Choose(string name, string value) { Assert.True(UISystems.All.Any(u => u.Choose(name, value)), name); Runtime.Frame(); }
+
+        /// <summary>The player, on the Gallery scene with its charts loaded.</summary>
+        static void Gallery()
+        {
+            Start("ive", 1);
+            Loaded();
+            Runtime.PressKey(KeyCode.S);
+            Runtime.Frames(2);
+        }
+
+        /// <summary>Runs frames until DONE (at most 300).</summary>
+        static void Until(Func<bool> done)
+        {
+            for (int i = 0; i < 300 && !done(); i++) Runtime.Frame();
+            Assert.True(done());
+        }
+
+        /// <summary>Runs frames until the charts of every scene are loaded.</summary>
+        static void Loaded() => Until(() => IVE_MainChart.ChartDataManager.Inizialized);
+
+        static ChartData GalleryData => IVE_MainChart.ChartDataManager.ChartData.Find(d => d.Scene.id == "Gallery");
+
+        /// <summary>Opens the same working folder again, as a user reopening the project.</summary>
+        static void Reopen()
+        {
+            Stage.Open(Stage.WorkDir);
+            Assert.True(Scenes.Build("ive"));
+            Loaded();
+        }
+
+        static void ShowContent(string label)
+        {
+            Click("Chart");
+            Click("Show");
+            Click(label, 20);
+        }
+
+        [Fact]
+        public void TheScenesChartsLoadFromTheirTable()
+        {
+            Gallery();
+            ChartData data = IVE_MainChart.ChartData;
+            Assert.Equal(new[] { "VENDITE", "QUOTE", "TOTALI", "PUNTI" }, data.Cluster.Select(c => c.Name));
+            string shown = Show();
+            Assert.Contains("Title: TextMeshProUGUI \"Vendite: situazione al\\n31/12/2023\"", shown);
+            Assert.Contains("\"Nord: 30\"", shown);
+            Assert.Contains("\"Sud: 20\"", shown);
+            // The pie's slices share the circle by the last date's values; the stands hold their scores.
+            var pie = data.Cluster[1].Go.GetComponentInChildren<ChartAndGraph.WorldSpacePieChart>(true);
+            Assert.Equal(new[] { 216f, 144f }, pie.GetComponentsInChildren<ChartAndGraph.PieInfo>(true).Select(p => Mathf.Round(p.pieObject.AngleSpan)));
+            Assert.Equal(new[] { ("Alfa", 40f), ("Beta", 70f) }, data.Cluster[3].Stands.Select(s => (s.Title, s.Value)));
+        }
+
+        [Fact]
+        public void ShowSwitchesTheContent()
+        {
+            Gallery();
+            // The options' "try" switch fades to the next content in the Show list.
+            Click("opt-chart-btn");
+            Click("try-animation-switch_btn", 30);
+            Assert.Equal("QUOTE", IVE_MainChart.ChartData.CurrentContent.Label);
+            ShowContent("PUNTI");
+            ChartData data = IVE_MainChart.ChartData;
+            Assert.Equal("PUNTI", data.CurrentContent.Label);
+            Assert.True(data.Cluster[3].Go.activeSelf);
+            Assert.False(data.Cluster[0].Go.activeSelf);
+            string shown = Show();
+            Assert.Contains("Titolo: TextMeshPro \"Alfa\"", shown);
+            Assert.DoesNotContain("Vendite: situazione", shown);
+            // A carousel listed with the charts takes the place of every chart.
+            ShowContent("Ruota");
+            Assert.Equal("Ruota", IVE_Main.manager.GetCurrentCarousel().id);
+            Assert.DoesNotContain(data.Cluster, c => c.Go.activeSelf);
+        }
+    
+        [Fact]
+        public void AddedChartIsSavedInTheTable()
+        {
+            Gallery();
+            Click("chart-add-btn");
+            Choose("chart-type_drop", "Bar");
+            Type("chart-name_field", "nuovo");
+            Type("chart-title_field", "Nuovo grafico");
+            Click("add-chart_btn");
+            Until(() => IVE_MainChart.ChartData?.CurrentContent.Label == "NUOVO");
+            Reopen();
+            Cluster added = GalleryData.Cluster.Single(c => c.Name == "NUOVO");
+            Assert.Equal((DataSetType.Bar, "Nuovo grafico"), (added.Type, added.Title));
+        }
+
+        [Fact]
+        public void CarouselIsRemovedFromAndAddedToTheCharts()
+        {
+            Gallery();
+            Click("chart-add-btn");
+            Choose("chart-type_drop", "Carousel");
+            Choose("select-carousel_drop", "Ruota");
+            Assert.Contains("Button #add-chart_btn: Add selected Carousel to Data", Show());
+            string project = Path.Combine(Stage.WorkDir, "project.xml");
+            Click("remove-chart_btn", 40);
+            Assert.DoesNotContain("<Carousel id=\"Ruota\"", File.ReadAllText(project));
+            Assert.DoesNotContain("Ruota", IVE_MainChart.ChartDataManager.Content());
+            Click("add-chart_btn", 40);
+            Assert.Contains("<Carousel id=\"Ruota\"", File.ReadAllText(project));
+            Assert.Equal("Ruota", IVE_Main.manager.GetCurrentCarousel().id);
+        }
+
+        [Fact]
+        public void EditedChartIsSavedInTheTable()
+        {
+            Gallery();
+            Click("chart-edit-btn");
+            Type("title_field", "Vendite nuove");
+            Click("X_TextField");
+            Type("X_TextField", "2");
+            Choose("font-size_slider", "40");
+            Click("apply_btn", 5);
+            Reopen();
+            Cluster edited = GalleryData.Cluster[0];
+            Assert.Equal(("Vendite nuove", 2f, 40), (edited.Title, edited.Position.x, edited.Font.Size));
+        }
+
+        [Fact]
+        public void EditedPointIsSavedInTheTable()
+        {
+            Gallery();
+            ShowContent("PUNTI");
+            Click("chart-point-btn");
+            Type("title_field", "Gamma");
+            Choose("value_slider", "55");
+            Click("apply_btn", 5);
+            Reopen();
+            StandPoint point = GalleryData.Cluster[3].Point[0];
+            Assert.Equal(("Gamma", 55f), (point.Title, point.Score));
+        }
+
+        [Fact]
+        public void ChartOptionsAreSavedInTheSceneXml()
+        {
+            Gallery();
+            Click("opt-chart-btn");
+            Type("text3d_field", "Fatturato");
+            Click("apply_btn", 5);
+            Assert.Equal("Fatturato", ChartDataManager.TextController.SimpleHelvetica.Text);
+            Assert.Contains("text=\"Fatturato\"", File.ReadAllText(Path.Combine(Stage.WorkDir, "project.xml")));
+            Reopen();
+            // Opening the window leaves the light's soft shadows as they were.
+            Assert.Equal(("Fatturato", LightShadows.Soft), (GalleryData.Option.Text3d, GalleryData.Option.Light.shadowType));
+        }
+
+        [Fact]
+        public void InfoStandScoresRiseToTheirValue()
+        {
+            Gallery();
+            ShowContent("PUNTI");
+            Click("opt-chart-btn");
+            Click("try-animation-infostand_btn", 10);
+            InfoStand stand = GalleryData.Cluster[3].Stands[0];
+            Assert.True(float.Parse(stand.RisultatoText.text) < stand.Score);
+            Runtime.Frames(60);
+            Assert.Equal(stand.Score.ToString("N0"), stand.RisultatoText.text);
+        }
+
+        [Fact]
+        public void UnreadableCsvLinkGivesTheCodesError()
+        {
+            Stage.Open(NewFolder());
+            File.Delete(Path.Combine(Stage.WorkDir, "vendite.csv"));
+            var log = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(log);
+            try
+            {
+                Assert.True(Scenes.Build("ive"));
+                Loaded();
+            }
+            finally { Console.SetOut(console); }
+            Assert.Contains("vendite.csv: ", log.ToString());
+        }
+    
+        [Fact]
+        public void CategoriesAreAddedRenamedAndRemoved()
+        {
+            Gallery();
+            Click("chart-categories-btn");
+            Choose("data-col_drop", "Nord");
+            Type("legend_field", "Nord-Est");
+            Choose("data-col_drop", "Sud");
+            Click("show_check");
+            Choose("data-col_drop", "Est");
+            Click("show_check");
+            Click("apply_btn", 5);
+            string shown = Show();
+            Assert.Contains("\"Nord-Est: 30\"", shown);
+            Assert.Contains("\"Est: 12\"", shown);
+            Assert.DoesNotContain("\"Sud: 20\"", shown);
+            Reopen();
+            var shownCategories = GalleryData.Cluster[0].LegendCategories.Where(c => c.show).Select(c => (c.Header, c.Label));
+            Assert.Equal(new[] { ("Nord", "Nord-Est"), ("Est", "Est") }, shownCategories);
+            // The axis line colour comes back as written, not transparent.
+            Assert.Equal(1f, GalleryData.Cluster[0].CommonAxis.LineColor.a);
+        }
+
+        [Fact]
+        public void LabelsAndLegendTitleAreShownAndSaved()
+        {
+            Gallery();
+            Click("chart-categories-btn");
+            Click("show-ive-labels_check");
+            Choose("ive-labels-setting_drop", "CUSTOM");
+            Click("ive-show-value_check");
+            Choose("legend-setting_drop", "CUSTOM");
+            Type("title_field", "Totale <?cluster>");
+            Choose("font-size_slider", "40");
+            Click("apply_btn", 5);
+            string shown = Show();
+            Assert.Contains("TMP: TextMeshProUGUI \"Nord 30\"", shown);
+            Assert.Contains("Title: TextMeshProUGUI \"Totale Vendite\"", shown);
+            Reopen();
+            Cluster saved = GalleryData.Cluster[0];
+            Assert.Equal((true, true, 40, "Totale <?cluster>"), (saved.IveLabel.Show, saved.IveLabel.AddValue, saved.IveLabel.Font.Size, saved.Legend.Title));
+        }
+    
+        [Fact]
+        public void NegativeValuesGiveANegativeAxisOrigin()
+        {
+            Stage.Open(NewFolder());
+            File.WriteAllText(Path.Combine(Stage.WorkDir, "vendite.csv"), "Anno,Nord,Sud\n2022,-35,20\n2023,30,-5\n");
+            Assert.True(Scenes.Build("ive"));
+            Loaded();
+            var graph = GalleryData.Cluster[0].Go.GetComponentInChildren<IVE_Graph>(true);
+            var bar = GalleryData.Cluster[2].Go.GetComponentInChildren<IVE_Bar>(true);
+            // The graph's axis spans every date, the bar's only the last one (-5 rounds down to -6).
+            Assert.Equal((-40.0, -6.0), (graph.GraphChart.DataSource.VerticalViewOrigin, bar.BarChart.DataSource.MinValue));
+        }
+    
+        [Fact]
+        public void PieOverTimeAnimationEndsWithASingleDate()
+        {
+            Stage.Open(NewFolder());
+            File.WriteAllText(Path.Combine(Stage.WorkDir, "vendite.csv"), "Anno,Nord,Sud\n2023,30,20\n");
+            Assert.True(Scenes.Build("ive"));
+            Loaded();
+            Runtime.PressKey(KeyCode.S);
+            Runtime.Frames(2);
+            ShowContent("QUOTE");
+            var pie = GalleryData.Cluster[1].Go.GetComponentInChildren<IVE_Pie_Manager>(true);
+            bool ended = false;
+            System.Collections.IEnumerator Run()
+            {
+                yield return pie.StartCoroutine(pie.Play(1f, 0, 0, IVE_Pie_Manager.AnimationMode.OverTime));
+                ended = true;
+            }
+            pie.StartCoroutine(Run());
+            Runtime.Frames(40);
+            Assert.True(ended);
+        }
+    }
+}

@@ -1,0 +1,312 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using IVE_Settings;
+using Camera = UnityEngine.Camera;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+namespace IVE.Tests
+{
+    /// <summary>Fit-out: environment files and options, scenes, views, carousels and their items, scene items,
+    /// performers, books and chroma-key presets, driven through their windows.</summary>
+    public class Fitout : StageTest
+    {
+        static bool Click(string name) { bool ok = UISystems.All.Any(u => u.Click(name)); Runtime.Frame(); return ok; }
+        static bool Type(string name, string text) { bool ok = UISystems.All.Any(u => u.Type(name, text)); Runtime.Frame(); return ok; }
+        static bool Choose(string name, string value) { bool ok = UISystems.All.Any(u => u.Choose(name, value)); Runtime.Frame(); return ok; }
+        static void Dump(string tag) { var w = new StringWriter(); foreach (var u in UISystems.All) u.Show(w); File.AppendAllText("/tmp/p10/show.txt", "=== " + tag + "\n" + w); }
+        static XElement Project => XElement.Load(IVE_Main.manager.xmlFile);
+        static XElement Scene(string id) => Project.Elements("scene").First(s => (string)s.Attribute("id") == id);
+
+        [Fact]
+        public void EnvironmentNewOpenRecent()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.EnvironmentAction.New();
+            Runtime.Frames(10);
+            Assert.EndsWith("NewEnvironment_000.xml", IVE_Main.manager.xmlFile);
+            Prompts.Picks.Enqueue(Path.GetFullPath("project.xml"));
+            ActionManager.Instance.EnvironmentAction.Open();
+            Runtime.Frames(10);
+            Assert.Equal("Showroom", IVE_Main.manager.GetCurrentScene().id);
+            var recent = XElement.Load("IVE.xml").Descendants("setting").First(s => (string)s.Attribute("id") == "RecentIveSceneManager");
+            Assert.Equal(new[] { "project.xml", "NewEnvironment_000.xml" }, recent.Elements("value").Select(v => v.Value).Take(2));
+        }
+
+        [Fact]
+        public void EnvironmentSaveAsExportAndOpenThePackage()
+        {
+            Start("ive", 60);
+            Prompts.Picks.Enqueue(Path.GetFullPath("copy.xml"));
+            ActionManager.Instance.EnvironmentAction.SaveAs();
+            Assert.True(File.Exists("copy.xml"));
+            Directory.CreateDirectory("out");
+            Prompts.Picks.Enqueue(Path.GetFullPath("out"));
+            ActionManager.Instance.EnvironmentAction.Export();
+            Runtime.Frames(5);
+            Assert.True(File.Exists("out/project.ivepackage"));
+            ActionManager.Instance.EnvironmentAction.Open(Path.GetFullPath("out/project.ivepackage"));
+            Runtime.Frames(10);
+            Assert.Equal(Path.GetFullPath("out/project/project.xml"), Path.GetFullPath(IVE_Main.manager.xmlFile));
+            Assert.True(File.Exists("out/project/Database/Image/poster.png"));
+            Assert.Equal(new[] { "Showroom", "Gallery" }, IVE_Main.manager.GetScenes().Select(s => s.id));
+        }
+
+        [Fact]
+        public void EnvironmentOptionsAreAppliedAndWritten()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.EnvironmentOptionsAction.Open();
+            Runtime.Frame();
+            Assert.True(Choose("skybox_drop", "Skybox_01"));
+            Assert.Equal("Skybox_01", RenderSettings.skybox.name);
+            Assert.True(Click("fog_check"));
+            Assert.True(RenderSettings.fog);
+            // The toolbar's save asks the open window, then writes the environment.
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Click("env-save-btn"));
+            var render = Scene("Showroom").Element("environment").Element("render");
+            Assert.Equal("Skybox_01", (string)render.Attribute("skybox"));
+            Assert.Equal("True", (string)render.Attribute("fog"));
+            Assert.True(Click("fog_check"));
+            Prompts.Answers.Enqueue("no");
+            ActionManager.Instance.EnvironmentOptionsAction.Close();
+            Assert.True(RenderSettings.fog);
+        }
+
+        [Fact]
+        public void SceneAddRenameSelectRemove()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutSceneEditAction.Open();
+            Runtime.Frame();
+            Assert.True(Click("add-scene_btn"));
+            Assert.Equal(3, IVE_Main.manager.Scenes.Count);
+            // Switching scene closes the windows: the user opens it again.
+            ActionManager.Instance.FitoutSceneEditAction.Open();
+            Runtime.Frame();
+            Assert.True(Type("scene-name_field", "Hall/1"));
+            Assert.True(Click("apply_btn"));
+            Assert.Equal("Hall_1", IVE_Main.manager.GetCurrentScene().id);
+            Assert.NotNull(Scene("Hall_1"));
+            Assert.True(File.Exists(Path.Combine(IVE_Main.manager.voiceDir, "Hall_1.xml")));
+            Assert.True(Choose("select-scene_btn", "Gallery"));
+            Assert.Equal("Gallery", IVE_Main.manager.GetCurrentScene().id);
+            ActionManager.Instance.FitoutSceneEditAction.Open();
+            Runtime.Frame();
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Click("remove-scene_btn"));
+            Assert.Equal(new[] { "Showroom", "Hall_1" }, Project.Elements("scene").Select(s => (string)s.Attribute("id")));
+        }
+
+        [Fact]
+        public void ViewAddRenameMoveAndCarouselList()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutViewEditAction.Open();
+            Runtime.Frame();
+            Camera.main.transform.position = new Vector3(1, 2, 3);
+            Assert.True(Click("add-new-view-button"));
+            View view = IVE_Main.manager.GetCurrentView();
+            Assert.Equal(new Vector3(1, 2, 3), view.camera.pos);
+            Assert.True(Type("view-name-field", "Top"));
+            Assert.True(Click("apply-changes-button"));
+            Assert.Contains(Scene("Showroom").Element("Views").Elements("view"), v => (string)v.Attribute("id") == "Top");
+            Assert.True(Choose("select-next-view-drop", "Side"));
+            Assert.True(Choose("next-view-inseconds-slider", "1"));
+            Assert.True(Click("next-view-inseconds-button"));
+            Runtime.Frames(10);
+            Assert.Equal("Top", IVE_Main.manager.GetCurrentView().id);
+            Runtime.Frames(30);
+            Assert.Equal("Side", IVE_Main.manager.GetCurrentView().id);
+            Assert.Equal(new Vector3(10, 1, 0), Camera.main.transform.position);
+            Assert.True(Click("carousel-list_tab"));
+            Assert.True(Click("add-carousel-button"));
+            Assert.True(Click("Wheel"));
+            Assert.True(Click("add-btn"));
+            var side = Scene("Showroom").Element("Views").Elements("view").Single(v => (string)v.Attribute("id") == "Side");
+            Assert.Equal("Wheel", (string)side.Element("carousel").Attribute("id"));
+        }
+
+        [Fact]
+        public void CarouselAddConfigureRenameRemove()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutCarouselEditAction.Open();
+            Runtime.Frame();
+            Assert.True(Choose("first-item_drop", "Right"));
+            Assert.True(Click("x-up"));
+            Assert.True(Click("apply_btn"));
+            XElement config = Scene("Showroom").Element("Carousels").Element("carousel").Element("config");
+            Assert.Equal("1", (string)config.Attribute("startingItem"));
+            Assert.NotEqual("(1.000, 1.000, 1.000)", config.Element("amplitud").Value);
+            Assert.True(Click("addcarousel_btn"));
+            var carousel = IVE_Main.manager.GetCurrentCarousel();
+            Assert.NotEqual("Wheel", carousel.id);
+            Assert.True(Type("carouselname_field", "Ring"));
+            Assert.True(Click("apply_btn"));
+            Assert.Contains(Scene("Showroom").Element("Carousels").Elements("carousel"), c => (string)c.Attribute("id") == "Ring");
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Click("remove-carousel_btn"));
+            Assert.DoesNotContain(Scene("Showroom").Descendants("carousel"), c => (string)c.Attribute("id") == "Ring");
+        }
+    
+        [Fact]
+        public void CarouselItemAddEditRemove()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutCarouselItemAction.Open();
+            Runtime.Frame();
+            Assert.True(Click("add-item_tab"));
+            Assert.True(Choose("type_drop", "Image"));
+            Assert.True(Type("path_field", Path.GetFullPath("poster.png")));
+            Assert.True(Type("id_field", "Extra"));
+            Assert.True(Type("description_field", "One more"));
+            Assert.True(Click("add_btn"));
+            Runtime.Frames(30);
+            XElement Wheel() => Scene("Showroom").Element("Carousels").Element("carousel");
+            XElement extra = Wheel().Elements("item").Single(i => (string)i.Attribute("id") == "Extra");
+            Assert.Equal("One more", (string)extra.Attribute("description"));
+            Assert.True(Click("edit-item_tab"));
+            Assert.True(Choose("select-item_drop", "Extra"));
+            Assert.True(Type("change-description_field", "Last"));
+            Assert.True(Click("apply_btn"));
+            Assert.True(Choose("carousel-pos_slider", "0"));
+            Assert.Equal("Extra", IVE_Main.manager.GetCurrentCarousel().itemList[0].id);
+            Assert.Equal("Last", (string)Wheel().Element("item").Attribute("description"));
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Click("remove-item_btn"));
+            Runtime.Frames(30);
+            Assert.DoesNotContain(Wheel().Elements("item"), i => (string)i.Attribute("id") == "Extra");
+        }
+
+        [Fact]
+        public void SceneItemAddDuplicateRemove()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutSceneItemAction.Open();
+            Runtime.Frame();
+            Assert.True(Click("add-item_tab"));
+            Assert.True(Choose("type_drop", "Image"));
+            Assert.True(Type("path_field", Path.GetFullPath("poster.png")));
+            Assert.True(Type("id_field", "Sign"));
+            Assert.True(Click("add_btn"));
+            Runtime.Frames(30);
+            XElement Items() => Scene("Showroom").Element("object3d");
+            Assert.Contains(Items().Elements("item"), i => (string)i.Attribute("id") == "Sign");
+            Assert.True(Click("edit-item_tab"));
+            Assert.True(Choose("select-item_drop", "Sign"));
+            Assert.True(Click("duplicate-item_btn"));
+            Runtime.Frames(30);
+            Assert.Equal(Items().Elements("item").Count(), IVE_Main.manager.GetCurrentScene().object3dList.Count);
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Click("remove-item_btn"));
+            Runtime.Frames(30);
+            Assert.Equal(Items().Elements("item").Count(), IVE_Main.manager.GetCurrentScene().object3dList.Count);
+        }
+
+        [Fact]
+        public void ChromaKeyPresetsAddSelectRemove()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.ChromaKeyAction.Open();
+            Runtime.Frame();
+            Assert.True(Choose("top_slider", "0.25"));
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Click("apply_btn"));
+            Assert.Equal(3, IVE_Main.manager.chromakey.Count);
+            Assert.Equal(0.25f, IVE_Main.manager.GetChromaKey().Top);
+            Assert.Equal(3, Project.Element("ChromaKeys").Elements("chroma").Count());
+            Assert.True(Choose("select-chroma_drop", "2"));
+            Assert.Equal(1, IVE_Main.manager.currentChroma);
+            Assert.True(Choose("select-chroma_drop", "3"));
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Click("remove_btn"));
+            Assert.Equal(2, Project.Element("ChromaKeys").Elements("chroma").Count());
+        }
+    
+        [Fact]
+        public void CarouselTakesLiveVideoAndNdiSources()
+        {
+            RenderHeads.Media.AVProLiveCamera.AVProLiveCameraManager.Devices.Add(new RenderHeads.Media.AVProLiveCamera.AVProLiveCameraDevice("Cam", 640, 480));
+            Klak.Ndi.NdiFinder.Sources.Add("Studio");
+            try
+            {
+                Start("ive", 60);
+                ActionManager.Instance.FitoutCarouselItemAction.Open();
+                Runtime.Frame();
+                Assert.True(Click("add-item_tab"));
+                Assert.True(Choose("type_drop", "Video"));
+                Assert.True(Click("add_btn"));
+                Runtime.Frames(30);
+                Assert.True(Choose("type_drop", "NDI"));
+                Assert.True(Click("add_btn"));
+                Runtime.Frames(30);
+                var items = Scene("Showroom").Element("Carousels").Element("carousel").Elements("item").ToList();
+                Assert.Contains(items, i => (string)i.Attribute("id") == "video_source_0" && (string)i.Attribute("type") == "VIDEO");
+                Assert.Contains(items, i => (string)i.Attribute("id") == "Studio" && (string)i.Attribute("type") == "NDI");
+            }
+            finally
+            {
+                RenderHeads.Media.AVProLiveCamera.AVProLiveCameraManager.Devices.Clear();
+                Klak.Ndi.NdiFinder.Sources.Clear();
+            }
+        }
+
+        [Fact]
+        public void SceneItemMovieSettingsAndMove()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutSceneItemAction.Open();
+            Runtime.Frame();
+            Assert.True(Click("edit-item_tab"));
+            Assert.True(Choose("select-item_drop", "Poster"));
+            Assert.True(Click("x-up"));
+            Assert.True(Click("apply_btn"));
+            XElement Item(string id) => Scene("Showroom").Element("object3d").Elements("item").Single(i => (string)i.Attribute("id") == id);
+            Assert.Equal("(0.001, 1.000, 5.000)", Item("Poster").Element("position").Value);
+            Assert.True(Choose("select-item_drop", "Clip"));
+            Assert.True(Click("movie-settings_btn"));
+            Assert.True(Click("play-awake_check"));
+            Assert.True(Click("apply_btn"));
+            Assert.Equal("false", (string)Item("Clip").Element("movie").Attribute("playOnAwake"));
+        }
+
+        [Fact]
+        public void PerformerAddAndPlace()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutPerformerAction.Open();
+            Runtime.Frame();
+            Assert.True(Click("add-new-performer-btn"));
+            Assert.True(Click("place-options_tab"));
+            Assert.True(Click("x-up"));
+            Assert.True(Click("apply_btn"));
+            XElement scene = Scene("Showroom");
+            Assert.Equal("0", (string)scene.Element("performer").Attribute("index"));
+            Assert.Equal("(0.001, 1.000, -8.000)", scene.Element("performer").Element("position").Value);
+            Assert.Equal("0", (string)scene.Element("Views").Element("view").Element("performer").Attribute("index"));
+        }
+
+        [Fact]
+        public void BookNewPagesSaveAndExport()
+        {
+            Start("ive", 60);
+            Assert.True(Click("book-new-btn"));
+            Assert.True(Click("add-paper_btn"));
+            Prompts.Picks.Enqueue(Path.GetFullPath("poster.png"));
+            Assert.True(Click("add-image-p3_btn"));
+            Assert.True(Click("book-save-btn"));
+            XElement book = XElement.Load("New Book.xml");
+            Assert.Equal("2", (string)book.Attribute("papers"));
+            Assert.Equal(new[] { "", "", "poster.png", "" }, book.Element("pages").Elements("page").Select(p => p.Value));
+            Directory.CreateDirectory("export");
+            Prompts.Picks.Enqueue(Path.GetFullPath("export"));
+            ActionManager.Instance.BookAction.Export();
+            Assert.True(File.Exists("export/New Book/poster.png"));
+            Assert.Equal("poster.png", XElement.Load("export/New Book/New Book.xml").Element("pages").Elements("page").ElementAt(2).Value);
+        }
+    }
+}

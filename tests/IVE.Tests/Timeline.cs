@@ -1,0 +1,298 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using IveStart;
+using UnityEngine;
+using UnityEngine.UIElements;
+using UnityStandIn;
+using Xunit;
+
+namespace IVE.Tests
+{
+    /// <summary>Timelines, splines and camera moves played and edited through the Timeline, Spline and Player
+    /// windows; the camera device, miscellaneous and scene-tree windows.</summary>
+    public class Timeline : StageTest
+    {
+        static bool Click(string name) { bool ok = UISystems.All.Any(u => u.Click(name)); Runtime.Frame(); return ok; }
+        static bool Type(string name, string text) { bool ok = UISystems.All.Any(u => u.Type(name, text)); Runtime.Frame(); return ok; }
+        static bool Choose(string name, string value) { bool ok = UISystems.All.Any(u => u.Choose(name, value)); Runtime.Frame(); return ok; }
+        static string Shown() { var w = new StringWriter(); foreach (var u in UISystems.All) u.Show(w); return w.ToString(); }
+        static IVE_Settings.Scene Showroom => IVE_Main.manager.GetCurrentScene();
+        static GameObject Poster => Showroom.Find("Object3D/Poster", out _);
+        static Vector3 CameraAt => Camera.main.transform.position;
+        static XElement SavedTimelines => XElement.Load(IVE_Main.manager.xmlFile).Element("scene").Element("Timelines");
+
+        /// <summary>The Player window needs the voice grammar: the settings turn Voice on.</summary>
+        static void VoiceOn(string dir)
+        {
+            string settings = File.ReadAllText(Path.Combine(Stage.RepoRoot, "001_LMPvariables", "Resources", "IVE_PLAYER.xml"));
+            int voice = settings.IndexOf("<setting id=\"Voice\"");
+            int end = settings.IndexOf("</defaultValue>", voice);
+            File.WriteAllText(Path.Combine(dir, "IVE.xml"), settings.Substring(0, voice) + settings.Substring(voice, end - voice).Replace("False", "True") + settings.Substring(end));
+        }
+
+        static void OpenTimeline(string id)
+        {
+            ActionManager.Instance.TimeLineAction.Open();
+            Runtime.Frame();
+            Assert.True(Choose("Open_Drop", id));
+            Runtime.Frames(3);
+        }
+
+        static void ScrubTo(float seconds)
+        {
+            Assert.True(Type("CurrentTimeSec_Field", seconds.ToString()));
+            Assert.True(Click("Apply_Btn"));
+        }
+
+        static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.01f, $"{expected} != {actual}");
+
+        [Fact]
+        public void ScrubPlacesCameraObjectsAndCarousel()
+        {
+            Start("ive");
+            OpenTimeline("Intro");
+            ScrubTo(1);
+            Near(new Vector3(5, 1, -5), CameraAt);
+            Near(new Vector3(0, 1, 5), Poster.transform.position);
+            Assert.Equal("Right", Showroom.carouselList[0].WheelCarousel.Scroll.GetChoosenObject().name);
+            // The movie event (1 s to 3 s) is sought to its middle.
+            ScrubTo(2);
+            Assert.Equal(1, Showroom.Find("Object3D/Clip", out _).GetComponent<IVE_Movie>().MoviePlayer.time, 3);
+            ScrubTo(3.5f);
+            Near(new Vector3(10, 1, 0), CameraAt);
+            Near(new Vector3(2, 1, 5), Poster.transform.position);
+            Assert.True(Poster.activeSelf);
+            ScrubTo(4);
+            Assert.False(Poster.activeSelf);
+            ScrubTo(0);
+            Near(new Vector3(0, 1, -10), CameraAt);
+            Assert.True(Poster.activeSelf);
+        }
+
+        [Fact]
+        public void PlayAndStopFromTheEditorToolbar()
+        {
+            Start("ive");
+            OpenTimeline("Intro");
+            var intro = ActionManager.Instance.TimeLineAction.edited;
+            Assert.True(Click("play_btn"));
+            Runtime.Frames(75);
+            Assert.True(intro.playing);
+            Near(new Vector3(10, 1, 0), CameraAt);
+            Runtime.Frames(90);
+            Assert.False(intro.playing);
+            Assert.False(Poster.activeSelf);
+            Near(new Vector3(2, 1, 5), Poster.transform.position);
+            Assert.True(Click("stop_btn"));
+            Runtime.Frames(5);
+            Near(new Vector3(0, 1, -10), CameraAt);
+            Assert.True(Poster.activeSelf);
+            Near(new Vector3(0, 1, 5), Poster.transform.position);
+        }
+
+        /// <summary>A Ctrl+click on a track's row, at SECONDS from its start.</summary>
+        static void CtrlClickRow(string row, float seconds)
+        {
+            var ui = UIManager.GetWindowController<TimelineController>().Document.rootVisualElement;
+            var target = ui.Q<VisualElement>("Row-Container-" + row);
+            target.SendEvent(new ClickEvent { target = target, modifiers = EventModifiers.Control,
+                position = target.worldBound.position + new Vector2(seconds * 33f, 5) });
+            Runtime.Frames(2);
+        }
+
+        /// <summary>A mouse press with MODIFIERS on the event element NAME of the Timeline window.</summary>
+        static void Press(string name, EventModifiers modifiers)
+        {
+            var target = UIManager.GetWindowController<TimelineController>().Document.rootVisualElement.Q<VisualElement>(name);
+            target.SendEvent(new MouseDownEvent { target = target, modifiers = modifiers, mousePosition = target.worldBound.center });
+            Runtime.Frames(2);
+        }
+
+        [Fact]
+        public void EditorNewTrackEventSaveReopenDelete()
+        {
+            Start("ive");
+            ActionManager.Instance.TimeLineAction.Open();
+            Assert.True(Click("New_Btn"));
+            Assert.True(Type("TimelineName_Field", "Outro"));
+            Assert.True(Choose("Add_Drop", "Object"));
+            Assert.True(Click("Poster"));
+            Assert.True(Click("add-btn"));
+            CtrlClickRow("Object - Object3D/Poster", 2);
+            Assert.True(Click("ObjectHide"));
+            Assert.True(Click("add-btn"));
+            Runtime.Frames(2);
+            Assert.True(Click("apply_btn"));
+            Assert.True(Click("Save_Btn"));
+            Runtime.Frames(3);
+            var saved = SavedTimelines.Elements("timeline").Single(t => (string)t.Attribute("id") == "Outro");
+            Assert.Equal("ObjectHide", (string)saved.Element("track").Element("event").Attribute("type"));
+
+            // Reopened, the rows are rebuilt from the saved tracks; the event is removed through its row.
+            OpenTimeline("Intro");
+            OpenTimeline("Outro");
+            Assert.Contains("Element-Object - Object3D/Poster[0]", Shown());
+            var events = ActionManager.Instance.TimeLineAction.edited.Tracks[0].Events;
+            Assert.Single(events);
+            // Ctrl+press opens the event's dialog; Alt+press removes it.
+            Press("Element-Object - Object3D/Poster[0]", EventModifiers.Control);
+            UIManager.GetWindowController<TimelineDialogController>().StartTimeSlider.value = 3;
+            Assert.True(Click("apply_btn"));
+            Assert.Equal(3, events[0].StartTime);
+            Press("Element-Object - Object3D/Poster[0]", EventModifiers.Alt);
+            Assert.Empty(ActionManager.Instance.TimeLineAction.edited.Tracks[0].Events);
+            // The track goes through its list row's bin button, once confirmed.
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Click("\uf1f8"));
+            Assert.Empty(ActionManager.Instance.TimeLineAction.edited.Tracks);
+            Assert.DoesNotContain("Row-Container-Object", Shown());
+
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Click("Clear_Btn"));
+            Runtime.Frames(3);
+            Assert.DoesNotContain(SavedTimelines.Elements("timeline"), t => (string)t.Attribute("id") == "Outro");
+            Assert.DoesNotContain(Showroom.Timelines, t => t.id == "Outro");
+        }
+
+        static Slider PlayerSlider(string name) => UIManager.GetWindowController<PlayerController>().Document.rootVisualElement.Q<Slider>(name);
+
+        [Fact]
+        public void PlayerSwitchesViewsCarouselsAndScenesSetsFpsAndSavesTheChartTitle()
+        {
+            Start("ive", 30, VoiceOn);
+            Assert.Contains("Current view: Front", Shown());
+            Assert.True(Click("next-carousel-btn"));
+            Assert.Contains("Current Carousel: Shelf", Shown());
+            PlayerSlider("transition-duration_slider").value = 1;
+            Assert.True(Click("go-next_btn"));
+            Runtime.Frames(45);
+            Near(new Vector3(10, 1, 0), CameraAt);
+            Assert.Contains("Current view: Side", Shown());
+            // Stopped half-way, the camera goes back to the view it left.
+            Assert.True(Click("go-next_btn"));
+            Runtime.Frames(10);
+            Assert.True(Click("stop-camera_btn"));
+            Runtime.Frames(3);
+            Near(new Vector3(10, 1, 0), CameraAt);
+            Assert.True(Type("fps_field", "25"));
+            // (The direction desk, shown with voice on, sets the rate from its own slider every frame.)
+            Assert.True(UISystems.All.Any(u => u.Click("save-fps_btn")));
+            Assert.Equal(25, IVE_Main.ForceRenderRate.Rate);
+            Assert.True(Click("Gallery"));
+            Runtime.Frames(10);
+            Assert.Equal("Gallery", IVE_Main.manager.GetCurrentScene().id);
+            Assert.Contains("Current view: Hall", Shown());
+            // The chart tab saves the chart's title into the scene.
+            Assert.True(Click("chart-graph_tab"));
+            Assert.True(Type("show-title-field", "Sales"));
+            Assert.True(Click("save-title-btn"));
+            var gallery = XElement.Load(IVE_Main.manager.xmlFile).Elements("scene").Single(x => (string)x.Attribute("id") == "Gallery");
+            Assert.Equal("Sales", (string)gallery.Element("chart").Element("Text3d").Attribute("text"));
+        }
+
+        [Theory]
+        [InlineData(IVE_Settings.SplineMode.ONCE, 1, 150, false)]
+        [InlineData(IVE_Settings.SplineMode.PINGPONG, 1, 150, true)]
+        [InlineData(IVE_Settings.SplineMode.MANY, 2, 300, false)]
+        [InlineData(IVE_Settings.SplineMode.REPEAT, 1, 400, true)]
+        public void PlayerPlaysASplineByModeAndLaps(IVE_Settings.SplineMode mode, int laps, int frames, bool stillPlaying)
+        {
+            Start("ive", 30, VoiceOn);
+            var orbit = Showroom.Splines.Single(x => x.id == "Orbit");
+            orbit.splineMode = mode;
+            orbit.laps = laps;
+            Assert.True(Click("timeline_tab"));
+            Assert.True(Choose("select-spline-drop", "Orbit"));
+            Assert.True(Click("play_btn"));
+            Runtime.Frames(30);
+            var sp = ActionManager.Instance.SplineAction.edited; System.Console.WriteLine("DBG " + sp.playing + " " + sp.Obj?.name + " " + sp.Obj?.position + " " + sp.currentTime + " valid " + sp.IsValid() + " " + Shown().Contains("play_btn: Play [disabled]"));
+            Assert.InRange(Vector3.Distance(new Vector3(0, 1, 0), CameraAt), 4.9f, 5.1f);
+            Runtime.Frames(frames);
+            Assert.Equal(stillPlaying, orbit.playing);
+            Assert.True(Click("stop_btn"));
+            Runtime.Frames(3);
+            Assert.False(orbit.playing);
+            Near(new Vector3(0, 1, -5), CameraAt);
+        }
+
+        static void WithCamera(string dir)
+        {
+            RenderHeads.Media.AVProLiveCamera.AVProLiveCameraManager.Devices.Clear();
+            RenderHeads.Media.AVProLiveCamera.AVProLiveCameraManager.Devices.Add(new RenderHeads.Media.AVProLiveCamera.AVProLiveCameraDevice("Cam A", 1280, 720));
+        }
+
+        static void Menu(string group, string entry)
+        {
+            Assert.True(Click(group));
+            Assert.True(Click(entry));
+            Runtime.Frames(2);
+        }
+
+        [Fact]
+        public void CameraDeviceSetsTheViewsPerformerCamera()
+        {
+            Start("ive", 30, WithCamera);
+            Menu("Settings", "Camera Device");
+            Assert.Contains("select-live-camera-drop: Camera = Silhouette (Silhouette|Cam A)", Shown());
+            Assert.True(Choose("select-live-camera-drop", "Cam A"));
+            Assert.Equal(0, Performer.Play._liveCamera._desiredDeviceIndex);
+            Assert.Contains("(1280x720)", Shown());
+            Assert.True(Click("flip-horizontal-toggle"));
+            Assert.True(Performer.Play._liveCamera.Device.FlipX);
+        }
+
+        [Fact]
+        public void MiscellaneousWritesItsFile()
+        {
+            Start("ive", 30, WithCamera);
+            Menu("Settings", "Miscellaneous");
+            Assert.True(Click("show-logo_toggle"));
+            Assert.True(Click("live-camera_tab"));
+            Assert.True(Click("add-camera-button"));
+            Assert.True(Click("Cam A"));
+            Assert.True(Click("add-btn"));
+            Assert.True(Click("apply-changes-button"));
+            var saved = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText("Miscellaneous.json"));
+            Assert.True((bool)saved["ShowLogo"]);
+            Assert.Equal(new[] { "Cam A" }, saved["excludedLiveCameras"].Select(c => (string)c));
+        }
+
+        [Fact]
+        public void SceneTreeListsWhatEachSceneHolds()
+        {
+            Start("ive");
+            TreeAction.Instance.Open();
+            Runtime.Frame();
+            string tree = Shown();
+            foreach (string row in new[] { "Showroom", "Gallery", "Objects3d", "Poster", "Views", "Front", "Side", "Carousels", "Wheel", "Right", "Timelines", "Intro", "Splines", "Orbit" })
+                Assert.Contains(": " + row, tree);
+        }
+
+        [Fact]
+        public void SplineEditorPlaysAndSavesTheSpline()
+        {
+            Start("ive");
+            ActionManager.Instance.SplineAction.Open();
+            Runtime.Frame();
+            Assert.True(Choose("Open_Drop", "Orbit"));
+            Runtime.Frames(3);
+            Assert.Contains("Element-Spline - camera Circle[3]", Shown());
+            Assert.True(Click("play_btn"));
+            Runtime.Frames(30);
+            // The editor plays a camera spline on its preview camera.
+            var orbit = ActionManager.Instance.SplineAction.edited;
+            Assert.True(orbit.playing);
+            Assert.Equal("SplineCamera", orbit.Obj.name);
+            Assert.InRange(Vector3.Distance(new Vector3(0, 1, 0), orbit.Obj.position), 4.9f, 5.1f);
+            Assert.True(Click("stop_btn"));
+            Assert.False(orbit.playing);
+            Assert.True(Type("TimelineName_Field", "Ring"));
+            Assert.True(Click("Save_Btn"));
+            var saved = XElement.Load(IVE_Main.manager.xmlFile).Element("scene").Element("Splines").Element("spline");
+            Assert.Equal("Ring", (string)saved.Attribute("id"));
+            Assert.Equal(4, saved.Element("path").Elements("point").Count());
+            Assert.Equal("Ring", Showroom.Splines.Single().id);
+        }
+    }
+}
