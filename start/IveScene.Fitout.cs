@@ -1,6 +1,6 @@
 // The fit-out part of the player's scene: the environment, scene, view, carousel, item, performer, chroma-key and
-// book windows, the movie side window, the carousel pylon and skybox placeholders, the performer and the book's
-// text renderer.
+// book windows, the movie side window, the carousel pylon and skybox placeholders, the scene's performer and the
+// book's text renderer.
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UIElements;

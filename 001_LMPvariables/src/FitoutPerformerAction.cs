@@ -510,7 +510,10 @@ public class FitoutPerformerAction : BaseAction
             if (CurrentView.performerIndex >= 0)
                 OriginalPerformer.CopyFrom(CurrentView.GetPerformer());
             else
+            {
                 OriginalPerformer = new PerformerSettings();
+                OriginalPerformer.Init();
+            }
             Reset();
         }
 

@@ -318,7 +318,7 @@ public class FitoutSceneItemAction : BaseAction
 
     void RemoveItem()
     {
-        RemoveItemConfirm(EditedItem);
+        RemoveItemConfirm(OriginalItem);
     }
 
     void OnItemRemoved()

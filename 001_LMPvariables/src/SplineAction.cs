@@ -128,7 +128,8 @@ public class SplineAction : BaseAction {
 
     void InitAction() {
         // Hide disposes the windows, which drops these handlers, so every Open adds them again.
-        controller.OnNewBtn += () => NewSpline();
+        // A new spline gets its object, path and duration in the options window, whose Apply adds it.
+        controller.OnNewBtn += () => { if (NewSpline()) SplineOptionAction.Instance.Open(SplineOptionAction.Operation.NEW); };
         controller.OnOpenDrop += OnOpenSpline;
         controller.OnSaveBtn += ApplyChanges;
         controller.OnResetBtn += Reset;

@@ -16,7 +16,6 @@ namespace IVE.Tests
         static bool Click(string name) { bool ok = UISystems.All.Any(u => u.Click(name)); Runtime.Frame(); return ok; }
         static bool Type(string name, string text) { bool ok = UISystems.All.Any(u => u.Type(name, text)); Runtime.Frame(); return ok; }
         static bool Choose(string name, string value) { bool ok = UISystems.All.Any(u => u.Choose(name, value)); Runtime.Frame(); return ok; }
-        static void Dump(string tag) { var w = new StringWriter(); foreach (var u in UISystems.All) u.Show(w); File.AppendAllText("/tmp/p10/show.txt", "=== " + tag + "\n" + w); }
         static XElement Project => XElement.Load(IVE_Main.manager.xmlFile);
         static XElement Scene(string id) => Project.Elements("scene").First(s => (string)s.Attribute("id") == id);
 
@@ -201,9 +200,13 @@ namespace IVE.Tests
             Assert.True(Click("duplicate-item_btn"));
             Runtime.Frames(30);
             Assert.Equal(Items().Elements("item").Count(), IVE_Main.manager.GetCurrentScene().object3dList.Count);
+            // A moved item that is removed before applying leaves neither entry nor element.
+            Assert.True(Choose("select-item_drop", "Sign"));
+            Assert.True(Click("x-up"));
             Prompts.Answers.Enqueue("yes");
             Assert.True(Click("remove-item_btn"));
             Runtime.Frames(30);
+            Assert.DoesNotContain(IVE_Main.manager.GetCurrentScene().object3dList, i => i.id == "Sign");
             Assert.Equal(Items().Elements("item").Count(), IVE_Main.manager.GetCurrentScene().object3dList.Count);
         }
 
@@ -225,6 +228,13 @@ namespace IVE.Tests
             Prompts.Answers.Enqueue("yes");
             Assert.True(Click("remove_btn"));
             Assert.Equal(2, Project.Element("ChromaKeys").Elements("chroma").Count());
+            // Edits of the first preset, left by choosing another, are added as a new preset.
+            Assert.True(Choose("select-chroma_drop", "1"));
+            Assert.True(Choose("top_slider", "0.5"));
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Choose("select-chroma_drop", "2"));
+            Assert.Equal(0f, IVE_Main.manager.chromakey[0].Top);
+            Assert.Equal(0.5f, IVE_Main.manager.chromakey[2].Top);
         }
     
         [Fact]

@@ -206,7 +206,6 @@ namespace IVE.Tests
             Assert.True(Choose("select-spline-drop", "Orbit"));
             Assert.True(Click("play_btn"));
             Runtime.Frames(30);
-            var sp = ActionManager.Instance.SplineAction.edited; System.Console.WriteLine("DBG " + sp.playing + " " + sp.Obj?.name + " " + sp.Obj?.position + " " + sp.currentTime + " valid " + sp.IsValid() + " " + Shown().Contains("play_btn: Play [disabled]"));
             Assert.InRange(Vector3.Distance(new Vector3(0, 1, 0), CameraAt), 4.9f, 5.1f);
             Runtime.Frames(frames);
             Assert.Equal(stillPlaying, orbit.playing);
@@ -267,6 +266,47 @@ namespace IVE.Tests
             string tree = Shown();
             foreach (string row in new[] { "Showroom", "Gallery", "Objects3d", "Poster", "Views", "Front", "Side", "Carousels", "Wheel", "Right", "Timelines", "Intro", "Splines", "Orbit" })
                 Assert.Contains(": " + row, tree);
+        }
+
+        static VisualElement SplineOption => UIManager.GetWindowController<SplineOptionController>().Document.rootVisualElement;
+
+        static void OpenSpline(string id)
+        {
+            ActionManager.Instance.SplineAction.Open();
+            Runtime.Frame();
+            Assert.True(Choose("Open_Drop", id));
+            Runtime.Frames(3);
+        }
+
+        [Fact]
+        public void SplineOptionsSetCircleAndFixedPointSavedAndPlayed()
+        {
+            Start("ive");
+            OpenSpline("Orbit");
+            // The track's edit icon opens the options window.
+            Assert.True(Click("\uf304"));
+            SplineOption.Q<Slider>("circle-radius").value = 3;
+            var x = SplineOption.Q("lookat-fixedpoint-position").Q<TextField>("X_TextField");
+            x.SendEvent(new ClickEvent { target = x });
+            x.value = "2";
+            Assert.True(Click("apply-change-btn"));
+            var saved = XElement.Load(IVE_Main.manager.xmlFile).Element("scene").Element("Splines").Element("spline");
+            Assert.Equal("3.000", (string)saved.Element("path").Attribute("radius"));
+            Assert.Equal("(2.000, 1.000, 0.000)", (string)saved.Element("lookAt").Attribute("point"));
+
+            // Both windows closed and reopened, the options show what was saved, and the spline plays with it.
+            Assert.True(Click("CloseButton"));
+            Assert.True(Click("CloseButton"));
+            Assert.DoesNotContain("SplineController", Shown());
+            OpenSpline("Orbit");
+            Assert.True(Click("\uf304"));
+            Assert.Contains("Radius = 3 ", Shown());
+            Assert.Equal("2.000", SplineOption.Q("lookat-fixedpoint-position").Q<TextField>("X_TextField").value);
+            Assert.True(Click("play_btn"));
+            Runtime.Frames(20);
+            Transform cam = ActionManager.Instance.SplineAction.edited.Obj;
+            Assert.InRange(Vector3.Distance(new Vector3(0, 1, 0), cam.position), 2.9f, 3.1f);
+            Near((new Vector3(2, 1, 0) - cam.position).normalized, cam.forward);
         }
 
         [Fact]
