@@ -26,6 +26,11 @@ namespace IveStart
             GameObject pylon = Go("Pylon_Carousel");
             pylon.AddComponent<MeshRenderer>();
             Resources.Register("Pylon_Carousel", pylon);
+            // The example database's box (DATABASE/Object3d/box): with the collider that carousel items need.
+            GameObject box = Go("Box");
+            box.AddComponent<MeshRenderer>();
+            box.AddComponent<BoxCollider>();
+            Resources.Register("Box", box);
             // Blank skyboxes offered by the environment options.
             foreach (string sky in new[] { "Default", "Skybox_01" })
                 Resources.Register("Skybox/" + sky, new Material((Shader)null) { name = sky });

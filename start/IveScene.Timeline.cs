@@ -37,6 +37,8 @@ namespace IveStart
             show.AddComponent<Camera>();
             show.AddComponent<PlayerAction>();
 
+            // The timelines' audio plays on the Environment's AudioSource.
+            GameObject.Find("Environment").AddComponent<AudioSource>();
             // The spline editor's objects, under Environment/SplineObjects beside the Sphere.
             Transform splineObjects = GameObject.Find("Environment").transform.Find("SplineObjects");
             Go("SplineCamera", splineObjects).AddComponent<Camera>();
@@ -56,6 +58,14 @@ namespace IveStart
             sphere.AddComponent<MeshRenderer>();
             sphere.AddComponent<SphereCollider>();
             Resources.Register("BezierPoint", point);
+
+            // The Gallery's database object "Windmill": an animator manager over a 2 s animation,
+            // for the timeline's Animation tracks.
+            GameObject windmill = Go("Windmill");
+            windmill.AddComponent<IVE_AnimatorManager>();
+            Animator blades = Go("Blades", windmill.transform).AddComponent<Animator>();
+            blades.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { length = 2 } } };
+            Resources.Register("Windmill", windmill);
         }
     }
 }

@@ -1,6 +1,7 @@
 // The start's stage: the folders, paths and modules that Unity would set up before a scene loads.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -57,17 +58,13 @@ namespace IveStart
             Scenes.Site = null;
         }
 
-        // The player's static state as a new process has it (Unity reloads the scripts' domain before it plays).
+        // The scripts' static state as a new process has it: Unity reloads the scripts' domain before it plays. The
+        // editor's [InitializeOnLoad] classes are left to the editor scene, which runs them.
         private static void ResetPlayer()
         {
-            foreach (string f in new[] { "started", "startFailed" })
-                typeof(Engine).GetField(f, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-            foreach (string p in new[] { "Initialized", "EnvironmentLoaded" })
-                typeof(IVE_Main).GetProperty(p).SetValue(null, false);
-            IVE_Main.IveSceneManager = "";
-            IVE_Main.manager = new IVE_Settings.Manager();
-            IVE_Main.Components = new IVE_Settings.ComponentManager();
-            IVE_Settings.ManagerBase.OnChangeScene = null;
+            EditorRunner.Reload(typeof(Engine).Assembly.GetTypes()
+                .Where(t => !t.ContainsGenericParameters && !t.IsDefined(typeof(UnityEditor.InitializeOnLoadAttribute), false))
+                .ToArray());
         }
 
         private static void CopyTree(string from, string to)

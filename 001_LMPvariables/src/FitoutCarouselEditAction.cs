@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
 
@@ -57,10 +58,11 @@ public class FitoutCarouselEditAction : BaseAction
         };
         controller.OnNextConfigurationBnt += () =>
         {
-            // Switching configuration discards pending edits: the edited copy is reloaded from the
-            // newly active config.
+            // Switching configuration discards pending edits: the baseline and the edited copy are
+            // reloaded from the newly active config.
             IVE_Main.SwitchCarouselConfig();
-            EditedConfig.CopyFrom(currentCarousel.GetCurrentConfig());
+            OriginalConfig = currentCarousel.GetCurrentConfig();
+            EditedConfig.CopyFrom(OriginalConfig);
             if (currentCarousel.WheelCarousel != null)
                 currentCarousel.WheelCarousel.Scroll = IVE_Gesture.carousel;
             controller.AmplitudV3Controller.SetValue(EditedConfig.amplitud);
@@ -356,8 +358,8 @@ public class FitoutCarouselEditAction : BaseAction
         {
             EditedConfig.Set();
             var xml = IVE_Main.manager.GetCurrentSceneCarouselElement();
-            // Replace any earlier config element, so the carousel XML holds exactly one.
-            xml.Element("config")?.Remove();
+            // Replace the earlier element of this config, so the carousel XML holds one per index.
+            xml.Elements("config").FirstOrDefault(x => (int?)x.Attribute("index") == EditedConfig.index)?.Remove();
             xml.Add(EditedConfig.GetElement());
 
             // Bring the original in line with what was saved, so Changes() reports false until the

@@ -401,8 +401,9 @@ public class IVE_Main : MonoBehaviour
                     if (evt.Type == IVE_Settings.EventType.AudioPlay)
                     {
                         // Runs LoadAudio through the wrapper so the clip it yields last can be
-                        // read here.
-                        CoroutineWithData cd = new CoroutineWithData(this, IVE_Loader.LoadAudio(evt.Item));
+                        // read here. The file is the track's item, as for movies: the event's own
+                        // Item is only given it by Timeline.Reset, later in manager.Init.
+                        CoroutineWithData cd = new CoroutineWithData(this, IVE_Loader.LoadAudio(tr.Item));
                         yield return cd.coroutine;
                         try
                         {

@@ -16,6 +16,20 @@ public class IVE_MainChart : IVE_Main
         ChartDataManager = FindObjectOfType<ChartDataManager>();
         yield return StartCoroutine(base.Init());
         if (Initialized && ChartDataManager)
+        {
             yield return StartCoroutine(ChartDataManager.Init());
+            // The scenes' timelines were linked before the charts existed, and a chart event
+            // finds its chart among the current scene's: those with chart tracks are linked
+            // again when their scene is shown (once, however often the player starts).
+            IVE_Settings.ManagerBase.OnChangeScene -= LinkChartTimelines;
+            IVE_Settings.ManagerBase.OnChangeScene += LinkChartTimelines;
+            LinkChartTimelines(manager.GetCurrentScene());
+        }
+    }
+
+    static void LinkChartTimelines(IVE_Settings.Scene s)
+    {
+        foreach (IVE_Settings.Timeline t in s.Timelines.FindAll(x => x.Tracks.Exists(k => k.Type == IVE_Settings.TrackType.Chart)))
+            t.Init(s, true);
     }
 }

@@ -10,15 +10,8 @@ namespace IVE.Tests
 {
     /// <summary>Live control: the direction desk, keys, the list and prompt windows, voice commands, keyboard and
     /// mouse on the carousel, the Kinect hand, the microphone loopback.</summary>
-    public class Desk : StageTest, System.IDisposable
+    public class Desk : StageTest
     {
-        // Voice and gesture stay off for the tests that follow, as their statics would tell otherwise.
-        public void Dispose()
-        {
-            typeof(IVE_Main).GetProperty("PlayerGrammar").SetValue(null, null);
-            IVE_Main.IVE_Gesture = null;
-        }
-
         static bool Click(string name) { bool ok = UISystems.All.Any(u => u.Click(name)); Runtime.Frame(); return ok; }
         static bool Choose(string name, string value) { bool ok = UISystems.All.Any(u => u.Choose(name, value)); Runtime.Frame(); return ok; }
         static bool Shown(string label) => GUIRecorder.LastFrame.Any(c => c.Label == label);

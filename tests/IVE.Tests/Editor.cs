@@ -37,13 +37,7 @@ namespace IVE.Tests
         // The checkbox drawn before the item's row.
         static void Check(string item) => Click((Control("TreeRow", item).Index - 1).ToString());
 
-        // A new editor start reloads the domain: the editor tool's static fields begin anew.
-        static void StartEditor()
-        {
-            EditorRunner.Reload(typeof(SyreTia.Startup).Assembly.GetTypes().Where(t => t.Namespace == "SyreTia"
-                && !t.ContainsGenericParameters && !t.IsDefined(typeof(UnityEditor.InitializeOnLoadAttribute), false)).ToArray());
-            Start("editor", 1);
-        }
+        static void StartEditor() => Start("editor", 1);
 
         // The database window, its tree expanded.
         static void OpenDatabase()

@@ -138,7 +138,7 @@ namespace IVE.Tests
             Assert.True(Choose("first-item_drop", "Right"));
             Assert.True(Click("x-up"));
             Assert.True(Click("apply_btn"));
-            XElement config = Scene("Showroom").Element("Carousels").Element("carousel").Element("config");
+            XElement config = Scene("Showroom").Element("Carousels").Element("carousel").Elements("config").Single(c => (string)c.Attribute("index") == "0");
             Assert.Equal("1", (string)config.Attribute("startingItem"));
             Assert.NotEqual("(1.000, 1.000, 1.000)", config.Element("amplitud").Value);
             Assert.True(Click("addcarousel_btn"));
@@ -238,7 +238,7 @@ namespace IVE.Tests
         }
     
         [Fact]
-        public void CarouselTakesLiveVideoAndNdiSources()
+        public void CarouselTakesItemsOfEveryType()
         {
             RenderHeads.Media.AVProLiveCamera.AVProLiveCameraManager.Devices.Add(new RenderHeads.Media.AVProLiveCamera.AVProLiveCameraDevice("Cam", 640, 480));
             Klak.Ndi.NdiFinder.Sources.Add("Studio");
@@ -248,21 +248,57 @@ namespace IVE.Tests
                 ActionManager.Instance.FitoutCarouselItemAction.Open();
                 Runtime.Frame();
                 Assert.True(Click("add-item_tab"));
-                Assert.True(Choose("type_drop", "Video"));
-                Assert.True(Click("add_btn"));
-                Runtime.Frames(30);
-                Assert.True(Choose("type_drop", "NDI"));
-                Assert.True(Click("add_btn"));
-                Runtime.Frames(30);
-                var items = Scene("Showroom").Element("Carousels").Element("carousel").Elements("item").ToList();
-                Assert.Contains(items, i => (string)i.Attribute("id") == "video_source_0" && (string)i.Attribute("type") == "VIDEO");
-                Assert.Contains(items, i => (string)i.Attribute("id") == "Studio" && (string)i.Attribute("type") == "NDI");
+                // The file browser takes a folder for a database item, a file for a movie or a book; video and NDI
+                // items take the first source of their list.
+                foreach (var (type, pick) in new[] { ("Database", "DATABASE/Object3d"), ("Movie", "clip.mp4"), ("Book", "book.xml"), ("Video", null), ("NDI", null) })
+                {
+                    Assert.True(Choose("type_drop", type));
+                    if (pick != null) { Prompts.Picks.Enqueue(Path.GetFullPath(pick)); Assert.True(Click("open-fs_btn")); }
+                    if (type == "Database") Assert.True(Choose("id_drop", "box"));
+                    Assert.True(Click("add_btn"));
+                    Runtime.Frames(30);
+                }
+                var items = Scene("Showroom").Element("Carousels").Element("carousel").Elements("item");
+                Assert.Equal(new[] { "Left IMAGE", "Right IMAGE", "box DATABASE", "clip MOVIE", "book BOOK", "video_source_0 VIDEO", "Studio NDI" },
+                    items.Select(i => (string)i.Attribute("id") + " " + (string)i.Attribute("type")));
+                Assert.All(IVE_Main.manager.GetCurrentCarousel().itemList, i => Assert.True(i.go));
             }
             finally
             {
                 RenderHeads.Media.AVProLiveCamera.AVProLiveCameraManager.Devices.Clear();
                 Klak.Ndi.NdiFinder.Sources.Clear();
             }
+        }
+
+        [Fact]
+        public void ViewRemoveKeepsTheLastView()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutViewEditAction.Open();
+            Runtime.Frame();
+            Assert.True(Choose("select-current-view-drop", "Side"));
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Click("remove-selected-view-button"));
+            Assert.Equal("Front", IVE_Main.manager.GetCurrentView().id);
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Click("remove-selected-view-button"));
+            Assert.Equal(new[] { "Front" }, Scene("Showroom").Element("Views").Elements("view").Select(v => (string)v.Attribute("id")));
+            Assert.Single(IVE_Main.manager.GetCurrentScene().viewList);
+        }
+
+        [Fact]
+        public void CarouselNextConfigIsSavedBesideTheFirst()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutCarouselEditAction.Open();
+            Runtime.Frame();
+            Assert.True(Click("nextconfiguration_btn"));
+            Assert.Equal(1, IVE_Main.manager.GetCurrentCarousel().GetCurrentConfig().index);
+            Assert.DoesNotContain("(*) Carousel", Show());
+            Assert.True(Choose("first-item_drop", "Right"));
+            Assert.True(Click("apply_btn"));
+            var configs = Scene("Showroom").Element("Carousels").Element("carousel").Elements("config");
+            Assert.Equal(new[] { "0 0", "1 1" }, configs.Select(c => (string)c.Attribute("index") + " " + (string)c.Attribute("startingItem")));
         }
 
         [Fact]

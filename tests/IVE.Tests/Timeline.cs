@@ -11,8 +11,11 @@ namespace IVE.Tests
 {
     /// <summary>Timelines, splines and camera moves played and edited through the Timeline, Spline and Player
     /// windows; the camera device, miscellaneous and scene-tree windows.</summary>
-    public class Timeline : StageTest
+    public class Timeline : StageTest, System.IDisposable
     {
+        /// <summary>The camera devices are static: none is left for the other classes' tests.</summary>
+        public void Dispose() => RenderHeads.Media.AVProLiveCamera.AVProLiveCameraManager.Devices.Clear();
+
         static bool Click(string name) { bool ok = UISystems.All.Any(u => u.Click(name)); Runtime.Frame(); return ok; }
         static bool Type(string name, string text) { bool ok = UISystems.All.Any(u => u.Type(name, text)); Runtime.Frame(); return ok; }
         static bool Choose(string name, string value) { bool ok = UISystems.All.Any(u => u.Choose(name, value)); Runtime.Frame(); return ok; }
@@ -294,10 +297,10 @@ namespace IVE.Tests
             Assert.Equal("3.000", (string)saved.Element("path").Attribute("radius"));
             Assert.Equal("(2.000, 1.000, 0.000)", (string)saved.Element("lookAt").Attribute("point"));
 
-            // Both windows closed and reopened, the options show what was saved, and the spline plays with it.
-            Assert.True(Click("CloseButton"));
-            Assert.True(Click("CloseButton"));
-            Assert.DoesNotContain("SplineController", Shown());
+            // The project reopened, the options show what was saved, and the spline plays with it.
+            Stage.Open(Stage.WorkDir);
+            Assert.True(Scenes.Build("ive"));
+            Runtime.Frames(30);
             OpenSpline("Orbit");
             Assert.True(Click("\uf304"));
             Assert.Contains("Radius = 3 ", Shown());
@@ -307,6 +310,58 @@ namespace IVE.Tests
             Transform cam = ActionManager.Instance.SplineAction.edited.Obj;
             Assert.InRange(Vector3.Distance(new Vector3(0, 1, 0), cam.position), 2.9f, 3.1f);
             Near((new Vector3(2, 1, 0) - cam.position).normalized, cam.forward);
+        }
+
+        [Fact]
+        public void NewSplineGetsItsCirclePathFromTheOptionsWindow()
+        {
+            Start("ive");
+            ActionManager.Instance.SplineAction.Open();
+            Runtime.Frame();
+            Assert.True(Click("New_Btn"));
+            Assert.Contains("lookat-mode-drop: Look at = None (None|FixedPoint|Spline|Object|NormalWithTransform) [disabled]", Shown());
+            Assert.True(Choose("path-type-drop", "Circle"));
+            SplineOption.Q<Slider>("spline-duration").value = 8;
+            Assert.True(Click("apply-change-btn"));
+            // Added six units before the camera, looking at its centre; the window now edits it.
+            var added = ActionManager.Instance.SplineAction.edited;
+            Assert.Contains(added, Showroom.Splines);
+            var saved = XElement.Load(IVE_Main.manager.xmlFile).Element("scene").Element("Splines").Elements("spline").Single(x => (string)x.Attribute("id") == added.id);
+            Assert.Equal("8.0", (string)saved.Attribute("time"));
+            Assert.Equal("(0.000, 1.000, -4.000)", (string)saved.Element("path").Attribute("center"));
+            Assert.Equal("FixedPoint", (string)saved.Element("lookAt").Attribute("mode"));
+            Assert.Contains("Element-Spline - Camera Circle[4]", Shown());
+            Assert.Contains("Look at = FixedPoint", Shown());
+            Assert.DoesNotContain("NormalWithTransform) [disabled]", Shown());
+        }
+
+        [Fact]
+        public void PlaysChartCarouselAnimationAndAudioEvents()
+        {
+            Start("ive");
+            for (int i = 0; i < 300 && !IVE_MainChart.ChartDataManager.Inizialized; i++) Runtime.Frame();
+            // (Without voice: the direction desk, shown with it, sets the current carousel every frame.)
+            IVE_Main.manager.SetScene("Gallery");
+            Runtime.Frames(3);
+            var gallery = IVE_Main.manager.GetCurrentScene();
+            var charts = IVE_MainChart.ChartDataManager.ChartData.Find(d => d.Scene.id == "Gallery").Cluster;
+            OpenTimeline("Show");
+            // The scene's copy of the chart events is linked to the charts like the editor's: no change shown.
+            Assert.Contains("Title: Timeline Show\n", Shown());
+            Assert.True(Click("play_btn"));
+            Runtime.Frames(40);
+            Assert.Equal("Due", gallery.carouselList[0].WheelCarousel.Scroll.GetChoosenObject().name);
+            var source = IVE_Main.Environment.GetComponent<AudioSource>();
+            Assert.Equal("beep", source.clip.name);
+            Assert.True(source.isPlaying);
+            var blades = gallery.Find("Object3D/Windmill/Blades", out _).GetComponent<Animator>();
+            Assert.InRange(blades.GetCurrentAnimatorStateInfo(0).normalizedTime, 0.3f, 0.5f);
+            Runtime.Frames(15);
+            Assert.True(charts[0].Go.activeSelf);
+            Assert.False(source.isPlaying);
+            Runtime.Frames(15);
+            Assert.True(charts[3].Go.activeSelf);
+            Assert.False(charts[0].Go.activeSelf);
         }
 
         [Fact]

@@ -266,8 +266,8 @@ namespace IVE_Settings
         public void AddAnimation(Scene s, Item item)
         {
             // Every animator in the item's hierarchy, not only on its root, is registered with the
-            // scene.
-            IVE_AnimatorManager[] list = item.go.GetComponentsInChildren<IVE_AnimatorManager>();
+            // scene, which is still hidden when Init runs.
+            IVE_AnimatorManager[] list = item.go.GetComponentsInChildren<IVE_AnimatorManager>(true);
             foreach (IVE_AnimatorManager n in list)
             {
                 s.animationList.Add(n);

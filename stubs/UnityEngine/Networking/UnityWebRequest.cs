@@ -89,8 +89,10 @@ namespace UnityEngine.Networking
                 if (u == null) return new Outcome { Error = "Cannot resolve destination host", Result = Result.ConnectionError };
                 if (u.IsFile)
                 {
-                    if (!File.Exists(u.LocalPath)) return new Outcome { Error = "Cannot connect to destination host", Result = Result.ConnectionError };
-                    return new Outcome { Code = 0, Body = File.ReadAllBytes(u.LocalPath), Result = Result.Success };
+                    // "file:///" + an absolute POSIX path (IVE_Loader.LoadAudio) has four slashes; Unity reads it as that path.
+                    string local = url.StartsWith("file:////") ? url.Substring(7) : u.LocalPath;
+                    if (!File.Exists(local)) return new Outcome { Error = "Cannot connect to destination host", Result = Result.ConnectionError };
+                    return new Outcome { Code = 0, Body = File.ReadAllBytes(local), Result = Result.Success };
                 }
                 using var msg = new HttpRequestMessage(new HttpMethod(method ?? kHttpVerbGET), u);
                 if (uploadHandler?.data != null)

@@ -40,6 +40,9 @@ namespace UnityEngine
         public static event Func<bool> wantsToQuit;
         public static event Action quitting;
 
+        // The scripts' subscriptions go with them when the engine is reset, as with a new domain.
+        static Application() => UnityStandIn.Runtime.OnReset += () => { wantsToQuit = null; quitting = null; };
+
         // Prints; the start may end the run on `quitting`.
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)
