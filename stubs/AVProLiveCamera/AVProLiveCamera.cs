@@ -33,6 +33,8 @@ namespace RenderHeads.Media.AVProLiveCamera
     public class AVProLiveCameraManager
     {
         public static readonly List<AVProLiveCameraDevice> Devices = new List<AVProLiveCameraDevice>();
+        // A new stage starts with no camera, as the microphone stand-in starts with no device.
+        static AVProLiveCameraManager() => UnityStandIn.Runtime.OnReset += Devices.Clear;
         public static AVProLiveCameraManager Instance { get; } = new AVProLiveCameraManager();
 
         public int NumDevices => Devices.Count;

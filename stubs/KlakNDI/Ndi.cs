@@ -8,6 +8,8 @@ namespace Klak.Ndi
     {
         /// <summary>The NDI sources on the network; the start may add some.</summary>
         public static readonly List<string> Sources = new List<string>();
+        // A new stage starts with no source, as the microphone stand-in starts with no device.
+        static NdiFinder() => UnityStandIn.Runtime.OnReset += Sources.Clear;
 
         public static IEnumerable<string> sourceNames => Sources;
     }

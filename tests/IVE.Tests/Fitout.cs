@@ -240,34 +240,28 @@ namespace IVE.Tests
         [Fact]
         public void CarouselTakesItemsOfEveryType()
         {
-            RenderHeads.Media.AVProLiveCamera.AVProLiveCameraManager.Devices.Add(new RenderHeads.Media.AVProLiveCamera.AVProLiveCameraDevice("Cam", 640, 480));
-            Klak.Ndi.NdiFinder.Sources.Add("Studio");
-            try
+            Start("ive", 60, _ =>
             {
-                Start("ive", 60);
-                ActionManager.Instance.FitoutCarouselItemAction.Open();
-                Runtime.Frame();
-                Assert.True(Click("add-item_tab"));
-                // The file browser takes a folder for a database item, a file for a movie or a book; video and NDI
-                // items take the first source of their list.
-                foreach (var (type, pick) in new[] { ("Database", "DATABASE/Object3d"), ("Movie", "clip.mp4"), ("Book", "book.xml"), ("Video", null), ("NDI", null) })
-                {
-                    Assert.True(Choose("type_drop", type));
-                    if (pick != null) { Prompts.Picks.Enqueue(Path.GetFullPath(pick)); Assert.True(Click("open-fs_btn")); }
-                    if (type == "Database") Assert.True(Choose("id_drop", "box"));
-                    Assert.True(Click("add_btn"));
-                    Runtime.Frames(30);
-                }
-                var items = Scene("Showroom").Element("Carousels").Element("carousel").Elements("item");
-                Assert.Equal(new[] { "Left IMAGE", "Right IMAGE", "box DATABASE", "clip MOVIE", "book BOOK", "video_source_0 VIDEO", "Studio NDI" },
-                    items.Select(i => (string)i.Attribute("id") + " " + (string)i.Attribute("type")));
-                Assert.All(IVE_Main.manager.GetCurrentCarousel().itemList, i => Assert.True(i.go));
-            }
-            finally
+                RenderHeads.Media.AVProLiveCamera.AVProLiveCameraManager.Devices.Add(new RenderHeads.Media.AVProLiveCamera.AVProLiveCameraDevice("Cam", 640, 480));
+                Klak.Ndi.NdiFinder.Sources.Add("Studio");
+            });
+            ActionManager.Instance.FitoutCarouselItemAction.Open();
+            Runtime.Frame();
+            Assert.True(Click("add-item_tab"));
+            // The file browser takes a folder for a database item, a file for a movie or a book; video and NDI
+            // items take the first source of their list.
+            foreach (var (type, pick) in new[] { ("Database", "DATABASE/Object3d"), ("Movie", "clip.mp4"), ("Book", "book.xml"), ("Video", null), ("NDI", null) })
             {
-                RenderHeads.Media.AVProLiveCamera.AVProLiveCameraManager.Devices.Clear();
-                Klak.Ndi.NdiFinder.Sources.Clear();
+                Assert.True(Choose("type_drop", type));
+                if (pick != null) { Prompts.Picks.Enqueue(Path.GetFullPath(pick)); Assert.True(Click("open-fs_btn")); }
+                if (type == "Database") Assert.True(Choose("id_drop", "box"));
+                Assert.True(Click("add_btn"));
+                Runtime.Frames(30);
             }
+            var items = Scene("Showroom").Element("Carousels").Element("carousel").Elements("item");
+            Assert.Equal(new[] { "Left IMAGE", "Right IMAGE", "box DATABASE", "clip MOVIE", "book BOOK", "video_source_0 VIDEO", "Studio NDI" },
+                items.Select(i => (string)i.Attribute("id") + " " + (string)i.Attribute("type")));
+            Assert.All(IVE_Main.manager.GetCurrentCarousel().itemList, i => Assert.True(i.go));
         }
 
         [Fact]

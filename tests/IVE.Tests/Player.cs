@@ -72,9 +72,7 @@ namespace IVE.Tests
             Assert.Empty(Current.object3dList);
             Assert.Contains("[message box] Messaggio:: Could not find AVProLiveCameraManager component", log);
 
-            AVProLiveCameraManager.Devices.Add(new AVProLiveCameraDevice("Webcam", 1280, 720));
-            try { Start("ive", 20, project); }
-            finally { AVProLiveCameraManager.Devices.Clear(); }
+            Start("ive", 20, dir => { project(dir); AVProLiveCameraManager.Devices.Add(new AVProLiveCameraDevice("Webcam", 1280, 720)); });
             Assert.Equal("Webcam", Current.object3dList.Single().go.GetComponent<IVE_Video>().Result);
         }
 

@@ -11,10 +11,8 @@ namespace IVE.Tests
 {
     /// <summary>Timelines, splines and camera moves played and edited through the Timeline, Spline and Player
     /// windows; the camera device, miscellaneous and scene-tree windows.</summary>
-    public class Timeline : StageTest, System.IDisposable
+    public class Timeline : StageTest
     {
-        /// <summary>The camera devices are static: none is left for the other classes' tests.</summary>
-        public void Dispose() => RenderHeads.Media.AVProLiveCamera.AVProLiveCameraManager.Devices.Clear();
 
         static bool Click(string name) { bool ok = UISystems.All.Any(u => u.Click(name)); Runtime.Frame(); return ok; }
         static bool Type(string name, string text) { bool ok = UISystems.All.Any(u => u.Type(name, text)); Runtime.Frame(); return ok; }
@@ -220,7 +218,6 @@ namespace IVE.Tests
 
         static void WithCamera(string dir)
         {
-            RenderHeads.Media.AVProLiveCamera.AVProLiveCameraManager.Devices.Clear();
             RenderHeads.Media.AVProLiveCamera.AVProLiveCameraManager.Devices.Add(new RenderHeads.Media.AVProLiveCamera.AVProLiveCameraDevice("Cam A", 1280, 720));
         }
 
