@@ -1198,13 +1198,19 @@ public class TimeLineAction : BaseAction
 
     private IEnumerator ApplyChangesCoroutine()
     {
+        // A save answered on close resumes after the hide handler has replaced these fields, so
+        // it keeps its own.
+        IVE_Settings.Timeline edited = this.edited, original = this.original;
+        string editedNewName = this.editedNewName;
         // When the editor is quitting, playback is not stopped here; otherwise the timeline is
         // stopped and reset to its initial state before it is serialized.
         if(!wantsToQuit)
             yield return StartCoroutine(StopIt(true));
         
-        // A rename is applied only when the new name differs and no other timeline in the scene
-        // already uses it; on a clash TimelineExist shows a message and the old id is kept.
+        // The XML element is looked up by the old id, before a rename. A rename is applied only
+        // when the new name differs and no other timeline in the scene already uses it; on a
+        // clash TimelineExist shows a message and the old id is kept.
+        XElement el = IVE_Main.manager.GetCurrentSceneTimelineElement(edited.id);
         if (editedNewName != edited.id && !TimelineExist(editedNewName))
         {
             var tempItem = currentScene.Timelines.Find(x => x.id == edited.id);
@@ -1213,7 +1219,6 @@ public class TimeLineAction : BaseAction
             edited.id = editedNewName; 
         }
 
-        XElement el = IVE_Main.manager.GetCurrentSceneTimelineElement(edited.id);
         // An element stored under the "eventschain" name is copied into a new "timeline" element
         // under "Timelines", and the edited timeline is added to the scene list so later saves
         // write the new form.
@@ -1232,7 +1237,8 @@ public class TimeLineAction : BaseAction
         if (el == null)
         {
             var value = original;
-            currentScene.Timelines.Add(value);
+            if (!currentScene.Timelines.Contains(value))
+                currentScene.Timelines.Add(value);
             XElement root = IVE_Main.manager.GetCurrentSceneElement();
             var parentEl = root.Element("Timelines");
             if(parentEl == null)

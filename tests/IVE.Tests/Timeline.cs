@@ -156,6 +156,25 @@ namespace IVE.Tests
             Assert.DoesNotContain(Showroom.Timelines, t => t.id == "Outro");
         }
 
+        [Fact]
+        public void RenameIsSavedOnceAndAChangeClosedWithYesIsSaved()
+        {
+            Start("ive");
+            OpenTimeline("Intro");
+            Assert.True(Type("TimelineName_Field", "Opening"));
+            Assert.True(Click("Save_Btn"));
+            Runtime.Frames(3);
+            Assert.Equal(new[] { "Opening" }, SavedTimelines.Elements("timeline").Select(t => (string)t.Attribute("id")));
+            Assert.Equal(new[] { "Opening" }, Showroom.Timelines.Select(t => t.id));
+            // A track removed, then the window closed and the save question answered Yes.
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Click("\uf1f8"));
+            Prompts.Answers.Enqueue("yes");
+            ActionManager.Instance.TimeLineAction.Close();
+            Runtime.Frames(3);
+            Assert.Equal(3, SavedTimelines.Elements("timeline").Single(t => (string)t.Attribute("id") == "Opening").Elements("track").Count());
+        }
+
         static Slider PlayerSlider(string name) => UIManager.GetWindowController<PlayerController>().Document.rootVisualElement.Q<Slider>(name);
 
         [Fact]
