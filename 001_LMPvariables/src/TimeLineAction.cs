@@ -998,7 +998,7 @@ public class TimeLineAction : BaseAction
 
         try
         {
-            var filename = System.IO.Path.GetFileNameWithoutExtension(file);
+            var filename = System.IO.Path.GetRelativePath(System.IO.Directory.GetCurrentDirectory(), file);
             currentTrack = new IVE_Settings.Track
                 {Type = IVE_Settings.TrackType.Audio, Item = filename};
             edited.Tracks.Add(currentTrack);

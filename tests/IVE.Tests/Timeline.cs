@@ -175,6 +175,29 @@ namespace IVE.Tests
             Assert.Equal(3, SavedTimelines.Elements("timeline").Single(t => (string)t.Attribute("id") == "Opening").Elements("track").Count());
         }
 
+        [Fact]
+        public void AudioTrackAddedInTheEditorPlaysAfterReopening()
+        {
+            Start("ive");
+            ActionManager.Instance.TimeLineAction.Open();
+            Assert.True(Click("New_Btn"));
+            Assert.True(Type("TimelineName_Field", "Sound"));
+            Prompts.Picks.Enqueue(Path.GetFullPath("beep.wav"));
+            Assert.True(Choose("Add_Drop", "Audio"));
+            Runtime.Frames(3);
+            Assert.True(Click("Save_Btn"));
+            Runtime.Frames(3);
+            Stage.Open(Stage.WorkDir);
+            Assert.True(Scenes.Build("ive"));
+            Runtime.Frames(30);
+            OpenTimeline("Sound");
+            Assert.True(Click("play_btn"));
+            Runtime.Frames(5);
+            var source = IVE_Main.Environment.GetComponent<AudioSource>();
+            Assert.Equal("beep", source.clip.name);
+            Assert.True(source.isPlaying);
+        }
+
         static Slider PlayerSlider(string name) => UIManager.GetWindowController<PlayerController>().Document.rootVisualElement.Q<Slider>(name);
 
         [Fact]
@@ -405,5 +428,6 @@ namespace IVE.Tests
             Assert.Equal(4, saved.Element("path").Elements("point").Count());
             Assert.Equal("Ring", Showroom.Splines.Single().id);
         }
+
     }
 }
