@@ -584,9 +584,12 @@ public class SplineAction : BaseAction {
 
         lineBlu.enabled = mode;
         bezierBlu.gameObject.SetActive(mode);
-        // While the window is closing only visibility is reset; edited may already be cleared, so
-        // nothing further is touched.
+        // While the window is closing only visibility is reset and a camera spline gets the main
+        // camera back; nothing further is touched.
         if (disabling) {
+            if (isCam) {
+                edited.Obj = Camera.main.transform;
+            }
             return;
         }
 

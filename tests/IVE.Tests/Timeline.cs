@@ -429,5 +429,17 @@ namespace IVE.Tests
             Assert.Equal("Ring", Showroom.Splines.Single().id);
         }
 
+        [Fact]
+        public void SplineClosedInTheEditorMovesTheMainCameraFromThePlayer()
+        {
+            Start("ive", 30, VoiceOn);
+            OpenSpline("Orbit");
+            ActionManager.Instance.SplineAction.Close();
+            Assert.True(Click("timeline_tab"));
+            Assert.True(Choose("select-spline-drop", "Orbit"));
+            Assert.True(Click("play_btn"));
+            Runtime.Frames(30);
+            Assert.InRange(Vector3.Distance(new Vector3(0, 1, 0), CameraAt), 4.9f, 5.1f);
+        }
     }
 }
