@@ -233,6 +233,29 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void ASecondBatchOfKeysTakesTheProductChosenAgainAndCompletesAfterARefusedOne()
+        {
+            Start("lmp", 5);
+            Ask("products.php", "saveproduct", ("prodname", "Studio"));
+            Ask("products.php", "saveproduct", ("prodname", "Viewer"));
+            Click("MenuLicenses"); Click("LicenseGenerateBtn"); Wait();
+            Choose("Product", "Studio");
+            Type("LicenseCount", "1"); Type("Segments", "2"); Type("SegmentChars", "4");
+            Click("GenerateBtn"); Runtime.Frames(130);
+            Click("MenuLicenses"); Click("LicenseGenerateBtn"); Wait();
+            Assert.Contains("Product: Dropdown \"Select Product\"", Shown());
+            Type("LicenseCount", "2"); Type("Segments", "2"); Type("SegmentChars", "4");
+            Click("GenerateBtn"); Runtime.Frames(40);
+            Assert.Contains("Server error check server logs!", Shown());
+            Choose("Product", "Viewer");
+            Click("GenerateBtn"); Runtime.Frames(40);
+            Assert.Contains("Licenses Added complete!", Shown());
+            string all = Ask("licenses.php", "all");
+            Assert.Single(Regex.Matches(all, "\"prodID\":1,"));
+            Assert.Equal(2, Regex.Matches(all, "\"prodID\":2,").Count);
+        }
+
+        [Fact]
         public void TheLicenceListsShowAllByProductAndByUserInPages()
         {
             Start("lmp", 5);

@@ -49,6 +49,7 @@ namespace LMP_GetProducts
                 ServerMessage.text = "";
                 numberLicense.GetComponent<InputField>().text = "10";
                 errors = 0;
+                productID = 0; // the rebuilt dropdown shows "Select Product"
                 dictionary.Clear();
                 ProductJson JsonObject = JsonUtility.FromJson<ProductJson>(LMP_Settings.Default_Settings.Instance.ArrayProducts);
                 // Index 0 is a placeholder with ID 0, so a dropdown position maps straight to
@@ -119,6 +120,7 @@ namespace LMP_GetProducts
 
         public void DoSaveLicenses()
         {
+            licensecount = errors = 0; // a batch counts its own keys, also after one the site refused
             StartCoroutine(DoMakeLicenses());
         }
 
