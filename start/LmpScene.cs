@@ -25,8 +25,10 @@ namespace IveStart
         {
             string key = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
             Scenes.Site?.Dispose();
-            var host = Scenes.Site = LmpSite.Site.Start(0, Path.Combine(Stage.WorkDir, "outbox"), key);
-            Runtime.Log("[lmp] site stand-in at " + host.BaseUrl + ", e-mails to " + Path.Combine(Stage.WorkDir, "outbox"));
+            string records = Path.Combine(Stage.WorkDir, "lmp-site.json");  // the site's starting records, when there
+            var host = Scenes.Site = LmpSite.Site.Start(0, Path.Combine(Stage.WorkDir, "outbox"), key, records);
+            Runtime.Log("[lmp] site stand-in at " + host.BaseUrl + ", e-mails to " + Path.Combine(Stage.WorkDir, "outbox")
+                + (File.Exists(records) ? ", starting records from " + records : ""));
 
             var settings = Add<LMP_Settings.Default_Settings>(Go("Default_Settings"));
             settings.SiteToPostURL = host.BaseUrl;

@@ -4,6 +4,8 @@
 // to. A small HTTP server on 127.0.0.1 that keeps its records in memory, answers in the JSON shapes of LMP_variables
 // and the text markers the callers compare with, checks admin_api_key against its own settings and writes each e-mail
 // to an outbox folder instead of sending it. checkuserlicense.php is a licence server's answer: it always refuses.
+// Its starting records come from an optional JSON file (settings, groups, products, users, licenses, multiusers), since
+// the panel has no call that adds a multi-user login (the site's other side adds them).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -32,7 +34,7 @@ namespace LmpSite
         readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
         int mails, lastProduct, lastUser, lastGroup, lastLicense, lastMultiUser, lastRolePermission;
 
-        readonly Settings settings = new Settings();
+        readonly Settings settings;
         readonly List<Product> products = new List<Product>();
         readonly List<User> users = new List<User>();
         readonly List<Group> groups = new List<Group>();
@@ -42,8 +44,10 @@ namespace LmpSite
         readonly List<Param> permissionList = new List<Param>();   // what a group may be allowed, role_id 0
         readonly List<Param> rolePermissions = new List<Param>();  // one row a group and permission
 
-        Site(HttpListener listener, int port, string outboxFolder, string adminApiKey)
+        Site(HttpListener listener, int port, string outboxFolder, string adminApiKey, string startFile)
         {
+            var start = File.Exists(startFile) ? JsonSerializer.Deserialize<StartRecords>(File.ReadAllText(startFile), json) : new StartRecords();
+            settings = start.settings ?? new Settings();
             this.listener = listener;
             Port = port;
             BaseUrl = "http://127.0.0.1:" + port + "/";
@@ -67,11 +71,18 @@ namespace LmpSite
             }
             AddGroup("Administrators", 1);
             AddGroup("Registered", 0);
-            settings.default_group = 2;
+            foreach (var g in start.groups) AddGroup(g.role_name, 0);
+            // A record keeps the id it has in the file (licences name their product and user by id), or takes the next.
+            foreach (var p in start.products) { p.id = Id(p.id, ref lastProduct); products.Add(p); }
+            foreach (var u in start.users) { u.id = Id(u.id, ref lastUser); users.Add(u); }
+            foreach (var l in start.licenses) { l.id = Id(l.id, ref lastLicense); licenses.Add(l); }
+            // A multi-user login names its licence by the key.
+            foreach (var m in start.multiusers) { m.id = Id(m.id, ref lastMultiUser); m.lid = licenses.Find(x => x.license == m.license)?.id ?? 0; multiUsers.Add(m); }
             _ = Loop();
         }
 
-        public static Site Start(int port, string outboxFolder, string adminApiKey)
+        /// <summary>Serves on PORT (0: a free one); STARTFILE, if it exists, holds the starting records.</summary>
+        public static Site Start(int port, string outboxFolder, string adminApiKey, string startFile = null)
         {
             for (int attempt = 0; ; attempt++)
             {
@@ -88,7 +99,7 @@ namespace LmpSite
                 try
                 {
                     l.Start();
-                    return new Site(l, p, outboxFolder, adminApiKey);
+                    return new Site(l, p, outboxFolder, adminApiKey, startFile);
                 }
                 catch (HttpListenerException) when (port == 0 && attempt < 5)
                 {
@@ -97,11 +108,11 @@ namespace LmpSite
             }
         }
 
-        /// <summary>A login that a licence holder adds to a multi-user licence on the site's own pages: the panel
-        /// lists, edits, removes and e-mails these logins but has no call that adds one.</summary>
-        public void AddMultiUser(int licenseId, string username, string password)
+        static int Id(int id, ref int last)
         {
-            lock (gate) multiUsers.Add(new MultiUser { id = ++lastMultiUser, lid = licenseId, username = username, password = password, active = 1 });
+            if (id == 0) id = last + 1;
+            last = Math.Max(last, id);
+            return id;
         }
 
         public void Dispose()
@@ -491,12 +502,21 @@ namespace LmpSite
         class Title { public int id; public string permission_title = ""; public int permission_id, istitle; public ParamList perams; }
         class TitleList { public List<Title> titles; }
         class GroupPermissions { public int role_id; public string role_name = ""; public TitleList permissiontitles; }
+        class StartRecords
+        {
+            public Settings settings;
+            public List<Group> groups = new List<Group>();
+            public List<Product> products = new List<Product>();
+            public List<User> users = new List<User>();
+            public List<License> licenses = new List<License>();
+            public List<MultiUser> multiusers = new List<MultiUser>();
+        }
         class Settings
         {
             public int id = 1;
             public string fromemail = "licences@localhost", emailMessage = "Here are the details of your licence.",
                 emailmultiusermessage = "Here are the login details of your licence.", secretKey = "";
-            public int uploadsperpage = 10, default_group;
+            public int uploadsperpage = 10, default_group = 2;
             public GroupList group_Array;
             public string siteURL = "", sitename = "Licence site", filetypes = "", imagetypes = "", currencysymbol = "$";
             public int taxfee;

@@ -347,13 +347,14 @@ namespace IVE.Tests
 
         // ---- multi-users of a licence ----
 
+        /// <summary>The panel adds no multi-user login: they come with the site's starting records.</summary>
         static void MultiUserLicence()
         {
-            Start("lmp", 5);
-            Ask("products.php", "saveproduct", ("prodname", "Studio"));
-            Ask("licenses.php", "addlicensekey", ("productID", "1"), ("licensekey", "AAAA-BBBB"));
-            Scenes.Site.AddMultiUser(1, "desk1", "pw1");
-            Scenes.Site.AddMultiUser(1, "desk2", "pw2");
+            StartWith("""
+                {"products": [{"id": 1, "product": "Studio"}], "licenses": [{"id": 1, "prodID": 1, "license": "AAAA-BBBB", "isMultiUser": 1}],
+                 "multiusers": [{"username": "desk1", "password": "pw1", "active": 1, "license": "AAAA-BBBB"},
+                                {"username": "desk2", "password": "pw2", "active": 1, "license": "AAAA-BBBB"}]}
+                """);
             Click("MenuLicenses"); Click("LicenseListBtn"); Wait();
             Click("MultiUsersBtn"); Wait();
         }
@@ -427,6 +428,9 @@ namespace IVE.Tests
         }
 
         // ---- helpers ----
+
+        /// <summary>Opens the panel on a site that starts with RECORDS (the working folder's lmp-site.json).</summary>
+        static void StartWith(string records) => Start("lmp", 5, dir => File.WriteAllText(Path.Combine(dir, "lmp-site.json"), records));
 
         static void AddProduct(string name)
         {
