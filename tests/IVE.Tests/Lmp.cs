@@ -256,6 +256,22 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void WithOneRecordAPageTheKeyFormListsEveryProductAndAnUnchangedUpdateKeepsTheOwner()
+        {
+            StartWith("""
+                {"settings": {"uploadsperpage": 1}, "products": [{"product": "Studio"}, {"product": "Viewer"}],
+                 "users": [{"username": "alice"}, {"username": "bob"}], "licenses": [{"prodID": 1, "uid": 2, "license": "AAAA-BBBB"}]}
+                """);
+            Click("MenuLicenses"); Click("LicenseGenerateBtn"); Wait();
+            Assert.Contains("[Select Product | Studio | Viewer]", Shown());
+            Click("HomeBtn"); Click("MenuLicenses"); Click("LicenseListBtn"); Wait();
+            Click("EditBtn"); Wait();
+            Assert.Contains("Username: Text \"bob\"", Shown());
+            Click("UpdateLicenseBtn"); Runtime.Frames(130);
+            Assert.Contains("\"uid\":2,\"username\":\"bob\"", Ask("licenses.php", "all"));
+        }
+
+        [Fact]
         public void TheLicenceListsShowAllByProductAndByUserInPages()
         {
             Start("lmp", 5);

@@ -274,6 +274,8 @@ namespace LMP_LicenseUpdate
 				LicensCode.GetComponent<InputField>().text = licenseJson.records[0].license;
 				Active = licenseJson.records[0].active;
 				LoadedusertID = licenseJson.records[0].uid;
+				// The loaded owner is kept unless the dropdown changes it, also when it is not among the users loaded.
+				usertID = LoadedusertID;
 				isSubscription = licenseJson.records[0].isSub;
 				// Setting subType.value may raise subTypeValueChanged, which recalculates the end
 				// date before the stored one is written below.
@@ -406,8 +408,7 @@ namespace LMP_LicenseUpdate
 			}
 			WWWForm form = new WWWForm();
 			form.AddField("lID", lID);
-			// usertID is set only by the dropdown listener; matching the loaded owner sets the
-			// dropdown value, which only fills this if that fires the listener.
+			// usertID is the loaded owner, or the user chosen in the dropdown since.
 			form.AddField("usertID", usertID);
 			form.AddField("LicenseActive", Active);
 			form.AddField("LicenseSubStart", value2.ToString());

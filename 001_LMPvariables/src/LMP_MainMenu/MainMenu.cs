@@ -1122,9 +1122,8 @@ namespace LMP_MainMenu{
         {
 
 
-            // Fetches one page of products, at ProductsListPageOn, for the new-license form rather
-            // than the full list.
-            StartCoroutine(GetProducts());
+            // Fetches every product for the new-license form, as AddLicenseToUser does.
+            StartCoroutine(GetAllProducts());
             MainMenuScript.SetActive(false);
 
             ListProducts.SetActive(false);
