@@ -17,6 +17,8 @@ namespace UnityEngine
         public EventType type = EventType.Layout;
         public KeyCode keyCode;
         public Vector2 mousePosition;
+        // The pointer's move since the last event (a MouseDrag or MouseMove), in GUI pixels.
+        public Vector2 delta;
         public int button;
 
         public void Use() { type = EventType.Used; }

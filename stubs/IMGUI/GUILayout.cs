@@ -46,7 +46,8 @@ namespace UnityEngine
         public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options)
         {
             Place(content, style, options);
-            return GUIRecorder.Button("Button", content);
+            GUI.TakePress(GUILayoutUtility.GetLastRect());
+            return GUIRecorder.Button("Button", content, null, GUILayoutUtility.GetLastRect());
         }
 
         public static void Label(string text, params GUILayoutOption[] options) => Label(C(text), GUI.skin.label, options);
@@ -104,8 +105,7 @@ namespace UnityEngine
 
         public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options)
         {
-            GUI.DoWindow("Window", id, screenRect, func, C(text));
-            return screenRect;
+            return GUI.DoWindow("Window", id, screenRect, func, C(text));
         }
     }
 }

@@ -17,6 +17,8 @@ namespace UnityStandIn
         public string[] Items;
         public int Indent;
         public bool Enabled;
+        // Where a button was drawn (GUI pixels on the screen), for the start's drag.
+        public Rect? At;
 
         public override string ToString()
         {
@@ -50,6 +52,7 @@ namespace UnityStandIn
         internal static void Init()
         {
             Runtime.GUIDriver = Drive;
+            Runtime.AfterOnGUI = GUI.RunWindows;
             UISystems.Register(new IMGUISystem());
             Runtime.OnReset += () =>
             {
@@ -58,18 +61,33 @@ namespace UnityStandIn
                 nextFrame.Clear();
                 typed = null;
                 FocusedName = "";
+                GUIUtility.hotControl = 0;
+                GUI.ResetWindows();
             };
         }
 
-        // One frame of IMGUI: a KeyDown pass per key pressed, a MouseUp pass when a click or choice is asked
-        // for (controls act on it, as on a real click), then the Repaint pass that is recorded.
+        // One frame of IMGUI: a KeyDown pass per key pressed (a MouseDown pass per mouse button), a MouseMove or,
+        // with a button held, a MouseDrag pass when the pointer moved, a ScrollWheel pass when the wheel turned, a
+        // MouseUp pass per button let go, a MouseUp pass when a click or choice is asked for (controls act on it,
+        // as on a real click), then the Repaint pass that is recorded.
         public static void Drive(Action callAll)
         {
             requests.AddRange(nextFrame);
             nextFrame.Clear();
             var mouse = new Vector2(Runtime.MousePosition.x, Screen.height - Runtime.MousePosition.y);
             foreach (var key in Runtime.KeysDownThisFrame)
-                RunPass(new UnityEngine.Event { type = EventType.KeyDown, keyCode = key, mousePosition = mouse }, callAll);
+                RunPass(IsMouse(key) ? new UnityEngine.Event { type = EventType.MouseDown, button = key - KeyCode.Mouse0, mousePosition = mouse }
+                                     : new UnityEngine.Event { type = EventType.KeyDown, keyCode = key, mousePosition = mouse }, callAll);
+            if (Runtime.MouseDelta != Vector2.zero)
+            {
+                int held = Array.FindIndex(new[] { 0, 1, 2 }, b => Runtime.IsHeld(KeyCode.Mouse0 + b));
+                RunPass(new UnityEngine.Event { type = held >= 0 ? EventType.MouseDrag : EventType.MouseMove, button = Math.Max(held, 0),
+                                                delta = new Vector2(Runtime.MouseDelta.x, -Runtime.MouseDelta.y), mousePosition = mouse }, callAll);
+            }
+            if (Runtime.WheelSteps != 0)
+                RunPass(new UnityEngine.Event { type = EventType.ScrollWheel, mousePosition = mouse }, callAll);
+            foreach (var key in Runtime.KeysUpThisFrame)
+                if (IsMouse(key)) RunPass(new UnityEngine.Event { type = EventType.MouseUp, button = key - KeyCode.Mouse0, mousePosition = mouse }, callAll);
             if (requests.Count > 0)
             {
                 RunPass(new UnityEngine.Event { type = EventType.MouseUp, button = 0, mousePosition = mouse }, callAll);
@@ -81,6 +99,8 @@ namespace UnityStandIn
             if (typed != null && !last.Exists(typed.Matches)) typed = null;
         }
 
+        static bool IsMouse(KeyCode key) => key >= KeyCode.Mouse0 && key <= KeyCode.Mouse6;
+
         static void RunPass(UnityEngine.Event e, Action callAll)
         {
             UnityEngine.Event.current = e;
@@ -88,7 +108,7 @@ namespace UnityStandIn
             indent = 0;
             nextName = null;
             GUI.BeginPass();
-            try { callAll(); }
+            try { callAll(); GUI.RunWindows(); }
             finally { UnityEngine.Event.current = null; }
         }
 
@@ -116,9 +136,11 @@ namespace UnityStandIn
             return c.Enabled ? r : null;
         }
 
-        internal static bool Button(string type, GUIContent content, string value = null)
+        internal static bool Button(string type, GUIContent content, string value = null, Rect? at = null)
         {
-            var r = Take(Draw(type, content, value));
+            var c = Draw(type, content, value);
+            if (at is Rect a) c.At = new Rect(a.position + GUIUtility.s_Origin, a.size);
+            var r = Take(c);
             if (r == null) return false;
             GUI.changed = true;
             return true;
@@ -242,6 +264,22 @@ namespace UnityStandIn
             return true;
         }
 
+        // A button (a window's resize handle) pressed with the left button, dragged BY pixels (right, down) and let go.
+        public static bool Drag(string name, Vector2 by)
+        {
+            var c = Find(name, Clickable, false);
+            if (c?.At == null) return false;
+            Vector2 at = c.At.Value.center;
+            Runtime.MousePosition = new Vector3(at.x, Screen.height - at.y, 0f);
+            Runtime.HoldKey(KeyCode.Mouse0);
+            Runtime.Frame();
+            Runtime.MouseDelta = new Vector2(by.x, -by.y);
+            Runtime.MousePosition += (Vector3)Runtime.MouseDelta;
+            Runtime.Frame();
+            Runtime.ReleaseKey(KeyCode.Mouse0);
+            return true;
+        }
+
         public static bool Choose(string name, string value)
         {
             var c = Find(name, Choosable, false);
@@ -263,6 +301,7 @@ namespace UnityStandIn
             public bool Click(string name) => GUIRecorder.Click(name);
             public bool Type(string name, string text) => GUIRecorder.Type(name, text);
             public bool Choose(string name, string value) => GUIRecorder.Choose(name, value);
+            public bool Drag(string name, Vector2 by) => GUIRecorder.Drag(name, by);
         }
     }
 }

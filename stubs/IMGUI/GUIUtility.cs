@@ -13,8 +13,9 @@ namespace UnityEngine
         // Ids count up through a pass, so the same control gets the same id in every pass.
         public static int GetControlID(FocusType focus) => nextControlID++;
 
-        // GUI space is screen space here: no window or group offsets are kept.
-        public static Vector2 ScreenToGUIPoint(Vector2 screenPoint) => screenPoint;
-        public static Rect GUIToScreenRect(Rect guiRect) => guiRect;
+        // GUI space is screen space here, but inside a window, which is offset by its corner (no group offsets are kept).
+        internal static Vector2 s_Origin;
+        public static Vector2 ScreenToGUIPoint(Vector2 screenPoint) => screenPoint - s_Origin;
+        public static Rect GUIToScreenRect(Rect guiRect) => new Rect(guiRect.position + s_Origin, guiRect.size);
     }
 }

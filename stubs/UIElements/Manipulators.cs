@@ -132,6 +132,7 @@ namespace UnityEngine.UIElements
     public static class MouseCaptureController
     {
         static IEventHandler captured;
+        internal static IEventHandler Captured => captured;
         public static bool IsMouseCaptured() => captured != null;
         public static bool HasMouseCapture(this IEventHandler handler) => handler != null && captured == handler;
         public static void CaptureMouse(this IEventHandler handler) => captured = handler;

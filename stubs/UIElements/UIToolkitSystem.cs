@@ -1,4 +1,4 @@
-// Stand-in for what a user does with Unity's UI Toolkit panels: the start's `show`, `click`, `type` and `choose` act on every enabled UIDocument.
+// Stand-in for what a user does with Unity's UI Toolkit panels: the start's `show`, `click`, `drag`, `type` and `choose` act on every enabled UIDocument.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -60,10 +60,17 @@ namespace UnityEngine.UIElements
         static string Label(VisualElement e) => e.GetType().GetProperty("label")?.GetValue(e) as string;
 
         // By name first, then by the text it shows (a button's text, a row's label), then by a field's label.
+        // "NAME#N" takes the Nth of them (windows built from one template repeat their names).
         static VisualElement Find(string name, Func<VisualElement, bool> kind)
         {
+            int nth = 1, hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out nth)) name = name.Substring(0, hash);
+            else nth = 1;
             var all = AllVisible().Where(kind).ToList();
-            return all.FirstOrDefault(e => e.name == name) ?? all.FirstOrDefault(e => Text(e) == name) ?? all.FirstOrDefault(e => Label(e) == name);
+            var found = all.Where(e => e.name == name).ToList();
+            if (found.Count == 0) found = all.Where(e => Text(e) == name).ToList();
+            if (found.Count == 0) found = all.Where(e => Label(e) == name).ToList();
+            return nth >= 1 && nth <= found.Count ? found[nth - 1] : null;
         }
 
         public bool Click(string name)
@@ -78,13 +85,35 @@ namespace UnityEngine.UIElements
             lastClicked = e;
             lastClickFrame = Runtime.FrameCount;
             var at = e.worldBound.center;
-            Send(e, new MouseDownEvent { mousePosition = at, clickCount = count });
-            Send(e, new PointerDownEvent { position = at, clickCount = count });
-            Send(e, new MouseUpEvent { mousePosition = at, clickCount = count });
-            Send(e, new PointerUpEvent { position = at, clickCount = count });
-            Send(e, new ClickEvent { position = at, clickCount = count });
+            var mods = UISystems.Modifiers;
+            Send(e, new MouseDownEvent { mousePosition = at, clickCount = count, modifiers = mods });
+            Send(e, new PointerDownEvent { position = at, clickCount = count, modifiers = mods });
+            Send(e, new MouseUpEvent { mousePosition = at, clickCount = count, modifiers = mods });
+            Send(e, new PointerUpEvent { position = at, clickCount = count, modifiers = mods });
+            Send(e, new ClickEvent { position = at, clickCount = count, modifiers = mods });
             return true;
         }
+
+        // A press on the element, a move BY pixels and a release; the move and the release go to the element that
+        // holds the mouse, if one took it.
+        public bool Drag(string name, Vector2 by)
+        {
+            var e = Find(name, _ => true);
+            if (e == null) return false;
+            if (!e.enabledInHierarchy) { Runtime.Log($"drag: '{name}' is disabled"); return true; }
+            Hover(e);
+            Vector2 from = e.worldBound.center, to = from + by;
+            var mods = UISystems.Modifiers;
+            Send(e, new MouseDownEvent { mousePosition = from, clickCount = 1, modifiers = mods });
+            Send(e, new PointerDownEvent { position = from, clickCount = 1, modifiers = mods });
+            Send(Holder(e), new MouseMoveEvent { mousePosition = to, mouseDelta = by, pressedButtons = 1, modifiers = mods });
+            Send(Holder(e), new PointerMoveEvent { position = to, deltaPosition = by, pressedButtons = 1, modifiers = mods });
+            Send(Holder(e), new MouseUpEvent { mousePosition = to, modifiers = mods });
+            Send(Holder(e), new PointerUpEvent { position = to, modifiers = mods });
+            return true;
+        }
+
+        static VisualElement Holder(VisualElement e) => MouseCaptureController.Captured as VisualElement ?? e;
 
         static void Send(VisualElement target, EventBase e)
         {

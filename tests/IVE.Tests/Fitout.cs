@@ -265,6 +265,15 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void SecondVectorOfAWindowTakesATypedValue()
+        {
+            Start("ive", 30);
+            Run("click setup-view-btn\nclick view-options_tab\nclick Y_TextField#2\ntype Y_TextField#2 30\nclick x-up#2\nclick apply-changes-button");
+            Assert.Equal(30f, Camera.main.transform.eulerAngles.y, 3);
+            Assert.Equal("(0.001, 30.000, 0.000)", Scene("Showroom").Element("Views").Element("view").Element("camera").Element("rotation").Value);
+        }
+
+        [Fact]
         public void ViewRemoveKeepsTheLastView()
         {
             Start("ive", 60);

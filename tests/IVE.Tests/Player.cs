@@ -33,6 +33,14 @@ namespace IVE.Tests
             return w.ToString();
         }
 
+        /// <summary>Runs the start's commands, one a line, as a user types them; returns what they print.</summary>
+        protected static string Run(string commands)
+        {
+            var w = new StringWriter();
+            foreach (string line in commands.Split('\n')) Commands.Run(line, w);
+            return w.ToString();
+        }
+
         /// <summary>What ACT logs (the stand-ins' lines, message boxes included).</summary>
         protected static string Logged(Action act)
         {
@@ -74,6 +82,27 @@ namespace IVE.Tests
 
             Start("ive", 20, dir => { project(dir); AVProLiveCameraManager.Devices.Add(new AVProLiveCameraDevice("Webcam", 1280, 720)); });
             Assert.Equal("Webcam", Current.object3dList.Single().go.GetComponent<IVE_Video>().Result);
+        }
+
+        [Fact]
+        public void PointerOffTheVoiceWindowMovesTheCameraAndDragsThePanel()
+        {
+            // Voice on: the voice window covers the screen's middle, where the pointer starts.
+            Start("ive", 20, dir =>
+            {
+                var settings = System.Xml.Linq.XElement.Load(Path.Combine(Stage.RepoRoot, "001_LMPvariables", "Resources", "IVE_PLAYER.xml"));
+                settings.Descendants("setting").Single(e => (string)e.Attribute("id") == "Voice").Element("defaultValue").Value = "True";
+                settings.Save(Path.Combine(dir, "IVE.xml"));
+            });
+            Run("key UpArrow");
+            Assert.Equal(new Vector3(0, 1, -10), Camera.main.transform.position);
+            Run("pointer 20 20\nkey UpArrow\npointer 120 20 5 right\nwheel 2");
+            Assert.Equal(10f, Camera.main.transform.eulerAngles.y, 3);
+            Assert.True(Vector3.Distance(new Vector3(0.104f, 1, -9.109f), Camera.main.transform.position) < 0.01f, Camera.main.transform.position.ToString());
+
+            // A left drag in the voice window moves it; its handle resizes it.
+            Run("pointer 500 500\npointer 400 600 4 left\ndrag drag me to resize -100 -50");
+            Assert.Contains("Window \"\" = #7 (x:92, y:8, width:1436, height:814)", Show());
         }
 
         [Fact]

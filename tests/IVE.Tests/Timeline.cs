@@ -201,6 +201,17 @@ namespace IVE.Tests
         static Slider PlayerSlider(string name) => UIManager.GetWindowController<PlayerController>().Document.rootVisualElement.Q<Slider>(name);
 
         [Fact]
+        public void CtrlClickOnARowAddsAnEventThatADragMovesAndSaveWrites()
+        {
+            Start("ive");
+            Run("click tools-timeline-btn\nclick New_Btn\ntype TimelineName_Field Outro\nchoose Add_Drop Object\nclick Poster\nclick add-btn");
+            Run("click ctrl Row-Container-Object - Object3D/Poster\nclick ObjectHide\nclick add-btn\nclick apply_btn");
+            Run("drag Element-Object - Object3D/Poster[0] 66 0\nclick Save_Btn\nframes 3");
+            var saved = SavedTimelines.Elements("timeline").Single(t => (string)t.Attribute("id") == "Outro").Element("track").Element("event");
+            Assert.Equal("ObjectHide 3.3", (string)saved.Attribute("type") + " " + (string)saved.Attribute("start_time"));
+        }
+
+        [Fact]
         public void PlayerSwitchesViewsCarouselsAndScenesSetsFpsAndSavesTheChartTitle()
         {
             Start("ive", 30, VoiceOn);

@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.Input, Touch and Cursor (engine core): keys and mouse buttons come from UnityStandIn.Runtime.PressKey.
+// Stand-in for Unity's UnityEngine.Input, Touch and Cursor (engine core): keys, mouse buttons, the pointer, the wheel and a
+// finger come from the start's input (UnityStandIn.Runtime: PressKey, HoldKey, MousePosition, MouseDelta, WheelSteps, TouchNow).
 using System;
 using System.Collections.Generic;
 using UnityStandIn;
@@ -36,7 +37,7 @@ namespace UnityEngine
         }
 
         public static bool GetKeyDown(KeyCode key) => ((ICollection<KeyCode>)Runtime.KeysDownThisFrame).Contains(key);
-        public static bool GetKey(KeyCode key) => GetKeyDown(key);
+        public static bool GetKey(KeyCode key) => Runtime.IsHeld(key);
         public static bool GetKeyUp(KeyCode key) => ((ICollection<KeyCode>)Runtime.KeysUpThisFrame).Contains(key);
         public static bool GetKeyDown(string name) => GetKeyDown(Key(name));
         public static bool GetKey(string name) => GetKey(Key(name));
@@ -51,16 +52,18 @@ namespace UnityEngine
         public static bool anyKeyDown => Runtime.KeysDownThisFrame.Count > 0;
         public static string inputString => "";
         public static Vector3 mousePosition => Runtime.MousePosition;
-        public static Vector2 mouseScrollDelta => Vector2.zero;
+        public static Vector2 mouseScrollDelta => new Vector2(0f, Runtime.WheelSteps);
         public static bool mousePresent => true;
         public static bool touchSupported => false;
-        public static int touchCount => 0;
-        public static Touch[] touches => new Touch[0];
-        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
+        public static int touchCount => Runtime.TouchNow != null ? 1 : 0;
+        public static Touch[] touches => Runtime.TouchNow is TouchPhase phase
+            ? new[] { new Touch { position = Runtime.MousePosition, deltaPosition = Runtime.MouseDelta, phase = phase, tapCount = 1 } } : new Touch[0];
+        public static Touch GetTouch(int index) => index < touchCount ? touches[index] : throw new ArgumentException("Index out of bounds.");
         public static bool multiTouchEnabled { get; set; }
         public static Vector3 acceleration => Vector3.zero;
 
-        // The axes the project reads: keyboard arrows/WASD give -1, 0 or 1; the mouse does not move.
+        // The axes the project reads: keyboard arrows/WASD give -1, 0 or 1; the mouse axes give a tenth of the pixels
+        // moved this frame, the wheel a tenth a step.
         public static float GetAxis(string axisName) => GetAxisRaw(axisName);
         public static float GetAxisRaw(string axisName)
         {
@@ -68,7 +71,9 @@ namespace UnityEngine
             {
                 case "Horizontal": return (GetKey(KeyCode.RightArrow) || GetKey(KeyCode.D) ? 1f : 0f) - (GetKey(KeyCode.LeftArrow) || GetKey(KeyCode.A) ? 1f : 0f);
                 case "Vertical": return (GetKey(KeyCode.UpArrow) || GetKey(KeyCode.W) ? 1f : 0f) - (GetKey(KeyCode.DownArrow) || GetKey(KeyCode.S) ? 1f : 0f);
-                case "Mouse X": case "Mouse Y": case "Mouse ScrollWheel": return 0f;
+                case "Mouse X": return Runtime.MouseDelta.x * 0.1f;
+                case "Mouse Y": return Runtime.MouseDelta.y * 0.1f;
+                case "Mouse ScrollWheel": return Runtime.WheelSteps * 0.1f;
                 default: throw new ArgumentException($"Input Axis {axisName} is not setup.");
             }
         }

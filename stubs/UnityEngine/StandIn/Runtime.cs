@@ -17,6 +17,8 @@ namespace UnityStandIn
         internal static bool InFrame;
 
         public static Action<Action> GUIDriver;
+        // Run after each OnGUI call: IMGUI runs there the window functions that the call asked for.
+        public static Action AfterOnGUI;
         public static event Action ExtraGUI;
         public static event Action BeforeFrame, AfterFrame;
         // Raised by Reset after the objects are gone, so other modules can drop their state too.
@@ -24,13 +26,21 @@ namespace UnityStandIn
         public static Dictionary<string, Action<LoadSceneMode>> SceneBuilders = new Dictionary<string, Action<LoadSceneMode>>();
 
         // ---- input from the start ----
-        static readonly HashSet<KeyCode> s_Pending = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_Pending = new HashSet<KeyCode>(), s_Held = new HashSet<KeyCode>(), s_Released = new HashSet<KeyCode>();
         static HashSet<KeyCode> s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
         public static void PressKey(KeyCode k) => s_Pending.Add(k);
+        // A held key (or mouse button) goes down on the next frame and stays down until released.
+        public static void HoldKey(KeyCode k) { if (s_Held.Add(k)) s_Pending.Add(k); }
+        public static void ReleaseKey(KeyCode k) { if (s_Held.Remove(k)) s_Released.Add(k); }
         public static IReadOnlyCollection<KeyCode> KeysDownThisFrame => s_Down;
-        internal static IReadOnlyCollection<KeyCode> KeysUpThisFrame => s_Up;
-        // The pointer position in screen pixels (origin bottom left), set by the start or tests.
+        public static IReadOnlyCollection<KeyCode> KeysUpThisFrame => s_Up;
+        public static bool IsHeld(KeyCode k) => s_Held.Contains(k) || s_Down.Contains(k);
+        // The pointer position in screen pixels (origin bottom left), set by the start or tests; the move and
+        // the wheel steps of this frame (cleared after it); a finger on the screen at the pointer while TouchNow is set.
         public static Vector3 MousePosition = new Vector3(960f, 540f, 0f);
+        public static Vector2 MouseDelta;
+        public static float WheelSteps;
+        public static TouchPhase? TouchNow;
 
         public static void Log(string line)
         {
@@ -54,7 +64,8 @@ namespace UnityStandIn
         {
             BeforeFrame?.Invoke();
             InFrame = true;
-            s_Up = s_Down;
+            s_Up = new HashSet<KeyCode>(s_Down.Where(k => !s_Held.Contains(k)).Concat(s_Released));
+            s_Released.Clear();
             s_Down = new HashSet<KeyCode>(s_Pending);
             s_Pending.Clear();
             try
@@ -78,6 +89,8 @@ namespace UnityStandIn
                 FrameCount++;
                 s_Time += FrameStep * Time.timeScale;
                 s_UnscaledTime += FrameStep;
+                MouseDelta = Vector2.zero;
+                WheelSteps = 0f;
             }
             AfterFrame?.Invoke();
         }
@@ -97,7 +110,8 @@ namespace UnityStandIn
             var list = Live("OnGUI");
             void CallAllGui()
             {
-                foreach (var c in list) if (Lifecycle.IsLive(c)) Lifecycle.Call(c, "OnGUI");
+                foreach (var c in list)
+                    if (Lifecycle.IsLive(c)) { Lifecycle.Call(c, "OnGUI"); AfterOnGUI?.Invoke(); }
                 ExtraGUI?.Invoke();
             }
             if (list.Count == 0 && ExtraGUI == null) return;
@@ -116,7 +130,8 @@ namespace UnityStandIn
             Net.Clear();
             Resources.ClearRegistered();
             SceneManager.ResetScenes();
-            s_Pending.Clear(); s_Down.Clear(); s_Up.Clear();
+            s_Pending.Clear(); s_Down.Clear(); s_Up.Clear(); s_Held.Clear(); s_Released.Clear();
+            MousePosition = new Vector3(960f, 540f, 0f); MouseDelta = Vector2.zero; WheelSteps = 0f; TouchNow = null;
             Prompts.Answers.Clear(); Prompts.Picks.Clear(); Prompts.Speech.Clear();
             FrameCount = 0; s_Time = 0f; s_UnscaledTime = 0f;
             Time.timeScale = 1f;

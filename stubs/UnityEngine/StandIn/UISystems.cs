@@ -10,11 +10,15 @@ namespace UnityStandIn
         bool Click(string name);
         bool Type(string name, string text);
         bool Choose(string name, string value);
+        // Presses NAME, moves the pointer BY pixels (right, down) and lets go; only UI Toolkit elements take a drag.
+        bool Drag(string name, UnityEngine.Vector2 by) => false;
     }
 
     public static class UISystems
     {
         public static readonly List<IUISystem> All = new List<IUISystem>();
+        // The modifier keys held through the start's click or drag.
+        public static UnityEngine.EventModifiers Modifiers;
         public static void Register(IUISystem s) { if (!All.Contains(s)) All.Add(s); }
     }
 
