@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Klak.Ndi;
+using RenderHeads.Media.AVProLiveCamera;
 using UnityStandIn;
 using UnityEngine;
 
@@ -60,6 +62,20 @@ namespace IveStart
                         Runtime.WheelSteps = steps;
                         Runtime.Frame();
                         keys.ForEach(Runtime.ReleaseKey);
+                        break;
+                    }
+                case "plug":
+                case "unplug":
+                    Plug(verb == "plug", rest, output);
+                    break;
+                case "hand":
+                    {
+                        string[] w = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                        if (w.Length < 3 || !Number(w[0], out float x) || !Number(w[1], out float y)
+                            || !Enum.TryParse(w[2], true, out InteractionManager.HandEventType state) || w.Length > 3 && w[3] != "left")
+                        { output.WriteLine("hand X Y grip|release [left]"); break; }
+                        InteractionManager.FeedHand(w.Length == 3, new Vector3(x / Screen.width, y / Screen.height, 0f), state);
+                        Runtime.Frame();
                         break;
                     }
                 case "type":
@@ -168,6 +184,47 @@ namespace IveStart
             }
         }
 
+        // plug|unplug camera NAME [WIDTHxHEIGHT] | ndi NAME | mic NAME | kinect [USER]: a device (or an NDI source) comes
+        // or goes; the Kinect sensor is plugged with the id of a tracked user in front of it, or nobody.
+        static void Plug(bool plug, string rest, TextWriter output)
+        {
+            string[] w = rest.Split(' ', 2);
+            string kind = w[0].ToLowerInvariant(), name = w.Length > 1 ? w[1].Trim() : "";
+            switch (kind)
+            {
+                case "camera":
+                    {
+                        int width = 1920, height = 1080;
+                        string[] size = name.Split(' ').Last().Split('x');
+                        if (name.Contains(' ') && size.Length == 2 && int.TryParse(size[0], out int sw) && int.TryParse(size[1], out int sh))
+                        {
+                            (width, height) = (sw, sh);
+                            name = name.Substring(0, name.LastIndexOf(' '));
+                        }
+                        AVProLiveCameraManager.Devices.RemoveAll(d => d.Name == name);
+                        if (plug) AVProLiveCameraManager.Devices.Add(new AVProLiveCameraDevice(name, width, height));
+                        break;
+                    }
+                case "ndi":
+                    NdiFinder.Sources.Remove(name);
+                    if (plug) NdiFinder.Sources.Add(name);
+                    break;
+                case "mic":
+                    Microphone.Plugged.Remove(name);
+                    Microphone.End(name);
+                    if (plug) Microphone.Plugged.Add(name);
+                    break;
+                case "kinect":
+                    KinectManager.SensorConnected = plug;
+                    KinectManager.TrackedUserId = plug && long.TryParse(name, out long user) ? user : 0;
+                    break;
+                default:
+                    output.WriteLine("plug|unplug camera NAME [WIDTHxHEIGHT] | ndi NAME | mic NAME | kinect [USER]");
+                    return;
+            }
+            Runtime.Frame();
+        }
+
         // The renderer's part: what the main camera looks at, and the player's items that are shown.
         private static void ShowWorld(TextWriter output)
         {
@@ -185,12 +242,18 @@ namespace IveStart
                 string path = item.name;
                 for (Transform t = item.transform.parent; t != null && t != root; t = t.parent)
                     path = t.name + "/" + path;
+                // A live camera or NDI item shows its source.
+                string source = item.GetComponentInChildren<AVProLiveCamera>()?.Device?.Name ?? item.GetComponentInChildren<NdiReceiver>()?.ndiName;
                 // Where the item is on the screen (pixels from the bottom left), when the camera sees it.
                 Vector3 screen = Camera.main.WorldToScreenPoint(item.transform.position);
                 bool seen = screen.z > 0 && screen.x >= 0 && screen.x <= Screen.width && screen.y >= 0 && screen.y <= Screen.height;
                 output.WriteLine("  " + path + " " + (item.Item != null ? item.Item.type.ToString() : "") + " at " + item.transform.position
-                                 + (seen ? " on screen (" + Mathf.Round(screen.x) + ", " + Mathf.Round(screen.y) + ")" : ""));
+                                 + (seen ? " on screen (" + Mathf.Round(screen.x) + ", " + Mathf.Round(screen.y) + ")" : "")
+                                 + (string.IsNullOrEmpty(source) ? "" : " showing " + source));
             }
+            // The Kinect's hand cursor, while a sensor is plugged in.
+            if (KinectManager.SensorConnected && InteractionManager.Instance != null && InteractionManager.Instance.guiHandCursor != null)
+                output.WriteLine("[Kinect] user " + KinectManager.TrackedUserId + ", hand cursor " + InteractionManager.Instance.guiHandCursor.color);
         }
 
         // Acts on the first UI system that has a visible NAME, then runs a frame so the handlers' effects show.

@@ -21,6 +21,8 @@ public class InteractionManager : MonoBehaviour
     static bool fed, rightHand = true;
     static Vector3 handPos;
     static HandEventType handEvent = HandEventType.None;
+    // A new stage starts with no hand fed.
+    static InteractionManager() => UnityStandIn.Runtime.OnReset += () => { fed = false; rightHand = true; handEvent = HandEventType.None; };
 
     public static InteractionManager Instance { get; private set; }
 

@@ -10,6 +10,8 @@ public class KinectManager : MonoBehaviour
 {
     public static bool SensorConnected;
     public static long TrackedUserId;
+    // A new stage starts with no sensor, as the microphone stand-in starts with no device.
+    static KinectManager() => UnityStandIn.Runtime.OnReset += () => { SensorConnected = false; TrackedUserId = 0; };
 
     public static KinectManager Instance { get; private set; }
 

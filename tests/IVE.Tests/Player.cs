@@ -106,6 +106,18 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void PluggedCameraIsListedAndShownByAVideoItem()
+        {
+            Start("ive", 30);
+            Run("plug camera Webcam 1280x720\nclick Settings\nclick Camera Device");
+            Assert.Contains("select-live-camera-drop: Camera = Silhouette (Silhouette|Webcam)", Show());
+            Run("click setup-scene-item-btn\nchoose type_drop Video\nclick add_btn\nframes 30");
+            Assert.Contains("Showroom/Object3D/video_source_0 VIDEO at (0.00, 1.00, -8.00) on screen (960, 540) showing Webcam", Show());
+            Run("unplug camera Webcam\nclick setup-scene-item-btn");
+            Assert.Contains("input_drop: input_drop = Webcam ()", Show());
+        }
+
+        [Fact]
         public void KeysSwitchToTheNextCarouselViewAndScene()
         {
             Start("ive");
