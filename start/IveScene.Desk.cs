@@ -41,7 +41,7 @@ namespace IveStart
             if (!VoiceOn()) return;
             GameObject desk = Go("DirectionDesk");
             desk.AddComponent<Camera>();
-            desk.AddComponent<DirectionDesk>();
+            desk.AddComponent<DirectionDeskChart>();
         }
 
         /// <summary>The Voice switch of the settings that SettingManager will read: the first file in the Setting

@@ -35,11 +35,12 @@ namespace IveStart
             foreach (string sky in new[] { "Default", "Skybox_01" })
                 Resources.Register("Skybox/" + sky, new Material((Shader)null) { name = sky });
 
-            // The scene's performer: a quad showing a live camera or a blank silhouette.
+            // The scene's performer: a quad showing a live camera, keyed out by its chroma key, or a blank silhouette.
             GameObject performer = Go("Performer");
             performer.AddComponent<MeshRenderer>().material = new Material((Shader)null);
             Performer play = performer.AddComponent<Performer>();
             play._liveCamera = performer.AddComponent<RenderHeads.Media.AVProLiveCamera.AVProLiveCamera>();
+            play.ckag = performer.AddComponent<Nexweron.Core.MSK.MSKController>();
             play.Silhouette.Add(new Texture2D(2, 2) { name = "Silhouette" });
 
             // Draws the placeholder text of empty book pages.

@@ -36,7 +36,9 @@ namespace IVE.Tests
             settings.Save("IVE.xml");
             typeof(DirectionDesk).GetProperty("Inizialized").SetValue(null, false);
             Assert.True(Scenes.Build("ive"));
-            Runtime.Frames(30);
+            // The chart desk builds its controls once the charts are loaded.
+            for (int i = 0; i < 300 && !DirectionDesk.Inizialized; i++) Runtime.Frame();
+            Runtime.Frames(5);
         }
 
         [Fact]
@@ -128,6 +130,28 @@ namespace IVE.Tests
             Assert.True(IVE_Main.manager.GetCurrentScene().Timelines[0].playing);
             Press("STOP");
             Assert.False(IVE_Main.manager.GetCurrentScene().Timelines[0].playing);
+        }
+
+        [Fact]
+        public void ChartDeskPlaysTheScoreAnimationAndTogglesTheGreenScreen()
+        {
+            StartLive();
+            Press("GreenScreen");
+            Assert.False(Performer.Play.ckag.enabled);
+            Press("GreenScreen");
+            Assert.True(Performer.Play.ckag.enabled);
+            Press("Gallery");
+            Runtime.Frames(3);
+            Assert.True(Shown("Postazioni Dati"));
+            Press("VENDITE");
+            Choose(GUIRecorder.LastFrame.First(c => c.Type == "SelectionGrid").Index.ToString(), "PUNTI");
+            Runtime.Frames(40);
+            Press("Esegui Score Animation in 2 secondi");
+            Runtime.Frames(30);
+            var stands = IVE_MainChart.ChartData.Cluster[3].Stands;
+            Assert.Equal(new[] { "20", "35" }, stands.Select(s => s.RisultatoText.text));
+            Runtime.Frames(40);
+            Assert.Equal(new[] { "40", "70" }, stands.Select(s => s.RisultatoText.text));
         }
 
         [Fact]
