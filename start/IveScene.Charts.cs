@@ -102,6 +102,9 @@ namespace IveStart
             g.BOXED_DOT = Go("BOXED_DOT", graph3d);
             foreach (string n in new[] { "BOX_LINE", "CYLINDER_LINE", "FLAT_LINE", "RENDERER_LINE", "FILL", "DENSE_FILL", "ROUNDED_DOT", "BOXED_DOT" })
                 graph3d.Find(n).gameObject.SetActive(false);
+            // The line and fill meshes carry the material that a graph's animation dissolves.
+            foreach (string n in new[] { "BOX_LINE", "CYLINDER_LINE", "FLAT_LINE", "FILL", "DENSE_FILL" })
+                graph3d.Find(n).gameObject.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
             IVE_Graph_Manager gm = graph.AddComponent<IVE_Graph_Manager>();
             gm.Graph = g;
             gm.Reader = graph.AddComponent<CSVReader>();

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using IveStart;
 using BelneTec;
 using UnityEngine;
@@ -252,6 +253,29 @@ namespace IVE.Tests
             Assert.Equal((-40.0, -6.0), (graph.GraphChart.DataSource.VerticalViewOrigin, bar.BarChart.DataSource.MinValue));
         }
     
+        [Fact]
+        public void TimelineAnimatesTheGraphAndStops()
+        {
+            Stage.Open(NewFolder());
+            XElement project = XElement.Load("project.xml");
+            project.Elements("scene").Last().Element("Timelines").Add(XElement.Parse("<timeline id='Graph'><track type='Chart' item='Chart/VENDITE'>" +
+                "<event type='ChartSet' start_time='0' end_time='0' /><event type='ChartAnimation' start_time='0.5' end_time='2.5' component='' field='(0, 0)' value='' />" +
+                "</track></timeline>"));
+            project.Save("project.xml");
+            Assert.True(Scenes.Build("ive"));
+            Loaded();
+            Runtime.PressKey(KeyCode.S);
+            Runtime.Frames(2);
+            ActionManager.Instance.TimeLineAction.Open();
+            Runtime.Frame();
+            Choose("Open_Drop", "Graph");
+            Click("play_btn", 45);
+            Assert.Contains("Title: TextMeshProUGUI \"Vendite: situazione al\\n31/12/2022\"", Show());
+            Click("stop_btn", 5);
+            Assert.Contains("Title: TextMeshProUGUI \"Vendite: situazione al\\n31/12/2023\"", Show());
+            Assert.Equal(new[] { "VENDITE" }, GalleryData.Cluster.Where(c => c.Go.activeSelf).Select(c => c.Name));
+        }
+
         [Fact]
         public void PieOverTimeAnimationEndsWithASingleDate()
         {
