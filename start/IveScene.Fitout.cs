@@ -26,11 +26,15 @@ namespace IveStart
             GameObject pylon = Go("Pylon_Carousel");
             pylon.AddComponent<MeshRenderer>();
             Resources.Register("Pylon_Carousel", pylon);
-            // The example database's box (DATABASE/Object3d/box): with the collider that carousel items need.
+            // The example database's box (DATABASE/Object3d/box): with the collider that carousel items need, and its
+            // crate; a movie can play on their material.
             GameObject box = Go("Box");
-            box.AddComponent<MeshRenderer>();
+            box.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
             box.AddComponent<BoxCollider>();
             Resources.Register("Box", box);
+            GameObject crate = Go("Crate");
+            crate.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+            Resources.Register("Crate", crate);
             // Blank skyboxes offered by the environment options.
             foreach (string sky in new[] { "Default", "Skybox_01" })
                 Resources.Register("Skybox/" + sky, new Material((Shader)null) { name = sky });

@@ -62,6 +62,7 @@ namespace IveStart
             // The Gallery's database object "Windmill": an animator manager over a 2 s animation,
             // for the timeline's Animation tracks.
             GameObject windmill = Go("Windmill");
+            windmill.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
             windmill.AddComponent<IVE_AnimatorManager>();
             Animator blades = Go("Blades", windmill.transform).AddComponent<Animator>();
             blades.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { length = 2 } } };

@@ -30,7 +30,6 @@ namespace IveStart
         {
             Close();
             Runtime.Reset();
-            ResetPlayer();
             WorkDir = Path.GetFullPath(workDir);
             if (!Directory.Exists(WorkDir)) CopyTree(Path.Combine(RepoRoot, "example"), WorkDir);
             Directory.CreateDirectory(WorkDir);
@@ -43,6 +42,8 @@ namespace IveStart
             Application.companyName = "Brilenor";
             Resources.Roots.Clear();
             Resources.Roots.Add(Path.Combine(RepoRoot, "001_LMPvariables", "Resources"));
+            // The scripts' statics begin in the working folder, as the player's do in the folder it starts from.
+            ResetPlayer();
             // The native message box of WindowManager answers from the start's input.
             NativeMessageBox.Install(typeof(WinMessageBox).Assembly, Path.Combine(AppContext.BaseDirectory, "libuser32_standin.so"));
             // Each UI module registers itself with the start's commands when its assembly initializes.

@@ -324,6 +324,27 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void MoviePlaysOnADatabaseObjectOfTheWorkingFolder()
+        {
+            string log = Logged(() => Start("ive", 30, dir =>
+            {
+                XElement project = XElement.Load(Path.Combine(dir, "project.xml"));
+                project.Element("scene").Element("object3d").Add(XElement.Parse("<x><item id='Box' type='DATABASE' path='DATABASE/Object3d/box.xml' />" +
+                    "<item id='OnBox' type='MOVIE' path='clip.mp4'><movie playOnObject='true' path='Object3D/Box' /></item><item id='Lost' type='DATABASE' path='lost' /></x>").Elements());
+                project.Save(Path.Combine(dir, "project.xml"));
+            }));
+            Assert.Contains("Unable to open archive file: " + Path.GetFullPath("DATABASE") + "\n", log.Replace("\r", ""));
+            ActionManager.Instance.FitoutSceneItemAction.Open();
+            Runtime.Frame();
+            Assert.True(Click("edit-item_tab"));
+            Assert.True(Choose("select-item_drop", "OnBox"));
+            Assert.True(Click("movie-settings_btn"));
+            // The first press prepares the movie, the second plays it.
+            Assert.True(Click("play_btn") && Click("play_btn"));
+            Assert.True(IVE_Main.manager.GetCurrentScene().object3dList.Find(i => i.id == "Box").go.GetComponent<IVE_Movie>().MoviePlayer.isPlaying);
+        }
+
+        [Fact]
         public void PerformerAddAndPlace()
         {
             Start("ive", 60);
