@@ -42,7 +42,8 @@ namespace IveStart
             Overlay(video);
             Resources.Register("VideoCanvas", video);
 
-            // BookCanvas › Canvas › IVE_Book (BookUtils.GetBookTransform): the book with its left and right page and a first paper.
+            // BookCanvas › Canvas › IVE_Book (BookUtils.GetBookTransform): the book with its left and right page, their shadows
+            // and a first paper.
             GameObject bookItem = Item("BookCanvas");
             GameObject bookCanvas = Go("Canvas", bookItem.transform);
             bookCanvas.AddComponent<Canvas>();
@@ -51,6 +52,10 @@ namespace IveStart
             bookGo.AddComponent<AutoFlip>();
             book.LeftPageTransform = Go("LeftPage", bookGo.transform).AddComponent<RectTransform>();
             book.RightPageTransform = Go("RightPage", bookGo.transform).AddComponent<RectTransform>();
+            book.LeftPageShadow = Ui<Image>("LeftPageShadow", book.LeftPageTransform);
+            book.RightPageShadow = Ui<Image>("RightPageShadow", book.RightPageTransform);
+            book.Shadow = Ui<Image>("Shadow", bookGo.transform);
+            book.ShadowLTR = Ui<Image>("ShadowLTR", bookGo.transform);
             book.papers.Add(new BookUtility.Paper { Front = Page("Page0", bookGo), Back = Page("Page1", bookGo) });
             book.Overlay = Go("Overlay");
             book.Overlay.AddComponent<RawImage>();

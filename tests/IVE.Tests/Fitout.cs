@@ -368,6 +368,9 @@ namespace IVE.Tests
             Assert.True(Click("add-paper_btn"));
             Prompts.Picks.Enqueue(Path.GetFullPath("poster.png"));
             Assert.True(Click("add-image-p3_btn"));
+            // A paper added and removed leaves the book as it was.
+            Assert.True(Click("add-paper_btn"));
+            Assert.True(Click("remove-paper_btn"));
             Assert.True(Click("book-save-btn"));
             XElement book = XElement.Load("New Book.xml");
             Assert.Equal("2", (string)book.Attribute("papers"));
