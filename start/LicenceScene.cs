@@ -1,5 +1,6 @@
-// The `licence` scene: the licence gate (ElraNex/UserLicenseCheck on `License_Checker`), asking the site's stand-in,
-// which refuses every licence, so the player scene that the gate would load ("IVE_PLAYER_2") is never reached.
+// The `licence` scene (Unity's "LicenseValidation"): the licence gate (ElraNex/UserLicenseCheck on `License_Checker`),
+// asking the site's stand-in, which refuses every licence, so the player scene that the gate would load ("IVE_PLAYER_2")
+// is never reached.
 using System;
 using System.IO;
 using System.Security.Cryptography;

@@ -539,6 +539,8 @@ namespace IVE.Tests
             Prompts.Answers.Enqueue("yes");
             Lmp.Click("retry_btn");
             Assert.DoesNotContain("retry_btn", Lmp.Shown());
+            // The reset looks for the gate under its scene's name.
+            Assert.Equal("LicenseValidation", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Contains("TextField #username_field: Username = \n", Lmp.Shown().Replace("\r", ""));
             Assert.Contains("[application] quit", log.ToString());
         }
