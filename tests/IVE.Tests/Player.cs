@@ -69,6 +69,8 @@ namespace IVE.Tests
             Assert.All(Current.object3dList, i => Assert.True(i.go.activeInHierarchy, i.id));
             Assert.Equal(2, IVE_Main.BookUtils.GetBook(Current.object3dList[3].go).content.Count);
             Assert.Contains("  Showroom/Object3D/Crate DATABASE at (-3.00, 0.00, 5.00)", Show());
+            // The carousel's items start on its configured curve.
+            Assert.Contains("  Showroom/Carousels/Wheel/Right IMAGE at (-0.00, 2.00, 2.00)", Show());
         }
 
         [Fact]

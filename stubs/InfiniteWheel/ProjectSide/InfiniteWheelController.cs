@@ -24,10 +24,9 @@ namespace InfiniteWheel
 
         public float StepSpace() => items.Count > 0 ? 1f / items.Count : 0f;
 
+        // The items are laid out every frame, so a change of the config's amplitudes shows at once.
         void Update()
         {
-            if (offset == offset_destination)
-                return;
             float speed = SecondsPerStep > 0 ? StepSpace() / SecondsPerStep : float.MaxValue;
             offset = Mathf.MoveTowards(offset, offset_destination, speed * Time.deltaTime);
             Move(false);
