@@ -22,8 +22,9 @@ namespace UnityEngine.UIElements
         // Default panel size when no PanelSettings says otherwise.
         internal static readonly Vector2 DefaultPanelSize = new Vector2(1920, 1080);
 
-        // left/top from the style; width from the style (px or % of the parent), else the parent's width;
-        // height from the style, else the children's heights (summed in a column, the largest in a row).
+        // left/top from the style; width from the style (px or % of the parent), else the parent's width (in a row: the
+        // content's, text unmeasured); height from the style, else the children's heights (summed in a column, the largest
+        // in a row).
         public Rect layout
         {
             get
@@ -53,10 +54,21 @@ namespace UnityEngine.UIElements
         {
             if (resolvedDisplay == DisplayStyle.None) return 0;
             float w = Length(style.width, hierarchyParent == null ? ParentSize(true) : float.NaN, true);
-            if (float.IsNaN(w)) w = hierarchyParent.LayoutWidth();
+            if (float.IsNaN(w)) w = Row(hierarchyParent) ? ContentWidth() : hierarchyParent.LayoutWidth();
             if (style.minWidth.keyword == StyleKeyword.Undefined) w = Mathf.Max(w, Length(style.minWidth, 0, true));
             if (style.maxWidth.keyword == StyleKeyword.Undefined) w = Mathf.Min(w, Length(style.maxWidth, w, true));
             return w;
+        }
+
+        static bool Row(VisualElement e) => e.resolvedStyle.flexDirection == FlexDirection.Row || e.resolvedStyle.flexDirection == FlexDirection.RowReverse;
+
+        // The width that the element's own content asks for: a px width, else its children's (side by side in a row).
+        float ContentWidth()
+        {
+            if (resolvedDisplay == DisplayStyle.None) return 0;
+            if (style.width.keyword == StyleKeyword.Undefined && style.width.value.unit != LengthUnit.Percent) return style.width.value.value;
+            var widths = children.Select(c => c.ContentWidth()).DefaultIfEmpty(0);
+            return Row(this) ? widths.Sum() : widths.Max();
         }
 
         float LayoutHeight()

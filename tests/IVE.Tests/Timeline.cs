@@ -69,6 +69,10 @@ namespace IVE.Tests
             ScrubTo(0);
             Near(new Vector3(0, 1, -10), CameraAt);
             Assert.True(Poster.activeSelf);
+            // A click on the ruler's mark 1 goes to 1 s.
+            Assert.True(Click("1-Label"));
+            Assert.Contains("TextField #CurrentTimeSec_Field: 1.00", Shown());
+            Near(new Vector3(5, 1, -5), CameraAt);
         }
 
         [Fact]
