@@ -59,6 +59,7 @@ namespace IVE.Tests
             Start("ive", 60);
             ActionManager.Instance.EnvironmentOptionsAction.Open();
             Runtime.Frame();
+            Assert.Contains("background_drop = SolidColor (SolidColor|Skybox)", Show());
             Assert.True(Choose("skybox_drop", "Skybox_01"));
             Assert.Equal("Skybox_01", RenderSettings.skybox.name);
             Assert.True(Click("fog_check"));
@@ -66,6 +67,7 @@ namespace IVE.Tests
             // The toolbar's save asks the open window, then writes the environment.
             Prompts.Answers.Enqueue("yes");
             Assert.True(Click("env-save-btn"));
+            Assert.Equal("SolidColor", (string)Scene("Showroom").Element("environment").Attribute("clearFlag"));
             var render = Scene("Showroom").Element("environment").Element("render");
             Assert.Equal("Skybox_01", (string)render.Attribute("skybox"));
             Assert.Equal("True", (string)render.Attribute("fog"));
