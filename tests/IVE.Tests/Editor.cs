@@ -139,6 +139,15 @@ namespace IVE.Tests
             Click("Apply Changes");
             Assert.False(File.Exists(Path.Combine(Db("Object3d"), "chair.xml")));
             Assert.Equal("A red armchair", XElement.Load(Path.Combine(Db("Object3d"), "armchair.xml")).Attribute("descrizione").Value);
+
+            // An item of the example's database as well.
+            Click("Crate");
+            Runtime.PressKey(KeyCode.F2);
+            Runtime.Frame();
+            Type("Rename", "Kiste");
+            Runtime.Frame();
+            Click("Apply Changes");
+            Assert.Equal(new[] { "Kiste", "Kiste.manifest", "Kiste.xml" }, Directory.GetFiles(Db("Object3d"), "Kiste*").Select(Path.GetFileName).OrderBy(f => f));
         }
 
         [Fact]
