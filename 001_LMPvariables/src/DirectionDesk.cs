@@ -303,8 +303,10 @@ public class DirectionDesk : MonoBehaviour
         GUILayout.FlexibleSpace();
 
         label.Text = "FPS";
-        // The slider value is written straight into the forced render rate every frame.
-        IVE_Main.ForceRenderRate.Rate = fixedFrameRate.CurrentValue = Engine.gui.GuiLayoutSlider(label, fixedFrameRate, 200f);
+        // The slider shows the forced render rate and sets it only when moved, so a rate set elsewhere stays.
+        fixedFrameRate.CurrentValue = IVE_Main.ForceRenderRate.Rate;
+        float shownRate = fixedFrameRate.CurrentValue;
+        if (Engine.gui.GuiLayoutSlider(label, fixedFrameRate, 200f) != shownRate) IVE_Main.ForceRenderRate.Rate = fixedFrameRate.CurrentValue;
 
         GUILayout.Space(20f);
 

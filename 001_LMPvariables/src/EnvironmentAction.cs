@@ -145,6 +145,9 @@ public class EnvironmentAction : MonoBehaviour
         else
             item.Element("defaultValue").Value = file;
         xml.Save(Application.productName + ".xml");
+        // The settings in memory follow, so that the settings window's next save keeps them.
+        ((SettingManager.settingFileBrowser)Engine.setting.getSettingBaseFromId("IveSceneManager").o).DefaultValue = file;
+        ((SettingManager.settingSelection)Engine.setting.getSettingBaseFromId("RecentIveSceneManager").o).Init(files, file);
     }
 
     private void UnZipOverwrite(WindowButton button, int key, string value)

@@ -707,13 +707,13 @@ public class PlayerController : UIBaseController<List<Scene>>
 
         PreviousPageBtn.style.display = DisplayStyle.Flex; NextPageBtn.style.display = DisplayStyle.Flex;
         
-        // Detached means the carousel is in the foreground: item scrolling and per-item activation
-        // are shown there.
+        // Detached means the item is in the foreground: per-item activation is shown there; the wheel
+        // refuses to scroll then, so its scroll buttons are shown only while it is in place.
         if (CurrentCarouselScroll.detached)
         {
-            NextCarouselBtn.style.display = 
+            NextCarouselBtn.style.display = DisplayStyle.Flex;
             ScrollLeftToItemBtn.style.display = 
-                ScrollRightToItemBtn.style.display = DisplayStyle.Flex;
+                ScrollRightToItemBtn.style.display = DisplayStyle.None;
 
             MoveItemBtn.text = $"Move item {CurrentCarouselItem.id} in Background";
             // Item buttons are shown only in mode 0, where clicking scrolls to the item; the other
@@ -754,7 +754,7 @@ public class PlayerController : UIBaseController<List<Scene>>
             ScrollLeftToItemBtn.text = $"Scroll Left to Item {rightItem.id}";
             ScrollRightToItemBtn.text = $"Scroll Right to Item {leftItem.id}";
             ScrollLeftToItemBtn.style.display = 
-            ScrollRightToItemBtn.style.display = DisplayStyle.None;
+            ScrollRightToItemBtn.style.display = DisplayStyle.Flex;
         }
     }
     #endregion

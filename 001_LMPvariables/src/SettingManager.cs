@@ -1205,7 +1205,7 @@ public class SettingManager : MonoBehaviour
             return;
         }
         // The buttons of the settings window: quit, and each group's reset; a change made in the window is kept in the
-        // Setting folder, which Init reads first.
+        // working folder's settings file, where the opened project and the recent list are kept too.
         if (sB.id == "keyQuit")
         {
             Application.Quit();
@@ -1223,7 +1223,7 @@ public class SettingManager : MonoBehaviour
             return;
         }
         if (caller == "GUITouchScroll")
-            SaveSettings(SettingDirectory + Application.productName + ".xml");
+            SaveSettings(Application.productName + ".xml");
     }
 
 
@@ -2519,21 +2519,12 @@ public class SettingManager : MonoBehaviour
     }
     /// <summary>
     /// Resets each editable setting of the group to its stored default. Buttons have no value and
-    /// are only broadcast.
+    /// are left alone: a reset presses none of them.
     /// </summary>
     public void settingsReset(settingGroup sGroup)
     {
         foreach (int key in sGroup.sBaseIdx)
         {
-            // Keyboard keys are broadcast even when not editable, because this step comes before
-            // the editable check.
-            if (SettingsList[key].keyboardKey)
-                if (SettingsList[key].broadcast)
-                {
-                    object[] p = new object[1];
-                    p[0] = SettingsList[key].keyCode;
-                    Engine.BroadcastAll("GUITouchScroll", p);
-                }
             if (!SettingsList[key].editable)
                 continue;
 

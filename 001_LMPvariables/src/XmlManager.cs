@@ -150,7 +150,7 @@ public class XmlManager
         while (allIncludes.Count() > 0)                                 /* Ciclo fino a che ci sono include da inserire nell'xml */
         {
 
-            foreach (var item in allIncludes)                           /* Carico i file trovati negli include */
+            foreach (var item in allIncludes.ToList())                  /* Carico i file trovati negli include */
             {
                 string source;
 

@@ -48,6 +48,10 @@ namespace IVE.Tests
             Assert.True(Shown("Scena corrente: Showroom"));
             Choose(Slider(0), "60");
             Assert.Equal(60f, IVE_Main.ForceRenderRate.Rate);
+            // Reset keeps the rate that the player reaches running free (here 30 frames a second).
+            Press("Reset");
+            Runtime.Frames(40);
+            Assert.Equal(30f, IVE_Main.ForceRenderRate.Rate);
             Press("Enable"); Press("Enable"); Press("Disable"); Press("Show Kinect View");
             Assert.True(IVE_GestureGreenBox.Instance.Enabled && IVE_GestureGreenBox.Instance.Hand.Enabled);
             Assert.True(IVE_GestureGreenBox.Instance.toolSnap.gameObject.activeSelf);

@@ -60,7 +60,10 @@ namespace IVE.Tests
         [Fact]
         public void OpensTheProjectThatTheSettingsNameAndBuildsItsItems()
         {
-            Start("ive");
+            // The built-in settings turn Voice on: the Player window and the desk start with no exception.
+            Assert.DoesNotContain("[exception]", Logged(() => Start("ive")));
+            Assert.Contains("Button #voice-command_btn: Voice", Show());
+            Assert.Contains("Label \"Scena corrente: Showroom\"", Show());
             Assert.True(IVE_Main.Initialized);
             Assert.Equal(new[] { "Showroom", "Gallery" }, IVE_Main.manager.GetScenes().Select(s => s.id));
             Assert.Equal(new[] { "Front", "Side" }, Current.viewList.Select(v => v.id));
@@ -89,13 +92,8 @@ namespace IVE.Tests
         [Fact]
         public void PointerOffTheVoiceWindowMovesTheCameraAndDragsThePanel()
         {
-            // Voice on: the voice window covers the screen's middle, where the pointer starts.
-            Start("ive", 20, dir =>
-            {
-                var settings = System.Xml.Linq.XElement.Load(Path.Combine(Stage.RepoRoot, "001_LMPvariables", "Resources", "IVE_PLAYER.xml"));
-                settings.Descendants("setting").Single(e => (string)e.Attribute("id") == "Voice").Element("defaultValue").Value = "True";
-                settings.Save(Path.Combine(dir, "IVE.xml"));
-            });
+            // The voice window covers the screen's middle, where the pointer starts.
+            Start("ive", 20);
             Run("key UpArrow");
             Assert.Equal(new Vector3(0, 1, -10), Camera.main.transform.position);
             Run("pointer 20 20\nkey UpArrow\npointer 120 20 5 right\nwheel 2");
@@ -117,6 +115,20 @@ namespace IVE.Tests
             Assert.Contains("Showroom/Object3D/video_source_0 VIDEO at (0.00, 1.00, -8.00) on screen (960, 540) showing Webcam", Show());
             Run("unplug camera Webcam\nclick setup-scene-item-btn");
             Assert.Contains("input_drop: input_drop = Webcam ()", Show());
+        }
+
+        [Fact]
+        public void IncludedFileAddsItsScenes()
+        {
+            Start("ive", 30, dir =>
+            {
+                string project = File.ReadAllText(Path.Combine(dir, "project.xml"));
+                int gallery = project.IndexOf("  <scene id=\"Gallery\">"), end = project.IndexOf("</Scenes>");
+                File.WriteAllText(Path.Combine(dir, "gallery.xml"), "<Scenes>" + project[gallery..end] + "</Scenes>");
+                File.WriteAllText(Path.Combine(dir, "project.xml"), project[..gallery]
+                    + "<xi:include xmlns:xi='http://www.w3.org/2001/XInclude' href='gallery.xml' />" + project[end..]);
+            });
+            Assert.Equal(new[] { "Showroom", "Gallery" }, IVE_Main.manager.GetScenes().Select(s => s.id));
         }
 
         [Fact]
@@ -162,27 +174,50 @@ namespace IVE.Tests
             Assert.Empty(IVE_Main.manager.GetScenes());
         }
 
+        /// <summary>Opens the settings window's group "Progetto" (unless open) and clicks its last toggle, Voice.</summary>
+        static void ClickVoiceInTheSettingsWindow(bool open = true)
+        {
+            if (open)
+                foreach (string command in new[] { "key F1", "frames 2", "click 8", "frames 20" })
+                    Commands.Run(command, TextWriter.Null);
+            Commands.Run("click " + GUIRecorder.LastFrame.Last(c => c.Type == "Toggle").Index, TextWriter.Null);
+        }
+
+        static string Saved(string id) => System.Xml.Linq.XElement.Load(Path.Combine(Stage.WorkDir, "IVE.xml"))
+            .Descendants("setting").Single(s => (string)s.Attribute("id") == id).Element("defaultValue").Value;
+
         [Fact]
         public void SettingsAreReadEditedInTheirWindowSavedAndReset()
         {
             Start("ive");
-            Assert.True(File.Exists(Path.Combine(Stage.WorkDir, "IVE.xml")));
-            Commands.Run("key F1", TextWriter.Null);
-            Commands.Run("frames 2", TextWriter.Null);
-            Commands.Run("click 8", TextWriter.Null);
-            Commands.Run("frames 20", TextWriter.Null);
-            Assert.Contains("Toggle \"\" = off", Show());
-            // The last toggle of the group "Progetto" is Voice.
-            int voice = GUIRecorder.LastFrame.Last(c => c.Type == "Toggle").Index;
-            Commands.Run("click " + voice, TextWriter.Null);
-            Assert.True(Engine.setting.getBoolVal("Voice"));
-            string saved = Path.Combine(Application.persistentDataPath, "Setting", "IVE.xml");
-            Assert.Equal("true", System.Xml.Linq.XElement.Load(saved).Descendants("setting")
-                .Single(s => (string)s.Attribute("id") == "Voice").Element("defaultValue").Value);
-
-            // The group's last button resets it.
-            Commands.Run("click " + GUIRecorder.LastFrame.Last(c => c.Label == "Esegui").Index, TextWriter.Null);
+            ClickVoiceInTheSettingsWindow();
             Assert.False(Engine.setting.getBoolVal("Voice"));
+            Assert.Equal("false", Saved("Voice"));
+
+            // The group's last button resets its values and presses none of its buttons (next scene, view, carousel).
+            Commands.Run("click " + GUIRecorder.LastFrame.Last(c => c.Label == "Esegui").Index, TextWriter.Null);
+            Assert.True(Engine.setting.getBoolVal("Voice"));
+            Assert.Equal(("Showroom", "Front", "Wheel"), (Current.id, IVE_Main.manager.GetCurrentView().id, IVE_Main.manager.GetCurrentCarousel().id));
+        }
+
+        [Fact]
+        public void ProjectOpenedAroundSettingsChangesIsTheOneTheNextStartOpens()
+        {
+            Start("ive");
+            ClickVoiceInTheSettingsWindow();
+            File.WriteAllText("other.xml", File.ReadAllText("project.xml").Replace("\"Front\"", "\"Entrance\""));
+            // Opened with the Player window shown: the desk shows the new project's views.
+            ActionManager.Instance.EnvironmentAction.Open(Path.GetFullPath("other.xml"));
+            Runtime.Frames(30);
+            Assert.True(IVE_Main.EnvironmentLoaded);
+            Assert.Contains("Label \"Vista Corrente: Entrance\"", Show());
+            ClickVoiceInTheSettingsWindow(false);
+
+            Stage.Open(Stage.WorkDir);
+            Assert.True(Scenes.Build("ive"));
+            Runtime.Frames(30);
+            Assert.Equal("other.xml", IVE_Main.IveSceneManager);
+            Assert.True(Engine.setting.getBoolVal("Voice"));
         }
 
         [Fact]

@@ -23,15 +23,6 @@ namespace IVE.Tests
         static Vector3 CameraAt => Camera.main.transform.position;
         static XElement SavedTimelines => XElement.Load(IVE_Main.manager.xmlFile).Element("scene").Element("Timelines");
 
-        /// <summary>The Player window needs the voice grammar: the settings turn Voice on.</summary>
-        static void VoiceOn(string dir)
-        {
-            string settings = File.ReadAllText(Path.Combine(Stage.RepoRoot, "001_LMPvariables", "Resources", "IVE_PLAYER.xml"));
-            int voice = settings.IndexOf("<setting id=\"Voice\"");
-            int end = settings.IndexOf("</defaultValue>", voice);
-            File.WriteAllText(Path.Combine(dir, "IVE.xml"), settings.Substring(0, voice) + settings.Substring(voice, end - voice).Replace("False", "True") + settings.Substring(end));
-        }
-
         static void OpenTimeline(string id)
         {
             ActionManager.Instance.TimeLineAction.Open();
@@ -218,8 +209,13 @@ namespace IVE.Tests
         [Fact]
         public void PlayerSwitchesViewsCarouselsAndScenesSetsFpsAndSavesTheChartTitle()
         {
-            Start("ive", 30, VoiceOn);
+            Start("ive");
             Assert.Contains("Current view: Front", Shown());
+            // The carousel tab's scroll buttons turn the wheel while it is in place.
+            Assert.True(Click("carousel_tab"));
+            Assert.True(Click("scroll-left-to-item-btn"));
+            Runtime.Frames(30);
+            Assert.Equal("Right", Showroom.carouselList[0].WheelCarousel.Scroll.GetChoosenObject().name);
             Assert.True(Click("next-carousel-btn"));
             Assert.Contains("Current Carousel: Shelf", Shown());
             PlayerSlider("transition-duration_slider").value = 1;
@@ -234,9 +230,11 @@ namespace IVE.Tests
             Runtime.Frames(3);
             Near(new Vector3(10, 1, 0), CameraAt);
             Assert.True(Type("fps_field", "25"));
-            // (The direction desk, shown with voice on, sets the rate from its own slider every frame.)
-            Assert.True(UISystems.All.Any(u => u.Click("save-fps_btn")));
+            // The rate saved stays in force, and the direction desk's slider shows it.
+            Assert.True(Click("save-fps_btn"));
+            Runtime.Frame();
             Assert.Equal(25, IVE_Main.ForceRenderRate.Rate);
+            Assert.Contains("Slider \"\" = 25 (20..120)", Shown());
             Assert.True(Click("Gallery"));
             Runtime.Frames(10);
             Assert.Equal("Gallery", IVE_Main.manager.GetCurrentScene().id);
@@ -256,7 +254,7 @@ namespace IVE.Tests
         [InlineData(IVE_Settings.SplineMode.REPEAT, 1, 400, true)]
         public void PlayerPlaysASplineByModeAndLaps(IVE_Settings.SplineMode mode, int laps, int frames, bool stillPlaying)
         {
-            Start("ive", 30, VoiceOn);
+            Start("ive");
             var orbit = Showroom.Splines.Single(x => x.id == "Orbit");
             orbit.splineMode = mode;
             orbit.laps = laps;
@@ -394,7 +392,6 @@ namespace IVE.Tests
         {
             Start("ive");
             for (int i = 0; i < 300 && !IVE_MainChart.ChartDataManager.Inizialized; i++) Runtime.Frame();
-            // (Without voice: the direction desk, shown with it, sets the current carousel every frame.)
             IVE_Main.manager.SetScene("Gallery");
             Runtime.Frames(3);
             var gallery = IVE_Main.manager.GetCurrentScene();

@@ -32,15 +32,16 @@ namespace IVE.Tests
             UIManager.ShowWindow<AboutController>();
             UIManager.ShowWindow<ShortcutsController>();
             Runtime.Frame();
-            Assert.Equal((2f, 3f), (Sort<AboutController>(), Sort<ShortcutsController>()));
+            // (The Player window, shown at start, stands at 2.)
+            Assert.Equal((3f, 4f), (Sort<AboutController>(), Sort<ShortcutsController>()));
             Assert.NotEqual(Vector2.zero, Window<AboutController>().WindowController.Position);
             UIManager.BringOnTop<AboutController>();
-            Assert.Equal((3f, 2f), (Sort<AboutController>(), Sort<ShortcutsController>()));
+            Assert.Equal((4f, 3f), (Sort<AboutController>(), Sort<ShortcutsController>()));
             Click("CloseButton"); // the front window's X
             Assert.False(Open<AboutController>());
-            Assert.Equal(2f, Sort<ShortcutsController>());
+            Assert.Equal(3f, Sort<ShortcutsController>());
             UIManager.ShowWindow<AboutController>();
-            Assert.Equal(3f, Sort<AboutController>());
+            Assert.Equal(4f, Sort<AboutController>());
         }
 
         [Fact]
