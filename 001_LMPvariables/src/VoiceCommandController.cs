@@ -112,13 +112,13 @@ public class VoiceCommandController : UIBaseController<bool>
 
         UpdateContainer();
 
-        // The scene at opening time is remembered so Update can close the window when it changes.
+        // The scene at opening time is remembered so Update can close the window, while shown, when it changes.
         currentScene = IVE_Main.manager.GetCurrentScene();
     }
 
     private void Update()
     {
-        if (currentScene != IVE_Main.manager.GetCurrentScene())
+        if (!IsWindowHide && currentScene != IVE_Main.manager.GetCurrentScene())
             UIManager.HideWindow<VoiceCommandController>();
     }
 }

@@ -206,9 +206,18 @@ namespace IVE.Tests
         {
             StartLive();
             Assert.Contains(">Poster<", File.ReadAllText("VoiceCommandFiles/Showroom.xml"));
-            Prompts.Speech.Enqueue("scorri Right");
-            Runtime.Frames(20);
-            Assert.Equal("Right", IVE_Gesture.carousel.GetChoosenObject().name);
+            // An item by name, by number, the next one, and by "elemento" and its number.
+            foreach (var (phrase, chosen) in new[] { ("scorri Right", "Right"), ("scorri uno", "Left"), ("scorri successiva", "Right"), ("elemento uno", "Left") })
+            {
+                Prompts.Speech.Enqueue(phrase);
+                Runtime.Frames(20);
+                Assert.Equal(chosen, IVE_Gesture.carousel.GetChoosenObject().name);
+            }
+            // The page of the book framed last.
+            Prompts.Speech.Enqueue("inquadra Book");
+            Prompts.Speech.Enqueue("pagina successiva");
+            Runtime.Frames(2);
+            Assert.Equal(1, IVE_Main.BookUtils.GetAutoFlip(GameObject.Find("Book")).GetComponent<BookUtility.BookPro>().CurrentPaper);
             Prompts.Speech.Enqueue("inquadra Poster");
             Runtime.Frame();
             Assert.Equal("Poster", IVE_Main.PlayerGrammar.LastSelectedObject);

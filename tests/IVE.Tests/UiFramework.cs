@@ -154,6 +154,7 @@ namespace IVE.Tests
             Ive();
             Assert.DoesNotContain("dark-background", Shown());
             UIManager.ShowWindow<AboutController>(true);
+            Runtime.Frames(2); // the hidden voice list hides nothing
             Assert.Contains("dark-background", Shown());
             Assert.True(Sort<AboutController>() > Window<DarkBackgroundController>().Document.sortingOrder);
             UIManager.HideWindow<AboutController>();

@@ -262,10 +262,11 @@ namespace IVE_Settings
         }
 
         /// <summary>
-        /// Writes the scene's voice grammar (SRGS): a root rule of commands made of fixed words (a
-        /// scene or view by number, next or previous among them) and of the rules NomeVista,
-        /// OggettoScena, OggettoCarousel and OggettoAnimazione, which the manager fills with the
-        /// scene's names. Each of these holds a void item, so it is never empty.
+        /// Writes the scene's voice grammar (SRGS): a root rule with a phrase for each command that
+        /// IVE_Grammar handles, made of fixed words (a scene, view, carousel item or book page by
+        /// number, next or previous) and of the rules NomeVista, OggettoScena, OggettoCarousel and
+        /// OggettoAnimazione, which the manager fills with the scene's names. Each of these holds a
+        /// void item, so it is never empty.
         /// </summary>
         public void CreateVoiceFile(string path)
         {
@@ -281,11 +282,17 @@ namespace IVE_Settings
                         Command(ns, "Inquadra", "Vista", "NomeVista"),
                         Command(ns, "Inquadra", "Vista", "Identificativo"),
                         Command(ns, "AzioneCarousel", "OggettoCarousel"),
+                        Command(ns, "AzioneCarousel", "Identificativo"),
+                        Command(ns, "AzioneCarousel"),
+                        Command(ns, "Elemento", "Identificativo"),
+                        Command(ns, "Elemento", "OggettoCarousel"),
                         Command(ns, "AzioneAnimazione", "Animazione", "OggettoAnimazione"))),
                 Words(ns, "Inquadra", "inquadra", "inquadra"),
                 Words(ns, "Vista", "vista", "vista", "scena", "scena"),
-                Words(ns, "Identificativo", "uno", "1", "due", "2", "tre", "3", "successiva", "successivo", "precedente", "precedente"),
-                Words(ns, "AzioneCarousel", "scorri", "scroll", "abilita", "abilita", "disabilita", "disabilita"),
+                Words(ns, "Identificativo", "uno", "1", "due", "2", "tre", "3", "quattro", "4", "cinque", "5", "sei", "6", "sette", "7",
+                    "otto", "8", "nove", "9", "dieci", "10", "successiva", "successivo", "precedente", "precedente"),
+                Words(ns, "AzioneCarousel", "scorri", "scroll", "abilita", "abilita", "disabilita", "disabilita", "pagina", "pagina"),
+                Words(ns, "Elemento", "elemento", "elemento"),
                 Words(ns, "AzioneAnimazione", "avvia", "abilita", "ferma", "disabilita", "ripristina", "ripristina"),
                 Words(ns, "Animazione", "animazione", "animazione"),
                 Names(ns, "NomeVista"),
