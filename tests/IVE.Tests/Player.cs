@@ -61,7 +61,8 @@ namespace IVE.Tests
         public void OpensTheProjectThatTheSettingsNameAndBuildsItsItems()
         {
             // The built-in settings turn Voice on: the Player window and the desk start with no exception.
-            Assert.DoesNotContain("[exception]", Logged(() => Start("ive")));
+            // The chart desk is drawn once the charts have loaded.
+            Assert.DoesNotContain("[exception]", Logged(() => Start("ive", 60)));
             Assert.Contains("Button #voice-command_btn: Voice", Show());
             Assert.Contains("Label \"Scena corrente: Showroom\"", Show());
             Assert.True(IVE_Main.Initialized);

@@ -444,7 +444,7 @@ namespace IVE.Tests
         [Fact]
         public void SplineClosedInTheEditorMovesTheMainCameraFromThePlayer()
         {
-            Start("ive", 30, VoiceOn);
+            Start("ive", 30);
             OpenSpline("Orbit");
             ActionManager.Instance.SplineAction.Close();
             Assert.True(Click("timeline_tab"));
