@@ -94,7 +94,7 @@ public class BaseAction : MonoBehaviour
         Application.Quit();
     }
 
-    public void Close()
+    public virtual void Close()
     {
         if (!Initialized) return;
         windowController.CloseWindowController.HideWindow();

@@ -49,6 +49,7 @@ public class BookAction : BaseAction
     public override void Open()
     {      
         Init();
+        BaseMenu.EnableBookVoice();
     }
 
     /// <summary>
@@ -243,7 +244,7 @@ public class BookAction : BaseAction
         SetCurrentBook();
     }
 
-    public void Close()
+    protected override void OnHide()
     {
         SaveQuestion();
         // Camera pose and background are restored only if SetEnvironment replaced them.
@@ -265,7 +266,7 @@ public class BookAction : BaseAction
         }
         DeleteBook();
         IVE_Main.manager.GetCurrentScene().Go.SetActive(true);
-        base.Close();
+        BaseMenu.DisableBookVoice();
     }
 
     void DeleteBook()
@@ -320,8 +321,11 @@ public class BookAction : BaseAction
 
     public void Save()
     {
-        // EditedItem.path is relative to the current directory.
-        SaveFile(Path.Combine(Directory.GetCurrentDirectory(), EditedItem.path));
+        // EditedItem.path is relative to the current directory. A book made or opened here is saved
+        // under its id; an in-scene edit keeps its file.
+        string file = controller.AddSceneDrop.style.display == UnityEngine.UIElements.DisplayStyle.None ? EditedItem.path
+            : Path.Combine(Path.GetDirectoryName(EditedItem.path), EditedItem.id + ".xml");
+        SaveFile(Path.Combine(Directory.GetCurrentDirectory(), file));
 
         // In scene editor
 

@@ -224,7 +224,7 @@ public class ChartCategoriesAction : BaseAction {
 	/// On close, the chart jumps back to the last date index, so the scene is not left showing an
 	/// intermediate date.
 	/// </summary>
-	public void Close() {
+	public override void Close() {
 		if( BarManager ) {
 			BarManager.UpdateVerticalAxis( BarManager.MaxDateIndex );
 		}

@@ -383,5 +383,40 @@ namespace IVE.Tests
             Assert.True(File.Exists("export/New Book/poster.png"));
             Assert.Equal("poster.png", XElement.Load("export/New Book/New Book.xml").Element("pages").Elements("page").ElementAt(2).Value);
         }
+
+        [Fact]
+        public void BookFromTheMenuIsSavedUnderItsIdAndClosedByAnotherWindow()
+        {
+            Start("ive", 60);
+            Assert.True(Click("book-new-btn"));
+            Assert.True(Type("bookid_field", "Atlas"));
+            // The book's menu rows come alive with the book.
+            Assert.True(Click("Book"));
+            Assert.True(Click("SubMenuButtonsContainer-Book/Save"));
+            Assert.Equal("Atlas", (string)XElement.Load("Atlas.xml").Attribute("id"));
+            Prompts.Picks.Enqueue(Path.GetFullPath("Copy.xml"));
+            Assert.True(Click("Book"));
+            Assert.True(Click("SubMenuButtonsContainer-Book/Save as"));
+            Assert.True(File.Exists("Copy.xml"));
+            ActionManager.Instance.OpenWindow<FitoutSceneEditAction>();
+            Runtime.Frame();
+            Assert.Equal(new Vector3(0, 1, -10), Camera.main.transform.position);
+            Assert.True(IVE_Main.manager.GetCurrentScene().Go.activeSelf);
+        }
+
+        [Fact]
+        public void OpeningAnotherWindowPutsTheChartBackOnItsLastDate()
+        {
+            Start("ive", 60);
+            for (int i = 0; i < 300 && !IVE_MainChart.ChartDataManager.Inizialized; i++) Runtime.Frame();
+            Runtime.PressKey(KeyCode.S);
+            Runtime.Frames(2);
+            Assert.True(Click("chart-categories-btn"));
+            Assert.True(Choose("date-index_slider", "0"));
+            var chart = IVE_MainChart.ChartData.GetCurrentCluster().Go.GetComponentInChildren<IVE_AnyChart_Manager>();
+            Assert.Equal(0, chart.CurrentDateIndex);
+            ActionManager.Instance.OpenWindow<FitoutSceneEditAction>();
+            Assert.Equal(chart.MaxDateIndex, chart.CurrentDateIndex);
+        }
     }
 }
