@@ -405,6 +405,20 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void EditBookShowsAndKeepsItsPages()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutSceneItemAction.Open();
+            Runtime.Frame();
+            Assert.True(Click("edit-item_tab"));
+            Assert.True(Choose("select-item_drop", "Book"));
+            Assert.True(Click("edit-book_btn"));
+            Assert.Contains("bookid_field = Book", Show());
+            Assert.True(Click("book-save-btn"));
+            Assert.Equal(new[] { "poster.png", "" }, XElement.Load("book.xml").Element("pages").Elements("page").Select(p => p.Value));
+        }
+
+        [Fact]
         public void OpeningAnotherWindowPutsTheChartBackOnItsLastDate()
         {
             Start("ive", 60);

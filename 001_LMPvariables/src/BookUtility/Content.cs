@@ -3,6 +3,7 @@ namespace BookUtility
     /// <summary>
     /// What a page of a book shows: the image file (page), or, when empty, the page's name.
     /// </summary>
+    [System.Serializable]
     public class Content
     {
         public string page = "";
