@@ -182,13 +182,13 @@ public class EnvironmentAction : MonoBehaviour
                       .Where(e => e.Attributes().Any(a => a.Name == "path"));
 
             // Packaged paths are relative, so they are made absolute against the xml folder. Video
-            // entries and entries with playOnObject keep their path as written.
+            // and NDI entries and entries with playOnObject keep their path as written.
             foreach (var i in elements)
             {
                 var t = i.Attribute("type");
                 if(t != null)
                 {
-                    if (t.Value.ToUpper() == "VIDEO")
+                    if (t.Value.ToUpper() == "VIDEO" || t.Value.ToUpper() == "NDI")
                         continue;
                 }
 
@@ -283,8 +283,8 @@ public class EnvironmentAction : MonoBehaviour
         string outputPath = rootPath + System.DateTime.Now.Ticks;
 
         var dirInfo = System.IO.Directory.CreateDirectory(outputPath);
-        // CopyItem rewrites item.path on the live manager. This snapshot is used to restore it
-        // after export, whether it succeeds or fails.
+        // CopyItem rewrites the item elements of the live manager. This snapshot is used to restore
+        // them after export, whether it succeeds or fails.
         IVE_Settings.Manager temp = new IVE_Settings.Manager();
         temp.CopyFrom(IVE_Main.manager);
         
@@ -399,6 +399,7 @@ public class EnvironmentAction : MonoBehaviour
     /// </summary>
     private void CopyItem(Item item, XElement itemElement, System.IO.DirectoryInfo root)
     {
+        string livePath = item.path;
         string rootPath = GetDirectory(root, "Database");
         string newPath = "";
         string localPath;
@@ -486,5 +487,6 @@ public class EnvironmentAction : MonoBehaviour
                 break;
         }
         itemElement.SetAttributeValue("path", newPath);
+        item.path = livePath;
     }
 }

@@ -46,11 +46,14 @@ namespace IVE.Tests
             ActionManager.Instance.EnvironmentAction.Export();
             Runtime.Frames(5);
             Assert.True(File.Exists("out/project.ivepackage"));
+            // The live items keep their own paths; the opened package keeps the NDI source's name.
+            Assert.Equal("poster.png", IVE_Main.manager.GetCurrentScene().object3dList[0].path);
             ActionManager.Instance.EnvironmentAction.Open(Path.GetFullPath("out/project.ivepackage"));
             Runtime.Frames(10);
             Assert.Equal(Path.GetFullPath("out/project/project.xml"), Path.GetFullPath(IVE_Main.manager.xmlFile));
             Assert.True(File.Exists("out/project/Database/Image/poster.png"));
             Assert.Equal(new[] { "Showroom", "Gallery" }, IVE_Main.manager.GetScenes().Select(s => s.id));
+            Assert.Equal("STUDIO (Camera 1)", IVE_Main.manager.GetCurrentScene().object3dList.Single(i => i.type == ItemType.NDI).path);
         }
 
         [Fact]
