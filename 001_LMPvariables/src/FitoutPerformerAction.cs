@@ -104,9 +104,6 @@ public class FitoutPerformerAction : BaseAction
 
         controller.OnResetBtn += Reset;
         controller.OnApplyChangesBtn += () => ApplyChanges(false);
-
-        // The view id is read once here, so this message keeps the view current at start-up.
-        saveMsg = "Vuoi salvare le modifiche del Performer di Vista " + CurrentView?.id + "?";
     }
 
     public override void Open()
@@ -135,6 +132,7 @@ public class FitoutPerformerAction : BaseAction
     private void SetTitle()
     {
         string title = "";
+        saveMsg = "Vuoi salvare le modifiche del Performer di Vista " + CurrentView?.id + "?";
 
         if (Performer.Go != null)
             title += "Performer: " + controller.SelectPerformerDrop.value;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UIElements;
 
@@ -235,9 +236,9 @@ public class FitoutPerformerController : UIBaseController<IVE_Settings.Performer
         SelectPerformerDrop.SetValueWithoutNotify(data.name);
         // The live camera dropdown lists the Silhouette entries first and the live cameras after
         // them, so the stored index is shifted past them. For example, with 3 silhouettes,
-        // LiveCameraIndex 0 maps to dropdown index 3. Setting index notifies, so this also raises
-        // OnSelectLiveCameraDrop.
-        SelectLiveCameraDrop.index = data.camera.LiveCameraIndex + Performer.Play.Silhouette.Count;
+        // LiveCameraIndex 0 maps to dropdown index 3. Set without notifying, like the name.
+        SelectLiveCameraDrop.SetValueWithoutNotify(
+            SelectLiveCameraDrop.choices.ElementAtOrDefault(data.camera.LiveCameraIndex + Performer.Play.Silhouette.Count));
         ShowLiveCamera();
 
         positionV3Controller.SetValue(data.place.pos);

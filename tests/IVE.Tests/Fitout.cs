@@ -435,5 +435,27 @@ namespace IVE.Tests
             ActionManager.Instance.OpenWindow<FitoutSceneEditAction>();
             Assert.Equal(chart.MaxDateIndex, chart.CurrentDateIndex);
         }
+
+        [Fact]
+        public void UntouchedWindowsAskNothingAndThePerformersQuestionNamesItsView()
+        {
+            Start("ive", 60);
+            string log = Logged(() =>
+            {
+                ActionManager.Instance.OpenWindow<EnvironmentOptionsAction>();
+                Runtime.Frame();
+                ActionManager.Instance.OpenWindow<FitoutPerformerAction>();
+                Runtime.Frame();
+                ActionManager.Instance.OpenWindow<FitoutSceneEditAction>();
+            });
+            Assert.DoesNotContain("Vuoi salvare", log);
+            ActionManager.Instance.OpenWindow<FitoutPerformerAction>();
+            Runtime.Frame();
+            Assert.True(Click("add-new-performer-btn"));
+            Assert.True(Click("place-options_tab"));
+            Assert.True(Click("x-up"));
+            Prompts.Answers.Enqueue("no");
+            Assert.Contains("Vuoi salvare le modifiche del Performer di Vista Front?", Logged(() => ActionManager.Instance.FitoutPerformerAction.Close()));
+        }
     }
 }

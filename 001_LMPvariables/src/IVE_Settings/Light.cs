@@ -109,7 +109,8 @@ namespace IVE_Settings
         public override bool Equals(object obj)
         {
             Light o = obj as Light;
-            return o != null && active == o.active && rotation == o.rotation && Mathf.Approximately(intensity, o.intensity) &&
+            return o != null && active == o.active && Quaternion.Angle(Quaternion.Euler(rotation), Quaternion.Euler(o.rotation)) == 0f &&
+                Mathf.Approximately(intensity, o.intensity) &&
                 shadowType == o.shadowType && Mathf.Approximately(shadowStrength, o.shadowStrength) && color == o.color;
         }
 
