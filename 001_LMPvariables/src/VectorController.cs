@@ -345,10 +345,10 @@ public class VectorController
     public void SetValue(Vector3 vector) {
         // Format "n" plus the accuracy, such as "n3", gives that many decimals with group
         // separators from the current culture.
-        x_Field.value = vector.x.ToString(string.Format("{0}{1}", "n", accuracy));
-        y_Field.value = vector.y.ToString(string.Format("{0}{1}", "n", accuracy));
+        x_Field.SetValueWithoutNotify(vector.x.ToString(string.Format("{0}{1}", "n", accuracy)));
+        y_Field.SetValueWithoutNotify(vector.y.ToString(string.Format("{0}{1}", "n", accuracy)));
         if (z_Field != null)
-            z_Field.value = vector.z.ToString(string.Format("{0}{1}", "n", accuracy));
+            z_Field.SetValueWithoutNotify(vector.z.ToString(string.Format("{0}{1}", "n", accuracy)));
     }
 
     Vector3 GetValueChained(Constants.VectorElement vectorElement)

@@ -457,5 +457,21 @@ namespace IVE.Tests
             Prompts.Answers.Enqueue("no");
             Assert.Contains("Vuoi salvare le modifiche del Performer di Vista Front?", Logged(() => ActionManager.Instance.FitoutPerformerAction.Close()));
         }
+
+        [Fact]
+        public void TypedPlaceIsKeptWhenTheItemIsDuplicated()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutSceneItemAction.Open();
+            Runtime.Frame();
+            Assert.True(Click("edit-item_tab"));
+            Assert.True(Choose("select-item_drop", "Poster"));
+            Assert.True(Click("X_TextField"));
+            Assert.True(Type("X_TextField", "2"));
+            Assert.True(Click("apply_btn"));
+            Assert.True(Click("duplicate-item_btn"));
+            Runtime.Frames(5);
+            Assert.Equal(new Vector3(2, 1, 5), IVE_Main.manager.GetCurrentScene().object3dList[0].go.transform.position);
+        }
     }
 }
