@@ -65,7 +65,7 @@ public class FitoutCarouselEditAction : BaseAction
             EditedConfig.CopyFrom(OriginalConfig);
             if (currentCarousel.WheelCarousel != null)
                 currentCarousel.WheelCarousel.Scroll = IVE_Gesture.carousel;
-            controller.AmplitudV3Controller.SetValue(EditedConfig.amplitud);
+            controller.Initialize(currentCarousel);
             
             controller.UpdateTitle(currentCarousel, Changes());
         };

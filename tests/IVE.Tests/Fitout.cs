@@ -473,5 +473,17 @@ namespace IVE.Tests
             Runtime.Frames(5);
             Assert.Equal(new Vector3(2, 1, 5), IVE_Main.manager.GetCurrentScene().object3dList[0].go.transform.position);
         }
+
+        [Fact]
+        public void CarouselNextConfigShowsItsOwnFirstItem()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutCarouselEditAction.Open();
+            Runtime.Frame();
+            Assert.True(Choose("first-item_drop", "Right"));
+            Assert.True(Click("apply_btn"));
+            Assert.True(Click("nextconfiguration_btn"));
+            Assert.Contains("first-item_drop = Left", Show());
+        }
     }
 }
