@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using IveStart;
 using BelneTec;
 using UnityEngine;
+using UnityEngine.UIElements;
 using UnityStandIn;
 using Xunit;
 
@@ -296,6 +297,21 @@ namespace IVE.Tests
             pie.StartCoroutine(Run());
             Runtime.Frames(40);
             Assert.True(ended);
+        }
+    
+        [Fact]
+        public void ChartAddedToASceneWithoutATableMakesTheTable()
+        {
+            Start("ive", 1);
+            Loaded();
+            Click("chart-add-btn");
+            Choose("chart-type_drop", "Pie");
+            Type("chart-name_field", "torta");
+            Click("add-chart_btn");
+            Until(() => IVE_MainChart.ChartData?.CurrentContent.Label == "TORTA");
+            Assert.True(File.Exists(Path.Combine(Stage.WorkDir, "Showroom.xlsx")));
+            Reopen();
+            Assert.Equal("TORTA", IVE_MainChart.ChartDataManager.ChartData.Find(d => d.Scene.id == "Showroom").Cluster.Single().Name);
         }
     }
 }
