@@ -313,5 +313,18 @@ namespace IVE.Tests
             Reopen();
             Assert.Equal("TORTA", IVE_MainChart.ChartDataManager.ChartData.Find(d => d.Scene.id == "Showroom").Cluster.Single().Name);
         }
+
+        [Fact]
+        public void OptionsOfASceneWithoutATableAreSavedAndReadBack()
+        {
+            Start("ive", 1);
+            Loaded();
+            Click("opt-chart-btn");
+            Type("text3d_field", "Benvenuti");
+            Click("apply_btn", 5);
+            Reopen();
+            Option saved = IVE_MainChart.ChartDataManager.ChartData.Find(d => d.Scene.id == "Showroom").Option;
+            Assert.Equal(("Benvenuti", ""), (saved.Text3d, saved.DataTable));
+        }
     }
 }

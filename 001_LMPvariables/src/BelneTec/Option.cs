@@ -56,9 +56,9 @@ namespace BelneTec
             // DataTable
             e = chart.Element("DataTable");
             // The stored path is relative to the scene manager's directory and is kept here as an
-            // absolute path; GetElement turns it back into a relative one.
+            // absolute path; GetElement turns it back into a relative one. An empty one stays empty.
             if (e != null)
-                DataTable = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(IVE_Main.IveSceneManager), e.Value));
+                DataTable = e.Value.Length == 0 ? "" : Path.GetFullPath(Path.Combine(Path.GetDirectoryName(IVE_Main.IveSceneManager), e.Value));
             
 
             // Slot
@@ -165,7 +165,7 @@ namespace BelneTec
             element.Add(new XElement("LookAtCamera", LookAtCamera.ToString()));
             
             // Add element for the dataTable file directory
-            element.Add(new XElement("DataTable", Path.GetRelativePath(Path.GetDirectoryName(Path.GetFullPath(IVE_Main.IveSceneManager)), DataTable)));
+            element.Add(new XElement("DataTable", DataTable.Length == 0 ? "" : Path.GetRelativePath(Path.GetDirectoryName(Path.GetFullPath(IVE_Main.IveSceneManager)), DataTable)));
             
             // Add element for slot cluster settings
             XElement slot = new XElement("Slot");
