@@ -198,9 +198,11 @@ public class CSVReader : MonoBehaviour
         for (int y = 0; y < lines.Length; y++)
         {
             string[] row = SplitCsvLine(lines[y]);
-            for (int x = 0; x < row.Length; x++)
+            // A short row's missing cells (an empty last value, "2024,41," or "2024,41") read as empty; a blank
+            // line stays without cells.
+            for (int x = 0; x < (row.Length > 0 ? width : 0); x++)
             {
-                outputGrid[x, y] = row[x];
+                outputGrid[x, y] = x < row.Length ? row[x] : "";
 
                 // replace "" with " in the output
                 outputGrid[x, y] = outputGrid[x, y].Replace("\"\"", "\"");

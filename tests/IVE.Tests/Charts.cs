@@ -326,5 +326,20 @@ namespace IVE.Tests
             Option saved = IVE_MainChart.ChartDataManager.ChartData.Find(d => d.Scene.id == "Showroom").Option;
             Assert.Equal(("Benvenuti", ""), (saved.Text3d, saved.DataTable));
         }
+
+        [Fact]
+        public void CsvWithAnEmptyLastValueShowsItsCharts()
+        {
+            Stage.Open(NewFolder());
+            File.WriteAllText(Path.Combine(Stage.WorkDir, "vendite.csv"), "Anno,Nord,Sud\n2022,15,25\n2023,30,\n");
+            Assert.True(Scenes.Build("ive"));
+            Loaded();
+            Runtime.PressKey(KeyCode.S);
+            Runtime.Frames(2);
+            // The graph shows, Sud's last cell read as empty.
+            CsvColumn sud = GalleryData.Cluster[0].Go.GetComponentInChildren<IVE_Graph_Manager>(true).Reader.Current.Columns[2];
+            Assert.Equal(("Sud", 1), (sud.Header, sud.nullValues.Single()));
+            Assert.Contains("\"Nord: 30\"", Show());
+        }
     }
 }
