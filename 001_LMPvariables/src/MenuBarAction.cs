@@ -199,6 +199,8 @@ public class MenuBarAction : MonoBehaviour
         controller.DisableIsChecked(showPath + "None");
         foreach (BelneTec.Content item in data.Content)
             controller.DisableIsChecked(showPath + item.Label);
+        foreach (string carousel in data.Option.Carousels)
+            controller.DisableIsChecked(showPath + carousel);
 
         // Waits for the fade so the current label read afterwards is the new one.
         yield return StartCoroutine(IVE_MainChart.ChartDataManager.FadeObjects (id));

@@ -341,5 +341,20 @@ namespace IVE.Tests
             Assert.Equal(("Sud", 1), (sud.Header, sud.nullValues.Single()));
             Assert.Contains("\"Nord: 30\"", Show());
         }
+
+        [Fact]
+        public void OnlyTheContentShownIsTicked()
+        {
+            Gallery();
+            ShowContent("Ruota");
+            Runtime.Frames(20);
+            ShowContent("TOTALI");
+            Runtime.Frames(20);
+            Click("Chart");
+            Click("Show");
+            var rows = UnityEngine.Object.FindObjectsOfType<UIDocument>()
+                .SelectMany(d => d.rootVisualElement.Query<UI_SubMenuRow>().ToList());
+            Assert.Equal(new[] { "UI_SubMenuRow-Chart/Show/TOTALI" }, rows.Where(r => r.IsChecked).Select(r => r.name));
+        }
     }
 }
