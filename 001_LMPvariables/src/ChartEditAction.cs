@@ -250,6 +250,8 @@ public class ChartEditAction : BaseAction
             }
 
             OriginalCluster.CopyFrom(EditedCluster);
+            // The chart keeps its own copy of the title (the legend's): it takes the edited one.
+            EditedCluster.Go.GetComponentInChildren<IVE_AnyChart_Manager>()?.SetFromCluster(EditedCluster, true);
         }
 
         ActionManager.Instance.MenuBarAction.ShowCluster(EditedCluster.Name);

@@ -135,6 +135,8 @@ namespace IVE.Tests
             Type("X_TextField", "2");
             Choose("font-size_slider", "40");
             Click("apply_btn", 5);
+            // The legend takes the new title at once.
+            Assert.Contains("Title: TextMeshProUGUI \"Vendite nuove: situazione al\\n31/12/2023\"", Show());
             Reopen();
             Cluster edited = GalleryData.Cluster[0];
             Assert.Equal(("Vendite nuove", 2f, 40), (edited.Title, edited.Position.x, edited.Font.Size));
