@@ -116,9 +116,12 @@ public class ChartDataManager : MonoBehaviour
                     case DataSetType.Bar: yield return StartCoroutine(InstantiateChart<IVE_Bar>(c)); break;
                     case DataSetType.Pie: yield return StartCoroutine(InstantiateChart<IVE_Pie>(c)); break;
                 }
+                // Another environment opened meanwhile: its scenes get their charts from the Init they start.
+                if (s.Go == null) yield break;
                 c.SetPosition();
                 //scale out
                 yield return StartCoroutine(Scale(c.Go.transform, true, 0));
+                if (s.Go == null) yield break;
             }
             Gd.InitContent();
             Gd.DisableAll();
@@ -163,6 +166,8 @@ public class ChartDataManager : MonoBehaviour
         // a prefab with exactly that name.
         GameObject BelneTec = GameObject.Instantiate(Resources.Load(typeof(T).Name) as GameObject);
         yield return StartCoroutine(LoadData<T>(cluster, BelneTec, true));
+        // The cluster went with its scene when another environment opened: so does the chart.
+        if (cluster.Go == null) { Destroy(BelneTec); yield break; }
         // The position is set before parenting, so the cluster position is used as a world
         // position.
         BelneTec.transform.SetPositionAndRotation(cluster.Position, Quaternion.Euler(cluster.Rotation));

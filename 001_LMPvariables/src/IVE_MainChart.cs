@@ -20,15 +20,18 @@ public class IVE_MainChart : IVE_Main
             yield return StartCoroutine(ChartDataManager.Init());
             // The scenes' timelines were linked before the charts existed, and a chart event
             // finds its chart among the current scene's: those with chart tracks are linked
-            // again when their scene is shown (once, however often the player starts).
-            IVE_Settings.ManagerBase.OnChangeScene -= LinkChartTimelines;
-            IVE_Settings.ManagerBase.OnChangeScene += LinkChartTimelines;
-            LinkChartTimelines(manager.GetCurrentScene());
+            // again when their scene's charts are in force, after a scene is shown or the charts
+            // (or another environment) are loaded (once, however often the player starts).
+            ChartDataManager.OnInizialized -= LinkChartTimelines;
+            ChartDataManager.OnInizialized += LinkChartTimelines;
+            LinkChartTimelines();
         }
     }
 
-    static void LinkChartTimelines(IVE_Settings.Scene s)
+    static void LinkChartTimelines()
     {
+        if (!ChartDataManager.Inizialized) return;
+        IVE_Settings.Scene s = manager.GetCurrentScene();
         foreach (IVE_Settings.Timeline t in s.Timelines.FindAll(x => x.Tracks.Exists(k => k.Type == IVE_Settings.TrackType.Chart)))
             t.Init(s, true);
     }

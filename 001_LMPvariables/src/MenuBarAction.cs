@@ -202,8 +202,11 @@ public class MenuBarAction : MonoBehaviour
         foreach (string carousel in data.Option.Carousels)
             controller.DisableIsChecked(showPath + carousel);
 
-        // Waits for the fade so the current label read afterwards is the new one.
+        // Waits for the fade so the current label read afterwards is the new one; the charts may
+        // have been reloaded meanwhile, so their data is read again once they are.
         yield return StartCoroutine(IVE_MainChart.ChartDataManager.FadeObjects (id));
+        yield return new WaitUntil(() => IVE_MainChart.ChartDataManager.Inizialized);
+        data = IVE_MainChart.ChartDataManager.GetChartData();
 
         controller.EnableIsChecked(showPath + data.CurrentContent.Label);
 

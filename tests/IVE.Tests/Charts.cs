@@ -358,5 +358,43 @@ namespace IVE.Tests
                 .SelectMany(d => d.rootVisualElement.Query<UI_SubMenuRow>().ToList());
             Assert.Equal(new[] { "UI_SubMenuRow-Chart/Show/TOTALI" }, rows.Where(r => r.IsChecked).Select(r => r.name));
         }
+
+        [Fact]
+        public void AnotherEnvironmentOpenedWhileTheChartsLoadShowsOnlyItsOwn()
+        {
+            string other = NewFolder();
+            Start("ive");
+            // The other project: the Gallery scene alone, renamed, with its table and CSV.
+            Directory.CreateDirectory(other);
+            foreach (string f in new[] { "Gallery.xlsx", "vendite.csv" }) File.Copy(f, Path.Combine(other, f));
+            var project = System.Xml.Linq.XDocument.Load("project.xml");
+            project.Root.Element("scene").Remove();
+            project.Root.Element("scene").SetAttributeValue("id", "Salone");
+            project.Save(Path.Combine(other, "project.xml"));
+            string log = Logged(() =>
+            {
+                ActionManager.Instance.EnvironmentAction.Open(Path.Combine(other, "project.xml"));
+                Until(() => IVE_MainChart.ChartData?.Scene.id == "Salone");
+            });
+            Assert.DoesNotContain("Exception", log);
+            Assert.Equal("Salone", IVE_MainChart.ChartDataManager.ChartData.Single().Scene.id);
+            // No chart of the first environment is left behind: the one legend shown is Salone's first chart's.
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<ChartLegend>());
+        }
+
+        [Fact]
+        public void ShowOverlappingAReloadKeepsTheChartWindowsOpen()
+        {
+            Gallery();
+            Click("chart-edit-btn");
+            Click("Chart");
+            Click("Show");
+            Click("TOTALI");
+            // The charts reload (as the chart windows and the desk reload them) while the Show fades.
+            IVE_MainChart.ChartDataManager.StartCoroutine(IVE_MainChart.ChartDataManager.Init());
+            Loaded();
+            Runtime.Frames(40);
+            Assert.True(ActionManager.Instance.ChartEditAction.IsOpen);
+        }
     }
 }
