@@ -53,7 +53,7 @@ namespace UnityStandIn
         {
             Runtime.GUIDriver = Drive;
             Runtime.AfterOnGUI = GUI.RunWindows;
-            UISystems.Register(new IMGUISystem());
+            UISystems.Register(new IMGUISystem(), 2);
             Runtime.OnReset += () =>
             {
                 last = new List<GUIControl>();

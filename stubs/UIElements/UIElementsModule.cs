@@ -11,7 +11,7 @@ namespace UnityEngine.UIElements
         {
             Resources.AddLoader(".uxml", (file, type) => VisualTreeAsset.LoadFromFile(file));
             Resources.AddLoader(".uss", (file, type) => StyleSheet.LoadFromFile(file));
-            UISystems.Register(new UIToolkitSystem());
+            UISystems.Register(new UIToolkitSystem(), 0);
             Runtime.AfterFrame += UIToolkitSystem.ReportGeometry;
         }
     }

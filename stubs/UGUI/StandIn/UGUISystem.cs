@@ -13,7 +13,7 @@ namespace UnityStandIn.UI
         [ModuleInitializer]
         internal static void Register()
         {
-            UISystems.Register(new UGUISystem());
+            UISystems.Register(new UGUISystem(), 1);
         }
 
         // Enabled, active in the hierarchy and not under a CanvasGroup faded to nothing.

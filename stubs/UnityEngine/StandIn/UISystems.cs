@@ -16,10 +16,19 @@ namespace UnityStandIn
 
     public static class UISystems
     {
+        // UI Toolkit first, then uGUI, then IMGUI (rank 0, 1, 2), whichever of their assemblies loads first.
         public static readonly List<IUISystem> All = new List<IUISystem>();
+        static readonly List<int> s_Ranks = new List<int>();
         // The modifier keys held through the start's click or drag.
         public static UnityEngine.EventModifiers Modifiers;
-        public static void Register(IUISystem s) { if (!All.Contains(s)) All.Add(s); }
+        public static void Register(IUISystem s, int rank)
+        {
+            if (All.Contains(s)) return;
+            int at = s_Ranks.FindIndex(r => r > rank);
+            if (at < 0) at = All.Count;
+            All.Insert(at, s);
+            s_Ranks.Insert(at, rank);
+        }
     }
 
     // Answers from the start's input for dialogs and devices; an empty queue means the user cancels or says nothing.
