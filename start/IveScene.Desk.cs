@@ -31,6 +31,8 @@ namespace IveStart
             IVE_GestureGreenBox gesture = main.AddComponent<IVE_GestureGreenBox>();
             gesture.toolSnap = Go("ToolSnap", main.transform).transform;
             gesture.Hand.Manager = kinect.AddComponent<KinectHandManager>();
+            // Off, as the Hand switch starts, until the gesture command turns it on.
+            gesture.Hand.Manager.enabled = false;
             main.AddComponent<VoiceGui>();
             main.AddComponent<IVE_Grammar>();
 

@@ -59,10 +59,19 @@ namespace UnityEngine.UIElements
             }
         }
 
+        // As Unity's dispatcher does, an event sent while another is being dispatched waits in a queue and is
+        // dispatched, in order, once the current one is done.
+        static readonly Queue<(CallbackEventHandler handler, EventBase e)> s_Queue = new Queue<(CallbackEventHandler, EventBase)>();
+        static bool s_Dispatching;
+
         public virtual void SendEvent(EventBase e)
         {
             if (e.target == null) e.target = this;
-            Dispatch(e);
+            s_Queue.Enqueue((this, e));
+            if (s_Dispatching) return;
+            s_Dispatching = true;
+            try { while (s_Queue.Count > 0) { var q = s_Queue.Dequeue(); q.handler.Dispatch(q.e); } }
+            finally { s_Dispatching = false; s_Queue.Clear(); }
         }
 
         internal abstract void Dispatch(EventBase e);

@@ -94,7 +94,7 @@ namespace IVE.Tests
         public void PointerOffTheVoiceWindowMovesTheCameraAndDragsThePanel()
         {
             // The voice window covers the screen's middle, where the pointer starts.
-            Start("ive", 20);
+            Start("ive");
             Run("key UpArrow");
             Assert.Equal(new Vector3(0, 1, -10), Camera.main.transform.position);
             Run("pointer 20 20\nkey UpArrow\npointer 120 20 5 right\nwheel 2");

@@ -50,7 +50,14 @@ namespace UnityStandIn
                 return;
             }
         }
-        static void Finish(Coroutine co) { co.m_Done = true; s_Coroutines.Remove(co); }
+        // As in Unity, a coroutine that waits on this one resumes as soon as it ends.
+        static void Finish(Coroutine co)
+        {
+            co.m_Done = true;
+            s_Coroutines.Remove(co);
+            foreach (var waiter in s_Coroutines.Where(w => w.m_Wait == (object)co).ToArray())
+                if (!waiter.m_Done && waiter.m_Owner != null && waiter.m_Owner.gameObject.activeInHierarchy) Step(waiter);
+        }
 
         static bool Ready(Coroutine co, bool endOfFrame)
         {
