@@ -415,7 +415,7 @@ public class BaseAction : MonoBehaviour
             return;
         if (EditedItem.go.GetComponent<NdiReceiver>() == null)
             return;
-        EditedItem.id = EditedItem.path = value;
+        EditedItem.id = EditedItem.path = EditedItem.go.GetComponent<NdiReceiver>().ndiName = value;
     }
 
     protected void FontStyle(ref BelneTec.Font font, FontStyles styles, bool mode)

@@ -216,6 +216,27 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void SceneItemRenamedOrGivenAnotherNdiSourceIsSaved()
+        {
+            Start("ive");
+            Run("plug ndi Studio");
+            ActionManager.Instance.FitoutSceneItemAction.Open();
+            Runtime.Frame();
+            Assert.True(Click("edit-item_tab"));
+            Assert.True(Choose("select-item_drop", "Poster"));
+            Assert.True(Type("change-id_field", "Affiche"));
+            Assert.True(Click("apply_btn"));
+            XElement Item(string id) => Scene("Showroom").Element("object3d").Elements("item").Single(i => (string)i.Attribute("id") == id);
+            Assert.Equal("A poster", (string)Item("Affiche").Attribute("description"));
+            // The NDI item shows the source chosen at once, and saves it as its id and path.
+            Assert.True(Choose("select-item_drop", "Stream"));
+            Assert.True(Choose("ndi-input_drop", "Studio"));
+            Assert.Equal("Studio", UnityEngine.Object.FindObjectOfType<Klak.Ndi.NdiReceiver>().ndiName);
+            Assert.True(Click("apply_btn"));
+            Assert.Equal("Studio", (string)Item("Studio").Attribute("path"));
+        }
+
+        [Fact]
         public void ChromaKeyPresetsAddSelectRemove()
         {
             Start("ive", 60);
