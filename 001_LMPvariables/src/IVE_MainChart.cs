@@ -33,6 +33,6 @@ public class IVE_MainChart : IVE_Main
         if (!ChartDataManager.Inizialized) return;
         IVE_Settings.Scene s = manager.GetCurrentScene();
         foreach (IVE_Settings.Timeline t in s.Timelines.FindAll(x => x.Tracks.Exists(k => k.Type == IVE_Settings.TrackType.Chart)))
-            t.Init(s, true);
+            t.Init(s, false);
     }
 }

@@ -207,6 +207,27 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void LegacyEventsChainIsLaidOutAndPlayed()
+        {
+            Start("ive", 30, dir =>
+            {
+                var project = XElement.Load(Path.Combine(dir, "project.xml"));
+                project.Element("scene").Add(XElement.Parse("<EventsChains><eventschain id='Vecchia'>"
+                    + "<event type='ObjectMove' time='2' waiting='3' item='Object3D/Poster' field='translate' value='(0, 2, 0)' />"
+                    + "<event type='ObjectHide' item='Object3D/Poster' /></eventschain></EventsChains>"));
+                project.Save(Path.Combine(dir, "project.xml"));
+            });
+            // The move runs 0-2 s and the hide waits for its waiting, 3 s.
+            var chain = Showroom.Timelines.Single(t => t.id == "Vecchia");
+            Assert.Equal("0-2 3-3", string.Join(" ", chain.OrderedEvents.Select(e => e.StartTime + "-" + e.EndTime)));
+            Run("say avvia animazione Vecchia\nframes 80");
+            Near(new Vector3(0, 3, 5), Poster.transform.position);
+            Assert.True(Poster.activeSelf);
+            Runtime.Frames(10);
+            Assert.False(Poster.activeSelf);
+        }
+
+        [Fact]
         public void PlayerSwitchesViewsCarouselsAndScenesSetsFpsAndSavesTheChartTitle()
         {
             Start("ive");

@@ -31,7 +31,8 @@ namespace IVE_Settings
         /// <summary>
         /// Reset runs first, so tracks are sorted, events get their Item from their track, and
         /// Duration and OrderedEvents are rebuilt before any event is linked to scene objects.
-        /// updateOldVersion is not read here.
+        /// With updateOldVersion, a timeline of version 1 or less (an old-form chain) is then laid
+        /// out from its events' time and waiting, and Duration and OrderedEvents follow its times.
         /// </summary>
         public void Init(Scene parent, bool updateOldVersion)
         {
@@ -166,6 +167,11 @@ namespace IVE_Settings
 
                 }
             }
+            if (updateOldVersion)
+            {
+                IVE_Timeline.Instance.InitTimeline(this);
+                SetLenght();
+            }
         }
         /// <summary>
         /// Reset restores the timeline to its pre-play state and rebuilds derived data. The order
@@ -210,7 +216,8 @@ namespace IVE_Settings
         /// Each event's Duration is set to EndTime minus StartTime, and the timeline Duration
         /// becomes the largest EndTime seen, never less than 0. For example, events 2–5 and 4–9
         /// give durations 3 and 5 and a timeline Duration of 9. An event ending before it starts
-        /// gets a negative Duration.
+        /// gets a negative Duration; one ending at 0 or before keeps its Duration, as an old-form
+        /// chain's event does until InitTimeline lays it out.
         /// </summary>
         public void SetLenght()
         {
@@ -221,7 +228,8 @@ namespace IVE_Settings
             {
                 foreach (Event evt in track.Events)
                 {
-                    evt.Duration = evt.EndTime - evt.StartTime;
+                    if (evt.EndTime > 0)
+                        evt.Duration = evt.EndTime - evt.StartTime;
                     if (evt.EndTime > Duration)
                     {
                         Duration = evt.EndTime;
