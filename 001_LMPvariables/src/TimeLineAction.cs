@@ -1219,16 +1219,16 @@ public class TimeLineAction : BaseAction
             edited.id = editedNewName; 
         }
 
-        // An element stored under the "eventschain" name is copied into a new "timeline" element
-        // under "Timelines", and the edited timeline is added to the scene list so later saves
-        // write the new form.
+        // An element stored under the "eventschain" name is moved into a new "timeline" element
+        // under "Timelines", so this and later saves write the new form; the scene keeps its one
+        // entry, original, which takes the edits below.
         if (el != null && el.Name == "eventschain")
         {
             var newElement = new XElement(el);
             newElement.Name = "timeline";
             IVE_Main.manager.GetCurrentSceneElement().Element("Timelines").Add(newElement);
+            el.Remove();
             el = newElement;
-            currentScene.Timelines.Add(edited);
         }
 
         // With no element for this id yet, original (which takes the edits below) is registered

@@ -207,7 +207,7 @@ namespace IVE.Tests
         }
 
         [Fact]
-        public void LegacyEventsChainIsLaidOutAndPlayed()
+        public void LegacyEventsChainIsLaidOutPlayedAndSavedAsOneTimeline()
         {
             Start("ive", 30, dir =>
             {
@@ -225,6 +225,19 @@ namespace IVE.Tests
             Assert.True(Poster.activeSelf);
             Runtime.Frames(10);
             Assert.False(Poster.activeSelf);
+
+            // Saved from the Timeline window, the chain becomes one timeline, before and after a restart.
+            OpenTimeline("Vecchia");
+            Assert.True(Click("Save_Btn"));
+            Runtime.Frames(3);
+            Assert.Empty(XElement.Load(IVE_Main.manager.xmlFile).Descendants("eventschain"));
+            var saved = SavedTimelines.Elements("timeline").Single(t => (string)t.Attribute("id") == "Vecchia").Descendants("event");
+            Assert.Equal("0.0-2.0 3.0-3.0", string.Join(" ", saved.Select(e => (string)e.Attribute("start_time") + "-" + (string)e.Attribute("end_time"))));
+            Assert.Equal(new[] { "Intro", "Vecchia" }, Showroom.Timelines.Select(t => t.id));
+            Stage.Open(Stage.WorkDir);
+            Assert.True(Scenes.Build("ive"));
+            Runtime.Frames(30);
+            Assert.Equal(new[] { "Intro", "Vecchia" }, Showroom.Timelines.Select(t => t.id));
         }
 
         [Fact]
