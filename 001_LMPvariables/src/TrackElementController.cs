@@ -70,8 +70,8 @@ public class TrackElementController : IDisposable
         // if class is TrackCircle, put reference to move to middle
         dragAndMove.shapeOffset = Duration > minDurationForCircle ? 0 : circleWidth / 2;
 
-        dragAndMove.OnChangePosition += delegate { CalculateStartTime(true); };
         dragAndMove.OnPositioned += ToCheckOverlap;
+        dragAndMove.OnPositioned += delegate { CalculateStartTime(true); };
         dragAndMove.OnEventSettings += Settings;
         dragAndMove.OnRemoveElement += Remove;
         dragAndMove.OnDraggerMouseDown += OnDraggerMouseDown;
@@ -125,8 +125,8 @@ public class TrackElementController : IDisposable
         CalculatePosition();
 
         dragAndMove = new DragAndMoveOnXController(ref Track, fatherRow.resolvedStyle.width, this.ID);
-        dragAndMove.OnChangePosition += delegate { CalculateStartTime(true); };
         dragAndMove.OnPositioned += ToCheckOverlap;
+        dragAndMove.OnPositioned += delegate { CalculateStartTime(true); };
         dragAndMove.OnEventSettings += Settings;
         dragAndMove.OnRemoveElement += Remove;
         dragAndMove.OnDraggerMouseDown += OnDraggerMouseDown;
@@ -557,7 +557,7 @@ public class TrackElementController : IDisposable
     {
         Row.OnCheckingOverlap -= CheckOverlap;
 
-        dragAndMove.OnChangePosition -= delegate { CalculateStartTime(true); };
+        dragAndMove.OnPositioned -= delegate { CalculateStartTime(true); };
         dragAndMove.OnPositioned -= ToCheckOverlap;
         dragAndMove.OnEventSettings -= Settings;
         dragAndMove.OnRemoveElement -= Remove;

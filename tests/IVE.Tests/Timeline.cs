@@ -204,6 +204,10 @@ namespace IVE.Tests
             Run("drag Element-Object - Object3D/Poster[0] 66 0\nclick Save_Btn\nframes 3");
             var saved = SavedTimelines.Elements("timeline").Single(t => (string)t.Attribute("id") == "Outro").Element("track").Element("event");
             Assert.Equal("ObjectHide 3.3", (string)saved.Attribute("type") + " " + (string)saved.Attribute("start_time"));
+            // A drag refused for overlap (the Intro's move onto its hide at 4 s) keeps the times it shows.
+            Run("choose Open_Drop Intro\nframes 3\ndrag Element-Object - Object3D/Poster[0] 40 0\nclick Save_Btn\nframes 3");
+            var move = SavedTimelines.Elements("timeline").Single(t => (string)t.Attribute("id") == "Intro").Elements("track").Single(t => (string)t.Attribute("item") == "Object3D/Poster").Element("event");
+            Assert.Equal("1.0 3.0", (string)move.Attribute("start_time") + " " + (string)move.Attribute("end_time"));
         }
 
         [Fact]
