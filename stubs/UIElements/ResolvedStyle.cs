@@ -27,8 +27,9 @@ namespace UnityEngine.UIElements
         IStyle s => owner.style;
 
         static float Px(StyleLength v) => v.keyword == StyleKeyword.Undefined ? v.value.value : 0;
-        public float width => owner.layout.width;
-        public float height => owner.layout.height;
+        // As in Unity, an element not laid out yet (before its first layout pass) has no width or height: NaN.
+        public float width => owner.reportedLayout == null ? float.NaN : owner.layout.width;
+        public float height => owner.reportedLayout == null ? float.NaN : owner.layout.height;
         public float left => owner.layout.x;
         public float top => owner.layout.y;
         public float marginLeft => Px(s.marginLeft);

@@ -203,7 +203,7 @@ namespace IVE.Tests
             Run("click ctrl Row-Container-Object - Object3D/Poster\nclick ObjectHide\nclick add-btn\nclick apply_btn");
             Run("drag Element-Object - Object3D/Poster[0] 66 0\nclick Save_Btn\nframes 3");
             var saved = SavedTimelines.Elements("timeline").Single(t => (string)t.Attribute("id") == "Outro").Element("track").Element("event");
-            Assert.Equal("ObjectHide 3.3", (string)saved.Attribute("type") + " " + (string)saved.Attribute("start_time"));
+            Assert.Equal("ObjectHide 63.3", (string)saved.Attribute("type") + " " + (string)saved.Attribute("start_time"));
             // A drag refused for overlap (the Intro's move onto its hide at 4 s) keeps the times it shows.
             Run("choose Open_Drop Intro\nframes 3\ndrag Element-Object - Object3D/Poster[0] 40 0\nclick Save_Btn\nframes 3");
             var move = SavedTimelines.Elements("timeline").Single(t => (string)t.Attribute("id") == "Intro").Elements("track").Single(t => (string)t.Attribute("item") == "Object3D/Poster").Element("event");
@@ -451,6 +451,17 @@ namespace IVE.Tests
             Runtime.Frames(15);
             Assert.True(charts[3].Go.activeSelf);
             Assert.False(charts[0].Go.activeSelf);
+        }
+
+        [Fact]
+        public void CtrlClickBetweenAFreeSplinesPointsInsertsOneThatIsSaved()
+        {
+            Start("ive");
+            // The window opens at its laid-out width; narrowed to 300 px, its row's middle falls between the two points.
+            Run("click tools-spline-btn\nclick New_Btn\nclick apply-change-btn\ndrag ResizeHandle#3 -2100 0\nclick ctrl Row-Container-Spline - Camera Free\nclick Save_Btn");
+            var saved = XElement.Load(IVE_Main.manager.xmlFile).Element("scene").Element("Splines").Elements("spline").Last();
+            Assert.Equal(new[] { "(-2.000, 1.000, -6.000)", "(0.000, 1.000, -6.000)", "(2.000, 1.000, -6.000)" },
+                saved.Element("path").Elements("point").Select(p => (string)p.Element("position")));
         }
 
         [Fact]
