@@ -248,9 +248,10 @@ public class FitoutPerformerController : UIBaseController<IVE_Settings.Performer
 
         scaleV3Controller.SetValue(data.place.scale);
 
-        // Set without notifying for the same reason as the name. Deinterlace, resolution, FPS and
-        // format are left as they were.
+        // Set without notifying for the same reason as the name. Resolution, FPS and format are
+        // left as they were.
         FlipHorizontalToggle.SetValueWithoutNotify(data.camera.LiveCameraFlip);
+        DeinterlaceToggle.SetValueWithoutNotify(data.camera.Deinterlace);
 
         //setting basic data for performer
         RemovePerformerBtn.text = "Remove " + data.name;

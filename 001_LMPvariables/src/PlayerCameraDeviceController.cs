@@ -89,6 +89,8 @@ public class PlayerCameraDeviceController : UIBaseController<bool>
         // Inverse of the offset in the camera callback: add the silhouette count back to map the
         // stored device index to a dropdown position.
         SelectLiveCameraDrop.index = performer.camera.LiveCameraIndex + Performer.Play.Silhouette.Count;
+        FlipHorizontalToggle.SetValueWithoutNotify(performer.camera.LiveCameraFlip);
+        DeinterlaceToggle.SetValueWithoutNotify(performer.camera.Deinterlace);
     }
 
     private void InitCameraList()

@@ -335,6 +335,26 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void BothCameraWindowsShowTheSavedFlipAndDeinterlace()
+        {
+            Start("ive", 30, dir =>
+            {
+                WithCamera(dir);
+                var project = XDocument.Load(Path.Combine(dir, "project.xml"));
+                XElement views = project.Root.Element("scene").Element("Views");
+                views.AddBeforeSelf(XElement.Parse("<performer index='0' name='P'><camera name='Cam A' index='0' flip='true' deinterlace='true' /></performer>"));
+                views.Element("view").Add(XElement.Parse("<performer index='0' />"));
+                project.Save(Path.Combine(dir, "project.xml"));
+            });
+            Menu("Settings", "Camera Device");
+            Assert.Contains("Flip horizontal = True", Shown());
+            Assert.Contains("Deinterlace = True", Shown());
+            ActionManager.Instance.FitoutPerformerAction.Open();
+            Runtime.Frame();
+            Assert.Contains("deinterlace-toggle = True", Shown());
+        }
+
+        [Fact]
         public void MiscellaneousWritesItsFile()
         {
             Start("ive", 30, WithCamera);
