@@ -184,10 +184,10 @@ public class UI_ColorSelector : VisualElement, IDisposable
             if (ColorUtility.TryParseHtmlString("#" + evt.newValue, out var color))
             {
                 #region COLORSQUARE/POINTER
-                // Only the hue is needed here, to rebuild the square's texture. The S and L
-                // outputs are unused.
+                // Only the hue is needed here, to rebuild the square's texture without reporting
+                // the colour under the old pointer position. The S and L outputs are unused.
                 Color.RGBToHSV(color, out var H, out var S, out var L);
-                _colorSquare_UIController.CreateTextureAsync(H);
+                _colorSquare_UIController.CreateTextureAsync(H, true);
                 #endregion
 
                 // isFromHexField is true, so SetTextFieldAsync skips rewriting HexField and the

@@ -216,6 +216,20 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void ColourPickerKeepsTheTypedHexAndIgnoresAWrongOne()
+        {
+            Ive();
+            var colours = new List<Color>();
+            var picker = UIManager.ShowAndInitializeWindow<ColorPickerController, Color>(new Color(0.5f, 0.25f, 0.25f));
+            picker.OnColorChange += colours.Add;
+            Assert.Contains(UISystems.All, u => u.Type("HexField", "FF8000"));
+            Assert.Contains("HexField: FF8000", Shown());
+            Assert.Contains(UISystems.All, u => u.Type("HexField", "FF80G0"));
+            Assert.True(Click("Ok-button"));
+            Assert.Equal("FF8000", ColorUtility.ToHtmlStringRGB(colours.Last()));
+        }
+
+        [Fact]
         public void AboutSiteButtonsHandTheirAddressToTheBrowser()
         {
             Ive();
