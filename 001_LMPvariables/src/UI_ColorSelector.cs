@@ -384,8 +384,8 @@ public class UI_ColorSelector : VisualElement, IDisposable
         float v = L_slider.value;
 
         // The texture is rebuilt from the hue alone, so a saturation or value change still
-        // rebuilds it with an unchanged hue.
-        _colorSquare_UIController.CreateTextureAsync(h);
+        // rebuilds it with an unchanged hue, without reporting the colour under the old pointer.
+        _colorSquare_UIController.CreateTextureAsync(h, true);
 
         SetColors(Color.HSVToRGB(h, s, v));
         SetTextFieldAsync(Color.HSVToRGB(h, s, v));
@@ -401,7 +401,7 @@ public class UI_ColorSelector : VisualElement, IDisposable
     {
         Color.RGBToHSV(color, out var H, out var S, out var L);
 
-        _colorSquare_UIController.CreateTextureAsync(H);
+        _colorSquare_UIController.CreateTextureAsync(H, true);
 
         return Task.CompletedTask;
     }

@@ -59,7 +59,8 @@ namespace UnityEngine.UIElements
 
         static string Label(VisualElement e) => e.GetType().GetProperty("label")?.GetValue(e) as string;
 
-        // By name first, then by the text it shows (a button's text, a row's label), then by a field's label.
+        // By name first, then by the text it shows (a button's text, a row's label), then by a field's label,
+        // then by a USS class.
         // "NAME#N" takes the Nth of them (windows built from one template repeat their names).
         static VisualElement Find(string name, Func<VisualElement, bool> kind)
         {
@@ -70,6 +71,7 @@ namespace UnityEngine.UIElements
             var found = all.Where(e => e.name == name).ToList();
             if (found.Count == 0) found = all.Where(e => Text(e) == name).ToList();
             if (found.Count == 0) found = all.Where(e => Label(e) == name).ToList();
+            if (found.Count == 0) found = all.Where(e => e.ClassListContains(name)).ToList();
             return nth >= 1 && nth <= found.Count ? found[nth - 1] : null;
         }
 

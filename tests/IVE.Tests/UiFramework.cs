@@ -230,6 +230,23 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void ColourPickerSlidersHandOnTheOneColourTheyShow()
+        {
+            Ive();
+            var colours = new List<Color>();
+            var picker = UIManager.ShowAndInitializeWindow<ColorPickerController, Color>(new Color(0.2f, 0.3f, 0.5f));
+            picker.OnColorChange += colours.Add;
+            foreach (var (slider, value, hex) in new[] { ("R-slider", "200", "C84C80"), ("S-slider", "0.9", "C8145F") })
+            {
+                colours.Clear();
+                Assert.True(Click(slider));
+                Assert.Contains(UISystems.All, u => u.Choose(slider, value));
+                Assert.Contains("HexField: " + hex, Shown());
+                Assert.Equal(new[] { hex }, colours.Select(ColorUtility.ToHtmlStringRGB).Distinct());
+            }
+        }
+
+        [Fact]
         public void AboutSiteButtonsHandTheirAddressToTheBrowser()
         {
             Ive();
