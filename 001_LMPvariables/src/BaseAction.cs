@@ -126,7 +126,7 @@ public class BaseAction : MonoBehaviour
         if (button == WindowButton.Si)
             ApplyChanges();
         else
-        if (saveWithReset)
+        if (saveWithReset || wantsToQuit)
             Reset();
 
         Engine.camera.enabled = true;
