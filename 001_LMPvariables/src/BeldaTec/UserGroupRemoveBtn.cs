@@ -14,14 +14,16 @@ namespace BeldaTec{
 
   public int groupID;
   int isclicked;
+  bool listenerAdded;
 
   public GameObject UserGroupPrefab;
 
 
   void Update(){
    groupID = UserGroupPrefab.GetComponent<VelteRel.Usergroupprefab>().role_id;
-   if(groupID > 0){
+   if(groupID > 0 && !listenerAdded){
     gameObject.GetComponent<Button>().onClick.AddListener(() => RemoveUser(groupID));
+    listenerAdded = true;
    }
   }
 
