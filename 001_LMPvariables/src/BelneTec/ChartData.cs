@@ -45,6 +45,7 @@ namespace BelneTec
             }
             Scene = null;
             Cluster.Clear();
+            ClusterIndex = -1;
             Content.Clear();
             Option = new Option();
         }
