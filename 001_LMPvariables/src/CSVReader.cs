@@ -143,7 +143,7 @@ public class CSVReader : MonoBehaviour
 			// the abscissa.
 			if (title.ToLower() == AbscissaHeader.ToLower())
 			{
-				xColumn = x;
+				xColumn = Current.Columns.Count;
 			}
 
 			var csvColumn = new BelneTec.CsvColumn(title);
