@@ -18,16 +18,19 @@ namespace CaldaLia{
 
   int isclicked;
 
+  bool listenerAdded;
+
 
   void Update(){
    groupID = UserGroupPrefab.GetComponent<VelteRel.Usergroupprefab>().role_id;
-   if(groupID > 0){
+   if(groupID > 0 && !listenerAdded){
     gameObject.GetComponent<Button>().onClick.AddListener(() => EditUser(groupID));
+    listenerAdded = true;
    }
   }
 
   private void EditUser(int id){
-   // isclicked guards against the many listeners added each frame.
+   // isclicked lets the button act only once.
    if(isclicked == 0){
     LMP_Settings.Default_Settings.Instance.itemID = id;
     LMP_Settings.Default_Settings.Instance.doOption = "editUserGroupPermissions";
