@@ -227,8 +227,7 @@ public class ChartEditAction : BaseAction
         }
 
         // A reload rebuilds the clusters, so the edited cluster is found again by name. If no
-        // cluster matches, both references become null, and EditedCluster.Name on the next line
-        // would then throw.
+        // cluster matches, both references become null, and the cluster is not shown afterwards.
         if (reinit)
         {
             yield return StartCoroutine(IVE_MainChart.ChartDataManager.Init());
@@ -254,7 +253,8 @@ public class ChartEditAction : BaseAction
             EditedCluster.Go.GetComponentInChildren<IVE_AnyChart_Manager>()?.SetFromCluster(EditedCluster, true);
         }
 
-        ActionManager.Instance.MenuBarAction.ShowCluster(EditedCluster.Name);
+        if (EditedCluster != null)
+            ActionManager.Instance.MenuBarAction.ShowCluster(EditedCluster.Name);
         Engine.Message("Modifiche Effettuate!");
         applyingChanges = false;
     }
