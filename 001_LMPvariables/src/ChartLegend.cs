@@ -82,7 +82,7 @@ public class ChartLegend : MonoBehaviour
 
             TextRt = t.GetComponent<RectTransform>();
 
-            go.transform.SetParent(parent);
+            go.transform.SetParent(parent, false);
         }
 
         public void Update(float height, float fontSize, float spacing)
@@ -119,7 +119,11 @@ public class ChartLegend : MonoBehaviour
         LegendCanvas = LegendRect.transform.Find("LegendCanvas");
         VerticalGroup = LegendCanvas.GetComponent<VerticalLayoutGroup>();
 
-        Reset();
+        lastMode = true;
+        MainCanvas.renderMode = RenderMode.WorldSpace;
+        MainCanvas.worldCamera = Camera.main;
+        MainCanvasRect.position = Vector3.zero;
+        MainCanvasRect.localScale = Vector3.one * 0.01f;
     }
 
     private void Reset()
