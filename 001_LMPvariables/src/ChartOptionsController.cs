@@ -542,7 +542,7 @@ public class ChartOptionsController : UIBaseController<bool>
     /// </summary>
     public void ShowLabelTime()
     {
-        var cluster = IVE_MainChart.ChartData.GetCurrentCluster();
+        var cluster = IVE_MainChart.ChartData?.GetCurrentCluster();
         if(cluster == null)
         {
             return;
