@@ -432,9 +432,11 @@ public class ChartPointsAction : BaseAction
         ChartData chartData = IVE_MainChart.ChartDataManager.GetChartData();
 
         string cluster = EditedCluster.Name;
-        // The row index is taken from the point's place in the cluster, so the table row order
-        // follows the point order.
-        int index = EditedCluster.Point.FindIndex(x => x.Title == EditedPoint.Title);
+        // The row index is taken from the point's place in the cluster; while a move is unsaved
+        // the table rows still follow the original cluster's order.
+        int index = MoveLeftRight
+            ? OriginalCluster.Point.FindIndex(x => x.Title == EditedPoint.Title)
+            : EditedCluster.Point.FindIndex(x => x.Title == EditedPoint.Title);
 
         BelneTec.Utils.RemoveInfoStand(chartData.Option.DataTable, cluster, index);
 
@@ -526,8 +528,8 @@ public class ChartPointsAction : BaseAction
         if (controller.TitleField.text != OriginalPoint.Title)
         {
             infoStand.Title = controller.TitleField.text;
-            controller.PointDrop.choices[controller.PointDrop.index] = controller.TitleField.text;
-            controller.PointDrop.SetValueWithoutNotify(controller.TitleField.text);
+            controller.PointDrop.choices[controller.PointDrop.index] = EditedPoint.TitleLine;
+            controller.PointDrop.SetValueWithoutNotify(EditedPoint.TitleLine);
         }
 
         // A changed sub-type links points across clusters, so the chart is reloaded; otherwise the
