@@ -70,12 +70,13 @@ public class ColorPickerController : UIBaseController<Color>
     {
         // Each click adds another ChangeColorBox handler to AcceptColorEvent; none is ever removed
         // here, so repeated clicks stack them.
+        _ColorBox = evt.currentTarget as VisualElement;
         _ColorSelector.AcceptColorEvent += ChangeColorBox;
     }
 
     public void ChangeColorBox(Color color)
     {
-        // _ColorBox is never assigned in this class, so this line needs it set before any accept
+        // _ColorBox is assigned in OnColorBoxClicked, so this line needs a click before any accept
         // reaches here.
         _ColorBox.style.backgroundColor = color;
         _ColorSelector.HideWindow();
