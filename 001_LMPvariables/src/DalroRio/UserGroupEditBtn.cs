@@ -18,16 +18,19 @@ namespace DalroRio{
 
   int isclicked;
 
+  bool listenerAdded;
+
 
   void Update(){
    groupID = UserGroupPrefab.GetComponent<VelteRel.Usergroupprefab>().role_id;
-   if(groupID > 0){
+   if(groupID > 0 && !listenerAdded){
     gameObject.GetComponent<Button>().onClick.AddListener(() => EditUserGroup(groupID));
+    listenerAdded = true;
    }
   }
 
   private void EditUserGroup(int id){
-   // isclicked makes only the first of the stacked listener calls act.
+   // isclicked makes only the first listener call act.
    if(isclicked == 0){
     LMP_Settings.Default_Settings.Instance.itemID = id;
     LMP_Settings.Default_Settings.Instance.doOption = "editUserGroup";
