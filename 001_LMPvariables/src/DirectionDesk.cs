@@ -1263,7 +1263,7 @@ public class DirectionDesk : MonoBehaviour
 
     private void OnMouseDown()
     {
-        Vector3 point = DeskCamera.ScreenToViewportPoint(Input.mousePosition);
+        Vector3 point = new Vector3(Input.mousePosition.x / Screen.width, Input.mousePosition.y / Screen.height);
         // A click on a thumbnail picks the next view. Clicking the view already on air is ignored,
         // so NextViewIndex never points at the current view this way.
         for (int i = 0; i < CameraList.Count; i++)
