@@ -168,7 +168,7 @@ public class FitoutSplineController : UIBaseController<bool>
             SelectPointSlider.value += 1;
         });
 
-        AddPointAfterBtn = document.rootVisualElement.Q<Button>("add-point-btn");
+        AddPointAfterBtn = document.rootVisualElement.Q<Button>("add-point-after-btn");
         AddPointAfterBtn.RegisterCallback<ClickEvent>(evt =>
         {
             OnAddPointAfterBtn?.Invoke();
@@ -242,6 +242,10 @@ public class FitoutSplineController : UIBaseController<bool>
         });
 
         ApplyChangesBtn = document.rootVisualElement.Q<Button>("apply-changes-btn");
+        ApplyChangesBtn.RegisterCallback<ClickEvent>(evt =>
+        {
+            OnApplyChangesBtn?.Invoke();
+        });
 
 
         ResetBtn = document.rootVisualElement.Q<Button>("reset-btn");
