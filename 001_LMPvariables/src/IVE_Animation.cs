@@ -86,11 +86,12 @@ public class IVE_Animation : MonoBehaviour
         var convFactor = 2 * Mathf.Tan(0.0174532925f * 0.5f * Camera.main.fieldOfView);
         var z = largestSize / convFactor;
 
-        // Divides by the width/height ratio, so a 2 by 1 size halves z. The collider needs a
-        // nonzero height here.
+        // Fits the width to the view width (view height times the camera aspect); in Overall mode
+        // the height must fit as well.
         if (this.foreSizeMod == ForeSizeMode.Width ||
             (this.foreSizeMod == ForeSizeMode.Overall && size.x > size.y))
-            z /= (size.x / size.y);
+            z = Mathf.Max(size.x / (convFactor * Camera.main.aspect),
+                this.foreSizeMod == ForeSizeMode.Width ? 0f : size.y / convFactor);
 
         var position = Camera.main.transform.position + z * Camera.main.transform.forward;
         if (Item.type == IVE_Settings.ItemType.BOOK)
