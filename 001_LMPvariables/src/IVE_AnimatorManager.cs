@@ -80,11 +80,13 @@ public class IVE_AnimatorManager : MonoBehaviour {
 	public float duration = 0;
 
 	public void PlayForward() {
+		StopAllCoroutines();
 		IndexPlaying = 0;
 		StartCoroutine(PlayForwardCoroutine());
 	}
 
 	public void PlayBackward() {
+		StopAllCoroutines();
 		IndexPlaying = IVE_Sequence.Count-1;
 		StartCoroutine(PlayBackwardCoroutine());
 	}
@@ -93,6 +95,7 @@ public class IVE_AnimatorManager : MonoBehaviour {
 		if(IndexPlaying < 0) {
 			PlayForward();
 		} else {
+			StopAllCoroutines();
 			StartCoroutine(ChangeDirectionCoroutine());
 		}
 	}
@@ -418,7 +421,7 @@ public class IVE_Animator {
 		float time = GetNormalizedTime();
 		// Non-looping members count as playing while their time is inside the window, stopped or
 		// not.
-		return time >= startTime && time <= endTime;
+		return time >= startTime && time < endTime;
 	}
 
 	private void Play() {
@@ -466,9 +469,9 @@ public class IVE_Animator {
 			return m_MSP.NormalizedTime;
 		}
 		if(m_PD != null) {
-			// Returns the director time in seconds, unlike the normalized values of the other two
-			// kinds.
-			return (float)m_PD.time;
+			// Returns the director time as a fraction of its duration, like the normalized values
+			// of the other two kinds.
+			return (float)(m_PD.time / m_PD.duration);
 		}
 		return 0f;
 	}
