@@ -308,6 +308,8 @@ public class IVE_AnyChart : MonoBehaviour
 	    SetAxisLineColor(CommonAxis.LineColor);
         SetAxisFontSize<HorizontalAxis>(HorizontalCurrent.FontSize);
 	    SetAxisFontSize<VerticalAxis>(VerticalCurrent.FontSize);
+        ShowAxis<HorizontalAxis>(HorizontalCurrent.Show);
+        ShowAxis<VerticalAxis>(VerticalCurrent.Show);
         AxisWithEdges<HorizontalAxis>(HorizontalCurrent.WithEdges);
         AxisWithEdges<VerticalAxis>(VerticalCurrent.WithEdges);
 	    AxisMarkThickness(CommonAxis.MarkThickness);
