@@ -301,7 +301,7 @@ public class IVE_Bar : IVE_AnyChart
 
     public Vector3 GetLocalCenter()
     {
-        return new Vector3(GetHeight() / 2, GetWidth() / 2, 0);
+        return new Vector3(GetWidth() / 2, GetHeight() / 2, 0);
     }
 
     /// <summary>
