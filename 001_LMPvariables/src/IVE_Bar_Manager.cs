@@ -486,7 +486,10 @@ public class IVE_Bar_Manager : IVE_AnyChart_Manager
             case AnimationMode.SimpleWithLabelScale:
                 foreach (CurrentValue c in Values)
                 {
-                    Bar.SetValue(c.Column.Category.Header, c.Group, c.Column.numeric[CurrentDateIndex]);
+                    if (c.Column.numeric.Count > CurrentDateIndex)
+                    {
+                        Bar.SetValue(c.Column.Category.Header, c.Group, c.Column.numeric[CurrentDateIndex]);
+                    }
                 }
                 break;
             case AnimationMode.OverTime:
@@ -682,8 +685,11 @@ public class IVE_Bar_Manager : IVE_AnyChart_Manager
                 foreach (CurrentValue c in Values)
                 {
                     // Example: value 12, minimum 2, time 0.5 gives 5.
-                    double value = (c.Column.numeric[CurrentDateIndex] - min);
-                    Bar.SetValue(c.Column.Category.Header, c.Group, (float)value * time);
+                    if (c.Column.numeric.Count > CurrentDateIndex)
+                    {
+                        double value = (c.Column.numeric[CurrentDateIndex] - min);
+                        Bar.SetValue(c.Column.Category.Header, c.Group, (float)value * time);
+                    }
                 }
                 break;
             case AnimationMode.OverTime:
