@@ -421,7 +421,7 @@ public class IVE_Grammar : VoiceRecognition
             // Find returns null when the id is no longer in the current scene, e.g. after a scene
             // change.
             IVE_Settings.Item item = IVE_Main.manager.GetCurrentScene().object3dList.Find(x => x.id == LastSelectedObject);
-            AutoFlip autoFlip = IVE_Main.BookUtils.GetAutoFlip(item.go);
+            AutoFlip autoFlip = item != null ? IVE_Main.BookUtils.GetAutoFlip(item.go) : null;
 
             if (autoFlip != null)
             {
@@ -649,9 +649,8 @@ public class IVE_Grammar : VoiceRecognition
 
         IVE_Animation animation = recognizedObject.GetComponent<IVE_Animation>();
 
-        // Waits on the animation of the object chosen before scrolling, not on the newly clicked
-        // one.
-        yield return new WaitWhile(() => scrollAnimation.playing);
+        // Waits on the animation of the newly clicked object.
+        yield return new WaitWhile(() => animation.playing);
 
         if (doubleClick)
         {
