@@ -35,6 +35,7 @@ public class IVE_Graph_Manager : IVE_AnyChart_Manager
     {
         base.Clear();
         Graph.Clear();
+        moveCategoryIndex = 0;
     }
 
     public override void SetFromCluster(BelneTec.Cluster cluster, bool checkForEqual)
