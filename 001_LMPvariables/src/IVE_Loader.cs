@@ -639,7 +639,7 @@ public class IVE_Loader : MonoBehaviour
     /// </summary>
     public void ReloadImage(IVE_Settings.Item item)
     {
-        String filepath = Path.GetFullPath(item.path);
+        String filepath = GetPath(item);
         if (!File.Exists(filepath))
         {
             return;
