@@ -49,6 +49,8 @@ namespace IVE_Settings {
         private Transform SplineParent;
         public bool playing;
         public float currentTime;
+        private bool initializing;
+        private bool ownsLookAtSpline;
 
         // path type
         public SplinePath pathType;
@@ -117,6 +119,7 @@ namespace IVE_Settings {
         #region Editor
 
         public void Init(Scene parentScene) {
+            initializing = true;
             // try to find the object
             GameObject go;
             if (IsCamera()) Obj = UnityEngine.Camera.main.transform;
@@ -138,7 +141,7 @@ namespace IVE_Settings {
                     // before it is linked.
                     Spline ls = parentScene.Splines.Find(x => x.id == lookAtSpline);
                     if (ls != null) {
-                        ls.Init(parentScene);
+                        if (!ls.initializing) ls.Init(parentScene);
                         SetLookAtType(lookAtMode, ls);
                     }
                     break;
@@ -155,6 +158,7 @@ namespace IVE_Settings {
             // object.
             SplineParent = parentScene.Spline.transform;
             CreateAndUpdate();
+            initializing = false;
         }
 
         public void CreateCircle(bool setProperties) {
@@ -252,6 +256,7 @@ namespace IVE_Settings {
             lookAtSpline = lookAtObject = "";
             LookAtObject = null;
             LookAtSpline = null;
+            ownsLookAtSpline = false;
 
             lookAtMode = stt;
             switch (lookAtMode) {
@@ -314,8 +319,10 @@ namespace IVE_Settings {
             if (index == Points.Count-1) {
                 insert.CopyFrom(Points[Points.Count-1]);
                 
-                insert.pos -= (Points[Points.Count-2].pos - Points[Points.Count-1].pos);
-                insert.rot -= (Points[Points.Count-2].rot - Points[Points.Count-1].rot);
+                if (Points.Count > 1) {
+                    insert.pos -= (Points[Points.Count-2].pos - Points[Points.Count-1].pos);
+                    insert.rot -= (Points[Points.Count-2].rot - Points[Points.Count-1].rot);
+                }
             }
             // insert between points
             else {
@@ -566,8 +573,9 @@ namespace IVE_Settings {
             }
 
             if (LookAtSpline) {
-                Object.DestroyImmediate(LookAtSpline.gameObject);
+                if (ownsLookAtSpline) Object.DestroyImmediate(LookAtSpline.gameObject);
                 LookAtSpline = null;
+                ownsLookAtSpline = false;
             }
         }
         #endregion
@@ -610,6 +618,7 @@ namespace IVE_Settings {
             // Only the positions of the look-at curve are copied.
             if (other.LookAtSpline) {
                 Create(ref LookAtSpline, other.LookAtSpline.name);
+                ownsLookAtSpline = LookAtSpline;
                 LookAtSpline.Initialize(other.LookAtSpline.Count);
                 for (int i = 0; i < other.LookAtSpline.Count; i++) {
                     LookAtSpline[i].position = other.LookAtSpline[i].position;
