@@ -223,9 +223,8 @@ namespace IVE_Settings
         }
 
         /// <summary>
-        /// Each reference is compared only when this side is non-null, and it reads the other
-        /// event's field directly. When this side has a value and the other's is null, that
-        /// comparison throws rather than returning false. Times are compared with
+        /// Each reference is compared only when this side is non-null. When this side has a value
+        /// and the other's is null, the events are not equal. Times are compared with
         /// Mathf.Approximately.
         /// </summary>
         public override bool Equals(object obj)
@@ -238,17 +237,17 @@ namespace IVE_Settings
 
             if (Type != e.Type || !Mathf.Approximately(StartTime, e.StartTime) || !Mathf.Approximately(EndTime, e.EndTime) ||
                 Item != e.Item || Component != e.Component || Field != e.Field || Value != e.Value ||                                 
-                (Spline != null && Spline.id != e.Spline.id) || (Carousel != null && Carousel.id != e.Carousel.id) ||
-                (Activable != null && Activable.g != e.Activable.g) || 
-                (BarManager != null && BarManager.gameObject != e.BarManager.gameObject) ||
-                (GraphManager != null && GraphManager.gameObject != e.GraphManager.gameObject) ||
-                (PieManager != null && PieManager.gameObject != e.PieManager.gameObject) ||
-                (Animation != null && Animation.gameObject != e.Animation.gameObject) ||                
+                (Spline != null && (e.Spline == null || Spline.id != e.Spline.id)) || (Carousel != null && (e.Carousel == null || Carousel.id != e.Carousel.id)) ||
+                (Activable != null && (e.Activable == null || Activable.g != e.Activable.g)) || 
+                (BarManager != null && (e.BarManager == null || BarManager.gameObject != e.BarManager.gameObject)) ||
+                (GraphManager != null && (e.GraphManager == null || GraphManager.gameObject != e.GraphManager.gameObject)) ||
+                (PieManager != null && (e.PieManager == null || PieManager.gameObject != e.PieManager.gameObject)) ||
+                (Animation != null && (e.Animation == null || Animation.gameObject != e.Animation.gameObject)) ||                
                 (Object3d != null && Object3d != e.Object3d) ||                
-                (Scene != null && Scene.id != e.Scene.id) ||               
-                (Audio != null && Audio.name != e.Audio.name) ||
-                (Movie != null && (Movie.MoviePlayer.url != e.Movie.MoviePlayer.url || !Movie.item.movie.Equals(e.Movie.item.movie))) ||
-                (View != null && View.id != e.View.id))
+                (Scene != null && (e.Scene == null || Scene.id != e.Scene.id)) ||               
+                (Audio != null && (e.Audio == null || Audio.name != e.Audio.name)) ||
+                (Movie != null && (e.Movie == null || Movie.MoviePlayer.url != e.Movie.MoviePlayer.url || !Movie.item.movie.Equals(e.Movie.item.movie))) ||
+                (View != null && (e.View == null || View.id != e.View.id)))
             {
                 return false;
             }
