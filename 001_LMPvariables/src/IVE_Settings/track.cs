@@ -22,7 +22,7 @@ namespace IVE_Settings
         {
             string[] path = Item.Split(new[] { Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
 
-            return path[path.Length - 1].Trim();
+            return path.Length == 0 ? "" : path[path.Length - 1].Trim();
         }
 
         /// <summary>
