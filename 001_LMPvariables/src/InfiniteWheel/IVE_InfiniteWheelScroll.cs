@@ -230,7 +230,7 @@ namespace InfiniteWheel
 
         public bool SetObject(int index)
         {
-            if (detached)
+            if (detached || index < 0)
             {
                 return false;
             }
