@@ -118,7 +118,8 @@ public class KinectHandManager : MonoBehaviour, InteractionListenerInterface
 
 		if (ValidateGrip())
 		{
-            lastMaxVelocity = MaxVelocity;
+			if (MaxVelocity < 1f)
+				lastMaxVelocity = MaxVelocity;
             MaxVelocity = 1f;
 
             lastHandEvent = InteractionManager.HandEventType.Grip;
