@@ -57,8 +57,10 @@ namespace LMP_GetProducts
                 dictionary.Add("Select Product", "0");
                 for (int i = 0; i < JsonObject.records.Count; i++)
                 {
-                    // A repeated product name would make Add throw and stop the loop.
-                    dictionary.Add(JsonObject.records[i].product ?? "", JsonObject.records[i].id.ToString() ?? "");
+                    // A repeated product name gets its id appended, so every product keeps its own entry.
+                    string key = JsonObject.records[i].product ?? "";
+                    if (dictionary.ContainsKey(key)) key += " (" + JsonObject.records[i].id + ")";
+                    dictionary.Add(key, JsonObject.records[i].id.ToString() ?? "");
                 }
                 if (userDropdown != null)
                 {
