@@ -57,12 +57,15 @@ namespace LMP_LicenseEmailUser
                     case UnityEngine.Networking.UnityWebRequest.Result.Success:
                         break;
                 }
-                // The body is read whatever the result. An empty body counts as failure, and any
-                // non-empty text goes on to the email step.
+                // A failed request or an empty body counts as failure and lets a new fetch start
+                // five seconds later.
+                // Otherwise the text goes on to the email step.
                 var TargetText = unityWebRequest.downloadHandler.text;
-                if (TargetText == "")
+                if (unityWebRequest.result != UnityEngine.Networking.UnityWebRequest.Result.Success || TargetText == "")
                 {
                     Debug.Log(unityWebRequest.error);
+                    yield return new WaitForSeconds(5f);
+                    gotAnID = false;
                 }
                 else
                 {
