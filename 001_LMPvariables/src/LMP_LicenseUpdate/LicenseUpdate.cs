@@ -120,6 +120,7 @@ namespace LMP_LicenseUpdate
 			// which stops the refetch.
 			if (Default_Settings.Instance.LoadedProduct == 0 && lID > 0)
 			{
+				ServerMessage.text = "";
 				LoadedusertID = 0;
 				HaveUserSelected = 0;
 				userDropdown.value = 0;
@@ -169,8 +170,9 @@ namespace LMP_LicenseUpdate
 			{
 				isSubscription = 1;
 				subType.gameObject.SetActive(true);
-				// This runs every frame while subscription is on, adding one more listener each
-				// frame.
+				// This runs every frame while subscription is on; the listener is taken off before
+				// it is added, so it is there once.
+				subType.onValueChanged.RemoveListener(subTypeValueChanged);
 				subType.onValueChanged.AddListener(subTypeValueChanged);
 				LicensSubStartDate.gameObject.SetActive(true);
 				LicensSubEndDate.gameObject.SetActive(true);
@@ -259,9 +261,14 @@ namespace LMP_LicenseUpdate
 				case UnityEngine.Networking.UnityWebRequest.Result.ProtocolError:
 					break;
 			}
+			if (www.result != UnityEngine.Networking.UnityWebRequest.Result.Success)
+			{
+				Debug.Log(www.error);
+				yield break;
+			}
 			string text = www.downloadHandler.text;
-			// Only the literal "servererror" body is treated as a failure; any other body is
-			// parsed and records[0] must exist.
+			// Besides a failed request, only the literal "servererror" body is treated as a
+			// failure; any other body is parsed and records[0] must exist.
 			if (text == "servererror")
 			{
 				Debug.Log(www.error);
@@ -433,8 +440,12 @@ namespace LMP_LicenseUpdate
 				case UnityEngine.Networking.UnityWebRequest.Result.ProtocolError:
 					break;
 			}
-			// The reply is read but ignored, so the success message shows whatever the result.
-			_ = www.downloadHandler.text;
+			// A failed request or a "servererror" reply keeps the form and shows the error.
+			if (www.result != UnityEngine.Networking.UnityWebRequest.Result.Success || www.downloadHandler.text == "servererror")
+			{
+				ServerMessage.text = www.error ?? "Server error check server logs!";
+				yield break;
+			}
 			ServerMessage.text = "License Update complete!";
 			yield return new WaitForSeconds(4f);
 			ServerMessage.text = "";
