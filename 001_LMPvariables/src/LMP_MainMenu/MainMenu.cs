@@ -1254,8 +1254,8 @@ namespace LMP_MainMenu{
 
 
             // The server answers with a bare keyword; Trim lets a trailing newline or space still
-            // match. Any other body, including an empty one from a failed request, shows neither
-            // panel and leaves the sending panel up.
+            // match. Any other body, including an empty one from a failed request, shows the
+            // failed panel.
             if (results.Trim() == "emailsent")
             {
 
@@ -1269,7 +1269,7 @@ namespace LMP_MainMenu{
                 Instance.GoHome();
 
             }
-            else if (results.Trim() == "EmailErrorMessage")
+            else
             {
 
                 Instance.SendingEmailFailed.SetActive(true);
