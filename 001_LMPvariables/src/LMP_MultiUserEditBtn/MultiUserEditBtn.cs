@@ -11,13 +11,15 @@ namespace LMP_MultiUserEditBtn
         public int userID;
         public GameObject UserPrefab;
         int isclicked;
+        bool listenerAdded;
         void Update()
         {
             userID = UserPrefab.GetComponent<LMP_MultiUserPrefab.MultiUserPrefab>().userID;
-            if (userID > 0){
-                // A listener is added each frame while the id is positive; isclicked lets only the
-                // first handler act.
+            if (userID > 0 && !listenerAdded){
+                // A listener is added once, when the id is first positive; isclicked lets only the
+                // first click act.
                 GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => { EditUser(userID); });
+                listenerAdded = true;
             }
             
         }
