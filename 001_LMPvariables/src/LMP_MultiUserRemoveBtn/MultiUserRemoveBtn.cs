@@ -10,14 +10,16 @@ namespace LMP_MultiUserRemoveBtn
     {
         public int userID;
         int isclicked;
+        bool listenerAdded;
         public GameObject UserPrefab;
         void Update()
         {
             userID = UserPrefab.GetComponent<LMP_MultiUserPrefab.MultiUserPrefab>().userID;
-            if (userID > 0){
-                // Adds a listener each frame while the id is positive; isclicked lets only the
-                // first handler act.
+            if (userID > 0 && !listenerAdded){
+                // Adds the listener once the id is positive; isclicked lets only the
+                // first click act.
                 GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => { RemoveUser(userID); });
+                listenerAdded = true;
             }
             
         }
