@@ -101,8 +101,8 @@ namespace LMP_RemoveLicense
         }
 
         /// <summary>
-        /// Posts the removal, always shows the success text for four seconds, clears the local id,
-        /// then goes home.
+        /// Posts the removal; on success shows the success text for four seconds, clears the local id,
+        /// then goes home. On failure shows the request error and stays on this screen.
         /// </summary>
         IEnumerator RemoveTheLicense()
         {
@@ -119,15 +119,18 @@ namespace LMP_RemoveLicense
                     break;
                 case UnityEngine.Networking.UnityWebRequest.Result.ConnectionError:
                     // Error Codes
-                    break;
+                    ServerMessage.text = www.error;
+                    yield break;
                 case UnityEngine.Networking.UnityWebRequest.Result.ProtocolError:
                     // Error Codes
-                    break;
+                    ServerMessage.text = www.error;
+                    yield break;
                 case UnityEngine.Networking.UnityWebRequest.Result.DataProcessingError:
-                    break;
+                    ServerMessage.text = www.error;
+                    yield break;
             }
 
-            // Shown whatever the request result.
+            // Shown only when the request succeeded.
             ServerMessage.text = "License Removed complete!";
             yield return new WaitForSeconds(4);
             // Update copies itemID back into this field on the next frame, so resetting it here
