@@ -29,6 +29,7 @@ namespace LMP_RemoveMultiUser
             // Shares the LoadedProduct flag with the product, user and licence screens.
             if (LMP_Settings.Default_Settings.Instance.LoadedProduct == 0 && uID > 0)
             {
+                ServerMessage.text = "";
                 StartCoroutine(GetUser());
             }
 
@@ -48,7 +49,7 @@ namespace LMP_RemoveMultiUser
 
             yield return www.SendWebRequest();
 
-            // No case stops processing; the body is parsed whatever the result.
+            // A failed request ends the load before the body is parsed.
             switch (www.result)
             {
                 case UnityEngine.Networking.UnityWebRequest.Result.Success:
@@ -62,6 +63,12 @@ namespace LMP_RemoveMultiUser
                 case UnityEngine.Networking.UnityWebRequest.Result.DataProcessingError:
                     break;
 
+            }
+
+            if (www.result != UnityEngine.Networking.UnityWebRequest.Result.Success)
+            {
+                LMP_Settings.Default_Settings.Instance.LoadedProduct = 1;
+                yield break;
             }
 
             string jsonString = www.downloadHandler.text;
@@ -93,7 +100,7 @@ namespace LMP_RemoveMultiUser
         }
 
         /// <summary>
-        /// Posts the removal and always reports success for four seconds, then clears the message
+        /// Posts the removal and, if the request succeeds, reports success for four seconds, then clears the message
         /// and goes home.
         /// </summary>
         IEnumerator RemoveTheUser()
@@ -117,7 +124,13 @@ namespace LMP_RemoveMultiUser
 
             }
 
-            // Shown whatever the request result; the reply body is not inspected.
+            if (www.result != UnityEngine.Networking.UnityWebRequest.Result.Success)
+            {
+                ServerMessage.text = www.error;
+                yield break;
+            }
+
+            // Shown when the request succeeds; the reply body is not inspected.
             ServerMessage.text = "User Removed complete!";
             yield return new WaitForSeconds(4);
 
