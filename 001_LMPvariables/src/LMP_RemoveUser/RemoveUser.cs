@@ -132,9 +132,9 @@ namespace LMP_RemoveUser
                     break;
 
             }
-            // Only the literal "servererror" body is shown as a failure; network and HTTP errors
-            // fall through to the success text.
-            if (www.downloadHandler.text == "servererror")
+            // The literal "servererror" body, and any network or HTTP error, is shown as a
+            // failure.
+            if (www.result != UnityEngine.Networking.UnityWebRequest.Result.Success || www.downloadHandler.text == "servererror")
             {
                 ServerMessage.text = www.error;
                 yield return new WaitForSeconds(4);
