@@ -13,15 +13,17 @@ namespace LMP_itemsPerPageUI
         public int PageNum;
         public Text PageText;
         public string PageOption;
+        private bool listenerAdded;
 
         // Update is called once per frame
         void Update()
         {
-            // Page 0 or below never gets a listener. Listeners from other frames pile up, but each
-            // one writes the same value.
-            if (PageNum > 0)
+            // Page 0 or below never gets a listener. The listener is added once and reads the
+            // current values on each click.
+            if (PageNum > 0 && !listenerAdded)
             {
                 gameObject.GetComponent<Button>().onClick.AddListener(() => ProductPageNum(PageNum, PageOption));
+                listenerAdded = true;
             }
         }
 
