@@ -10,14 +10,16 @@ namespace LMP_productEditBtnScript
         public int prodID;
         public UnityEngine.UI.Text productTitle;
         int isclicked;
+        bool listenerAdded;
         public GameObject ProductButton;
 
         void Update()
         {
             prodID = ProductButton.GetComponent<LMP_productprefab.productprefab>().prodID;
-            if (prodID > 0){
-                // Listeners accumulate each frame; the isclicked guard stops repeat actions.
+            if (prodID > 0 && !listenerAdded){
+                // The listener is added once; the isclicked guard stops repeat actions.
                 GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => { EditProduct(prodID); });
+                listenerAdded = true;
             }
             
         }
