@@ -10,14 +10,16 @@ namespace LMP_productRemoveBtnScript
         public int prodID;
         public UnityEngine.UI.Text productTitle;
         int isclicked;
+        bool listenerAdded;
         public GameObject ProductButton;
         void Update()
         {
             prodID = ProductButton.GetComponent<LMP_productprefab.productprefab>().prodID;
-            if (prodID > 0){
-                // Adds another listener on every frame with a positive id, so one click runs many
-                // handlers; the isclicked guard lets only the first act.
+            if (prodID > 0 && !listenerAdded){
+                // Adds the listener once, on the first frame with a positive id; the handler reads
+                // the current prodID when clicked.
                 GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => { RemoveProduct(prodID); });
+                listenerAdded = true;
             }
             
         }
