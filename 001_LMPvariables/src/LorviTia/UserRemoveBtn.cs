@@ -14,16 +14,17 @@ namespace LorviTia{
 
   public int userID;
   int isclicked;
+  bool listenerAdded;
 
   public GameObject UserPrefab;
 
 
   void Update(){
    userID = UserPrefab.GetComponent<SelbeNex.userprefab>().userID;
-   // Listeners are added every frame while the ID is positive, so one click can invoke RemoveUser
-   // many times.
-   if(userID > 0){
+   // The listener is added once, when the ID first becomes positive; it reads the current ID on click.
+   if(userID > 0 && !listenerAdded){
     gameObject.GetComponent<Button>().onClick.AddListener(() => RemoveUser(userID));
+    listenerAdded = true;
    }
   }
 
