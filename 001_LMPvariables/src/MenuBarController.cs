@@ -201,12 +201,10 @@ public class MenuBarController : MonoBehaviour
         // Create subMenu if it doesn't exists.
         for (int i = 0; i < voice.Count - 1; i++)
         {
-            List<string> temp = new List<string>(voice);
-            temp.RemoveAt(i + 1);
+            List<string> temp = voice.GetRange(0, i + 1);
             subMenupath = string.Join(pathSeparator, temp);
             subMenuVoice = voice[i + 1];
-            index = SubElements.FindIndex(x => x.path == subMenupath && x.id == subMenuVoice);
-            if (index < 0)
+            if (!HasRow(subMenupath, subMenuVoice))
                 AddNewVoicesToSubMenu(subMenupath, new List<string>() { subMenuVoice });
         }
 
@@ -994,6 +992,13 @@ public class MenuBarController : MonoBehaviour
     #endregion
 
     #region Utlis
+    private bool HasRow(string path, string id)
+    {
+        foreach (Constants.Element e in BaseMenuButtons.Concat(SubElements))
+            if ((e.id == path || e.path + pathSeparator + e.id == path) && e.subElements.Any(s => s.id == id))
+                return true;
+        return false;
+    }
     private List<Constants.Element> ConvertArrayToList(Constants.Element[] array)
     {
         return array.ToList();
