@@ -79,7 +79,7 @@ namespace NorriVia
 
         IEnumerator GetMultiUser()
         {
-            Default_Settings.Instance.LoadedProduct = 0;
+            Default_Settings.Instance.LoadedProduct = 1;
 
             WWWForm form = new WWWForm();
             form.AddField("uid", uid);
