@@ -65,7 +65,7 @@ public class PlayerController : UIBaseController<List<Scene>>
     /// </summary>
     public bool IsTransitionActive
     {
-        get => TransitionDurationSlider.enabledInHierarchy;
+        get => !TransitionDurationSlider.enabledInHierarchy;
         set
         {
             TransitionDurationSlider.SetEnabled(!value);
@@ -705,7 +705,7 @@ public class PlayerController : UIBaseController<List<Scene>>
 
         CurrentCarouselItem = item.Item;
 
-        PreviousPageBtn.style.display = DisplayStyle.Flex; NextPageBtn.style.display = DisplayStyle.Flex;
+        PreviousPageBtn.style.display = DisplayStyle.None; NextPageBtn.style.display = DisplayStyle.None;
         
         // Detached means the item is in the foreground: per-item activation is shown there; the wheel
         // refuses to scroll then, so its scroll buttons are shown only while it is in place.
@@ -726,7 +726,7 @@ public class PlayerController : UIBaseController<List<Scene>>
                 CurrentBook = IVE_Main.BookUtils.GetAutoFlip(CurrentCarouselItem.go);
                 if (CurrentBook != null)
                 {
-                    PreviousPageBtn.style.display = NextPageBtn.style.display = DisplayStyle.None;
+                    PreviousPageBtn.style.display = NextPageBtn.style.display = DisplayStyle.Flex;
                 }
             }
         }
@@ -1049,6 +1049,22 @@ public class PlayerController : UIBaseController<List<Scene>>
         if (updateRenderTexturesRoutine != null) StopCoroutine(updateRenderTexturesRoutine);
 
         this.views = views.ToList();
+
+        // Frees the textures made by the previous call before new ones are created.
+        if (textures != null)
+        {
+            foreach (var t in textures)
+            {
+                if (t == null) continue;
+                t.Release();
+                Object.Destroy(t);
+            }
+        }
+        if (nextViewRenderTexture != null)
+        {
+            nextViewRenderTexture.Release();
+            Object.Destroy(nextViewRenderTexture);
+        }
 
         // Assumes CameraList has at least as many cameras as views, indexed in the same order;
         // view i renders into texture i.
