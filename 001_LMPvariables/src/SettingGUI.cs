@@ -2216,6 +2216,7 @@ public class SettingGUI : MonoBehaviour
             set { SetColor(value); }
         }
         public char maskChar = ' ';
+        private Texture2D backgroundTexture;
 
         public guiLayoutLabel()
         {
@@ -2285,13 +2286,13 @@ public class SettingGUI : MonoBehaviour
 
         public void SetBackground(Color c)
         {
-            // The texture is destroyed right after it is assigned, so the style's background
-            // refers to a destroyed texture.
+            // The new texture replaces the one made by the previous call, which is then destroyed.
             Texture2D texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
             texture.SetPixel(0, 0, c);
             texture.Apply();
             style.hover.background = style.active.background = style.normal.background = style.focused.background = texture;
-            UnityEngine.Object.Destroy(texture);
+            if (backgroundTexture != null) UnityEngine.Object.Destroy(backgroundTexture);
+            backgroundTexture = texture;
         }
     }
 
