@@ -188,8 +188,8 @@ public class SplineAction : BaseAction {
             }
         }
         else {
-            // At or past the end the user is asked; AddPoint runs later as the callback, so the
-            // UpdateSpline and Initialize below run before the answer arrives.
+            // At or past the end the user is asked; the box blocks and AddPoint runs as its
+            // callback before the UpdateSpline and Initialize below.
             Engine.window.AttivaMessaggio(WindowType.Richiesta, AddPoint, "Vuoi aggiungere un punto coincidente con la vista corrente?");
         }
 
