@@ -96,6 +96,7 @@ public class SplineCameraController : UIBaseController<Camera>
 
         string[] resolutions = resolution[resolutionIndex].Split('x');
         Vector2Int size = new Vector2Int(int.Parse(resolutions[0]), int.Parse(resolutions[1]));
+        RenderTexture previous = texture;
         texture = new RenderTexture(size.x, size.y, 16, UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8A8_UNorm)
         {
             antiAliasing = 8,
@@ -109,6 +110,11 @@ public class SplineCameraController : UIBaseController<Camera>
         view.image = texture;
         // The camera must target the new texture or it would keep rendering into the previous one.
         cameraSpline.targetTexture = texture;
+        if (previous != null)
+        {
+            previous.Release();
+            Destroy(previous);
+        }
     }
 
 
