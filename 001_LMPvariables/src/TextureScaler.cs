@@ -21,6 +21,10 @@ public class TextureScaler
         // The result is resized to the target size before reading the render target into it.
         result.Reinitialize(width, height);
         result.ReadPixels(texR, 0, 0, true);
+        result.Apply(true);
+        RenderTexture rt = RenderTexture.active;
+        RenderTexture.active = null;
+        RenderTexture.ReleaseTemporary(rt);
         return result;
     }
 
@@ -40,6 +44,9 @@ public class TextureScaler
         // ReadPixels reads from the active render target that _gpu_scale left set, so it must
         // follow that call directly.
         tex.ReadPixels(texR, 0, 0, true);
+        RenderTexture rt = RenderTexture.active;
+        RenderTexture.active = null;
+        RenderTexture.ReleaseTemporary(rt);
         tex.Apply(true);
     }
 
@@ -48,8 +55,8 @@ public class TextureScaler
         src.filterMode = fmode;
         src.Apply(true);
 
-        // The source is drawn into a new render target of the target size.
-        Graphics.SetRenderTarget(new RenderTexture(width, height, 32));
+        // The source is drawn into a temporary render target of the target size.
+        Graphics.SetRenderTarget(RenderTexture.GetTemporary(width, height, 32));
         // Maps the unit square to the whole target, so drawing Rect(0,0,1,1) stretches the source
         // over it.
         GL.LoadPixelMatrix(0, 1, 1, 0);

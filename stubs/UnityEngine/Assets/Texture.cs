@@ -119,5 +119,8 @@ namespace UnityEngine
         public bool IsCreated() => m_Created;
         public void DiscardContents() { }
         public static RenderTexture active { get; set; }
+        // A pool is the GPU's business: each call hands out a new target, and release drops it.
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
+        public static void ReleaseTemporary(RenderTexture temp) => temp?.Release();
     }
 }
