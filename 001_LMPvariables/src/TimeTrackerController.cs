@@ -45,10 +45,10 @@ public class TimeTrackerController : IDisposable
 
     private void OnSetPosition(float newPositionX)
     {
-        // A click left of OffSet is shifted right by OffSet, so the cursor is never placed inside
+        // A click left of OffSet is clamped to OffSet, so the cursor is never placed inside
         // the left margin.
         newPositionX = newPositionX < UIManager.GetOpenWindowController<TimelineController, SplineController>().OffSet ?
-            newPositionX + UIManager.GetOpenWindowController<TimelineController, SplineController>().OffSet : newPositionX;
+            UIManager.GetOpenWindowController<TimelineController, SplineController>().OffSet : newPositionX;
         TimeTracker.transform.position = new Vector2(newPositionX, TimeTracker.transform.position.y);
 
         CalculateCurrentTime();
