@@ -157,7 +157,7 @@ public class TimelineController : UIBaseController<ITimelineType>
         {
             var seconds = trackerPosition / 1000f;
             SetCurrentTime(seconds, false);
-            OnTrackerMoving?.Invoke(seconds / 1000f);
+            OnTrackerMoving?.Invoke(seconds);
         };
 
         OpenDrop = document.rootVisualElement.Q<DropdownField>("Open_Drop");
