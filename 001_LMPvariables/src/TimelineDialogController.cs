@@ -261,7 +261,7 @@ public class TimelineDialogController : UIBaseController<(IVE_Settings.EventType
 
     /// <summary>
     /// Hides every section that Initialize can show; only the listed containers are reset. Some
-    /// containers, such as the carousel set and chart show label containers, are never hidden here.
+    /// containers are never hidden here.
     /// </summary>
     private void DisplayNone()
     {
@@ -284,6 +284,7 @@ public class TimelineDialogController : UIBaseController<(IVE_Settings.EventType
         ChartSwitchContainer.style.display = DisplayStyle.None;
         ChartIndexContainer.style.display = DisplayStyle.None;
         ChartAnimationContainer.style.display = DisplayStyle.None;
+        ChartShowLabelContainer.style.display = DisplayStyle.None;
     }
 
     // Start is called before the first frame update
@@ -608,12 +609,12 @@ public class TimelineDialogController : UIBaseController<(IVE_Settings.EventType
                     if (loc.Length < 2) ObjectMoveVectorController.SetValue(Vector3.zero);
                     else
                     {
-                        // Only lengths below two fall back to zero, so a two-entry array reaches
-                        // loc[2] here and throws IndexOutOfRangeException.
+                        // Only lengths below two fall back to zero; a two-entry array leaves z at
+                        // zero.
                         ObjectMoveVectorController.SetValue(new Vector3(
                             loc[0],
                             loc[1],
-                            loc[2]
+                            loc.Length > 2 ? loc[2] : 0f
                         ));
                     }
                 }
@@ -667,6 +668,7 @@ public class TimelineDialogController : UIBaseController<(IVE_Settings.EventType
                     currentPoint = splinePoint;
                     StartTimeButtonsContainer.style.display = DisplayStyle.None;
                     SetSplineLength.style.display = DisplayStyle.None;
+                    PointContainer.style.display = DisplayStyle.Flex;
                     // index is zero-based while the label counts from one: index 0 shows "Point n.
                     // 1".
                     PointLabel.text = $"Point n. {splinePoint.index + 1}";
@@ -694,6 +696,7 @@ public class TimelineDialogController : UIBaseController<(IVE_Settings.EventType
                 {
                     ShowStartDuration();
                     PointContainer.style.display = DisplayStyle.None;
+                    SetSplineLength.style.display = DisplayStyle.Flex;
                 }
                 break;
             case EventType.CameraMove:
