@@ -18,16 +18,19 @@ namespace TortaNor{
 
   int isclicked;
 
+  bool listenerAdded;
+
 
   void Update(){
    userID = UserPrefab.GetComponent<SelbeNex.userprefab>().userID;
-   if(userID > 0){
+   if(userID > 0 && !listenerAdded){
     gameObject.GetComponent<Button>().onClick.AddListener(() => EditUser(userID));
+    listenerAdded = true;
    }
   }
 
   private void EditUser(int id){
-   // isclicked makes only the first of the repeated listener calls act.
+   // isclicked makes only the first click act.
    if(isclicked == 0){
     LMP_Settings.Default_Settings.Instance.itemID = id;
     LMP_Settings.Default_Settings.Instance.doOption = "editUser";
