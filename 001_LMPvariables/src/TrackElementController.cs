@@ -76,9 +76,9 @@ public class TrackElementController : IDisposable
         dragAndMove.OnRemoveElement += Remove;
         dragAndMove.OnDraggerMouseDown += OnDraggerMouseDown;
 
-        // CreateUI already built a resize controller for box shapes. This replaces it, so both can
-        // end up listening on the same handle.
-        if (Duration > minDurationForCircle)
+        // CreateUI already built a resize controller for box shapes, so one is only made here if
+        // none exists yet.
+        if (Duration > minDurationForCircle && rightHandleResize == null)
         {
             rightHandleResize = new TrackHandleResizeController(ref RightHandle, ref Track);
             rightHandleResize.OnChangedTrackSize += delegate { CalculateTrackDuration(true); };
@@ -132,7 +132,7 @@ public class TrackElementController : IDisposable
         dragAndMove.OnDraggerMouseDown += OnDraggerMouseDown;
         dragAndMove.shapeOffset = Duration > minDurationForCircle ? 0 : circleWidth / 2;
 
-        if (Duration > minDurationForCircle)
+        if (Duration > minDurationForCircle && rightHandleResize == null)
         {
             rightHandleResize = new TrackHandleResizeController(ref RightHandle, ref Track);
             rightHandleResize.OnChangedTrackSize += delegate { CalculateTrackDuration(true); };
@@ -244,8 +244,8 @@ public class TrackElementController : IDisposable
     {
         float trackCalculatedPosition = Track.transform.position.x;
 
-        // Dots add back the half-width so StartTime is their centre. At x <= 0 nothing is added.
-        if (Track.ClassListContains("TrackCircle") && trackCalculatedPosition > 0)
+        // Dots add back the half-width so StartTime is their centre.
+        if (Track.ClassListContains("TrackCircle"))
         {
             trackCalculatedPosition += dragAndMove.shapeOffset;
         }
@@ -425,8 +425,27 @@ public class TrackElementController : IDisposable
     {
         //Fix overlap going to his previous position
         Duration = PreviousDuration;
+        bool isCircle = Duration <= minDurationForCircle;
+        if (isCircle != Track.ClassListContains("TrackCircle"))
+        {
+            if (Track.Contains(RightHandle))
+            {
+                Track.Remove(RightHandle);
+            }
+
+            if (isCircle)
+            {
+                BoxToCircle();
+            }
+            else
+            {
+                CircleToBox();
+            }
+        }
+        dragAndMove.shapeOffset = isCircle ? circleWidth / 2 : 0;
         Track.transform.position = new Vector3(PreviousPosition.x, Track.transform.position.y);
-        Track.style.width = Track.ClassListContains("TrackCircle") ? circleWidth : Duration * DistInPixel;
+        Track.style.width = isCircle ? circleWidth : Duration * DistInPixel;
+        CalculateStartTime(false);
     }
 
     /// <summary>
