@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -704,7 +705,7 @@ public class UIManager : MonoBehaviour
             convert = convert.Substring(0, i);
         }
 
-        if (float.TryParse(convert, out float conFloat))
+        if (float.TryParse(convert, NumberStyles.Float, CultureInfo.InvariantCulture, out float conFloat))
         {
             // The value is rounded to the given number of decimals. Example: accuracy 2 turns
             // 3.14159 into 314.159, which rounds to 314, giving 3.14.
