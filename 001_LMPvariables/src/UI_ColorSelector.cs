@@ -388,7 +388,11 @@ public class UI_ColorSelector : VisualElement, IDisposable
         _colorSquare_UIController.CreateTextureAsync(h, true);
 
         SetColors(Color.HSVToRGB(h, s, v));
-        SetTextFieldAsync(Color.HSVToRGB(h, s, v));
+        // Only the hex text and RGB sliders are refreshed, so the HSV sliders keep the values
+        // being dragged.
+        Color32 color32 = Color.HSVToRGB(h, s, v);
+        HexField.value = ColorUtility.ToHtmlStringRGB(color32);
+        _ = SetRGBTextAsync(color32);
 
         await _colorSquare_UIController.AsyncCoordinateFromColor(Color.HSVToRGB(h, s, v));
 
