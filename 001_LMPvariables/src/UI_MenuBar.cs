@@ -158,10 +158,11 @@ public class UI_MenuBar : VisualElement
     //--------------------------------Buttons-----------------------------
     public void AddNewButtonsToBar(List<Element> buttonNames)
     {
-        // Rebuilding clears the old visual buttons, but MenuBarButtons keeps its old entries.
+        // Rebuilding clears the old visual buttons and their MenuBarButtons entries.
         if (ButtonsContainer.childCount > 0)
         {
             ButtonsContainer.Clear();
+            MenuBarButtons.Clear();
         }
 
         foreach (var btn in buttonNames)
