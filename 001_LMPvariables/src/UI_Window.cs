@@ -47,7 +47,7 @@ public class UI_Window : VisualElement, IDisposable
         UI_BaseWindow = new UI_BaseWindow();
         Middle_Container = new VisualElement();
 
-        Add(UI_BaseWindow);
+        hierarchy.Add(UI_BaseWindow);
         UI_BaseWindow.Add(Middle_Container);
 
         Middle_Container.AddToClassList("MiddleSection");
@@ -163,7 +163,7 @@ public class UI_Window : VisualElement, IDisposable
             {
                 // Clearing removes the base window the constructor added before the template is
                 // cloned in its place.
-                baseWindow.Clear();
+                baseWindow.hierarchy.Clear();
 
                 var template = Resources.Load<VisualTreeAsset>("UXML_BaseWindow");
                 template.CloneTree(baseWindow);
