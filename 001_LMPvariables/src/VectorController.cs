@@ -64,8 +64,8 @@ public class VectorController
         X = root.Q<Label>("X_Label");
         Y = root.Q<Label>("Y_Label");
         x_Field = root.Q<TextField>("X_TextField");
-        // A new value-changed callback is added on every click, so after several clicks one edit
-        // runs the check and raises the change several times.
+        // The value-changed callback is added when the field is clicked; it is registered only
+        // once, so one edit runs the check and raises the change once.
         x_Field.RegisterCallback<ClickEvent>((evt) => OnTextFieldChanging(evt, Constants.VectorElement.x));
         xUpButton = root.Q<Button>("x-up");
         xUpButton.RegisterCallback<ClickEvent>((evt) => 
@@ -246,29 +246,38 @@ public class VectorController
         switch (vectorElement)
         {
             case Constants.VectorElement.x:
-                x_Field.RegisterValueChangedCallback(_ =>
-                {
-                    CheckingTextField(_);
-                    ValueChanged(vectorElement);
-                });
+                x_Field.UnregisterValueChangedCallback(OnXFieldValueChanged);
+                x_Field.RegisterValueChangedCallback(OnXFieldValueChanged);
                 break;
 
             case Constants.VectorElement.y:
-                y_Field.RegisterValueChangedCallback(_ =>
-                {
-                    CheckingTextField(_);
-                    ValueChanged(vectorElement);
-                });
+                y_Field.UnregisterValueChangedCallback(OnYFieldValueChanged);
+                y_Field.RegisterValueChangedCallback(OnYFieldValueChanged);
                 break;
 
             case Constants.VectorElement.z:
-                z_Field.RegisterValueChangedCallback(_ =>
-                {
-                    CheckingTextField(_);
-                    ValueChanged(vectorElement);
-                });
+                z_Field.UnregisterValueChangedCallback(OnZFieldValueChanged);
+                z_Field.RegisterValueChangedCallback(OnZFieldValueChanged);
                 break;
         }
+    }
+
+    void OnXFieldValueChanged(ChangeEvent<string> evt)
+    {
+        CheckingTextField(evt);
+        ValueChanged(Constants.VectorElement.x);
+    }
+
+    void OnYFieldValueChanged(ChangeEvent<string> evt)
+    {
+        CheckingTextField(evt);
+        ValueChanged(Constants.VectorElement.y);
+    }
+
+    void OnZFieldValueChanged(ChangeEvent<string> evt)
+    {
+        CheckingTextField(evt);
+        ValueChanged(Constants.VectorElement.z);
     }
 
     void CheckingTextField(ChangeEvent<string> evt) { 
