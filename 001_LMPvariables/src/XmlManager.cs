@@ -189,7 +189,7 @@ public class XmlManager
                 {
                     // Includes are resolved against the directory of the file passed in, also for
                     // includes nested in included files.
-                    string path = directory + "/" + item.Attribute("href").Value;
+                    string path = directory.Length > 0 ? directory + "/" + item.Attribute("href").Value : item.Attribute("href").Value;
                     source = path;
                     try
                     {
