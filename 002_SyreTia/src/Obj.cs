@@ -19,7 +19,7 @@ namespace SyreTia{
 
 			GameObject parent = new GameObject(go.name);
 
-			parent.transform.position = bounds.center;
+			parent.transform.position = go.transform.rotation * bounds.center;
 			// Reparenting keeps the world position, so the child's local position becomes minus
 			// the center. Example: center (1,2,0) gives local (-1,-2,0), and moving the parent to
 			// the origin then puts the geometry's center there.
@@ -39,8 +39,9 @@ namespace SyreTia{
 			Bounds bounds = CalculateBoundingBox(go, true);
 
 			BoxCollider c = go.AddComponent<BoxCollider>();
-			c.center = bounds.center;
-			c.size = bounds.size;
+			Vector3 s = go.transform.lossyScale;
+			c.center = new Vector3(bounds.center.x / s.x, bounds.center.y / s.y, bounds.center.z / s.z);
+			c.size = new Vector3(bounds.size.x / Mathf.Abs(s.x), bounds.size.y / Mathf.Abs(s.y), bounds.size.z / Mathf.Abs(s.z));
 		}
 
 		public static Vector3 CalculateSize(GameObject go, bool recenter){
@@ -116,6 +117,9 @@ namespace SyreTia{
 			}
 
 			Transform[] allChildren = go.GetComponentsInChildren<Transform>();
+			if (allChildren.Length > 0) {
+				b = getBoundingBox(allChildren[0].gameObject);
+			}
 			foreach (Transform child in allChildren) { 
 
 				Bounds b1 = getBoundingBox(child.gameObject);
