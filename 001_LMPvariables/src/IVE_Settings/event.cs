@@ -58,14 +58,14 @@ namespace IVE_Settings
 
         /// <summary>
         /// Last non-empty segment of Item, split on either slash, so "a/b/c" and "a\b\c" both give
-        /// "c". An Item that is empty or only slashes leaves no segment and the index throws.
+        /// "c". An Item that is empty or only slashes gives "".
         /// </summary>
         public string SimpleItemName()
         {
             
             string[] path = Item.Split(new[] {Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar}, StringSplitOptions.RemoveEmptyEntries);
 
-            return path[path.Length-1].Trim();
+            return path.Length == 0 ? "" : path[path.Length-1].Trim();
         }
 
         /// <summary>
