@@ -285,6 +285,7 @@ public class TimelineDialogController : UIBaseController<(IVE_Settings.EventType
         ChartIndexContainer.style.display = DisplayStyle.None;
         ChartAnimationContainer.style.display = DisplayStyle.None;
         ChartShowLabelContainer.style.display = DisplayStyle.None;
+        PointContainer.style.display = DisplayStyle.None;
     }
 
     // Start is called before the first frame update
