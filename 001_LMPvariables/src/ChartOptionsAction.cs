@@ -258,6 +258,8 @@ public class ChartOptionsAction : BaseAction
     /// </summary>
     void UpdateType()
     {
+        if (IVE_MainChart.ChartData == null)
+            return;
         if (IVE_MainChart.ChartData.GetCurrentCluster() != null)
         {
             Type = IVE_MainChart.ChartData.GetCurrentCluster().Type;
@@ -277,7 +279,8 @@ public class ChartOptionsAction : BaseAction
 
         UpdateType();
 
-        IVE_MainChart.ChartDataManager.UpdateTextController();
+        if (IVE_MainChart.ChartData != null)
+            IVE_MainChart.ChartDataManager.UpdateTextController();
         SetTitle();
     }
 
