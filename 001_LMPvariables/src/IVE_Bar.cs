@@ -321,6 +321,7 @@ public class IVE_Bar : IVE_AnyChart
         }
 
         CategoryHeader.Clear();
+        moveCategoryIndex = moveGroupIndex = 0;
     }
 
     public void AddGroup(string group)
