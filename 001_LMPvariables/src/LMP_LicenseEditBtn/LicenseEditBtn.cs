@@ -12,15 +12,17 @@ namespace LMP_LicenseEditBtn
     {
         public int lID;
         int isclicked;
+        bool listenerAdded;
 
         public GameObject LicensePrefab;
         void Update()
         {
             lID = LicensePrefab.GetComponent<LMP_LicenseItemUI.LicenseItemUI>().LicenseID;
-            if (lID > 0)
+            if (lID > 0 && !listenerAdded)
             {
-                // A listener is added every frame. isclicked makes sure the edit opens only once.
+                // The listener is added once. isclicked makes sure the edit opens only once.
                 gameObject.GetComponent<Button>().onClick.AddListener(() => EditLicense(lID));
+                listenerAdded = true;
             }
         }
 

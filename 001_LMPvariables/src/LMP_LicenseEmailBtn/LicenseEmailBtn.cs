@@ -11,16 +11,18 @@ namespace LMP_LicenseEmailBtn
     {
         public int lID;
         int isclicked;
+        bool listenerAdded;
 
         public GameObject LicensePrefab;
         void Update()
         {
             lID = LicensePrefab.GetComponent<LMP_LicenseItemUI.LicenseItemUI>().LicenseID;
-            if (lID > 0)
+            if (lID > 0 && !listenerAdded)
             {
-                // This runs every frame while lID > 0, so a listener is added each frame.
+                // The listener is added once, on the first frame with lID > 0.
                 // isclicked limits the action to one run per button instance.
                 gameObject.GetComponent<Button>().onClick.AddListener(() => EmailLicense(lID));
+                listenerAdded = true;
             }
         }
 

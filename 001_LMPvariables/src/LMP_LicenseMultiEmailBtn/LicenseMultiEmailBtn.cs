@@ -10,6 +10,7 @@ namespace LMP_LicenseMultiEmailBtn
 		public int lID;
 		public int UID;
 		private int isclicked;
+		private bool listenerAdded;
 
 		public GameObject LicensePrefab, MUL;
 		public MultiUserPrefab MUP;
@@ -22,21 +23,22 @@ namespace LMP_LicenseMultiEmailBtn
 			MUP = LicensePrefab.GetComponent<MultiUserPrefab>();
 			lID = MUP.licenseID;
 			UID = MUP.userID;
-			if (lID > 0 && UID > 0)
+			if (lID > 0 && UID > 0 && !listenerAdded)
 			{
-				// A listener is added every frame while both ids are positive, so one click calls
-				// EmailLicense many times.
+				// The listener is added once, when both ids are first positive, so one click calls
+				// EmailLicense once.
 				GetComponent<UnityEngine.UI.Button>().onClick.AddListener(delegate
 				{
 					EmailLicense(lID);
 				});
+				listenerAdded = true;
 			}
 		}
 
 		private void EmailLicense(int id)
 		{
-			// isclicked is never set here, so every queued call runs and the panel is filled
-			// repeatedly with the same values.
+			// isclicked is never set here, so every click fills the panel again with the current
+			// values.
 			if (isclicked == 0) {
 				Default_Settings.Instance.itemID = id;
 				MUL.GetComponent<LMP_MultiUserList.MultiUserList>().SendEmailPanel.SetActive(true);

@@ -11,20 +11,22 @@ namespace LMP_LicenseRemoveBtn
 		public int lID;
 
 		private int isclicked;
+		private bool listenerAdded;
 
 		public GameObject LicensePrefab;
 
 		private void Update()
 		{
 			lID = LicensePrefab.GetComponent<LicenseItemUI>().LicenseID;
-			if (lID > 0)
+			if (lID > 0 && !listenerAdded)
 			{
-				// Update adds a fresh listener every frame, so one click calls RemoveLicense many
-				// times; isclicked keeps the removal to once.
+				// The listener is added once, when lID first becomes positive; it reads the current
+				// lID on click, and isclicked keeps the removal to once.
 				GetComponent<UnityEngine.UI.Button>().onClick.AddListener(delegate
 				{
 					RemoveLicense(lID);
 				});
+				listenerAdded = true;
 			}
 		}
 

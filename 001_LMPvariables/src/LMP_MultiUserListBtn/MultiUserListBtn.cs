@@ -10,13 +10,15 @@ namespace LMP_MultiUserListBtn
     {
         public int lID;
         int isclicked;
+        bool listenerAdded;
         public GameObject LicensePrefab;
         void Update()
         {
             lID = LicensePrefab.GetComponent<LMP_LicenseItemUI.LicenseItemUI>().LicenseID;
-            if (lID > 0){
-                // Listeners pile up every frame; isclicked ensures a single navigation.
+            if (lID > 0 && !listenerAdded){
+                // The listener is added once; isclicked ensures a single navigation.
                 GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => { ListMultiUsersLicense(lID); });
+                listenerAdded = true;
             }
             
         }

@@ -10,6 +10,7 @@ namespace LMP_productlicenses
         public int prodID;
         public UnityEngine.UI.Text productTitle;
         int isclicked;
+        bool listenerAdded;
         public GameObject ProductButton;
 
         private void Start()
@@ -20,10 +21,11 @@ namespace LMP_productlicenses
         void Update()
         {
             prodID = ProductButton.GetComponent<LMP_productprefab.productprefab>().prodID;
-            if (prodID > 0){
-                // A listener is added on every frame with a positive id; the isclicked guard
-                // limits the action to the first handler.
+            if (prodID > 0 && !listenerAdded){
+                // The listener is added once, on the first frame with a positive id; the isclicked
+                // guard limits the action to the first click.
                 GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => { LicenseProduct(prodID); });
+                listenerAdded = true;
             }
             
         }

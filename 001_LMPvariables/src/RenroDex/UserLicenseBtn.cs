@@ -14,19 +14,21 @@ namespace RenroDex{
 
   public int userID;
   public int isclicked;
+  bool listenerAdded;
 
   public GameObject UserPrefab;
 
 
   void Update(){
    userID = UserPrefab.GetComponent<SelbeNex.userprefab>().userID;
-   if(userID > 0){
+   if(userID > 0 && !listenerAdded){
     gameObject.GetComponent<Button>().onClick.AddListener(() => LicenseUser(userID));
+    listenerAdded = true;
    }
   }
 
   private void LicenseUser(int id){
-   // isclicked stops repeated calls from the listeners added every frame.
+   // isclicked makes only the first click act.
    if(isclicked == 0){
     LMP_Settings.Default_Settings.Instance.itemID = id;
     LMP_Settings.Default_Settings.Instance.doOption = "userLicense";
