@@ -440,6 +440,11 @@ namespace LMP_AddLicenseToUser
                     case UnityWebRequest.Result.DataProcessingError:
                         break;
                 }
+                if (www.result != UnityWebRequest.Result.Success || www.downloadHandler.text == "servererror")
+                {
+                    ServerMessage.text = www.error ?? "Server error check server logs!";
+                    yield break;
+                }
             }
 
 

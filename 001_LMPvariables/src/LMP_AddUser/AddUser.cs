@@ -98,7 +98,7 @@ void Update()
  
     string page = www.downloadHandler.text;
 
-     if(page == "servererror")
+     if(www.result != UnityWebRequest.Result.Success || page == "servererror")
     {
         ServerMessage.text = "There was an error sending your request! \n Please check you have the PHP files setup correct.";
     }
@@ -166,6 +166,11 @@ IEnumerator SaveUserInfo()
         }
 
 
+    if(www.result != UnityWebRequest.Result.Success || www.downloadHandler.text == "servererror")
+    {
+        ServerMessage.text = www.error ?? "There was an error sending your request! \n Please check you have the PHP files setup correct.";
+        yield break;
+    }
     ServerMessage.text ="User Saved complete!";
     yield return new WaitForSeconds(4);
     ServerMessage.text ="";
@@ -205,6 +210,11 @@ IEnumerator UpdateUser()
 
         break;
         }
+    if(www.result != UnityWebRequest.Result.Success || www.downloadHandler.text == "servererror")
+    {
+        ServerMessage.text = www.error ?? "There was an error sending your request! \n Please check you have the PHP files setup correct.";
+        yield break;
+    }
     ServerMessage.text ="User Update complete!";
     yield return new WaitForSeconds(4);
     ServerMessage.text ="";

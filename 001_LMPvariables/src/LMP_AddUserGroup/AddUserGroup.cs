@@ -92,7 +92,7 @@ void Update()
  
     string page = www.downloadHandler.text;
 
-    if(page == "servererror")
+    if(www.result != UnityWebRequest.Result.Success || page == "servererror")
     {
         ServerMessage.text = "There was an error sending your request! \n Please check you have the PHP files setup correct.";
     }
@@ -146,6 +146,11 @@ IEnumerator SaveUserGroupInfo()
         }
  
   
+    if(www.result != UnityWebRequest.Result.Success || www.downloadHandler.text == "servererror")
+    {
+        ServerMessage.text = www.error ?? "There was an error sending your request! \n Please check you have the PHP files setup correct.";
+        yield break;
+    }
     ServerMessage.text ="User Group Saved complete!";
     yield return new WaitForSeconds(4);
    ServerMessage.text ="";
@@ -179,6 +184,11 @@ IEnumerator UpdateUserGroup()
 
         break;
         }
+    if(www.result != UnityWebRequest.Result.Success || www.downloadHandler.text == "servererror")
+    {
+        ServerMessage.text = www.error ?? "There was an error sending your request! \n Please check you have the PHP files setup correct.";
+        yield break;
+    }
     ServerMessage.text ="User Group Update complete!";
     yield return new WaitForSeconds(4);
     ServerMessage.text ="";

@@ -217,9 +217,9 @@ namespace LMP_GetProducts
                         break;
                 }
                 var TargetText = unityWebRequest.downloadHandler.text;
-                // Only the exact text "servererror" counts as failure. Transport errors with any
-                // other body are treated as success.
-                if (TargetText != "servererror")
+                // A failed request or the exact text "servererror" counts as failure; only a
+                // successful reply counts the key as added.
+                if (unityWebRequest.result == UnityEngine.Networking.UnityWebRequest.Result.Success && TargetText != "servererror")
                 {
                     // The batch finishes when the last key is made, so this check can fire on
                     // whichever reply comes back after that.

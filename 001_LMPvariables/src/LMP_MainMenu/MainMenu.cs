@@ -1314,12 +1314,11 @@ namespace LMP_MainMenu{
 			// LoadedMultiUsers was set to 0 at the top of this coroutine, so this check is true
 			// unless another caller flipped it during the wait. Overlapping GetMiltiUsers runs
 			// each reset it to 0 first, so the last one to finish writes its body.
-			if (LMP_Settings.Default_Settings.Instance.LoadedMultiUsers == 0)
+			if (www.result == UnityWebRequest.Result.Success && LMP_Settings.Default_Settings.Instance.LoadedMultiUsers == 0)
 			{
 				
-				// The body is stored whatever the request result was, so a failed request can
-				// leave error text or an empty string in ArrayMultiUsers with LoadedMultiUsers set
-				// to 1.
+				// Only a successful reply's body is stored; a failed request leaves ArrayMultiUsers
+				// empty and LoadedMultiUsers at 0.
 				string _jsonResultscompleted2 = www.downloadHandler.text;
 				
 				
@@ -1379,10 +1378,10 @@ namespace LMP_MainMenu{
 
 			string results = www.downloadHandler.text;
 
-			// An empty body leaves ArrayLicenses empty and LoadedLicenses at 0, so a panel waiting
-			// on the flag keeps waiting. Any non-empty body, including an error page, is accepted
-			// as loaded.
-			if (results != "")
+			// A failed request or an empty body leaves ArrayLicenses empty and LoadedLicenses at 0,
+			// so a panel waiting on the flag keeps waiting. Only a non-empty body from a
+			// successful request is accepted as loaded.
+			if (www.result == UnityWebRequest.Result.Success && results != "")
 			{
 
 				LMP_Settings.Default_Settings.Instance.ArrayLicenses = results;
@@ -1562,9 +1561,9 @@ namespace LMP_MainMenu{
 			
 			string results = www.downloadHandler.text;
 			
-			// The result code is ignored here; only an empty body counts as failure, so a
-			// non-empty error body is stored as the permissions data.
-			if(results.Length <= 0)
+			// A failed request or an empty body counts as failure, so an error body is never
+			// stored as the permissions data.
+			if(www.result != UnityWebRequest.Result.Success || results.Length <= 0)
 			{
 				Debug.Log(www.error);
 				
@@ -1614,9 +1613,9 @@ namespace LMP_MainMenu{
 			
 			string results = www.downloadHandler.text;
 			
-			// As with permissions, only an empty body is treated as failure; a non-empty body from
-			// a failed request is stored and flagged as loaded.
-			if(results.Length <= 0)
+			// As with permissions, a failed request or an empty body is treated as failure; only a
+			// successful reply is stored and flagged as loaded.
+			if(www.result != UnityWebRequest.Result.Success || results.Length <= 0)
 			{
 				Debug.Log(www.error);
 				

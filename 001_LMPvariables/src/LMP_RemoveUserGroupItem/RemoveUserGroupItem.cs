@@ -54,7 +54,8 @@ namespace LMP_RemoveUserGroupItem
             ServerMessage.text = "";
             yield return www.SendWebRequest();
 
-            // None of the cases stops processing, so the body below is read whatever the result.
+            // None of the cases stops processing; the test below keeps a failed request's body from
+            // being parsed.
             switch (www.result)
             {
                 case UnityEngine.Networking.UnityWebRequest.Result.Success:
@@ -71,9 +72,9 @@ namespace LMP_RemoveUserGroupItem
             }
 
             string jsonString = www.downloadHandler.text;
-            // The backend answers with the literal "servererror" when its own handling fails; any
-            // other body is parsed as JSON.
-            if (jsonString == "servererror"){
+            // A failed request, or the literal "servererror" the backend answers when its own
+            // handling fails, shows the error; any other body is parsed as JSON.
+            if (www.result != UnityEngine.Networking.UnityWebRequest.Result.Success || jsonString == "servererror"){
                 ServerMessage.text = "There was an error sending your request! \n Please check you have the PHP files setup correct.";
             }else{
                 // Only the first record is shown; the single option is expected to return one
@@ -118,9 +119,9 @@ namespace LMP_RemoveUserGroupItem
                     break;
 
             }
-            // Only the literal "servererror" body counts as failure here; every other outcome
-            // shows the success text.
-            if (www.downloadHandler.text == "servererror")
+            // A failed request or the literal "servererror" body counts as failure here; only a
+            // successful reply shows the success text.
+            if (www.result != UnityEngine.Networking.UnityWebRequest.Result.Success || www.downloadHandler.text == "servererror")
             {
                 ServerMessage.text = www.error;
                 Debug.Log(www.error);

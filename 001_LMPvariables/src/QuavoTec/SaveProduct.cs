@@ -134,8 +134,8 @@ namespace QuavoTec{
    case UnityWebRequest.Result.Success:
     break;
    }
-   // The result is not checked; a failed or empty reply still reaches FromJson and records[0].
-   if(LMP_Settings.Default_Settings.Instance.LoadedProduct == 0) {
+   // Only a successful reply reaches FromJson and records[0]; a failed one is not parsed.
+   if(www.result == UnityWebRequest.Result.Success && LMP_Settings.Default_Settings.Instance.LoadedProduct == 0) {
     string jsonArrayStuff = www.downloadHandler.text;
     ArrayProduct = jsonArrayStuff;
     LMP_variables.ProductJson productInfo = JsonUtility.FromJson<LMP_variables.ProductJson>(ArrayProduct);
