@@ -75,7 +75,7 @@ void Update()
 
  IEnumerator GetUser()
     {
-    Default_Settings.Instance.LoadedProduct = 0;
+    Default_Settings.Instance.LoadedProduct = 1;
       WWWForm form = new WWWForm();
       form.AddField("id", uid);
       form.AddField("option","single");

@@ -116,8 +116,8 @@ namespace LMP_LicenseUpdate
 		{
 			subTypeInt = subType.value;
 			lID = Default_Settings.Instance.itemID;
-			// LoadedProduct 0 with an item id triggers a fetch; GetLicense sets it to 1 when done,
-			// which stops the refetch.
+			// LoadedProduct 0 with an item id triggers a fetch; GetLicense sets it to 3 at once and
+			// to 1 when done, so no refetch starts.
 			if (Default_Settings.Instance.LoadedProduct == 0 && lID > 0)
 			{
 				ServerMessage.text = "";
@@ -242,8 +242,8 @@ namespace LMP_LicenseUpdate
 
 		private IEnumerator GetLicense()
 		{
-			// Reset to 0 so a frame of Update before the reply arrives starts yet another fetch.
-			Default_Settings.Instance.LoadedProduct = 0;
+			// Set to 3 so Update starts no other fetch before the reply arrives or after a failure.
+			Default_Settings.Instance.LoadedProduct = 3;
 			WWWForm form = new WWWForm();
 			form.AddField("id", lID);
 			form.AddField("option", "single");
@@ -273,7 +273,7 @@ namespace LMP_LicenseUpdate
 			{
 				Debug.Log(www.error);
 			}
-			else if (Default_Settings.Instance.LoadedProduct == 0)
+			else if (Default_Settings.Instance.LoadedProduct == 3)
 			{
 				LicenseJson licenseJson = JsonUtility.FromJson<LicenseJson>(text);
 				Product.text = licenseJson.records[0].productname;

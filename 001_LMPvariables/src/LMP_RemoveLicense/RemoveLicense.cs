@@ -47,9 +47,9 @@ namespace LMP_RemoveLicense
 
         IEnumerator GetLicense()
         {
-            // Stays 0 until the reply arrives, so the message rewrite and the request can repeat
-            // in the meantime.
-            LMP_Settings.Default_Settings.Instance.LoadedProduct = 0;
+            // Set to 1 at once, so the message rewrite and the request do not repeat in the
+            // meantime.
+            LMP_Settings.Default_Settings.Instance.LoadedProduct = 1;
             WWWForm form = new WWWForm();
             form.AddField("id", lID);
             form.AddField("option", "single");
@@ -59,7 +59,7 @@ namespace LMP_RemoveLicense
             yield return www.SendWebRequest();
            
 
-            // Any non-success result skips parsing and leaves the flag at 0, so Update retries.
+            // Any non-success result skips parsing; the flag stays 1, so Update does not retry.
             bool isError = false;
             switch (www.result)
             {

@@ -38,8 +38,8 @@ namespace LMP_RemoveMultiUser
 
         IEnumerator GetUser()
         {
-            // Stays 0 until the reply arrives, so requests can repeat in the meantime.
-            LMP_Settings.Default_Settings.Instance.LoadedProduct = 0;
+            // Set to 1 at once, so no other request starts in the meantime.
+            LMP_Settings.Default_Settings.Instance.LoadedProduct = 1;
             WWWForm form = new WWWForm();
             // This endpoint takes the id under uid for both the load and the removal.
             form.AddField("uid", uID);

@@ -39,9 +39,9 @@ namespace LMP_RemoveProductItem
 
         IEnumerator GetProduct()
         {
-            // The flag stays 0 until the reply arrives, so Update may start more requests during
-            // the wait.
-            LMP_Settings.Default_Settings.Instance.LoadedProduct = 0;
+            // The flag is set to 1 at once, so Update starts no more requests during the wait or
+            // after a failure.
+            LMP_Settings.Default_Settings.Instance.LoadedProduct = 1;
             WWWForm form = new WWWForm();
             form.AddField("id", pID);
             form.AddField("option", "single");
@@ -55,7 +55,7 @@ namespace LMP_RemoveProductItem
           
 
             // Connection, data-processing and HTTP errors all skip parsing and leave the flag at
-            // 0, so Update retries on the next frame.
+            // 1, so Update does not retry.
             bool isError = false;
             switch (www.result)
             {

@@ -40,9 +40,9 @@ namespace LMP_RemoveUser
 
         IEnumerator GetUser()
         {
-            // The flag is 1 only after a successful load; while the request is in flight Update
-            // can start more requests.
-            LMP_Settings.Default_Settings.Instance.LoadedProduct = 0;
+            // The flag is set to 1 at once, so Update starts no more requests while this one is
+            // in flight or after it fails.
+            LMP_Settings.Default_Settings.Instance.LoadedProduct = 1;
             WWWForm form = new WWWForm();
             form.AddField("id", uID);
             form.AddField("option", "single");
@@ -51,8 +51,8 @@ namespace LMP_RemoveUser
 
             yield return www.SendWebRequest();
 
-            // Every result other than Success counts as an error and skips parsing, leaving the
-            // flag at 0 so Update retries.
+            // Every result other than Success counts as an error and skips parsing; the flag
+            // stays 1, so Update does not retry.
             bool isError = false;
             switch (www.result)
             {

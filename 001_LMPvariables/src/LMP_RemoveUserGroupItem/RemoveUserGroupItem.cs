@@ -29,7 +29,7 @@ namespace LMP_RemoveUserGroupItem
             // shared settings currently name.
             pID = LMP_Settings.Default_Settings.Instance.itemID;
             // The load starts only while LoadedUsergroups is 0 and the id is positive;
-            // GetUserGroup sets the flag to 1 on success, which stops further requests.
+            // GetUserGroup sets the flag to 1 at its start, which stops further requests.
             if (LMP_Settings.Default_Settings.Instance.LoadedUsergroups == 0 && pID > 0)
             {
                 StartCoroutine(GetUserGroup());
@@ -40,9 +40,9 @@ namespace LMP_RemoveUserGroupItem
 
         IEnumerator GetUserGroup()
         {
-            // The flag stays 0 until the reply arrives, so Update can start more requests during
-            // the wait.
-            LMP_Settings.Default_Settings.Instance.LoadedUsergroups = 0;
+            // The flag is set to 1 at once, so Update starts no more requests during the wait or
+            // after a failure.
+            LMP_Settings.Default_Settings.Instance.LoadedUsergroups = 1;
             WWWForm form = new WWWForm();
             form.AddField("id", pID);
             form.AddField("option", "single");
@@ -81,7 +81,7 @@ namespace LMP_RemoveUserGroupItem
                 // group.
                 LMP_variables.UsergroupJson usersInfo = JsonUtility.FromJson<LMP_variables.UsergroupJson>(jsonString);
                 UserGroupTitle.text = usersInfo.records[0].role_name;
-                // Setting the flag to 1 ends the reload loop in Update.
+                // The flag stays 1, so Update does not reload.
                 LMP_Settings.Default_Settings.Instance.LoadedUsergroups = 1;
             }
         }

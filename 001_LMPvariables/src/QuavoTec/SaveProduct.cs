@@ -50,8 +50,8 @@ namespace QuavoTec{
   void Update()
   {
 
-   // In edit mode, LoadedProduct 0 starts a fetch; GetProduct sets it to 1 when done, which stops
-   // further fetches.
+   // In edit mode, LoadedProduct 0 starts a fetch; GetProduct sets it to 3 at once and to 1 when
+   // done, which stops further fetches.
    if(LMP_Settings.Default_Settings.Instance.itemID > 0){
     if(LMP_Settings.Default_Settings.Instance.LoadedProduct == 0){
      ServerMessage.text = "";
@@ -60,8 +60,8 @@ namespace QuavoTec{
      PageTitle.text = "Update Product";
      Pid = LMP_Settings.Default_Settings.Instance.itemID;
      LMP_Settings.Default_Settings.Instance.doOption = "editProduct";
-     // Update can start more than one GetProduct before the first reply arrives, because
-     // LoadedProduct stays 0 until then.
+     // GetProduct sets LoadedProduct to 3 at once, so Update starts only one GetProduct per
+     // load.
      StartCoroutine(GetProduct());
      UpdateButton.SetActive(true);
      SaveButton.SetActive(false);
@@ -115,7 +115,7 @@ namespace QuavoTec{
   /// Loads one product by Pid and fills the form from records[0].
   /// </summary>
   private IEnumerator GetProduct(){
-   LMP_Settings.Default_Settings.Instance.LoadedProduct = 0;
+   LMP_Settings.Default_Settings.Instance.LoadedProduct = 3;
    WWWForm form = new WWWForm();
    form.AddField("id", Pid);
    form.AddField("option", "single");
@@ -135,7 +135,7 @@ namespace QuavoTec{
     break;
    }
    // Only a successful reply reaches FromJson and records[0]; a failed one is not parsed.
-   if(www.result == UnityWebRequest.Result.Success && LMP_Settings.Default_Settings.Instance.LoadedProduct == 0) {
+   if(www.result == UnityWebRequest.Result.Success && LMP_Settings.Default_Settings.Instance.LoadedProduct == 3) {
     string jsonArrayStuff = www.downloadHandler.text;
     ArrayProduct = jsonArrayStuff;
     LMP_variables.ProductJson productInfo = JsonUtility.FromJson<LMP_variables.ProductJson>(ArrayProduct);
