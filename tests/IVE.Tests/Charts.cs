@@ -157,6 +157,19 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void PointRemovedAfterAnUnsavedMoveIsTheOneRemoved()
+        {
+            Gallery();
+            ShowContent("PUNTI");
+            Click("chart-point-btn");
+            Click("mv-right_btn");
+            Prompts.Answers.Enqueue("yes");
+            Click("remove_btn", 5);
+            Reopen();
+            Assert.Equal(new[] { "Beta" }, GalleryData.Cluster[3].Point.Select(p => p.Title));
+        }
+
+        [Fact]
         public void ChartOptionsAreSavedInTheSceneXml()
         {
             Gallery();
@@ -341,6 +354,18 @@ namespace IVE.Tests
             // The graph shows, Sud's last cell read as empty.
             CsvColumn sud = GalleryData.Cluster[0].Go.GetComponentInChildren<IVE_Graph_Manager>(true).Reader.Current.Columns[2];
             Assert.Equal(("Sud", 1), (sud.Header, sud.nullValues.Single()));
+            Assert.Contains("\"Nord: 30\"", Show());
+        }
+
+        [Fact]
+        public void CsvWithAnEmptyHeaderCellBeforeTheYearShowsItsCharts()
+        {
+            Stage.Open(NewFolder());
+            File.WriteAllText(Path.Combine(Stage.WorkDir, "vendite.csv"), "Nord,,Anno\n15,,2022\n30,,2023\n");
+            Assert.True(Scenes.Build("ive"));
+            Loaded();
+            Runtime.PressKey(KeyCode.S);
+            Runtime.Frames(2);
             Assert.Contains("\"Nord: 30\"", Show());
         }
 
