@@ -133,6 +133,22 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void SettingsFileIncludesAFileBesideIt()
+        {
+            Start("ive");
+            var settings = System.Xml.Linq.XElement.Load("IVE.xml");
+            var voice = settings.Descendants("setting").Single(s => (string)s.Attribute("id") == "Voice");
+            voice.Element("defaultValue").Value = "false";
+            voice.Save("voice.xml");
+            voice.ReplaceWith(System.Xml.Linq.XElement.Parse("<xi:include xmlns:xi='http://www.w3.org/2001/XInclude' href='voice.xml' />"));
+            settings.Save("IVE.xml");
+            Stage.Open(Stage.WorkDir);
+            Assert.True(Scenes.Build("ive"));
+            Runtime.Frames(30);
+            Assert.False(Engine.setting.getBoolVal("Voice"));
+        }
+
+        [Fact]
         public void KeysSwitchToTheNextCarouselViewAndScene()
         {
             Start("ive");

@@ -292,6 +292,20 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void QuitWithEditsAnsweredNoQuitsAfterAnEarlierNoThatKeptThem()
+        {
+            Ive();
+            Menu("Set Up", "View");
+            Run("type view-name-field Hall");
+            Prompts.Answers.Enqueue("no"); // the edits are kept for the new view
+            Assert.True(Click("add-new-view-button"));
+            Run("type view-name-field Lobby");
+            Prompts.Answers.Enqueue("no");
+            string log = Logged(() => { Application.Quit(); Runtime.Frames(30); });
+            Assert.EndsWith("[application] quit", log.Trim());
+        }
+
+        [Fact]
         public void LogoOverlayShowsTheLogoFile()
         {
             Ive();
