@@ -68,6 +68,11 @@ namespace IVE.Tests
             Click("SaveBtn"); Runtime.Frames(130);
             Click("MenuUsers"); Click("UserListBtn"); Wait();
             Assert.Equal(new[] { "alice", "bob" }, Column("Username"));
+            Click("HomeBtn"); Click("MenuUsers"); Click("UserAddBtn");
+            Type("UserName", "bob");
+            Click("SaveBtn"); Wait();
+            Assert.DoesNotContain("User Saved complete!", Shown());
+            Assert.Contains("There was an error sending your request!", Shown());
         }
 
         [Fact]
@@ -221,7 +226,9 @@ namespace IVE.Tests
         {
             Start("lmp", 5);
             Ask("products.php", "saveproduct", ("prodname", "Studio"));
+            Ask("products.php", "saveproduct", ("prodname", "Studio"));
             Click("MenuLicenses"); Click("LicenseGenerateBtn"); Wait();
+            Assert.Contains("[Select Product | Studio | Studio (2)]", Shown());
             Choose("Product", "Studio");
             Type("LicenseCount", "3"); Type("Segments", "4"); Type("SegmentChars", "5");
             Assert.Contains("ServerMessage: Text \"XXXXX-XXXXX-XXXXX-XXXXX\"", Shown());
@@ -343,6 +350,19 @@ namespace IVE.Tests
             Assert.Contains("LicenseKey: Text \"AAAA-BBBB\"", Shown());
             Click("ConfirmRemoveBtn"); Runtime.Frames(130);
             Assert.Equal("{\"records\":[]}", Ask("licenses.php", "all"));
+        }
+
+        [Fact]
+        public void ALicenceRemovedWhileTheSiteIsDownIsNotReportedRemoved()
+        {
+            Start("lmp", 5);
+            Ask("products.php", "saveproduct", ("prodname", "Studio"));
+            Ask("licenses.php", "addlicensekey", ("productID", "1"), ("licensekey", "AAAA-BBBB"));
+            Click("MenuLicenses"); Click("LicenseListBtn"); Wait();
+            Click("RemoveBtn"); Wait();
+            Scenes.Site.Dispose();
+            Click("ConfirmRemoveBtn"); Wait();
+            Assert.DoesNotContain("License Removed complete!", Shown());
         }
 
         [Fact]
