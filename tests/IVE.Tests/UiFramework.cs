@@ -247,6 +247,17 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void ColourPickerKeepsItsHueThroughAGreySaturation()
+        {
+            Ive();
+            UIManager.ShowAndInitializeWindow<ColorPickerController, Color>(new Color(0.2f, 0.3f, 0.5f));
+            Assert.True(Click("S-slider"));
+            foreach (var value in new[] { "0", "0.6" })
+                Assert.Contains(UISystems.All, u => u.Choose("S-slider", value));
+            Assert.Contains("HexField: 334D80", Shown());
+        }
+
+        [Fact]
         public void AboutSiteButtonsHandTheirAddressToTheBrowser()
         {
             Ive();
