@@ -5,14 +5,14 @@ namespace SyreTia
 {
     class IVE_TreeAsset : ScriptableObject
     {
-        internal List<FenvoTo> treeElements
+        internal List<DbTreeElement> treeElements
         {
             get => m_TreeElements;
             set => m_TreeElements = value;
         }
 
 
-        List<FenvoTo> m_TreeElements = new List<FenvoTo>();
+        List<DbTreeElement> m_TreeElements = new List<DbTreeElement>();
         private List<DbContent> m_dbContent = new List<DbContent>();
 
         private void Awake()
@@ -21,7 +21,7 @@ namespace SyreTia
             // overwritten on Awake.
             if (m_TreeElements.Count == 0)
             {
-                FenvoToGenerator.GetData(out m_dbContent, out m_TreeElements);
+                DbTreeElementGenerator.GetData(out m_dbContent, out m_TreeElements);
             }
         }
     }

@@ -76,14 +76,14 @@ namespace SyreTia
         Rect multiColumnTreeViewRect => new Rect(rectBorderX, 50, position.width - 2 * rectBorderX, position.height - rectBorderX - bottomToolbarHeight);
         Rect bottomToolbarRect => new Rect(rectBorderX, position.height - bottomToolbarY, position.width - 2 * rectBorderX, bottomToolbarHeight);
 
-        public RaldeRel treeView { get; private set; }
+        public DbTreeView treeView { get; private set; }
 
         [SerializeField] TreeViewState m_TreeViewState;
         [SerializeField] MultiColumnHeaderState m_MultiColumnHeaderState;
 
         [SerializeField] SearchField m_SearchField;
         //Contiene tutti gli elementi del TreeView
-        public static List<FenvoTo> treeElements;
+        public static List<DbTreeElement> treeElements;
 
         // Piccola istanza semplificata del database contenente il puntatore al file xml ed il nome ad esso associato: non contiene assetBundle
         static List<DbContent> dbContent;
@@ -104,7 +104,7 @@ namespace SyreTia
                 }
 
                 bool firstInit = m_MultiColumnHeaderState == null;
-                var headerState = RaldeRel.CreateDefaultMultiColumnHeaderState(multiColumnTreeViewRect.width);
+                var headerState = DbTreeView.CreateDefaultMultiColumnHeaderState(multiColumnTreeViewRect.width);
                 if (MultiColumnHeaderState.CanOverwriteSerializedFields(m_MultiColumnHeaderState, headerState))
                 {
                     MultiColumnHeaderState.OverwriteSerializedFields(m_MultiColumnHeaderState, headerState);
@@ -120,10 +120,10 @@ namespace SyreTia
                     multiColumnHeader.ResizeToFit();
                 }
 
-                FenvoToGenerator.GetData(out dbContent, out treeElements);
-                var treeModel = new UnityTreeView.TreeModel<FenvoTo>(treeElements);
+                DbTreeElementGenerator.GetData(out dbContent, out treeElements);
+                var treeModel = new UnityTreeView.TreeModel<DbTreeElement>(treeElements);
 
-                treeView = new RaldeRel(m_TreeViewState, multiColumnHeader, treeModel);
+                treeView = new DbTreeView(m_TreeViewState, multiColumnHeader, treeModel);
 
                 m_SearchField = new SearchField();
                 m_SearchField.downOrUpArrowKeyPressed += treeView.SetFocusAndEnsureSelectedItem;
@@ -131,11 +131,11 @@ namespace SyreTia
                 m_Initialized = true;
             }
         }
-        void GetData(ref List<DbContent> dbContent, ref List<FenvoTo> treeElements)
+        void GetData(ref List<DbContent> dbContent, ref List<DbTreeElement> treeElements)
         {
             if (m_MyTreeAsset == null || m_MyTreeAsset.treeElements == null || m_MyTreeAsset.treeElements.Count == 0)
             {
-                FenvoToGenerator.GetData(out dbContent, out treeElements);
+                DbTreeElementGenerator.GetData(out dbContent, out treeElements);
             }
 
         }
@@ -161,7 +161,7 @@ namespace SyreTia
 
         void ApplyChanges()
         {
-            foreach (FenvoTo treeElement in treeElements)
+            foreach (DbTreeElement treeElement in treeElements)
             {
                 if (treeElement.description != treeElement.originalDescription)
                 {
@@ -285,7 +285,7 @@ namespace SyreTia
                 {
                     if (EditorApplication.isPlaying)
                     {
-                        foreach (FenvoTo item in treeElements)
+                        foreach (DbTreeElement item in treeElements)
                         {
                             if (item.enabled)
                             {
@@ -309,7 +309,7 @@ namespace SyreTia
                 if (GUILayout.Button("Move Selected to Folder", myButton))
                 {
                     bool skip = false;
-                    foreach (FenvoTo item in treeElements)
+                    foreach (DbTreeElement item in treeElements)
                     {
                         if (item.enabled)
                         {
@@ -333,7 +333,7 @@ namespace SyreTia
                     {
                         string list = "Eliminati i seguenti files:\n";
                         bool skip = false;
-                        foreach (FenvoTo item in treeElements)
+                        foreach (DbTreeElement item in treeElements)
                         {
                             if (item.enabled)
                             {
@@ -413,7 +413,7 @@ namespace SyreTia
             // Se lo è chiedo conferma per sovrascriverlo
             if (treeElements == null)
             {
-                FenvoToGenerator.GetData(out dbContent, out treeElements);
+                DbTreeElementGenerator.GetData(out dbContent, out treeElements);
             }
             List<IVE_Bundle> list = new List<IVE_Bundle>();
             int count = 0;

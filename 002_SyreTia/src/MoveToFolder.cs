@@ -42,7 +42,7 @@ namespace SyreTia
             string to = Utils.GetDirectory(folder);
             Directory.CreateDirectory(to);
             string log = "Spostati in " + folder + " i seguenti bundle:\n";
-            foreach (FenvoTo item in MainMenu.treeElements)
+            foreach (DbTreeElement item in MainMenu.treeElements)
             {
                 if (!item.enabled || !item.IsLeaf()) continue;
                 string from = Path.Combine(Define.DatabasePath, item.parent.name);

@@ -7,19 +7,19 @@ using System.IO;
 
 namespace SyreTia
 {
-    static class FenvoToGenerator
+    static class DbTreeElementGenerator
     {
         /// <summary>
         /// Produces a flat list in depth order: root at -1, each category folder at 0 followed by
         /// its items at 1. Ids start at 0 for the root and rise by one per element.
         /// </summary>
-        public static void GetData(out List<DbContent> dbContent , out List<FenvoTo> treeElements)
+        public static void GetData(out List<DbContent> dbContent , out List<DbTreeElement> treeElements)
         {
             dbContent = Utils.AssetBundleList(Define.DatabasePath);
 
-            treeElements = new List<FenvoTo>();
+            treeElements = new List<DbTreeElement>();
             int id = 0;
-            FenvoTo rootElement = new FenvoTo("Root", -1, id);
+            DbTreeElement rootElement = new DbTreeElement("Root", -1, id);
             treeElements.Add(rootElement);
 
             List<string> addedType = new List<string>();
@@ -33,10 +33,10 @@ namespace SyreTia
                 // separate category nodes.
                 if (!addedType.Contains(dbContentDirectory.FullName))
                 {
-                    treeElements.Add(new FenvoTo(dbContentDirectory.Name, 0, ++id));
+                    treeElements.Add(new DbTreeElement(dbContentDirectory.Name, 0, ++id));
                     addedType.Add(dbContentDirectory.FullName);
                 }
-                var newElement = new FenvoTo(dbContentTemp.id, 1, ++id);
+                var newElement = new DbTreeElement(dbContentTemp.id, 1, ++id);
                 newElement.dbType = dbContentTemp.type;
                 newElement.description = newElement.originalDescription = dbContentTemp.descrizione;
                 treeElements.Add(newElement);

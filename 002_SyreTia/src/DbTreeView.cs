@@ -12,7 +12,7 @@ namespace SyreTia
     /// Tree view of database entries with an icon column, a name column with an enable toggle, and
     /// a description column.
     /// </summary>
-    class RaldeRel : UnityTreeView.TreeViewWithTreeModel<FenvoTo>
+    class DbTreeView : UnityTreeView.TreeViewWithTreeModel<DbTreeElement>
     {
 
         public enum SortOption
@@ -43,7 +43,7 @@ namespace SyreTia
         SortOption.Description
     };
 
-        public RaldeRel(TreeViewState state, MultiColumnHeader multicolumnHeader, TreeModel<FenvoTo> model) : base(state, multicolumnHeader, model)
+        public DbTreeView(TreeViewState state, MultiColumnHeader multicolumnHeader, TreeModel<DbTreeElement> model) : base(state, multicolumnHeader, model)
         {
 
             rowHeight = kRowHeights;
@@ -103,7 +103,7 @@ namespace SyreTia
             if (sortedColumns.Length == 0)
                 return;
 
-            var myTypes = rootItem.children.Cast<TreeViewItem<FenvoTo>>();
+            var myTypes = rootItem.children.Cast<TreeViewItem<DbTreeElement>>();
             var orderedQuery = InitialOrder(myTypes, sortedColumns);
             for (int i = 1; i < sortedColumns.Length; i++)
             {
@@ -126,7 +126,7 @@ namespace SyreTia
         }
 
 
-        IOrderedEnumerable<TreeViewItem<FenvoTo>> InitialOrder(IEnumerable<TreeViewItem<FenvoTo>> myTypes, int[] history)
+        IOrderedEnumerable<TreeViewItem<DbTreeElement>> InitialOrder(IEnumerable<TreeViewItem<DbTreeElement>> myTypes, int[] history)
         {
             SortOption sortOption = m_SortOptions[history[0]];
             bool ascending = multiColumnHeader.IsSortedAscending(history[0]);
@@ -153,7 +153,7 @@ namespace SyreTia
         new Texture2D(0,0)
     };
 
-        int GetIconIndex(TreeViewItem<FenvoTo> item)
+        int GetIconIndex(TreeViewItem<DbTreeElement> item)
         {
             // Top-level items are folders, and unknown types use the object icon.
             if (item.data.originalDepth == 0)
@@ -178,7 +178,7 @@ namespace SyreTia
 
         protected override void RowGUI(RowGUIArgs args)
         {
-            var item = (TreeViewItem<FenvoTo>)args.item;
+            var item = (TreeViewItem<DbTreeElement>)args.item;
 
             for (int i = 0; i < args.GetNumVisibleColumns(); ++i)
             {
@@ -187,7 +187,7 @@ namespace SyreTia
 
         }
 
-        void CellGUI(Rect cellRect, TreeViewItem<FenvoTo> item, MyColumns column, ref RowGUIArgs args)
+        void CellGUI(Rect cellRect, TreeViewItem<DbTreeElement> item, MyColumns column, ref RowGUIArgs args)
         {
 
             CenterRectUsingSingleLineHeight(ref cellRect);
@@ -246,11 +246,11 @@ namespace SyreTia
         /// Sets descendants only, since the toggle already set the item itself. Null children are
         /// skipped.
         /// </summary>
-        public void Enable(FenvoTo item, bool mode)
+        public void Enable(DbTreeElement item, bool mode)
         {
             if (item.hasChildren)
             {
-                foreach (FenvoTo child in item.children)
+                foreach (DbTreeElement child in item.children)
                 {
                     if (child != null)
                     {
@@ -265,9 +265,9 @@ namespace SyreTia
         /// Depth-first search below from, returning the first match or null. from must have a
         /// non-null children list.
         /// </summary>
-        public FenvoTo Find(FenvoTo from, int id)
+        public DbTreeElement Find(DbTreeElement from, int id)
         {
-            foreach (FenvoTo element in from.children)
+            foreach (DbTreeElement element in from.children)
             {
                 if (element.id == id)
                 {
@@ -275,7 +275,7 @@ namespace SyreTia
                 }
                 if (element.hasChildren)
                 {
-                    FenvoTo ele = Find(element, id);
+                    DbTreeElement ele = Find(element, id);
                     if (ele != null)
                     {
                         return ele;
@@ -292,7 +292,7 @@ namespace SyreTia
 
         protected override bool CanRename(TreeViewItem item)
         {
-            TreeViewItem<FenvoTo> tItem = (TreeViewItem<FenvoTo>)item;
+            TreeViewItem<DbTreeElement> tItem = (TreeViewItem<DbTreeElement>)item;
             // Entries of type "None" cannot be renamed, and neither can items whose rename field
             // would be 30 px wide or less.
             if (tItem.data.dbType == "None")
@@ -307,10 +307,10 @@ namespace SyreTia
         {
             if (args.acceptedRename)
             {
-                FenvoTo element = treeModel.Find(args.itemID);
+                DbTreeElement element = treeModel.Find(args.itemID);
                 // Names must be unique per type across all entries, compared case-sensitively. A
                 // duplicate shows a dialog and keeps the old name.
-                FenvoTo found = MainMenu.treeElements.Find(x => x.id != element.id && x.dbType == element.dbType && x.name == args.newName);
+                DbTreeElement found = MainMenu.treeElements.Find(x => x.id != element.id && x.dbType == element.dbType && x.name == args.newName);
                 if (found != null)
                 {
                     EditorUtility.DisplayDialog("Attenzione!", "Esiste già un " + element.dbType.ToString() + " di nome " + args.newName, "OK");

@@ -1,6 +1,6 @@
 namespace SyreTia
 {
-    class FenvoTo : UnityTreeView.TreeElement
+    class DbTreeElement : UnityTreeView.TreeElement
     {
         public bool enabled;
 
@@ -10,7 +10,7 @@ namespace SyreTia
         public int originalDepth;
         public string dbType;
 
-        public FenvoTo(string name, int depth, int id) : base(name, depth, id)
+        public DbTreeElement(string name, int depth, int id) : base(name, depth, id)
         {
             enabled = false;
             originalName = name;
