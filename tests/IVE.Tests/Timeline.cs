@@ -211,6 +211,33 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void ABoxShrunkToADotAndADotDraggedBeforeZeroAreSavedAsShown()
+        {
+            Start("ive");
+            // The Poster's 2 s move (40 px) shrunk by 36 px is a dot of 0.2 s.
+            Run("click tools-timeline-btn\nchoose Open_Drop Intro\nframes 3\ndrag TrackHandle#4 -36 0\nclick Save_Btn\nframes 3");
+            var move = SavedTimelines.Element("timeline").Elements("track").Single(t => (string)t.Attribute("item") == "Object3D/Poster").Element("event");
+            Assert.Equal("1.0 1.2", (string)move.Attribute("start_time") + " " + (string)move.Attribute("end_time"));
+            // The next scene's dot at 0 s, dragged left, stays at 0 s.
+            Run("key S\nframes 10\nclick tools-timeline-btn\nchoose Open_Drop Show\nframes 3\ndrag Element-Carousel - Carousels/Ruota[0] -5 0\nclick Save_Btn\nframes 3");
+            var gallery = XElement.Load(IVE_Main.manager.xmlFile).Elements("scene").Single(x => (string)x.Attribute("id") == "Gallery");
+            Assert.Equal("0.0", (string)gallery.Descendants("event").First().Attribute("start_time"));
+        }
+
+        [Fact]
+        public void AMoveStoredWithTwoNumbersOpensItsDialog()
+        {
+            Start("ive", 30, dir =>
+            {
+                var project = XElement.Load(Path.Combine(dir, "project.xml"));
+                project.Element("scene").Descendants("event").First(e => (string)e.Attribute("type") == "ObjectMove").SetAttributeValue("value", "(2, 0)");
+                project.Save(Path.Combine(dir, "project.xml"));
+            });
+            Run("click tools-timeline-btn\nchoose Open_Drop Intro\nframes 3\nclick ctrl Element-Object - Object3D/Poster[0]");
+            Assert.Contains("TextField #X_TextField: 2.000", Shown());
+        }
+
+        [Fact]
         public void LegacyEventsChainIsLaidOutPlayedAndSavedAsOneTimeline()
         {
             Start("ive", 30, dir =>
