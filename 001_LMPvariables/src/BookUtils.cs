@@ -482,15 +482,15 @@ public class BookUtils : MonoBehaviour
 
         // color
         BrushTexture = new Texture2D(tex.width, tex.height, TextureFormat.RGBA32, false);
-        Color[] arran = tex.GetPixels();
-        for (var i = 0; i < arran.Length; i++)
+        Color[] brushPixels = tex.GetPixels();
+        for (var i = 0; i < brushPixels.Length; i++)
         {
             // Only the brush shape is kept. Every visible pixel takes BrushColor, including its
             // alpha.
-            if (arran[i].a > 0) arran[i] = BrushColor;
-            else arran[i] = new Color(1, 1, 1, 0);
+            if (brushPixels[i].a > 0) brushPixels[i] = BrushColor;
+            else brushPixels[i] = new Color(1, 1, 1, 0);
         }
-        BrushTexture.SetPixels(arran);
+        BrushTexture.SetPixels(brushPixels);
         BrushTexture.Apply();
     }
     

@@ -438,18 +438,18 @@ public class FitoutCarouselItemController : UIBaseController<bool>
     {
         item ??= new IVE_Settings.Item();
         if (item.step.Count == 0) item.step.Add(new IVE_Settings.Foreground());
-        var ingredient = item.step[0];
+        var firstStep = item.step[0];
 
         ChangeIdField.SetValueWithoutNotify(item.id);
         ChangeIdField.isReadOnly = item.type == IVE_Settings.ItemType.VIDEO || item.type == IVE_Settings.ItemType.NDI;
         ChangeDescriptionField.SetValueWithoutNotify(item.description);
         scaleV3Controller.SetValue(item.place.scale);
-        PositionV3Controller.SetValue(ingredient.offsetPos);
+        PositionV3Controller.SetValue(firstStep.offsetPos);
         PositionV3Controller.ResetGlobalCoordinate();
-        rotationV3Controller.SetValue(ingredient.offsetRot);
-        offsetScaleV3Controller.SetValue(ingredient.offsetScale);
-        arcPathV3Controller.SetValue(ingredient.arc);
-        AnimationTimeSlider.SetValueWithoutNotify(ingredient.animationTime);
+        rotationV3Controller.SetValue(firstStep.offsetRot);
+        offsetScaleV3Controller.SetValue(firstStep.offsetScale);
+        arcPathV3Controller.SetValue(firstStep.arc);
+        AnimationTimeSlider.SetValueWithoutNotify(firstStep.animationTime);
 
         if (item.go)
         {

@@ -97,8 +97,8 @@ public class FitoutSceneEditAction : BaseAction
 
     private void OnChangeSceneName(string sceneName)
     {
-        var augment = new System.Text.RegularExpressions.Regex("[\\\\/:*?\"<>|]");
-        sceneNewName = augment.Replace(sceneName, "_");
+        var invalidFileNameChars = new System.Text.RegularExpressions.Regex("[\\\\/:*?\"<>|]");
+        sceneNewName = invalidFileNameChars.Replace(sceneName, "_");
     }
 
     private void OnRemoveScene()

@@ -44,7 +44,7 @@ public class IVE_Grammar : VoiceRecognition
         public string OggettoAnimazione = "";
     }
 
-    public Recognizer rgz;
+    public Recognizer recognized;
 
     public string LastSelectedObject = "";
 
@@ -82,7 +82,7 @@ public class IVE_Grammar : VoiceRecognition
         }
 
         // A fresh Recognizer per phrase, so tag values from the previous phrase never carry over.
-        rgz = new Recognizer() { hasSemantics = data.hasSemantics, utterance = data.utterance, confidence = data.confidence };
+        recognized = new Recognizer() { hasSemantics = data.hasSemantics, utterance = data.utterance, confidence = data.confidence };
 
         // Several values under one key are concatenated with no separator, e.g. "1" and "0" become
         // "10"; unknown keys are ignored.
@@ -96,92 +96,92 @@ public class IVE_Grammar : VoiceRecognition
                 case "INQUADRA":
                     for (int i = 0; i < sm.values.Length; i++)
                     {
-                        rgz.Inquadra += sm.values[i].ToUpper();
+                        recognized.Inquadra += sm.values[i].ToUpper();
                     }
                     break;
                 case "VISTA":
                     for (int i = 0; i < sm.values.Length; i++)
                     {
-                        rgz.Vista += sm.values[i].ToUpper();
+                        recognized.Vista += sm.values[i].ToUpper();
                     }
                     break;
                 case "IDENTIFICATIVO":
                     for (int i = 0; i < sm.values.Length; i++)
                     {
-                        rgz.Identificativo += sm.values[i].ToUpper();
+                        recognized.Identificativo += sm.values[i].ToUpper();
                     }
                     break;
                 case "OGGETTOSCENA":
                     for (int i = 0; i < sm.values.Length; i++)
                     {
-                        rgz.OggettoScena += sm.values[i];
+                        recognized.OggettoScena += sm.values[i];
                     }
                     break;
                 case "NOMEVISTA":
                     for (int i = 0; i < sm.values.Length; i++)
                     {
-                        rgz.NomeVista += sm.values[i];
+                        recognized.NomeVista += sm.values[i];
                     }
                     break;
                 case "AZIONECAROUSEL":
                     for (int i = 0; i < sm.values.Length; i++)
                     {
-                        rgz.AzioneCarousel += sm.values[i].ToUpper();
+                        recognized.AzioneCarousel += sm.values[i].ToUpper();
                     }
                     break;
                 case "ELEMENTO":
                     for (int i = 0; i < sm.values.Length; i++)
                     {
-                        rgz.Elemento += sm.values[i].ToUpper();
+                        recognized.Elemento += sm.values[i].ToUpper();
                     }
                     break;
                 case "OGGETTOCAROUSEL":
                     for (int i = 0; i < sm.values.Length; i++)
                     {
-                        rgz.OggettoCarousel += sm.values[i];
+                        recognized.OggettoCarousel += sm.values[i];
                     }
                     break;
                 case "AZIONESTRUMENTO":
                     for (int i = 0; i < sm.values.Length; i++)
                     {
-                        rgz.AzioneStrumento += sm.values[i].ToUpper();
+                        recognized.AzioneStrumento += sm.values[i].ToUpper();
                     }
                     break;
                 case "STRUMENTO":
                     for (int i = 0; i < sm.values.Length; i++)
                     {
-                        rgz.Strumento += sm.values[i].ToUpper();
+                        recognized.Strumento += sm.values[i].ToUpper();
                     }
                     break;
                 case "OGGETTOSTRUMENTO":
                     for (int i = 0; i < sm.values.Length; i++)
                     {
-                        rgz.OggettoStrumento += sm.values[i].ToUpper();
+                        recognized.OggettoStrumento += sm.values[i].ToUpper();
                     }
                     break;
                 case "AZIONEANIMAZIONE":
                     for (int i = 0; i < sm.values.Length; i++)
                     {
-                        rgz.AzioneAnimazione += sm.values[i].ToUpper();
+                        recognized.AzioneAnimazione += sm.values[i].ToUpper();
                     }
                     break;
                 case "ANIMAZIONE":
                     for (int i = 0; i < sm.values.Length; i++)
                     {
-                        rgz.Animazione += sm.values[i].ToUpper();
+                        recognized.Animazione += sm.values[i].ToUpper();
                     }
                     break;
                 case "OGGETTOANIMAZIONE":
                     for (int i = 0; i < sm.values.Length; i++)
                     {
-                        rgz.OggettoAnimazione += sm.values[i].ToUpper();
+                        recognized.OggettoAnimazione += sm.values[i].ToUpper();
                     }
                     break;
                 default:
                     break;
             }
         }
-        RecognizerCommand(rgz);
+        RecognizerCommand(recognized);
 
     }
 

@@ -562,8 +562,8 @@ public class IVE_Graph : IVE_AnyChart
         // `time` is a progress fraction from 0 to 1. For example, 0.5 with 20 meshes turns on the
         // first 10 meshes of every category. Earlier meshes are only ever turned on, never off,
         // here.
-        int ing = Mathf.RoundToInt(time * maxMesh);
-        for (int i = 0; i < ing; ++i)
+        int meshCount = Mathf.RoundToInt(time * maxMesh);
+        for (int i = 0; i < meshCount; ++i)
         {
             foreach (var item in points)
             {

@@ -301,15 +301,15 @@ public class XmlManager
     #region NonUsate
     public void UpdateXml(string file)
     {
-        var soupsrc = new XmlDocument();
-        soupsrc.LoadXml(file);
+        var xmlDocument = new XmlDocument();
+        xmlDocument.LoadXml(file);
 
-        foreach (XmlNode titleBlock in soupsrc.SelectNodes("Stuff"))
+        foreach (XmlNode titleBlock in xmlDocument.SelectNodes("Stuff"))
         {
-            XmlNode theIngredients = titleBlock.SelectSingleNode("Content");
-            XmlNode newIngredients = soupsrc.CreateElement(theIngredients.Name + titleBlock.Name);
-            titleBlock.InsertBefore(newIngredients, theIngredients);
-            titleBlock.RemoveChild(theIngredients);//toss the old unwanted node
+            XmlNode contentNode = titleBlock.SelectSingleNode("Content");
+            XmlNode renamedNode = xmlDocument.CreateElement(contentNode.Name + titleBlock.Name);
+            titleBlock.InsertBefore(renamedNode, contentNode);
+            titleBlock.RemoveChild(contentNode);//toss the old unwanted node
         }
 
     }

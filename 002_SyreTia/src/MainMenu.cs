@@ -423,16 +423,16 @@ namespace SyreTia
                 if (PrefabUtility.IsPartOfPrefabAsset(go))
                 {
                     count++;
-                    var abe = new IVE_Bundle(go);
-                    int n = list.FindIndex(s => s.Path() == abe.Path()); //controlla eventuali doppioni
+                    var newBundle = new IVE_Bundle(go);
+                    int n = list.FindIndex(s => s.Path() == newBundle.Path()); //controlla eventuali doppioni
 
                     if (n < 0)
                     {
-                        n = list.FindIndex(s => s.Name() == abe.Name()); //controlla eventuali doppioni
-                        if (treeElements.Find(x => x.dbType == databaseSubDir && x.name.ToLower() == abe.Name()) != null || n >= 0)
+                        n = list.FindIndex(s => s.Name() == newBundle.Name()); //controlla eventuali doppioni
+                        if (treeElements.Find(x => x.dbType == databaseSubDir && x.name.ToLower() == newBundle.Name()) != null || n >= 0)
                         {
                             if (!EditorUtility.DisplayDialog("Attenzione!", "Esiste già un " + databaseSubDir +
-                                                                            " di nome " + abe.GameObject().name +
+                                                                            " di nome " + newBundle.GameObject().name +
                                                                             " nel database\n" + Define.DatabasePath + "\nVuoi sostituirlo?", "SI", "NO"))
                             {
                                 continue;
@@ -456,7 +456,7 @@ namespace SyreTia
                                 return;
                             }
                         }
-                        list.Add(abe);
+                        list.Add(newBundle);
                     }
                 }
             }

@@ -511,9 +511,9 @@ namespace IVE_Settings {
             
             e.Add(new XAttribute("id", id));
             e.Add(new XAttribute("item", item));
-            bool ivps = IsVirtual();
+            bool isVirtual = IsVirtual();
             // Virtual items save only id, item and path. Timing and look-at are left out.
-            if (!ivps) {
+            if (!isVirtual) {
                 // Saved with one decimal, so finer timing is rounded.
                 e.Add(new XAttribute("time", time.ToString("0.0")));
                 e.Add(new XAttribute("mode", splineMode.ToString()));
@@ -553,7 +553,7 @@ namespace IVE_Settings {
             
             // Point rotations are saved only for free paths of non-virtual items. Circle rotations
             // come from CreateCircle.
-            bool rot = !ivps && pathType == SplinePath.Free;
+            bool rot = !isVirtual && pathType == SplinePath.Free;
             for (int i = 0; i < Points.Count; i++) {
                 XElement point = new XElement("point");
                 Points[i].GetElement(point, rot, false);
