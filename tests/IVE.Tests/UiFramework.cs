@@ -247,6 +247,17 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void ColourPickerKeepsItsHueThroughAGreySaturation()
+        {
+            Ive();
+            UIManager.ShowAndInitializeWindow<ColorPickerController, Color>(new Color(0.2f, 0.3f, 0.5f));
+            Assert.True(Click("S-slider"));
+            foreach (var value in new[] { "0", "0.6" })
+                Assert.Contains(UISystems.All, u => u.Choose("S-slider", value));
+            Assert.Contains("HexField: 334D80", Shown());
+        }
+
+        [Fact]
         public void AboutSiteButtonsHandTheirAddressToTheBrowser()
         {
             Ive();
@@ -289,6 +300,20 @@ namespace IVE.Tests
             Click("CloseButton");
             Assert.Equal(new Vector3(0, 1, -10), Camera.main.transform.position);
             Assert.False(ActionManager.Instance.FitoutViewEditAction.IsOpen);
+        }
+
+        [Fact]
+        public void QuitWithEditsAnsweredNoQuitsAfterAnEarlierNoThatKeptThem()
+        {
+            Ive();
+            Menu("Set Up", "View");
+            Run("type view-name-field Hall");
+            Prompts.Answers.Enqueue("no"); // the edits are kept for the new view
+            Assert.True(Click("add-new-view-button"));
+            Run("type view-name-field Lobby");
+            Prompts.Answers.Enqueue("no");
+            string log = Logged(() => { Application.Quit(); Runtime.Frames(30); });
+            Assert.EndsWith("[application] quit", log.Trim());
         }
 
         [Fact]

@@ -116,10 +116,11 @@ namespace LMP_LicenseUpdate
 		{
 			subTypeInt = subType.value;
 			lID = Default_Settings.Instance.itemID;
-			// LoadedProduct 0 with an item id triggers a fetch; GetLicense sets it to 1 when done,
-			// which stops the refetch.
+			// LoadedProduct 0 with an item id triggers a fetch; GetLicense sets it to 3 at once and
+			// to 1 when done, so no refetch starts.
 			if (Default_Settings.Instance.LoadedProduct == 0 && lID > 0)
 			{
+				ServerMessage.text = "";
 				LoadedusertID = 0;
 				HaveUserSelected = 0;
 				userDropdown.value = 0;
@@ -169,8 +170,9 @@ namespace LMP_LicenseUpdate
 			{
 				isSubscription = 1;
 				subType.gameObject.SetActive(true);
-				// This runs every frame while subscription is on, adding one more listener each
-				// frame.
+				// This runs every frame while subscription is on; the listener is taken off before
+				// it is added, so it is there once.
+				subType.onValueChanged.RemoveListener(subTypeValueChanged);
 				subType.onValueChanged.AddListener(subTypeValueChanged);
 				LicensSubStartDate.gameObject.SetActive(true);
 				LicensSubEndDate.gameObject.SetActive(true);
@@ -240,8 +242,8 @@ namespace LMP_LicenseUpdate
 
 		private IEnumerator GetLicense()
 		{
-			// Reset to 0 so a frame of Update before the reply arrives starts yet another fetch.
-			Default_Settings.Instance.LoadedProduct = 0;
+			// Set to 3 so Update starts no other fetch before the reply arrives or after a failure.
+			Default_Settings.Instance.LoadedProduct = 3;
 			WWWForm form = new WWWForm();
 			form.AddField("id", lID);
 			form.AddField("option", "single");
@@ -259,14 +261,19 @@ namespace LMP_LicenseUpdate
 				case UnityEngine.Networking.UnityWebRequest.Result.ProtocolError:
 					break;
 			}
+			if (www.result != UnityEngine.Networking.UnityWebRequest.Result.Success)
+			{
+				Debug.Log(www.error);
+				yield break;
+			}
 			string text = www.downloadHandler.text;
-			// Only the literal "servererror" body is treated as a failure; any other body is
-			// parsed and records[0] must exist.
+			// Besides a failed request, only the literal "servererror" body is treated as a
+			// failure; any other body is parsed and records[0] must exist.
 			if (text == "servererror")
 			{
 				Debug.Log(www.error);
 			}
-			else if (Default_Settings.Instance.LoadedProduct == 0)
+			else if (Default_Settings.Instance.LoadedProduct == 3)
 			{
 				LicenseJson licenseJson = JsonUtility.FromJson<LicenseJson>(text);
 				Product.text = licenseJson.records[0].productname;
@@ -433,8 +440,12 @@ namespace LMP_LicenseUpdate
 				case UnityEngine.Networking.UnityWebRequest.Result.ProtocolError:
 					break;
 			}
-			// The reply is read but ignored, so the success message shows whatever the result.
-			_ = www.downloadHandler.text;
+			// A failed request or a "servererror" reply keeps the form and shows the error.
+			if (www.result != UnityEngine.Networking.UnityWebRequest.Result.Success || www.downloadHandler.text == "servererror")
+			{
+				ServerMessage.text = www.error ?? "Server error check server logs!";
+				yield break;
+			}
 			ServerMessage.text = "License Update complete!";
 			yield return new WaitForSeconds(4f);
 			ServerMessage.text = "";

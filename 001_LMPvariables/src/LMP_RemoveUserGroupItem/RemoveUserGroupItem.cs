@@ -29,7 +29,7 @@ namespace LMP_RemoveUserGroupItem
             // shared settings currently name.
             pID = LMP_Settings.Default_Settings.Instance.itemID;
             // The load starts only while LoadedUsergroups is 0 and the id is positive;
-            // GetUserGroup sets the flag to 1 on success, which stops further requests.
+            // GetUserGroup sets the flag to 1 at its start, which stops further requests.
             if (LMP_Settings.Default_Settings.Instance.LoadedUsergroups == 0 && pID > 0)
             {
                 StartCoroutine(GetUserGroup());
@@ -40,9 +40,9 @@ namespace LMP_RemoveUserGroupItem
 
         IEnumerator GetUserGroup()
         {
-            // The flag stays 0 until the reply arrives, so Update can start more requests during
-            // the wait.
-            LMP_Settings.Default_Settings.Instance.LoadedUsergroups = 0;
+            // The flag is set to 1 at once, so Update starts no more requests during the wait or
+            // after a failure.
+            LMP_Settings.Default_Settings.Instance.LoadedUsergroups = 1;
             WWWForm form = new WWWForm();
             form.AddField("id", pID);
             form.AddField("option", "single");
@@ -54,7 +54,8 @@ namespace LMP_RemoveUserGroupItem
             ServerMessage.text = "";
             yield return www.SendWebRequest();
 
-            // None of the cases stops processing, so the body below is read whatever the result.
+            // None of the cases stops processing; the test below keeps a failed request's body from
+            // being parsed.
             switch (www.result)
             {
                 case UnityEngine.Networking.UnityWebRequest.Result.Success:
@@ -71,16 +72,16 @@ namespace LMP_RemoveUserGroupItem
             }
 
             string jsonString = www.downloadHandler.text;
-            // The backend answers with the literal "servererror" when its own handling fails; any
-            // other body is parsed as JSON.
-            if (jsonString == "servererror"){
+            // A failed request, or the literal "servererror" the backend answers when its own
+            // handling fails, shows the error; any other body is parsed as JSON.
+            if (www.result != UnityEngine.Networking.UnityWebRequest.Result.Success || jsonString == "servererror"){
                 ServerMessage.text = "There was an error sending your request! \n Please check you have the PHP files setup correct.";
             }else{
                 // Only the first record is shown; the single option is expected to return one
                 // group.
                 LMP_variables.UsergroupJson usersInfo = JsonUtility.FromJson<LMP_variables.UsergroupJson>(jsonString);
                 UserGroupTitle.text = usersInfo.records[0].role_name;
-                // Setting the flag to 1 ends the reload loop in Update.
+                // The flag stays 1, so Update does not reload.
                 LMP_Settings.Default_Settings.Instance.LoadedUsergroups = 1;
             }
         }
@@ -118,9 +119,9 @@ namespace LMP_RemoveUserGroupItem
                     break;
 
             }
-            // Only the literal "servererror" body counts as failure here; every other outcome
-            // shows the success text.
-            if (www.downloadHandler.text == "servererror")
+            // A failed request or the literal "servererror" body counts as failure here; only a
+            // successful reply shows the success text.
+            if (www.result != UnityEngine.Networking.UnityWebRequest.Result.Success || www.downloadHandler.text == "servererror")
             {
                 ServerMessage.text = www.error;
                 Debug.Log(www.error);
