@@ -444,7 +444,7 @@ public class TrackElementController : IDisposable
         }
         dragAndMove.shapeOffset = isCircle ? circleWidth / 2 : 0;
         Track.transform.position = new Vector3(PreviousPosition.x, Track.transform.position.y);
-        Track.style.width = isCircle ? circleWidth : Duration * DistInPixel;
+        CalculateTrackSize();
         CalculateStartTime(false);
     }
 
