@@ -114,16 +114,16 @@ public static class BaseMenu
         Menu.OnClick.AddListener(OnMenuVoiceClicked);
         {
             var Environment = new MenuTree("Environment", Menu);
-            Environment.children.Add(new MenuTree("Open", Environment));
+            new MenuTree("Open", Environment);
             Environment.children[Environment.children.Count - 1].open = ActionManager.Instance.EnvironmentAction.Open;
-            Environment.children.Add(new MenuTree("Recent", Environment));
-            Environment.children.Add(new MenuTree("Save", Environment));
+            new MenuTree("Recent", Environment);
+            new MenuTree("Save", Environment);
             Environment.children[Environment.children.Count - 1].open = ActionManager.Instance.EnvironmentAction.Save;
-            Environment.children.Add(new MenuTree("Save As", Environment));
+            new MenuTree("Save As", Environment);
             Environment.children[Environment.children.Count - 1].open = ActionManager.Instance.EnvironmentAction.SaveAs;
-            Environment.children.Add(new MenuTree("Export", Environment));
+            new MenuTree("Export", Environment);
             Environment.children[Environment.children.Count - 1].open = ActionManager.Instance.EnvironmentAction.Export;
-            Environment.children.Add(new MenuTree("Exit", Environment));
+            new MenuTree("Exit", Environment);
             Environment.children[Environment.children.Count - 1].open = ActionManager.Instance.EnvironmentAction.Exit;
         }
         {
@@ -131,19 +131,19 @@ public static class BaseMenu
         }
         {
             var Settings = new MenuTree("Settings", Menu);
-            Settings.children.Add(new MenuTree("Frame Rate", Settings));
-            Settings.children.Add(new MenuTree("Camera Device", Settings));
-            Settings.children.Add(new MenuTree("Chroma Key", Settings));
-            Settings.children.Add(new MenuTree("Voice Command List", Settings));
-            Settings.children.Add(new MenuTree("User Interface", Settings));
-            Settings.children.Add(new MenuTree("Shortcuts", Settings));
-            Settings.children.Add(new MenuTree("Miscellaneous", Settings));
+            new MenuTree("Frame Rate", Settings);
+            new MenuTree("Camera Device", Settings);
+            new MenuTree("Chroma Key", Settings);
+            new MenuTree("Voice Command List", Settings);
+            new MenuTree("User Interface", Settings);
+            new MenuTree("Shortcuts", Settings);
+            new MenuTree("Miscellaneous", Settings);
             Settings.children[Settings.children.Count - 1].open = ActionManager.Instance.MiscellaneousAction.Open;
         }
         {
             var Help = new MenuTree("Help", Menu);
-            Help.children.Add(new MenuTree("User Manual", Help));
-            Help.children.Add(new MenuTree("About", Help));
+            new MenuTree("User Manual", Help);
+            new MenuTree("About", Help);
         }
 
         // Pushes the static tree to the controller. The calls after it attach checkable leaves and

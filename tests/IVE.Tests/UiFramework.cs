@@ -57,6 +57,7 @@ namespace IVE.Tests
         public void MenuEntriesReachTheirWindowsAndActions()
         {
             Ive();
+            Assert.Equal(new[] { "Open", "Recent", "Save", "Save As", "Export", "Exit" }, UIManager.MenuBarController.BaseMenuButtons.Find(b => b.id == "Environment").subElements.Select(s => s.id));
             Menu("Settings", "Shortcuts");
             Assert.True(Open<ShortcutsController>());
             Assert.Contains("Next scene", Shown());
