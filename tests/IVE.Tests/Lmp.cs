@@ -173,6 +173,17 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void PermissionsThatTheSiteRefusesAreReportedAndTheUserStays()
+        {
+            Start("lmp", 5);
+            Click("MenuUserGroups"); Click("UserGroupListBtn"); Wait();
+            Click("PermissionsBtn#2"); Wait();
+            Ask("usergroups.php", "removegroup", ("pid", "2"));
+            Click("SavePermissionsBtn"); Runtime.Frames(130);
+            Assert.Contains("There was an error sending your request!", Shown());
+        }
+
+        [Fact]
         public void ThePermissionsPanelIsBuiltForAGroupWithASingleHeading()
         {
             Start("lmp", 5);

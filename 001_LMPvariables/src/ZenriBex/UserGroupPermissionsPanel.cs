@@ -93,7 +93,8 @@ namespace ZenriBex{
   }
 
   /// <summary>
-  /// Posts one permission's state. The result is not checked, so failures look the same as success.
+  /// Posts one permission's state. A failed request or a "servererror" reply is shown in the title,
+  /// and the user stays on the panel.
   /// </summary>
   private IEnumerator UpdatePermissions(int id, int active){
 
@@ -115,6 +116,10 @@ namespace ZenriBex{
     break;
    }
    string jsonArrayStuff = www.downloadHandler.text;
+   if(www.result != UnityWebRequest.Result.Success || jsonArrayStuff == "servererror"){
+    PageTitle.text = "There was an error sending your request! \n Please check you have the PHP files setup correct.";
+    yield break;
+   }
    // Every request sends the user home after 4 seconds, so one save causes as many GoHome calls as
    // there are toggles.
    yield return new WaitForSeconds(4.0f);
