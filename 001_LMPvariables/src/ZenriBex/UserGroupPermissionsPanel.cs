@@ -60,8 +60,8 @@ namespace ZenriBex{
        thepermission.AvtiveDeactive.isOn = false;
       }
       Permissionsspacer.transform.SetParent (Spacer);
-      // myoptions is never cleared, so toggles from earlier builds stay in it and get posted on
-      // save.
+      // MainMenu.PermissionsList clears myoptions before each load, so only this build's toggles
+      // get posted on save.
       myoptions.Add(Permissionsspacer);
      }
 
