@@ -330,6 +330,23 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void RemovingTheOnlyChartLeavesAValidTable()
+        {
+            Start("ive", 1);
+            Loaded();
+            Click("chart-add-btn");
+            Choose("chart-type_drop", "Pie");
+            Type("chart-name_field", "torta");
+            Click("add-chart_btn");
+            Until(() => IVE_MainChart.ChartData?.CurrentContent.Label == "TORTA");
+            Click("chart-edit-btn");
+            Prompts.Answers.Enqueue("yes");
+            Click("remove_btn", 40);
+            Assert.Empty(Utils.Load(Path.Combine(Stage.WorkDir, "Showroom.xlsx")));
+            Assert.Equal("", Utils.Error);
+        }
+
+        [Fact]
         public void OptionsOfASceneWithoutATableAreSavedAndReadBack()
         {
             Start("ive", 1);

@@ -315,8 +315,10 @@ namespace BelneTec
             if (rowToDelete < 0) return;
             DataSet.DeleteRow(rowToDelete, 1, true);
 
-            // rimuove il foglio di lavoro del cluster
-            if (DataSet.Workbook.Worksheets.Count > 2)
+            // rimuove il foglio di lavoro del cluster, while another group's sheet stays beside
+            // DataSet; the group's own " CT" and " GR" sheets don't count
+            if (DataSet.Workbook.Worksheets.Count - (DataSet.Workbook.Worksheets[cluster.Name + " CT"] != null ? 1 : 0)
+                - (DataSet.Workbook.Worksheets[cluster.Name + " GR"] != null ? 1 : 0) > 2)
             {
                 // è elimato il foglio
                 DataSet.Workbook.Worksheets.Delete(cluster.Name);
