@@ -140,6 +140,8 @@ namespace IVE.Tests
             Reopen();
             Cluster edited = GalleryData.Cluster[0];
             Assert.Equal(("Vendite nuove", 2f, 40), (edited.Title, edited.Position.x, edited.Font.Size));
+            // The axis shadow keeps its half-transparent alpha, which the table holds in the fill alone.
+            Assert.Equal(128, Mathf.RoundToInt(edited.CommonAxis.ShadowColor.a * 255));
         }
 
         [Fact]

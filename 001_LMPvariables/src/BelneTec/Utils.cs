@@ -1900,8 +1900,8 @@ namespace BelneTec
 
         /// <summary>
         /// Like CellColor but with a fourth cell for alpha. When the colour comes from the cell
-        /// fill, alpha is still taken from the fourth cell's value and defaults to 255 (opaque),
-        /// because the fill's own alpha byte is dropped.
+        /// fill, alpha is still taken from the fourth cell's value; when that cell is empty, it is
+        /// the fill's own alpha byte, where WriteChart keeps the axis shadow's alpha.
         /// </summary>
         private static Color CellFullColor(ExcelRangeBase cell, Color st = new Color())
         {
@@ -1919,7 +1919,7 @@ namespace BelneTec
                     if (ColorUtility.TryParseHtmlString("#" + excelColor.Rgb.Substring(2,
                         excelColor.Rgb.Length - 2), out Color c))
                     {
-                        cella = CellInt(cell.Offset(0, 3), 255);
+                        cella = CellInt(cell.Offset(0, 3), Convert.ToInt32(excelColor.Rgb.Substring(0, 2), 16));
                         // Alpha is divided as a float, so 128 gives about 0.502.
                         c.a = cella / 255;
                         return c;
