@@ -145,6 +145,22 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void ChartColourComesBackWhenAnAppliedGradientIsTurnedOff()
+        {
+            Gallery();
+            Click("chart-edit-btn");
+            Click("ColorBox#5");
+            Type("HexField", "FF0000");
+            Click("Ok-button");
+            Click("gradient_check");
+            Click("apply_btn", 5);
+            // Reset takes the edits back from the applied copy.
+            Click("reset_btn");
+            Click("gradient_check");
+            Assert.Equal("FF0000", ColorUtility.ToHtmlStringRGB(GalleryData.Cluster[0].Font.Color));
+        }
+
+        [Fact]
         public void EditedPointIsSavedInTheTable()
         {
             Gallery();

@@ -51,8 +51,9 @@ namespace BelneTec
             CharacterSpacing = other.CharacterSpacing;
             WordSpacing = other.WordSpacing;
             // lastColor is set too, so EnableGradient(false) below restores the copied colour and
-            // not a stale one.
-            lastColor = Color = other.Color;
+            // not a stale one. With the gradient on, other.Color is the forced white and the real
+            // colour is other.lastColor, which EnableGradient(true) below keeps in lastColor.
+            lastColor = Color = other.GradientEnabled ? other.lastColor : other.Color;
             OutlineOn = other.OutlineOn;
             OutlineColor = other.OutlineColor;
             OutlineThickness = other.OutlineThickness;
