@@ -123,6 +123,9 @@ public class FitoutCarouselItemAction : BaseAction
 
     protected override void Reset()
     {
+        // With no current carousel there is no wheel or item to restore.
+        if (currentCarousel == null) return;
+
         var go = scroll.GetChoosenObject();
         // ReferenceEquals skips Unity's overloaded null check, so only a truly null reference is
         // skipped here.
@@ -361,9 +364,10 @@ public class FitoutCarouselItemAction : BaseAction
     void GetCurrentCarousel()
     {
         var carousel = IVE_Main.manager.GetCurrentCarousel();
-        // The item list is rebuilt only when the manager's current carousel changes; with no
-        // carousel, updates stop by disabling this component until a carousel is current again.
-        if(currentCarousel != carousel)
+        // The item list is rebuilt only when the manager's current carousel changes or there is
+        // none; with no carousel, updates stop by disabling this component until a carousel is
+        // current again.
+        if(currentCarousel != carousel || carousel == null)
         {
             currentCarousel = carousel;
             ItemListInit();

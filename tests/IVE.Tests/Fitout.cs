@@ -187,6 +187,17 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void CarouselItemWindowOpensInASceneWithNoCarousel()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutSceneEditAction.Open();
+            Runtime.Frame();
+            Assert.True(Click("add-scene_btn"));
+            Assert.DoesNotContain("[exception]", Logged(() => { Assert.True(Click("setup-carousel-item-btn")); Runtime.Frames(2); }));
+            Assert.Contains("Button #add_btn", Show());
+        }
+
+        [Fact]
         public void SceneItemAddDuplicateRemove()
         {
             Start("ive", 60);
