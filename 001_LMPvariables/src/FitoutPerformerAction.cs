@@ -439,7 +439,12 @@ public class FitoutPerformerAction : BaseAction
         {
             IVE_Settings.Scene scene = IVE_Main.manager.GetCurrentScene();
             if (added)
-                scene.performer.Add(EditedPerformer);
+            {
+                // The scene keeps its own copy, so later edits reach it only through ApplyChanges.
+                PerformerSettings scenePerformer = new PerformerSettings();
+                scenePerformer.CopyFrom(EditedPerformer);
+                scene.performer.Add(scenePerformer);
+            }
             else
             {
                 var v = scene.performer.Find(x => x.index == EditedPerformer.index);

@@ -398,6 +398,19 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void PerformerAddedToAViewStaysInTheSceneWhenTheViewChanges()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutPerformerAction.Open();
+            Runtime.Frame();
+            Assert.True(Click("add-new-performer-btn"));
+            Runtime.PressKey(KeyCode.V);
+            Runtime.Frames(2);
+            Assert.Equal("Side", IVE_Main.manager.GetCurrentView().id);
+            Assert.Equal(new[] { "0 New Performer" }, IVE_Main.manager.GetCurrentScene().performer.Select(p => p.index + " " + p.name));
+        }
+
+        [Fact]
         public void BookNewPagesSaveAndExport()
         {
             Start("ive", 60);
