@@ -438,7 +438,8 @@ public class FitoutPerformerAction : BaseAction
         else
         {
             IVE_Settings.Scene scene = IVE_Main.manager.GetCurrentScene();
-            if (added)
+            // An existing performer added to the view is already in the scene list.
+            if (added && !scene.performer.Exists(x => x.index == EditedPerformer.index))
             {
                 // The scene keeps its own copy, so later edits reach it only through ApplyChanges.
                 PerformerSettings scenePerformer = new PerformerSettings();

@@ -408,6 +408,10 @@ namespace IVE.Tests
             Runtime.Frames(2);
             Assert.Equal("Side", IVE_Main.manager.GetCurrentView().id);
             Assert.Equal(new[] { "0 New Performer" }, IVE_Main.manager.GetCurrentScene().performer.Select(p => p.index + " " + p.name));
+            // The existing performer added to the second view is the same scene entry.
+            Assert.True(Click("add-existing-performer-btn"));
+            Assert.Equal(0, IVE_Main.manager.GetCurrentView().performerIndex);
+            Assert.Single(IVE_Main.manager.GetCurrentScene().performer);
         }
 
         [Fact]
