@@ -283,7 +283,7 @@ public class ChartDataManager : MonoBehaviour
                 //init percentage
                 column.percentage = new List<float>();
                 column.percentage.AddRange(new float[abscissa.time.Count]);
-                for (int i = 0; i < column.numeric.Count; i++)
+                for (int i = 0; i < column.numeric.Count && i < abscissa.time.Count; i++)
                 {
                     // An overall column always shows 100%, because it is kept out of the sum it
                     // would otherwise be divided by.

@@ -405,6 +405,19 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void CsvWithAYearPastTheCalendarShowsItsCharts()
+        {
+            Stage.Open(NewFolder());
+            File.WriteAllText(Path.Combine(Stage.WorkDir, "vendite.csv"), "Anno,Nord,Sud\n2023,30,20\n10000,15,25\n");
+            Assert.True(Scenes.Build("ive"));
+            Loaded();
+            Runtime.PressKey(KeyCode.S);
+            Runtime.Frames(2);
+            // The year 10000 has no date: the charts show the one year that has.
+            Assert.Contains("\"Nord: 30\"", Show());
+        }
+
+        [Fact]
         public void OnlyTheContentShownIsTicked()
         {
             Gallery();
