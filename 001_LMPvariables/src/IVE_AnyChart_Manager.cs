@@ -712,6 +712,9 @@ public class IVE_AnyChart_Manager : MonoBehaviour
         // This is the number of 0.01 steps by which the rounded total misses 100. Example: a total
         // of 99.98 needs 2 labels raised by 0.01.
         int count = Mathf.RoundToInt(Mathf.Abs(percentage * 100 - 10000));
+        // A total that misses 100 by float error alone needs no label changed.
+        if (count == 0)
+            return;
         List<ChartLabel> lst = new List<ChartLabel>();
         foreach (ChartLabel cl in IveLabelCategories)
         {

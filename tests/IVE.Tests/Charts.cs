@@ -275,6 +275,29 @@ namespace IVE.Tests
         }
     
         [Fact]
+        public void PieLabelsWhoseRoundedSharesMakeAHundredAreShown()
+        {
+            Stage.Open(NewFolder());
+            File.WriteAllText(Path.Combine(Stage.WorkDir, "vendite.csv"), "Anno,Nord,Sud,Est\n2023,1,8,2\n");
+            Assert.True(Scenes.Build("ive"));
+            Loaded();
+            Runtime.PressKey(KeyCode.S);
+            Runtime.Frames(2);
+            ShowContent("QUOTE");
+            string log = Logged(() =>
+            {
+                Click("chart-categories-btn");
+                Choose("data-col_drop", "Est");
+                Click("show_check");
+                Click("apply_btn", 5);
+            });
+            Assert.DoesNotContain("Exception", log);
+            // 9.09 + 72.73 + 18.18 make 100 but for the float's last bit: no label needs raising or lowering.
+            var pie = GalleryData.Cluster[1].Go.GetComponentInChildren<IVE_Pie_Manager>(true);
+            Assert.Equal(new[] { 9.09f, 72.73f, 18.18f }, pie.IveLabelCategories.Select(l => l.RoundedPercentage));
+        }
+
+        [Fact]
         public void NegativeValuesGiveANegativeAxisOrigin()
         {
             Stage.Open(NewFolder());
