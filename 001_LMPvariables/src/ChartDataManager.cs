@@ -1099,7 +1099,7 @@ public class ChartDataManager : MonoBehaviour
         if (fadeOutTime > 0)
             FadeInPoint(pointTime / fadeOutTime, slidingSpace, fxIn, index: Cd.ClusterIndex);
         else
-            FadeInImmediate();
+            FadeInImmediate(index: Cd.ClusterIndex);
         cluster.UpdateText();
     }
 

@@ -334,6 +334,28 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void ScrubbedSwitchWithNoFadeInShowsTheNewChart()
+        {
+            Stage.Open(NewFolder());
+            XElement project = XElement.Load("project.xml");
+            project.Elements("scene").Last().Element("Timelines").Add(XElement.Parse("<timeline id='Switch'>" +
+                "<track type='Chart' item='Chart/VENDITE'><event type='ChartSet' start_time='0' end_time='0' /></track><track type='Chart' item='Chart/QUOTE'>" +
+                "<event type='ChartSwitch' start_time='0' end_time='2' component='(SCALE,SCALE)' field='(1,0)' value='(1.000,1.000)' /></track></timeline>"));
+            project.Save("project.xml");
+            Assert.True(Scenes.Build("ive"));
+            Loaded();
+            Runtime.PressKey(KeyCode.S);
+            Runtime.Frames(2);
+            ActionManager.Instance.TimeLineAction.Open();
+            Runtime.Frame();
+            Choose("Open_Drop", "Switch");
+            // Past the 1 s fade-out, the pie is shown at once.
+            Type("CurrentTimeSec_Field", "1.5");
+            Click("Apply_Btn");
+            Assert.Equal(new[] { "QUOTE" }, GalleryData.Cluster.Where(c => c.Go.activeSelf).Select(c => c.Name));
+        }
+
+        [Fact]
         public void PieOverTimeAnimationEndsWithASingleDate()
         {
             Stage.Open(NewFolder());
