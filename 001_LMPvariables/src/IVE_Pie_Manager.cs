@@ -338,12 +338,15 @@ public class IVE_Pie_Manager : IVE_AnyChart_Manager
     public IEnumerator Play(float duration, float labelInDuration, float labelOutDuration, AnimationMode mode)
     {
         // A running animation is stopped first; an interrupted sweep leaves labels scaled, so they
-        // are reset.
+        // are reset, and its redraw listener detached, so it is attached again.
         if (animate != null)
         {
             StopCoroutine(animate);
             if (currentAnimation == AnimationMode.AngleSpan)
+            {
                 ResetIveLabels();
+                PieChart.OnRedraw.AddListener(Redraw);
+            }
             animate = null;
         }
         currentAnimation = mode;
@@ -389,7 +392,10 @@ public class IVE_Pie_Manager : IVE_AnyChart_Manager
         {
             StopCoroutine(animate);
             if (currentAnimation == AnimationMode.AngleSpan)
+            {
                 ResetIveLabels();
+                PieChart.OnRedraw.AddListener(Redraw);
+            }
             animate = null;
         }
         EndAnimation();
@@ -432,7 +438,7 @@ public class IVE_Pie_Manager : IVE_AnyChart_Manager
             yield break;
         }
         // Redraw is detached during the sweep so label origins are not recalculated every animated
-        // frame; it is attached again when the sweep completes.
+        // frame; it is attached again when the sweep completes or is stopped.
         PieChart.OnRedraw.RemoveListener(Redraw);
         if (IveLabel.Show)
         {

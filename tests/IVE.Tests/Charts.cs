@@ -378,6 +378,28 @@ namespace IVE.Tests
         }
     
         [Fact]
+        public void PieSweepCutShortKeepsMovingItsLabels()
+        {
+            Gallery();
+            ShowContent("QUOTE");
+            Click("opt-chart-btn");
+            Choose("animation-time-chart_slider", "5");
+            Choose("pie-mode_drop", "AngleSpan");
+            Click("try-animation-chart_btn", 10);
+            // Tried again, over time, before the sweep ends.
+            Choose("pie-mode_drop", "OverTime");
+            Click("try-animation-chart_btn", 100);
+            // A later redraw (here a quarter turn) still moves a label on the rim with its slice.
+            var pie = GalleryData.Cluster[1].Go.GetComponentInChildren<IVE_Pie_Manager>(true);
+            ChartLabel label = pie.IveLabelCategories[0];
+            pie.UpdateIveLabelOrigin(label, Vector3.up, 0, 0);
+            Vector3 before = label.Point1Offset;
+            pie.PieChart.StartAngle += 90;
+            Runtime.Frames(3);
+            Assert.NotEqual(before, label.Point1Offset);
+        }
+
+        [Fact]
         public void ChartAddedToASceneWithoutATableMakesTheTable()
         {
             Start("ive", 1);
