@@ -426,7 +426,10 @@ public class EnvironmentAction : MonoBehaviour
                         localPath = System.IO.Path.Combine(rootPath, System.IO.Path.GetFileName(p.Value));
 
                         if (System.IO.File.Exists(localPath))
+                        {
+                            p.Value = System.IO.Path.GetFileName(p.Value);
                             continue;
+                        }
 
                         // A page path is tried as given first, then relative to the item's folder.
                         // If both are missing, nothing is copied, but the value is still

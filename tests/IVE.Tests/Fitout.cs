@@ -57,6 +57,29 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void EnvironmentExportOfABookOfTwoItemsNamesItsPagesInThePackage()
+        {
+            Start("ive", 60, dir =>
+            {
+                Directory.CreateDirectory(Path.Combine(dir, "pics"));
+                File.Copy(Path.Combine(dir, "poster.png"), Path.Combine(dir, "pics", "cover.png"));
+                XElement book = XElement.Load(Path.Combine(dir, "book.xml"));
+                book.Element("pages").Element("page").Value = "pics/cover.png";
+                book.Save(Path.Combine(dir, "book.xml"));
+                XElement project = XElement.Load(Path.Combine(dir, "project.xml"));
+                project.Element("scene").Element("object3d").Add(XElement.Parse("<item id='Book2' type='BOOK' path='book.xml' />"));
+                project.Save(Path.Combine(dir, "project.xml"));
+            });
+            Directory.CreateDirectory("out");
+            Prompts.Picks.Enqueue(Path.GetFullPath("out"));
+            ActionManager.Instance.EnvironmentAction.Export();
+            Runtime.Frames(5);
+            ActionManager.Instance.EnvironmentAction.Open(Path.GetFullPath("out/project.ivepackage"));
+            Runtime.Frames(10);
+            Assert.Equal("cover.png", XElement.Load("out/project/Database/Book/book/book.xml").Element("pages").Element("page").Value);
+        }
+
+        [Fact]
         public void EnvironmentOptionsAreAppliedAndWritten()
         {
             Start("ive", 60);
