@@ -192,11 +192,12 @@ public class BookAction : BaseAction
     }
 
     /// <summary>
-    /// Closes the window only if no book got opened; a previously open book stays open.
+    /// Closes the window, since a previously open book was deleted before the dialog; Close does
+    /// nothing if the window is not open.
     /// </summary>
     private void ExitOpenBook()
     {
-        if (!IsOpen) Close();
+        Close();
     }
 
     bool BookInstance(string id, string path, bool fromResources)

@@ -460,6 +460,17 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void BookOpenCancelledClosesTheWindowOfTheBookItLeft()
+        {
+            Start("ive", 60);
+            Assert.True(Click("book-new-btn"));
+            // No file is picked: the dialog is cancelled.
+            Assert.True(Click("book-open-btn"));
+            Assert.False(ActionManager.Instance.BookAction.IsOpen);
+            Assert.True(IVE_Main.manager.GetCurrentScene().Go.activeSelf);
+        }
+
+        [Fact]
         public void BookFromTheMenuIsSavedUnderItsIdAndClosedByAnotherWindow()
         {
             Start("ive", 60);
