@@ -29,9 +29,10 @@ public class ChromaKeyAction : BaseAction
 
         controller.OnSelectChromaChanged += (value) =>
         {
-            // Any unsaved edits are offered for saving before another preset is loaded.
+            // Any unsaved edits are offered for saving before another preset is loaded. The
+            // preset comes from the chosen value, since a save resets the dropdown to the saved one.
             SaveQuestion();
-            IVE_Main.manager.SetChromaKey(controller.SelectChromaDrop.index);
+            IVE_Main.manager.SetChromaKey(controller.SelectChromaDrop.choices.IndexOf(value));
             Reset();
         };
 

@@ -296,6 +296,21 @@ namespace IVE.Tests
             Assert.Equal(0f, IVE_Main.manager.chromakey[0].Top);
             Assert.Equal(0.5f, IVE_Main.manager.chromakey[2].Top);
         }
+
+        [Fact]
+        public void ChromaKeyEditsOverwrittenOnChoosingAnotherPresetLoadTheOneChosen()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.ChromaKeyAction.Open();
+            Runtime.Frame();
+            Assert.True(Choose("select-chroma_drop", "2"));
+            Assert.True(Choose("top_slider", "0.3"));
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Choose("select-chroma_drop", "1"));
+            Assert.Equal(0.3f, IVE_Main.manager.chromakey[1].Top);
+            Assert.Equal(0, IVE_Main.manager.currentChroma);
+            Assert.Contains("Chroma Key: 1", Show());
+        }
     
         [Fact]
         public void CarouselTakesItemsOfEveryType()
