@@ -257,10 +257,11 @@ public class BookAction : BaseAction
             EnvironmentIsGray = false;
         }
         // Hidden dropdown means an in-scene edit: the original was deactivated during editing and
-        // is reshown on its first paper.
+        // is reshown on its first paper, with its double click turned back on.
         if (controller.AddSceneDrop.style.display == UnityEngine.UIElements.DisplayStyle.None)
         {
             OriginalItem.go.SetActive(true);
+            OriginalItem.go.GetComponent<IVE_Item>().allowDoubleClik = true;
             IVE_BookPro book = IVE_Main.BookUtils.GetBook(OriginalItem.go);
             book.CurrentPaper = 0;
             book.UpdatePages();
