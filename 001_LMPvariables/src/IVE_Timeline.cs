@@ -638,7 +638,8 @@ public class IVE_Timeline : MonoBehaviour
                 break;
 
             case IVE_Settings.EventType.ChartSet:
-                IVE_MainChart.ChartDataManager.FadeObjectsImmediate(ic.Name);
+                if (ic != null)
+                    IVE_MainChart.ChartDataManager.FadeObjectsImmediate(ic.Name);
                 if (chartManager != null)
                 {
                     chartManager.SetLastDate();
@@ -922,8 +923,9 @@ public class IVE_Timeline : MonoBehaviour
                             break;
 
                         case IVE_Settings.EventType.ChartSet:
-                            firstCluster = IVE_MainChart.ChartData.GetClusterFromGameObject(e.Object3d);
-                            IVE_MainChart.ChartDataManager.FadeObjectsImmediate(firstCluster.Name);
+                            firstCluster = IVE_MainChart.ChartData?.GetClusterFromGameObject(e.Object3d);
+                            if (firstCluster != null)
+                                IVE_MainChart.ChartDataManager.FadeObjectsImmediate(firstCluster.Name);
                             break;
 
                         case IVE_Settings.EventType.ChartAnimation:

@@ -501,6 +501,28 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void AChartTrackOnAnObjectThatIsNoChartLeavesTheOthersPlaying()
+        {
+            string log = Logged(() =>
+            {
+                Start("ive", 60, dir =>
+                {
+                    XElement project = XElement.Load(Path.Combine(dir, "project.xml"));
+                    project.Descendants("timeline").Single(t => (string)t.Attribute("id") == "Show").AddFirst(XElement.Parse(
+                        "<track type='Chart' item='Object3D/Windmill'><event type='ChartSet' start_time='0.5' end_time='0.5' /></track>"));
+                    project.Save(Path.Combine(dir, "project.xml"));
+                });
+                IVE_Main.manager.SetScene("Gallery");
+                OpenTimeline("Show");
+                ScrubTo(1);
+                Assert.True(Click("play_btn"));
+                Runtime.Frames(40);
+            });
+            Assert.DoesNotContain("[exception]", log);
+            Assert.Equal("Due", IVE_Main.manager.GetCurrentScene().carouselList[0].WheelCarousel.Scroll.GetChoosenObject().name);
+        }
+
+        [Fact]
         public void CtrlClickBetweenAFreeSplinesPointsInsertsOneThatIsSaved()
         {
             Start("ive");

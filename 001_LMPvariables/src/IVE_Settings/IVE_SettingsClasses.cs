@@ -387,7 +387,7 @@ namespace IVE_Settings
                         e.InitialChartIndex = currentManager.CurrentDateIndex;
                 }
 
-                var cluster = IVE_MainChart.ChartData.GetClusterFromGameObject(e.Object3d);
+                var cluster = IVE_MainChart.ChartData?.GetClusterFromGameObject(e.Object3d);
 
                             // Only the first cluster found across all chart and CustomFX events is
                             // kept in FirstCluster.
@@ -396,8 +396,8 @@ namespace IVE_Settings
                                 FirstCluster = cluster;
                             }
 
-                // cluster is used here without a null check, unlike in SetCustomFX.
-                if (cluster.Type == BelneTec.DataSetType.InfoStand && e.Type == EventType.ChartAnimation)
+                // No cluster while the charts are not loaded, or for an object that is no chart.
+                if (cluster != null && cluster.Type == BelneTec.DataSetType.InfoStand && e.Type == EventType.ChartAnimation)
                 {
                     // Random chart
                     if (SettingManager.ConvertToBool(e.Field))
