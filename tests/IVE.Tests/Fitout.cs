@@ -129,6 +129,19 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void RemovingTheShownSceneShowsTheNextOne()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutSceneEditAction.Open();
+            Runtime.Frame();
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Click("remove-scene_btn"));
+            Assert.Equal("Gallery", IVE_Main.manager.GetCurrentScene().id);
+            Assert.True(IVE_Main.manager.GetCurrentScene().Go.activeSelf);
+            Assert.Equal(new Vector3(0, 2, -5), Camera.main.transform.position);
+        }
+
+        [Fact]
         public void ViewAddRenameMoveAndCarouselList()
         {
             Start("ive", 60);

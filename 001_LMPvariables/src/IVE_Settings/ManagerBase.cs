@@ -205,9 +205,19 @@ namespace IVE_Settings
             {
                 UnityEngine.Object.Destroy(Scenes[j].Go);
                 Scenes.RemoveAt(j);
-                // The removed scene's index now points at the following scene, or past the end.
-                // SetScene wraps an index of Count or more back to 0.
-                SetScene(currentScene);
+                // A scene removed before the shown one moves the shown one down a place. When the
+                // shown scene itself goes, its index holds the following scene, or lies past the
+                // end, which SetScene wraps back to 0; -1 first makes SetScene do the full switch,
+                // as Init does.
+                if (j < currentScene)
+                {
+                    currentScene--;
+                }
+                else if (j == currentScene)
+                {
+                    currentScene = -1;
+                }
+                SetScene(currentScene < 0 ? j : currentScene);
             }
             return true;
         }
