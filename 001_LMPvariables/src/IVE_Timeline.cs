@@ -1006,11 +1006,12 @@ public class IVE_Timeline : MonoBehaviour
 
             yield return null;
 
-            // This is read after the yield, so it is the length of the frame just finished. It
-            // both advances the clock and sizes the next trigger window.
-            deltaTime = Time.deltaTime;
-
+            // The clock moves on by the window just checked, so the windows follow each other
+            // without gap or overlap; the length of the frame just finished, read after the
+            // yield, sizes the next one.
             currentTime += deltaTime;
+
+            deltaTime = Time.deltaTime;
 
             // end of all events
             if (currentTime > timeline.Duration)

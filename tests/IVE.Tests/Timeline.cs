@@ -450,6 +450,21 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void PlayFiresAnEventThatStartsWithinTheFirstFrame()
+        {
+            Start("ive", 30, dir =>
+            {
+                string path = Path.Combine(dir, "project.xml");
+                File.WriteAllText(path, File.ReadAllText(path).Replace("type=\"ObjectHide\" start_time=\"4.0\" end_time=\"4.0\"",
+                    "type=\"ObjectHide\" start_time=\"0.02\" end_time=\"0.02\""));
+            });
+            OpenTimeline("Intro");
+            Assert.True(Click("play_btn"));
+            Runtime.Frames(10);
+            Assert.False(Poster.activeSelf);
+        }
+
+        [Fact]
         public void NewSplineGetsItsCirclePathFromTheOptionsWindow()
         {
             Start("ive");
