@@ -67,6 +67,21 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void ProjectStillOpensAfterTheCarouselOfATimelineIsRemoved()
+        {
+            Start("ive", 60);
+            ActionManager.Instance.FitoutCarouselEditAction.Open();
+            Runtime.Frame();
+            Prompts.Answers.Enqueue("yes");
+            Assert.True(Click("remove-carousel_btn"));
+            // Intro keeps its track on Carousels/Wheel; the next start opens the project all the same.
+            Stage.Open(Stage.WorkDir);
+            Assert.DoesNotContain("[exception]", Logged(() => { Assert.True(Scenes.Build("ive")); Runtime.Frames(30); }));
+            Assert.True(Showroom.Go.activeSelf);
+            Assert.Equal(new Vector3(0, 1, -10), CameraAt);
+        }
+
+        [Fact]
         public void PlayAndStopFromTheEditorToolbar()
         {
             Start("ive");

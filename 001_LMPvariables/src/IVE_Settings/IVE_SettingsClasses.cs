@@ -107,6 +107,8 @@ namespace IVE_Settings
                         }
                         break;
                     case TrackType.Carousel:
+                        // A carousel no longer in the scene (removed or renamed since) leaves the
+                        // event's Carousel null, as the other lookups do, and positions nothing.
                         for (int j = 0; j < track.Events.Count; j++)
                         {
                             Event evt = track.Events[j];
@@ -119,7 +121,7 @@ namespace IVE_Settings
                                     // non-empty values position it during init.
                                     if (evt.Value.Length > 0)
                                     {
-                                        evt.Carousel.WheelCarousel.Scroll.SetObject(evt.Value);
+                                        evt.Carousel?.WheelCarousel.Scroll.SetObject(evt.Value);
                                     }
                                     break;
                                 case EventType.CarouselScroll:
@@ -129,11 +131,11 @@ namespace IVE_Settings
                                     int num = evt.CarouselStepByValue() ;
                                     if (evt.Field.ToLower() == "left")
                                     {
-                                        evt.Carousel.WheelCarousel.Scroll.SetByStep(num);
+                                        evt.Carousel?.WheelCarousel.Scroll.SetByStep(num);
                                     }
                                     else
                                     {
-                                        evt.Carousel.WheelCarousel.Scroll.SetByStep(-num);
+                                        evt.Carousel?.WheelCarousel.Scroll.SetByStep(-num);
                                     }
                                     break;
                                 case EventType.CarouselDetach:
@@ -143,7 +145,7 @@ namespace IVE_Settings
                                     // -1, so an Attach may read track.Events[lastDetached] from a
                                     // different track.
                                     evt.Carousel = parent.carouselList.Find(x => x.id == track.SimpleItemName());
-                                    evt.Carousel.GetCurrentItem(out evt.carouselItem, out evt.carouselAnimation);
+                                    evt.Carousel?.GetCurrentItem(out evt.carouselItem, out evt.carouselAnimation);
                                     evt.SetForeground();
                                     lastDetached = j;
                                     break;
