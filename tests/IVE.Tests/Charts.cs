@@ -310,14 +310,12 @@ namespace IVE.Tests
             Assert.Equal((-40.0, -6.0), (graph.GraphChart.DataSource.VerticalViewOrigin, bar.BarChart.DataSource.MinValue));
         }
     
-        [Fact]
-        public void TimelineAnimatesTheGraphAndStops()
+        /// <summary>A new folder whose Gallery scene holds TIMELINE, opened in the Timeline window on that scene.</summary>
+        static void GalleryTimeline(string timeline)
         {
             Stage.Open(NewFolder());
             XElement project = XElement.Load("project.xml");
-            project.Elements("scene").Last().Element("Timelines").Add(XElement.Parse("<timeline id='Graph'><track type='Chart' item='Chart/VENDITE'>" +
-                "<event type='ChartSet' start_time='0' end_time='0' /><event type='ChartAnimation' start_time='0.5' end_time='2.5' component='' field='(0, 0)' value='' />" +
-                "</track></timeline>"));
+            project.Elements("scene").Last().Element("Timelines").Add(XElement.Parse(timeline));
             project.Save("project.xml");
             Assert.True(Scenes.Build("ive"));
             Loaded();
@@ -325,7 +323,15 @@ namespace IVE.Tests
             Runtime.Frames(2);
             ActionManager.Instance.TimeLineAction.Open();
             Runtime.Frame();
-            Choose("Open_Drop", "Graph");
+            Choose("Open_Drop", XElement.Parse(timeline).Attribute("id").Value);
+        }
+
+        [Fact]
+        public void TimelineAnimatesTheGraphAndStops()
+        {
+            GalleryTimeline("<timeline id='Graph'><track type='Chart' item='Chart/VENDITE'>" +
+                "<event type='ChartSet' start_time='0' end_time='0' /><event type='ChartAnimation' start_time='0.5' end_time='2.5' component='' field='(0, 0)' value='' />" +
+                "</track></timeline>");
             Click("play_btn", 45);
             Assert.Contains("Title: TextMeshProUGUI \"Vendite: situazione al\\n31/12/2022\"", Show());
             Click("stop_btn", 5);
@@ -336,19 +342,9 @@ namespace IVE.Tests
         [Fact]
         public void ScrubbedSwitchWithNoFadeInShowsTheNewChart()
         {
-            Stage.Open(NewFolder());
-            XElement project = XElement.Load("project.xml");
-            project.Elements("scene").Last().Element("Timelines").Add(XElement.Parse("<timeline id='Switch'>" +
+            GalleryTimeline("<timeline id='Switch'>" +
                 "<track type='Chart' item='Chart/VENDITE'><event type='ChartSet' start_time='0' end_time='0' /></track><track type='Chart' item='Chart/QUOTE'>" +
-                "<event type='ChartSwitch' start_time='0' end_time='2' component='(SCALE,SCALE)' field='(1,0)' value='(1.000,1.000)' /></track></timeline>"));
-            project.Save("project.xml");
-            Assert.True(Scenes.Build("ive"));
-            Loaded();
-            Runtime.PressKey(KeyCode.S);
-            Runtime.Frames(2);
-            ActionManager.Instance.TimeLineAction.Open();
-            Runtime.Frame();
-            Choose("Open_Drop", "Switch");
+                "<event type='ChartSwitch' start_time='0' end_time='2' component='(SCALE,SCALE)' field='(1,0)' value='(1.000,1.000)' /></track></timeline>");
             // Past the 1 s fade-out, the pie is shown at once.
             Type("CurrentTimeSec_Field", "1.5");
             Click("Apply_Btn");
