@@ -38,6 +38,17 @@ namespace IVE.Tests
         /// <summary>Runs frames until the charts of every scene are loaded.</summary>
         static void Loaded() => Until(() => IVE_MainChart.ChartDataManager.Inizialized);
 
+        /// <summary>The player on a new folder whose vendite.csv holds CSV, on the Gallery scene with its charts loaded.</summary>
+        static void GalleryWithCsv(string csv)
+        {
+            Stage.Open(NewFolder());
+            File.WriteAllText(Path.Combine(Stage.WorkDir, "vendite.csv"), csv);
+            Assert.True(Scenes.Build("ive"));
+            Loaded();
+            Runtime.PressKey(KeyCode.S);
+            Runtime.Frames(2);
+        }
+
         static ChartData GalleryData => IVE_MainChart.ChartDataManager.ChartData.Find(d => d.Scene.id == "Gallery");
 
         /// <summary>Opens the same working folder again, as a user reopening the project.</summary>
@@ -277,12 +288,7 @@ namespace IVE.Tests
         [Fact]
         public void PieLabelsWhoseRoundedSharesMakeAHundredAreShown()
         {
-            Stage.Open(NewFolder());
-            File.WriteAllText(Path.Combine(Stage.WorkDir, "vendite.csv"), "Anno,Nord,Sud,Est\n2023,1,8,2\n");
-            Assert.True(Scenes.Build("ive"));
-            Loaded();
-            Runtime.PressKey(KeyCode.S);
-            Runtime.Frames(2);
+            GalleryWithCsv("Anno,Nord,Sud,Est\n2023,1,8,2\n");
             ShowContent("QUOTE");
             string log = Logged(() =>
             {
@@ -354,12 +360,7 @@ namespace IVE.Tests
         [Fact]
         public void PieOverTimeAnimationEndsWithASingleDate()
         {
-            Stage.Open(NewFolder());
-            File.WriteAllText(Path.Combine(Stage.WorkDir, "vendite.csv"), "Anno,Nord,Sud\n2023,30,20\n");
-            Assert.True(Scenes.Build("ive"));
-            Loaded();
-            Runtime.PressKey(KeyCode.S);
-            Runtime.Frames(2);
+            GalleryWithCsv("Anno,Nord,Sud\n2023,30,20\n");
             ShowContent("QUOTE");
             var pie = GalleryData.Cluster[1].Go.GetComponentInChildren<IVE_Pie_Manager>(true);
             bool ended = false;
@@ -443,12 +444,7 @@ namespace IVE.Tests
         [Fact]
         public void CsvWithAnEmptyLastValueShowsItsCharts()
         {
-            Stage.Open(NewFolder());
-            File.WriteAllText(Path.Combine(Stage.WorkDir, "vendite.csv"), "Anno,Nord,Sud\n2022,15,25\n2023,30,\n");
-            Assert.True(Scenes.Build("ive"));
-            Loaded();
-            Runtime.PressKey(KeyCode.S);
-            Runtime.Frames(2);
+            GalleryWithCsv("Anno,Nord,Sud\n2022,15,25\n2023,30,\n");
             // The graph shows, Sud's last cell read as empty.
             CsvColumn sud = GalleryData.Cluster[0].Go.GetComponentInChildren<IVE_Graph_Manager>(true).Reader.Current.Columns[2];
             Assert.Equal(("Sud", 1), (sud.Header, sud.nullValues.Single()));
@@ -458,24 +454,14 @@ namespace IVE.Tests
         [Fact]
         public void CsvWithAnEmptyHeaderCellBeforeTheYearShowsItsCharts()
         {
-            Stage.Open(NewFolder());
-            File.WriteAllText(Path.Combine(Stage.WorkDir, "vendite.csv"), "Nord,,Anno\n15,,2022\n30,,2023\n");
-            Assert.True(Scenes.Build("ive"));
-            Loaded();
-            Runtime.PressKey(KeyCode.S);
-            Runtime.Frames(2);
+            GalleryWithCsv("Nord,,Anno\n15,,2022\n30,,2023\n");
             Assert.Contains("\"Nord: 30\"", Show());
         }
 
         [Fact]
         public void CsvWithAYearPastTheCalendarShowsItsCharts()
         {
-            Stage.Open(NewFolder());
-            File.WriteAllText(Path.Combine(Stage.WorkDir, "vendite.csv"), "Anno,Nord,Sud\n2023,30,20\n10000,15,25\n");
-            Assert.True(Scenes.Build("ive"));
-            Loaded();
-            Runtime.PressKey(KeyCode.S);
-            Runtime.Frames(2);
+            GalleryWithCsv("Anno,Nord,Sud\n2023,30,20\n10000,15,25\n");
             // The year 10000 has no date: the charts show the one year that has.
             Assert.Contains("\"Nord: 30\"", Show());
         }
