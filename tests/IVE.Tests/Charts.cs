@@ -396,8 +396,8 @@ namespace IVE.Tests
             Assert.NotEqual(before, label.Point1Offset);
         }
 
-        [Fact]
-        public void ChartAddedToASceneWithoutATableMakesTheTable()
+        /// <summary>The player, on Showroom (no table), with the pie "torta" added from the Chart window.</summary>
+        static void AddPieToShowroom()
         {
             Start("ive", 1);
             Loaded();
@@ -406,6 +406,12 @@ namespace IVE.Tests
             Type("chart-name_field", "torta");
             Click("add-chart_btn");
             Until(() => IVE_MainChart.ChartData?.CurrentContent.Label == "TORTA");
+        }
+
+        [Fact]
+        public void ChartAddedToASceneWithoutATableMakesTheTable()
+        {
+            AddPieToShowroom();
             Assert.True(File.Exists(Path.Combine(Stage.WorkDir, "Showroom.xlsx")));
             Reopen();
             Assert.Equal("TORTA", IVE_MainChart.ChartDataManager.ChartData.Find(d => d.Scene.id == "Showroom").Cluster.Single().Name);
@@ -414,13 +420,7 @@ namespace IVE.Tests
         [Fact]
         public void RemovingTheOnlyChartLeavesAValidTable()
         {
-            Start("ive", 1);
-            Loaded();
-            Click("chart-add-btn");
-            Choose("chart-type_drop", "Pie");
-            Type("chart-name_field", "torta");
-            Click("add-chart_btn");
-            Until(() => IVE_MainChart.ChartData?.CurrentContent.Label == "TORTA");
+            AddPieToShowroom();
             Click("chart-edit-btn");
             Prompts.Answers.Enqueue("yes");
             Click("remove_btn", 40);
