@@ -429,6 +429,19 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void RemovingTheLastGroupClearsEveryRowOfItsSheet()
+        {
+            Start("ive", 1);
+            string table = Path.Combine(Stage.WorkDir, "Gallery.xlsx");
+            var groups = Utils.Load(table);
+            // The stands' group, removed last, holds more rows than the DataSet sheet then does.
+            Utils.SaveAllInfoStand(table, "PUNTI", Enumerable.Range(1, 6).Select(i => new StandPoint { Title = "P" + i }).ToList());
+            foreach (Cluster group in groups) Utils.RemoveCluster(table, group);
+            using var package = new OfficeOpenXml.ExcelPackage(new FileInfo(table));
+            Assert.Null(package.Workbook.Worksheets["Cluster"].Cells[4, 1].Value);
+        }
+
+        [Fact]
         public void OptionsOfASceneWithoutATableAreSavedAndReadBack()
         {
             Start("ive", 1);

@@ -336,6 +336,7 @@ namespace BelneTec
             {
                 // viene cancellato il suo contenuto il foglio
                 ExcelWorksheet worksheet = DataSet.Workbook.Worksheets[cluster.Name];
+                rows = worksheet.Dimension.End.Row;
                 worksheet.DeleteRow(FIRSTROW, rows, true);
                 worksheet.Name = "Cluster";
             }
