@@ -338,27 +338,41 @@ public class EnvironmentAction : MonoBehaviour
             yield break;
         }
 
-        // Saves the rewritten environment inside the staging folder, then restores the manager so
-        // the open environment keeps its original paths.
-        IVE_Main.manager.SaveAs(System.IO.Path.Combine(dirInfo.FullName, System.IO.Path.GetFileName(IVE_Main.IveSceneManager)));
-        IVE_Main.manager.CopyFrom(temp);
+        try
+        {
+            // Saves the rewritten environment inside the staging folder, then restores the manager
+            // so the open environment keeps its original paths.
+            IVE_Main.manager.SaveAs(System.IO.Path.Combine(dirInfo.FullName, System.IO.Path.GetFileName(IVE_Main.IveSceneManager)));
+            IVE_Main.manager.CopyFrom(temp);
 
-        // Clears anything at rootPath, whether folder or file, so the staging folder can take that
-        // name.
-        if (System.IO.Directory.Exists(rootPath))
+            // Clears anything at rootPath, whether folder or file, so the staging folder can take
+            // that name.
+            if (System.IO.Directory.Exists(rootPath))
+                System.IO.Directory.Delete(rootPath, true);
+            if (System.IO.File.Exists(rootPath))
+                System.IO.File.Delete(rootPath);
+
+            System.IO.Directory.Move(outputPath, rootPath);
+
+            // The archive is built as .zip and then renamed. Any earlier package with the same name
+            // is replaced, and the unpacked folder is removed afterwards.
+            LightBuzz.Archiver.Archiver.Compress(rootPath, rootPath + ".zip", true);
+            if (System.IO.File.Exists(rootPath + PackageExtension))
+                System.IO.File.Delete(rootPath + PackageExtension);
+            System.IO.File.Move(rootPath + ".zip", rootPath + PackageExtension);
             System.IO.Directory.Delete(rootPath, true);
-        if (System.IO.File.Exists(rootPath))
-            System.IO.File.Delete(rootPath);
-
-        System.IO.Directory.Move(outputPath, rootPath);
-
-        // The archive is built as .zip and then renamed. Any earlier package with the same name is
-        // replaced, and the unpacked folder is removed afterwards.
-        LightBuzz.Archiver.Archiver.Compress(rootPath, rootPath + ".zip", true);
-        if (System.IO.File.Exists(rootPath + PackageExtension))
-            System.IO.File.Delete(rootPath + PackageExtension);
-        System.IO.File.Move(rootPath + ".zip", rootPath + PackageExtension);
-        System.IO.Directory.Delete(rootPath, true);
+        }
+        catch (Exception)
+        {
+            // As above; the staging folder may already stand under rootPath's name.
+            IVE_Main.manager.CopyFrom(temp);
+            System.IO.Directory.Delete(System.IO.Directory.Exists(outputPath) ? outputPath : rootPath, true);
+            UIManager.HideWindow<MessageController>();
+            string text = "Errore durante l'export del Data Package " + rootPath;
+            Engine.Message(text);
+            Debug.LogError(text);
+            yield break;
+        }
 
         UIManager.HideWindow<MessageController>();
         Engine.Message("Esportato il Data Package: " + System.Environment.NewLine + rootPath + PackageExtension);

@@ -80,6 +80,18 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void EnvironmentExportThatCannotWriteItsPackageSaysSoAndLeavesNoStaging()
+        {
+            Start("ive", 60);
+            Directory.CreateDirectory("out/project.ivepackage");
+            Prompts.Picks.Enqueue(Path.GetFullPath("out"));
+            string log = Logged(() => { ActionManager.Instance.EnvironmentAction.Export(); Runtime.Frames(5); });
+            Assert.Contains("[message box] Messaggio:: Errore durante l'export del Data Package", log);
+            Assert.Equal(new[] { "project.ivepackage" }, Directory.GetDirectories("out").Select(Path.GetFileName));
+            Assert.DoesNotContain("Operazione in corso", Show());
+        }
+
+        [Fact]
         public void EnvironmentOptionsAreAppliedAndWritten()
         {
             Start("ive", 60);
