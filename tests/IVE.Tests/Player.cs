@@ -163,6 +163,20 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void SceneWithNoViewsGetsAnEmptyOne()
+        {
+            Start("ive", 30, dir =>
+            {
+                string project = File.ReadAllText(Path.Combine(dir, "project.xml"));
+                int views = project.LastIndexOf("    <Views>"), end = project.LastIndexOf("</Views>") + "</Views>".Length;
+                File.WriteAllText(Path.Combine(dir, "project.xml"), project[..views] + project[end..]);
+            });
+            Assert.DoesNotContain("[exception]", Logged(() => Commands.Run("key S", TextWriter.Null)));
+            Assert.Equal("empty_1", IVE_Main.manager.GetCurrentView().id);
+            Assert.NotNull(IVE_Main.manager.GetViewElement("empty_1"));
+        }
+
+        [Fact]
         public void MessagesAndErrorsReachTheMessageBox()
         {
             Start("ive");

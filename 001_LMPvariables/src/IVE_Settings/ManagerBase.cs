@@ -1107,7 +1107,8 @@ namespace IVE_Settings
                 if (views.Count() == 0)
                 {
                     XElement viewEmpty = new XElement("view", new XAttribute("id", "empty_1"));
-                    cs.Add(viewEmpty);
+                    cs.Element("Views").Add(viewEmpty);
+                    s.viewList.Add(new View("empty_1", s.Views.transform));
                 }
                 //cerca tutte le timeline
                 views = GetElements(cs, "Timelines", "timeline");
