@@ -1930,8 +1930,12 @@ public class SettingManager : MonoBehaviour
             }
         }
 
+        // With no file at all, the built-in settings still get their keys.
         if (settingsRoot == null)
+        {
+            CheckForDuplicatedEvent();
             return;
+        }
 
 
         XElement standardSettings = settingsRoot.XPathSelectElement("./StandardSettings");
