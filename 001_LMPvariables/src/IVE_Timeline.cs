@@ -285,8 +285,8 @@ public class IVE_Timeline : MonoBehaviour
                 }
 
                 // The chart whose object is the timeline's first cluster gets its initial label
-                // visibility back.
-                if (e.IsChart() && e.Object3d != null && timeline.FirstCluster != null && timeline.FirstCluster.Go == e.Object3d)
+                // visibility back (stands have no chart manager and no labels).
+                if (chartManager && e.IsChart() && e.Object3d != null && timeline.FirstCluster != null && timeline.FirstCluster.Go == e.Object3d)
                 {
                     chartManager.IveLabel.Show = e.InitialChartIveLabelState;
                     chartManager.EnableIveLabels();

@@ -553,6 +553,22 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void ATimelineWhoseFirstChartIsTheStandsOpensAndPlays()
+        {
+            string log = Logged(() =>
+            {
+                Start("ive", 60, dir => File.WriteAllText(Path.Combine(dir, "project.xml"), File.ReadAllText(Path.Combine(dir, "project.xml"))
+                    .Replace("start_time=\"2.0\" end_time=\"2.0\"", "start_time=\"1.2\" end_time=\"1.2\"")));
+                IVE_Main.manager.SetScene("Gallery");
+                OpenTimeline("Show");
+                Assert.True(Click("play_btn"));
+                Runtime.Frames(70);
+            });
+            Assert.DoesNotContain("[exception]", log);
+            Assert.True(IVE_MainChart.ChartData.Cluster[0].Go.activeSelf);
+        }
+
+        [Fact]
         public void CtrlClickBetweenAFreeSplinesPointsInsertsOneThatIsSaved()
         {
             Start("ive");
