@@ -569,6 +569,27 @@ namespace IVE.Tests
         }
 
         [Fact]
+        public void AnAttachTakesNothingFromAnotherCarouselsDetach()
+        {
+            string log = Logged(() =>
+            {
+                Start("ive", 30, dir =>
+                {
+                    XElement project = XElement.Load(Path.Combine(dir, "project.xml"));
+                    XElement intro = project.Descendants("timeline").Single(t => (string)t.Attribute("id") == "Intro");
+                    intro.Elements("track").Single(t => (string)t.Attribute("type") == "Carousel").Add(
+                        XElement.Parse("<event type='CarouselDetach' start_time='1.5' end_time='2.0' />"));
+                    intro.Add(XElement.Parse("<track type='Carousel' item='Carousels/Shelf'><event type='CarouselAttach' start_time='3.0' end_time='3.5' /></track>"));
+                    project.Save(Path.Combine(dir, "project.xml"));
+                });
+                OpenTimeline("Intro");
+                Assert.True(Click("play_btn"));
+                Runtime.Frames(130);
+            });
+            Assert.DoesNotContain("[exception]", log);
+        }
+
+        [Fact]
         public void CtrlClickBetweenAFreeSplinesPointsInsertsOneThatIsSaved()
         {
             Start("ive");

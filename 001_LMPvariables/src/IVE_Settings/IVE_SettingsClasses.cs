@@ -109,6 +109,7 @@ namespace IVE_Settings
                     case TrackType.Carousel:
                         // A carousel no longer in the scene (removed or renamed since) leaves the
                         // event's Carousel null, as the other lookups do, and positions nothing.
+                        lastDetached = -1;
                         for (int j = 0; j < track.Events.Count; j++)
                         {
                             Event evt = track.Events[j];
@@ -141,9 +142,7 @@ namespace IVE_Settings
                                 case EventType.CarouselDetach:
                                     // Detach records its index in lastDetached so a later Attach
                                     // on the same track can reuse the item and animation it took.
-                                    // The index persists across tracks until Reset sets it back to
-                                    // -1, so an Attach may read track.Events[lastDetached] from a
-                                    // different track.
+                                    // Each carousel track starts again from -1.
                                     evt.Carousel = parent.carouselList.Find(x => x.id == track.SimpleItemName());
                                     evt.Carousel?.GetCurrentItem(out evt.carouselItem, out evt.carouselAnimation);
                                     evt.SetForeground();
