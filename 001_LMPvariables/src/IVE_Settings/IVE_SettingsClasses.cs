@@ -107,9 +107,9 @@ namespace IVE_Settings
                         }
                         break;
                     case TrackType.Carousel:
+                        lastDetached = -1;
                         // A carousel no longer in the scene (removed or renamed since) leaves the
                         // event's Carousel null, as the other lookups do, and positions nothing.
-                        lastDetached = -1;
                         for (int j = 0; j < track.Events.Count; j++)
                         {
                             Event evt = track.Events[j];
